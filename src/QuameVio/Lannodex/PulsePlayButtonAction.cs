@@ -1,0 +1,23 @@
+using HutongGames.PlayMaker;
+
+namespace QuameVio.Lannodex {
+	[ActionCategory("Collection")]
+	public class PulsePlayButtonAction : CollectionAction {
+		public PulsePlayButtonAction() {
+		}
+
+		public override void OnEnter()
+		{
+			base.OnEnter();
+
+			InputLocker.Reset();
+			SendPulseEvent();
+			
+			Finish ();
+		}
+
+		private void SendPulseEvent() {
+			PulsePlayButton.Pulse();
+		}
+	}
+}
