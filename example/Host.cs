@@ -1,0 +1,75 @@
+// The start: does the engine's part. It resets the engine stand-in, registers the scenes and prefabs
+// as the game's build held them, starts a scene and runs the player loop on typed commands.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using UnityEngine;
+
+namespace Example
+{
+    public static class Host
+    {
+        /// <summary>Every frame is this long, so that runs repeat.</summary>
+        public const float FrameTime = 1f / 30f;
+
+        /// <summary>The scene each start word opens.</summary>
+        public static readonly Dictionary<string, string> Scenes = new Dictionary<string, string>
+        {
+            { "bossanims", BossAnimationTestScene.Name },
+        };
+
+        static List<string> s_lastShown = new List<string>();
+
+        /// <summary>A fresh world on the given screen, with player data under <paramref name="dataFolder"/>.</summary>
+        public static void Boot(string dataFolder, int screenWidth = 1080, int screenHeight = 1920)
+        {
+            EngineHost.Reset(dataFolder);
+            Screen.SetResolution(screenWidth, screenHeight, true);
+            BossAnimationTestScene.Register();
+            s_lastShown = new List<string>();
+        }
+
+        /// <summary>Starts the player on the scene that the start word names.</summary>
+        public static void Start(string startWord)
+        {
+            string scene;
+            if (!Scenes.TryGetValue(startWord, out scene))
+                throw new ArgumentException("unknown scene '" + startWord + "'; known: " + string.Join(", ", Scenes.Keys));
+            EngineHost.Start(typeof(LogIt).Assembly, scene);
+            EngineHost.Step(FrameTime);
+            s_lastShown = Show.Lines();
+        }
+
+        public static void Wait(float seconds) { EngineHost.Run(seconds, FrameTime); }
+
+        /// <summary>Runs one typed command; returns what it prints: the whole view for "show", else what changed.</summary>
+        public static string Execute(string line)
+        {
+            string[] words = line.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+            if (words.Length == 0) return "";
+            switch (words[0])
+            {
+                case "wait":
+                    Wait(float.Parse(words[1], CultureInfo.InvariantCulture));
+                    break;
+                case "key":
+                    var key = (KeyCode)Enum.Parse(typeof(KeyCode), words[1], true);
+                    Input.HostKeyDown(key);
+                    EngineHost.Step(FrameTime);
+                    Input.HostKeyUp(key);
+                    EngineHost.Step(FrameTime);
+                    break;
+                case "show":
+                    s_lastShown = Show.Lines();
+                    return string.Join("\n", s_lastShown);
+                default:
+                    return "unknown command '" + words[0] + "'; commands: wait SECONDS, key NAME, show, quit";
+            }
+            List<string> now = Show.Lines();
+            string changed = string.Join("\n", now.Except(s_lastShown));
+            s_lastShown = now;
+            return changed;
+        }
+    }
+}

@@ -1,0 +1,76 @@
+// Stand-in for the Unity engine: an Animator keeps its parameters and its current state. The states
+// and the parameters that lead to them come from its controller, which the host builds as the
+// animation asset held them; a state ends after its length and the animator goes back to the default state.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class RuntimeAnimatorController : Object
+    {
+        public string defaultState = "Idle";
+        /// <summary>Parameter name to the state that it starts.</summary>
+        public Dictionary<string, string> transitions = new Dictionary<string, string>();
+        public float stateLength = 1f;
+    }
+
+    public struct AnimatorStateInfo
+    {
+        internal string name;
+        public int shortNameHash { get { return Animator.StringToHash(name); } }
+        public bool IsName(string stateName) { return name == stateName; }
+    }
+
+    public class Animator : Behaviour
+    {
+        public RuntimeAnimatorController runtimeAnimatorController;
+        [NonSerialized] string m_state;
+        [NonSerialized] float m_stateTime;
+        /// <summary>What the animator was told, in order: "> State" when it starts in its default state, "Name"
+        /// for a trigger, "Name=value" for another parameter, marked "(inactive)" when it was off and ignored it.</summary>
+        [NonSerialized] public readonly List<string> history = new List<string>();
+
+        public static int StringToHash(string name) { return name == null ? 0 : name.GetHashCode(); }
+
+        string defaultState { get { return runtimeAnimatorController != null ? runtimeAnimatorController.defaultState : "Idle"; } }
+
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
+        {
+            return new AnimatorStateInfo { name = m_state ?? defaultState };
+        }
+
+        public void SetTrigger(string name) { Set(name, true, name); }
+        public void SetBool(string name, bool value) { Set(name, value, name + "=" + value); }
+        public void SetInteger(string name, int value) { Set(name, value, name + "=" + value); }
+
+        void Set(string name, object value, string entry)
+        {
+            if (!isActiveAndEnabled)
+            {
+                history.Add(entry + " (inactive)");
+                Debug.LogWarning("Animator is not playing an AnimatorController");
+                return;
+            }
+            history.Add(entry);
+            string next;
+            if (runtimeAnimatorController != null && !Equals(value, false) && runtimeAnimatorController.transitions.TryGetValue(name, out next))
+            {
+                m_state = next;
+                m_stateTime = 0f;
+            }
+        }
+
+        void OnEnable()
+        {
+            m_state = null;
+            history.Add("> " + defaultState);
+        }
+
+        void Update()
+        {
+            if (m_state == null) return;
+            m_stateTime += Time.deltaTime;
+            if (runtimeAnimatorController == null || m_stateTime >= runtimeAnimatorController.stateLength) m_state = null;
+        }
+    }
+}
