@@ -30,11 +30,11 @@ namespace Example
             s_lastShown = new List<string>();
         }
 
-        /// <summary>Starts the player on the scene that the start word names.</summary>
+        /// <summary>Starts the player on the scene that the start word names, or on no scene when it is null.</summary>
         public static void Start(string startWord)
         {
-            string scene;
-            if (!Scenes.TryGetValue(startWord, out scene))
+            string scene = null;
+            if (startWord != null && !Scenes.TryGetValue(startWord, out scene))
                 throw new ArgumentException("unknown scene '" + startWord + "'; known: " + string.Join(", ", Scenes.Keys));
             EngineHost.Start(typeof(LogIt).Assembly, scene);
             EngineHost.Step(FrameTime);

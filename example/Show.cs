@@ -1,6 +1,8 @@
 // What the screen would show, as text: the scene, the cameras, the animations played and the sounds playing.
 using System.Collections.Generic;
 using System.Linq;
+using QuameVio.BubbleShooter;
+using QuameVio.Lannodex;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -14,11 +16,37 @@ namespace Example
             List<GameObject> objects = EngineHost.Objects().ToList();
             foreach (Camera camera in objects.SelectMany(o => o.GetComponents<Camera>()))
                 lines.Add("camera " + camera.name + " on " + Screen.width + "x" + Screen.height + ": viewport " + camera.rect);
+            foreach (BubbleShooter shooter in objects.SelectMany(o => o.GetComponents<BubbleShooter>()).Where(s => s.board != null))
+                lines.AddRange(Board(shooter));
             foreach (Animator animator in objects.SelectMany(o => o.GetComponents<Animator>()))
                 lines.Add("animator " + PathOf(animator.transform) + ": " + string.Join(", ", animator.history));
             foreach (AudioSource source in objects.SelectMany(o => o.GetComponents<AudioSource>()).Where(s => s.isPlaying && !s.loop))
                 lines.Add("sound playing: " + source.clip.name);
             return lines;
+        }
+
+        /// <summary>The board as rows of letters (odd rows shifted), then the queue and the shots left.</summary>
+        public static IEnumerable<string> Board(BubbleShooter shooter)
+        {
+            IBoard board = shooter.board;
+            for (int row = 0; row <= board.lastOccupiedRow; row++)
+            {
+                var cells = new List<string>();
+                for (int col = 0; board.IsValidGridPosition(VectorHex.FromColumnRowCoordinates(col, row)); col++)
+                    cells.Add(Letter(board.GetCells(VectorHex.FromColumnRowCoordinates(col, row)).LastOrDefault()));
+                yield return "board " + (row % 2 == 0 ? "" : " ") + string.Join(" ", cells);
+            }
+            if (shooter.bubbleQueue != null)
+                yield return "queue: " + string.Join(" ", shooter.bubbleQueue.bubbles.Select(Letter)) + " (shots left " + shooter.bubbleQueue.bubbleCount + ")";
+        }
+
+        /// <summary>A bubble as a letter: its colour's initial, else the initial of its kind in lower case.</summary>
+        public static string Letter(IBubble bubble)
+        {
+            if (bubble == null) return ".";
+            BubbleColorMask color = bubble.bubbleColorMask;
+            if (color.IsSingleColor()) return color.ToString().Substring(0, 1).ToUpperInvariant();
+            return bubble.GetType().Name.Substring(0, 1).ToLowerInvariant();
         }
 
         public static string PathOf(Transform t)

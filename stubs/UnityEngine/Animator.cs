@@ -48,7 +48,6 @@ namespace UnityEngine
             if (!isActiveAndEnabled)
             {
                 history.Add(entry + " (inactive)");
-                Debug.LogWarning("Animator is not playing an AnimatorController");
                 return;
             }
             history.Add(entry);

@@ -38,6 +38,22 @@ namespace UnityEngine
 
         public void ResetAspect() { m_aspect = null; }
 
+        /// <summary>The camera's part of the screen in pixels.</summary>
+        public Rect pixelRect { get { return new Rect(rect.x * Screen.width, rect.y * Screen.height, rect.width * Screen.width, rect.height * Screen.height); } }
+
+        public Vector3 ScreenToWorldPoint(Vector3 screen)
+        {
+            Rect pixels = pixelRect;
+            return ViewportToWorldPoint(new Vector3((screen.x - pixels.x) / pixels.width, (screen.y - pixels.y) / pixels.height, screen.z));
+        }
+
+        public Vector3 WorldToScreenPoint(Vector3 world)
+        {
+            Rect pixels = pixelRect;
+            Vector3 viewport = WorldToViewportPoint(world);
+            return new Vector3(pixels.x + viewport.x * pixels.width, pixels.y + viewport.y * pixels.height, viewport.z);
+        }
+
         public Vector3 ViewportToWorldPoint(Vector3 viewport)
         {
             Vector3 p = transform.position;

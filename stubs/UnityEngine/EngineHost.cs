@@ -75,14 +75,14 @@ namespace UnityEngine
             finally { buildingAssets--; }
         }
 
-        /// <summary>Starts the player: the game's [RuntimeInitializeOnLoadMethod] methods around the first scene.</summary>
+        /// <summary>Starts the player: the game's [RuntimeInitializeOnLoadMethod] methods around the first scene (none when null).</summary>
         public static void Start(Assembly game, string firstScene)
         {
             var methods = game.GetTypes().SelectMany(t => t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
                 .Select(m => new { m, a = m.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>() })
                 .Where(x => x.a != null).ToList();
             foreach (var x in methods.Where(x => x.a.loadType == RuntimeInitializeLoadType.BeforeSceneLoad)) Invoke(x.m, null);
-            LoadSceneNow(firstScene);
+            if (firstScene != null) LoadSceneNow(firstScene);
             foreach (var x in methods.Where(x => x.a.loadType == RuntimeInitializeLoadType.AfterSceneLoad)) Invoke(x.m, null);
         }
 
@@ -409,6 +409,8 @@ namespace UnityEngine
             MethodInfo m = FindMessage(target.GetType(), message, args.Length);
             return m == null ? null : Invoke(m, target, args);
         }
+
+        internal static bool HasMessage(object target, string message) { return FindMessage(target.GetType(), message, 0) != null; }
 
         static object Invoke(MethodInfo m, object target, params object[] args)
         {

@@ -6,6 +6,8 @@ using System.Linq;
 
 namespace UnityEngine
 {
+    public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
+
     public sealed class GameObject : Object
     {
         internal readonly List<Component> components = new List<Component>();
@@ -88,6 +90,23 @@ namespace UnityEngine
         public T GetComponentInChildren<T>(bool includeInactive = false) { return transform.GetComponentInChildren<T>(includeInactive); }
 
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return transform.GetComponentsInChildren<T>(includeInactive); }
+
+        /// <summary>Calls the method on every behaviour of this object and its active children.</summary>
+        public void BroadcastMessage(string methodName) { transform.BroadcastMessage(methodName); }
+
+        /// <summary>Calls the method on every behaviour of this object that has it.</summary>
+        public void SendMessage(string methodName, SendMessageOptions options)
+        {
+            bool received = false;
+            foreach (MonoBehaviour b in GetComponents<MonoBehaviour>())
+            {
+                if (!EngineHost.HasMessage(b, methodName)) continue;
+                received = true;
+                EngineHost.Call(b, methodName);
+            }
+            if (!received && options == SendMessageOptions.RequireReceiver)
+                Debug.LogError("SendMessage " + methodName + " has no receiver!");
+        }
 
         public static GameObject Find(string name)
         {
