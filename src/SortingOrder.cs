@@ -1,15 +1,31 @@
 using UnityEngine;
 
-/// <summary>Gives every renderer on this object and under it the given order in its sorting layer.</summary>
+/// <summary>
+/// Gives the renderers on this object and under it their order in the sorting layer: each object
+/// (a board cell) has a block of multiplier orders, and its renderers take them one after another in
+/// draw order.
+/// </summary>
 public class SortingOrder : MonoBehaviour
 {
+	/// <summary>The number of orders in each object's block.</summary>
+	public const int multiplier = 10;
+
+	private int m_sortingOrder;
+
 	public int sortingOrder
 	{
+		get { return m_sortingOrder; }
 		set
 		{
-			foreach (Renderer r in GetComponentsInChildren<Renderer>(true))
+			m_sortingOrder = value;
+			int order = value * multiplier;
+			foreach (Transform t in transform.GetTransformsInSortOrder())
 			{
-				r.sortingOrder = value;
+				Renderer r = t.GetComponent<Renderer>();
+				if (r != null)
+				{
+					r.sortingOrder = order++;
+				}
 			}
 		}
 	}

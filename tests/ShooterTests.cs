@@ -26,7 +26,7 @@ namespace Lannodex.Tests
             Assert.Equal(Cell(0, 0).y, Shooter.board.ceiling.position.y, 4);
             IBubble bubble = Shooter.board.GetCell(3, 1, 0);
             Assert.Equal((Vector2)bubble.gameObject.transform.position, Cell(3, 1));
-            Assert.Equal(3 + 1 * 11, bubble.bubbleArt.GetComponent<Renderer>().sortingOrder);
+            Assert.Equal((3 + 1 * 11) * SortingOrder.multiplier, bubble.bubbleArt.GetComponent<Renderer>().sortingOrder);
             Assert.Equal("Board", bubble.bubbleArt.GetComponent<Renderer>().sortingLayerName);
         }
 

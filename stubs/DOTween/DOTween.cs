@@ -13,6 +13,7 @@ namespace DG.Tweening
     {
         internal float duration, elapsed;
         internal Ease ease = Ease.OutQuad;
+        internal AnimationCurve curve;
         internal Func<bool> targetAlive;
         internal Action<float> apply;
         internal Action start;
@@ -30,7 +31,7 @@ namespace DG.Tweening
             }
             elapsed += dt;
             float t = duration <= 0f ? 1f : Mathf.Clamp01(elapsed / duration);
-            apply(ease == Ease.Linear ? t : -t * (t - 2f));
+            apply(curve != null ? curve.Evaluate(t) : ease == Ease.Linear ? t : -t * (t - 2f));
             if (t < 1f) return true;
             onComplete?.Invoke();
             return false;
@@ -52,6 +53,13 @@ namespace DG.Tweening
             tween.ease = ease;
             return tween;
         }
+
+        /// <summary>Eases along the curve (time and value from 0 to 1).</summary>
+        public static T SetEase<T>(this T tween, AnimationCurve curve) where T : Tween
+        {
+            tween.curve = curve;
+            return tween;
+        }
     }
 
     public static class ShortcutExtensions
@@ -60,9 +68,26 @@ namespace DG.Tweening
         public static Tweener DOMove(this Transform target, Vector3 endValue, float duration)
         {
             Vector3 from = Vector3.zero;
-            var tween = new Tweener { duration = duration, targetAlive = () => target };
-            tween.start = () => from = target.position;
-            tween.apply = t => target.position = Vector3.Lerp(from, endValue, t);
+            return Run(target, duration, () => from = target.position, t => target.position = Vector3.LerpUnclamped(from, endValue, t));
+        }
+
+        /// <summary>Moves the transform to the local position over the duration.</summary>
+        public static Tweener DOLocalMove(this Transform target, Vector3 endValue, float duration)
+        {
+            Vector3 from = Vector3.zero;
+            return Run(target, duration, () => from = target.localPosition, t => target.localPosition = Vector3.LerpUnclamped(from, endValue, t));
+        }
+
+        /// <summary>Turns the transform to the euler angles over the duration.</summary>
+        public static Tweener DORotate(this Transform target, Vector3 endValue, float duration)
+        {
+            Vector3 from = Vector3.zero;
+            return Run(target, duration, () => from = target.eulerAngles, t => target.eulerAngles = Vector3.LerpUnclamped(from, endValue, t));
+        }
+
+        static Tweener Run(UnityEngine.Object target, float duration, Action start, Action<float> apply)
+        {
+            var tween = new Tweener { duration = duration, targetAlive = () => target, start = start, apply = apply };
             DOTweenRunner.Add(tween);
             return tween;
         }

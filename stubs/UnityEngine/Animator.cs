@@ -12,6 +12,13 @@ namespace UnityEngine
         /// <summary>Parameter name to the state that it starts.</summary>
         public Dictionary<string, string> transitions = new Dictionary<string, string>();
         public float stateLength = 1f;
+        /// <summary>The parameters the controller declares.</summary>
+        public string[] parameters = new string[0];
+    }
+
+    public class AnimatorControllerParameter
+    {
+        public string name;
     }
 
     public struct AnimatorStateInfo
@@ -25,6 +32,7 @@ namespace UnityEngine
     {
         public RuntimeAnimatorController runtimeAnimatorController;
         [NonSerialized] string m_state;
+        [NonSerialized] readonly Dictionary<string, object> m_values = new Dictionary<string, object>();
         [NonSerialized] float m_stateTime;
         /// <summary>What the animator was told, in order: "> State" when it starts in its default state, "Name"
         /// for a trigger, "Name=value" for another parameter, marked "(inactive)" when it was off and ignored it.</summary>
@@ -39,6 +47,18 @@ namespace UnityEngine
             return new AnimatorStateInfo { name = m_state ?? defaultState };
         }
 
+        public AnimatorControllerParameter[] parameters
+        {
+            get
+            {
+                string[] names = runtimeAnimatorController != null ? runtimeAnimatorController.parameters : new string[0];
+                return Array.ConvertAll(names, n => new AnimatorControllerParameter { name = n });
+            }
+        }
+
+        public int GetInteger(string name) { object v; return m_values.TryGetValue(name, out v) && v is int ? (int)v : 0; }
+        public void ResetTrigger(string name) { m_values.Remove(name); }
+
         public void SetTrigger(string name) { Set(name, true, name); }
         public void SetBool(string name, bool value) { Set(name, value, name + "=" + value); }
         public void SetInteger(string name, int value) { Set(name, value, name + "=" + value); }
@@ -51,6 +71,7 @@ namespace UnityEngine
                 return;
             }
             history.Add(entry);
+            m_values[name] = value;
             string next;
             if (runtimeAnimatorController != null && !Equals(value, false) && runtimeAnimatorController.transitions.TryGetValue(name, out next))
             {

@@ -18,6 +18,6 @@ namespace UnityEngine
         public static void LogError(object message) { Write("error", message); }
         public static void LogError(object message, Object context) { Write("error", message); }
         public static void LogException(Exception exception) { Write("error", exception); }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
+        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
     }
 }

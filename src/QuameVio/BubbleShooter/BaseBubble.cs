@@ -326,6 +326,30 @@ namespace QuameVio.BubbleShooter
 			}
 		}
 
+		/// <summary>True when the bubble is inside the main camera's view.</summary>
+		protected bool IsOnScreen(IBubble bubble)
+		{
+			if (Camera.main == null)
+			{
+				return false;
+			}
+			Vector3 viewport = Camera.main.WorldToViewportPoint(bubble.gameObject.transform.position);
+			return viewport.x >= 0f && viewport.x <= 1f && viewport.y >= 0f && viewport.y <= 1f;
+		}
+
+		/// <summary>Once the bubble is on screen, its art is drawn.</summary>
+		protected void HandleOnScreenEnter()
+		{
+			if (bubbleArt == null || !IsOnScreen(this))
+			{
+				return;
+			}
+			foreach (Renderer artRenderer in bubbleArt.GetComponentsInChildren<Renderer>(true))
+			{
+				artRenderer.enabled = true;
+			}
+		}
+
 		public void AddLock()
 		{
 			m_lockCount++;

@@ -34,6 +34,23 @@ namespace QuameVio.BubbleShooter
 			return instance;
 		}
 
+		/// <summary>Makes instances ahead of time, so the pool holds at least count of the prefab.</summary>
+		public static void PreloadObjects(GameObject prefab, int count)
+		{
+			Stack<GameObject> pool;
+			if (!s_pools.TryGetValue(prefab, out pool))
+			{
+				pool = s_pools[prefab] = new Stack<GameObject>();
+			}
+			while (pool.Count < count)
+			{
+				GameObject instance = Object.Instantiate(prefab);
+				s_prefabOfInstance[instance] = prefab;
+				instance.SetActive(false);
+				pool.Push(instance);
+			}
+		}
+
 		public static void PoolObject(GameObject instance)
 		{
 			if (instance == null)
