@@ -9,8 +9,6 @@ namespace Lannodex.Tests
 {
     public class ShooterTests : ShooterWorld
     {
-        string[] BoardRows() { return Example.Show.Board(Shooter).ToArray(); }
-
         [Fact]
         public void LoadsTheLevelFileOntoTheBoardAndDealsTheQueue()
         {

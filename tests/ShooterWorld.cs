@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using QuameVio.BubbleShooter;
 using QuameVio.Lannodex;
 using UnityEngine;
@@ -20,6 +21,7 @@ namespace Lannodex.Tests
             Fsm = Shooter.GetComponent<PlayMakerFSM>();
             Shooter.Init();
             Shooter.Load(LevelDatabase.GetLevelData(levelNumber), levelNumber - 1);
+            UnityEngine.Random.InitState(levelNumber);
             Shooter.StartGame();
             WaitFor("Wait For Shot");
         }
@@ -46,10 +48,15 @@ namespace Lannodex.Tests
             return Shooter.board.GetWorldPosition(VectorHex.FromColumnRowCoordinates(col, row));
         }
 
-        protected string ColorAt(int col, int row)
+        protected IBubble At(int col, int row, int layer = 0) { return Shooter.board.GetCell(col, row, layer); }
+
+        /// <summary>Shoots at the cell and runs the turn out.</summary>
+        protected void ShootAt(int col, int row)
         {
-            IBubble bubble = Shooter.board.GetCell(col, row, 0);
-            return bubble == null ? "." : bubble.bubbleColorMask.ToString();
+            Tap(Cell(col, row));
+            WaitFor("Wait For Shot");
         }
+
+        protected string[] BoardRows() { return Example.Show.Board(Shooter).ToArray(); }
     }
 }

@@ -10,15 +10,12 @@ namespace Example
 {
     public static class ShooterPrefabs
     {
-        /// <summary>The physics layer of bubbles on the board.</summary>
-        public const int BubblePhysicsLayer = 8;
-
         /// <summary>The shooter prefab, made once per world with everything it holds.</summary>
         public static GameObject Shooter()
         {
             return EngineHost.Asset(() =>
             {
-                BubbleDatabase database = Database();
+                BubbleDatabase database = BubblePrefabs.Database();
                 GameObject shooter = Build.Object("BubbleShooter");
                 GameObject board = Build.Object("Board", shooter.transform);
                 board.transform.localPosition = new Vector3(-5.5f, 9f, 0f);
@@ -55,7 +52,7 @@ namespace Example
             LineRenderer aimLine = Build.Object("AimLine", launcher.transform).AddComponent<LineRenderer>();
             BubbleLauncher bubbleLauncher = launcher.AddComponent<BubbleLauncher>()
                 .Set("m_aimLine", aimLine)
-                .Set("m_bubbleLayerMask", (1 << BubblePhysicsLayer) | (1 << 9));
+                .Set("m_bubbleLayerMask", (1 << BubblePrefabs.BubblePhysicsLayer) | (1 << 9));
             launcher.AddComponent<BubbleQueue>()
                 .Set("m_bubbleDatabase", database)
                 .Set("m_spawnPoints", slots)
@@ -63,50 +60,6 @@ namespace Example
             launcher.AddComponent<BubbleFireworkLauncher>()
                 .Set("m_fireworkBubblePrefab", database.GetBubblePrefab(BubbleType.NormalColored));
             return bubbleLauncher;
-        }
-
-        /// <summary>The prefab of each bubble type the levels use.</summary>
-        static BubbleDatabase Database()
-        {
-            var entries = new List<BubbleDatabase.Entry>
-            {
-                Entry(BubbleType.NormalColored, Bubble<ColoredBubble>("ColoredBubble", "m_artPrefab")),
-                Entry(BubbleType.ItemBubble, Bubble<ItemBubble>("ItemBubble", "m_artPrefab")),
-                Entry(BubbleType.NpcBubble, Bubble<NpcBubble>("NpcBubble", "m_artPrefab")),
-                Entry(BubbleType.RainbowBubble, Bubble<RainbowBubble>("RainbowBubble", "m_artPrefab")),
-            };
-            var database = ScriptableObject.CreateInstance<BubbleDatabase>();
-            database.Set("m_bubbles", entries.ToArray());
-            return database;
-        }
-
-        static BubbleDatabase.Entry Entry(int bubbleType, GameObject prefab)
-        {
-            return new BubbleDatabase.Entry { bubbleType = bubbleType, prefab = prefab };
-        }
-
-        /// <summary>A bubble: the component on a root with a circle collider on the bubble layer, its art placed under "Art".</summary>
-        public static GameObject Bubble<T>(string name, string artField = null, Action<T> configure = null) where T : BaseBubble
-        {
-            GameObject bubble = Build.Object(name);
-            bubble.layer = BubblePhysicsLayer;
-            Transform artPlacement = Build.Object("Art", bubble.transform).transform;
-            CircleCollider2D collider = bubble.AddComponent<CircleCollider2D>();
-            T component = bubble.AddComponent<T>()
-                .Set("artPlacement", artPlacement)
-                .Set("m_collider", collider);
-            if (artField != null) component.Set(artField, Art(name + "Art"));
-            configure?.Invoke(component);
-            return bubble;
-        }
-
-        /// <summary>Blank art: an animator and a renderer.</summary>
-        public static GameObject Art(string name)
-        {
-            GameObject art = Build.Object(name);
-            art.AddComponent<Animator>();
-            art.AddComponent<MeshRenderer>();
-            return art;
         }
     }
 }

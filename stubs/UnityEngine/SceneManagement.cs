@@ -8,7 +8,7 @@ namespace UnityEngine.SceneManagement
     public struct Scene
     {
         public string name { get; internal set; }
-        public bool IsValid() { return name != null; }
+        public bool IsValid() { return !string.IsNullOrEmpty(name); }
     }
 
     public static class SceneManager
@@ -33,7 +33,7 @@ namespace UnityEngine.SceneManagement
 
         internal static void Reset()
         {
-            s_active = default(Scene);
+            s_active = new Scene { name = "" };
             sceneLoaded = null;
             sceneUnloaded = null;
         }

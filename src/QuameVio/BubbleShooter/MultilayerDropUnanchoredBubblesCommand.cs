@@ -3,9 +3,10 @@ using System.Collections.Generic;
 namespace QuameVio.BubbleShooter
 {
 	/// <summary>
-	/// Drops every bubble that no longer hangs from the top row or from an anchor. Bubbles hang through
-	/// the bottom layer of their neighbours; a dropped cell takes the bubbles of its upper layers
-	/// with it. Bubbles already popping stay to pop.
+	/// Drops every bubble that no longer hangs from the top row or from an anchor. A cell hangs through
+	/// its neighbouring cells, whatever layers hold their bubbles (a ghost keeps its cell while its
+	/// bubble is hidden); a dropped cell takes the bubbles of all its layers with it. Bubbles already
+	/// popping stay to pop.
 	/// </summary>
 	public class MultilayerDropUnanchoredBubblesCommand
 	{
@@ -26,7 +27,7 @@ namespace QuameVio.BubbleShooter
 			foreach (IBubble bubble in all)
 			{
 				bool hangs = bubble.row == m_shooter.firstRowIndex || bubble.isAnchor;
-				if (bubble.layer == (int)BubbleLayer.BUBBLE_LAYER_DEFAULT && hangs && held.Add(bubble.Position))
+				if (hangs && held.Add(bubble.Position))
 				{
 					toVisit.Enqueue(bubble.Position);
 				}
@@ -36,7 +37,7 @@ namespace QuameVio.BubbleShooter
 				VectorHex.GetNeighborsNonAlloc(toVisit.Dequeue(), m_neighbors);
 				foreach (VectorHex neighbor in m_neighbors)
 				{
-					if (board.IsValidGridPosition(neighbor) && board.GetCell(neighbor, (int)BubbleLayer.BUBBLE_LAYER_DEFAULT) != null && held.Add(neighbor))
+					if (board.IsValidGridPosition(neighbor) && board.GetCells(neighbor).Count > 0 && held.Add(neighbor))
 					{
 						toVisit.Enqueue(neighbor);
 					}
