@@ -40,10 +40,53 @@ public static class GameConstants
 		}
 	}
 
+	/// <summary>Which transactional pushes to friends are allowed (PUSH_... constants set to 1).</summary>
+	public static class NotificationRules
+	{
+		public static bool allowNewFriendPlaying { get { return GetInt("PUSH_NEW_FRIEND_PLAYING") == 1; } }
+		public static bool allowSendHearts { get { return GetInt("PUSH_SEND_HEARTS") == 1; } }
+		public static bool allowHeartsRequested { get { return GetInt("PUSH_HEARTS_REQUESTED") == 1; } }
+		public static bool allowUnlockedMivilin { get { return GetInt("PUSH_UNLOCKED_MIVILIN") == 1; } }
+	}
+
 	public static bool TryGetInt(string key, out int value)
 	{
 		string text;
 		value = 0;
 		return s_constants.TryGetValue(key, out text) && int.TryParse(text, out value);
+	}
+
+	/// <summary>The value, or 0 (with an error) when there is none.</summary>
+	public static int GetInt(string key)
+	{
+		int value;
+		if (!TryGetInt(key, out value))
+		{
+			LogIt.Error("GameConstants", "No int constant " + key);
+		}
+		return value;
+	}
+
+	public static bool TryGetString(string key, out string value)
+	{
+		return s_constants.TryGetValue(key, out value);
+	}
+
+	/// <summary>The value, or null (with an error) when there is none.</summary>
+	public static string GetString(string key)
+	{
+		string value;
+		if (!TryGetString(key, out value))
+		{
+			LogIt.Error("GameConstants", "No string constant " + key);
+		}
+		return value;
+	}
+
+	/// <summary>The number of the last level the game holds; 0 until the constants arrive.</summary>
+	public static int GetMaxLevel()
+	{
+		int maxLevel;
+		return TryGetInt("MAX_LEVEL", out maxLevel) ? maxLevel : 0;
 	}
 }

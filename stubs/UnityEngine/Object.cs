@@ -94,7 +94,7 @@ namespace UnityEngine
     {
         public static T CreateInstance<T>() where T : ScriptableObject
         {
-            T o = Activator.CreateInstance<T>();
+            T o = (T)Activator.CreateInstance(typeof(T), true);
             o.name = typeof(T).Name;
             return o;
         }

@@ -29,7 +29,22 @@ namespace UnityEngine
             return request;
         }
 
-        static Object Load(string path, Type type)
+        /// <summary>
+        /// A data asset (a ScriptableObject) kept as a json file: its serialized fields, and a
+        /// resource path in place of each reference to another asset. Loaded once, as Unity does.
+        /// </summary>
+        static Object DataAsset(Type type, string path, string json)
+        {
+            Object asset;
+            string key = type.Name + ":" + path;
+            if (s_placeholders.TryGetValue(key, out asset)) return asset;
+            asset = (Object)Activator.CreateInstance(type, true);
+            asset.name = Path.GetFileName(path);
+            JsonUtility.FromJsonOverwrite(json, asset, true);
+            return s_placeholders[key] = asset;
+        }
+
+        internal static Object Load(string path, Type type)
         {
             Object asset;
             if (EngineHost.prefabs.TryGetValue(path, out asset))
@@ -38,12 +53,12 @@ namespace UnityEngine
                 GameObject go = asset as GameObject;
                 return go != null && typeof(Component).IsAssignableFrom(type) ? go.GetComponent(type) : null;
             }
-            if (type.IsAssignableFrom(typeof(TextAsset)))
-            {
-                string dir = Path.GetDirectoryName(Path.Combine(EngineHost.resourcesPath, path));
-                string file = Directory.Exists(dir) ? Directory.GetFiles(dir, Path.GetFileName(path) + ".*").FirstOrDefault() : null;
-                if (file != null) return new TextAsset(File.ReadAllText(file)) { name = Path.GetFileName(path) };
-            }
+            string dir = Path.GetDirectoryName(Path.Combine(EngineHost.resourcesPath, path));
+            string file = Directory.Exists(dir) ? Directory.GetFiles(dir, Path.GetFileName(path) + ".*").FirstOrDefault() : null;
+            if (file != null && type.IsAssignableFrom(typeof(TextAsset)))
+                return new TextAsset(File.ReadAllText(file)) { name = Path.GetFileName(path) };
+            if (file != null && typeof(ScriptableObject).IsAssignableFrom(type))
+                return DataAsset(type, path, File.ReadAllText(file));
             if (type == typeof(Object) || typeof(Component).IsAssignableFrom(type) || type == typeof(GameObject)
                 || typeof(ScriptableObject).IsAssignableFrom(type) || type == typeof(TextAsset)) return null;
             string key = type.Name + ":" + path;

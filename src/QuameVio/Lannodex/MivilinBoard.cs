@@ -29,8 +29,19 @@ namespace QuameVio.Lannodex
 		[SerializeField]
 		private Transform m_ceiling;
 
+		/// <summary>The character who plays the super of a super type, and the sound of that super.</summary>
+		[Serializable]
+		public class SuperMivilin
+		{
+			public string superType;
+			public BaseNpcAnimationController anim;
+			public AudioClip superSfx;
+		}
+
 		[SerializeField]
-		private BaseNpcAnimationController m_mivilinAnim;
+		private SuperMivilin[] m_superMivilins = new SuperMivilin[0];
+
+		private SuperMivilin m_shownMivilin;
 
 		private readonly Dictionary<VectorHex, SortedDictionary<int, IBubble>> m_cells = new Dictionary<VectorHex, SortedDictionary<int, IBubble>>();
 
@@ -42,9 +53,30 @@ namespace QuameVio.Lannodex
 		/// <summary>Special bubbles whose actions are still running; the turn waits for them.</summary>
 		public HashSet<IBubble> specialBubbleActions { get; private set; }
 
+		/// <summary>The character shown for the level's super; null when none is.</summary>
 		public BaseNpcAnimationController mivilinAnim
 		{
-			get { return m_mivilinAnim; }
+			get { return m_shownMivilin == null ? null : m_shownMivilin.anim; }
+		}
+
+		public AudioClip mivilinSfxSuper
+		{
+			get { return m_shownMivilin == null ? null : m_shownMivilin.superSfx; }
+		}
+
+		/// <summary>Shows the character of the super type and hides the others.</summary>
+		public void ShowSuperMivilinAnim(string superType)
+		{
+			m_shownMivilin = null;
+			foreach (SuperMivilin mivilin in m_superMivilins)
+			{
+				bool shown = mivilin.superType == superType;
+				mivilin.anim.gameObject.SetActive(shown);
+				if (shown)
+				{
+					m_shownMivilin = mivilin;
+				}
+			}
 		}
 
 		public int colCount

@@ -1,0 +1,104 @@
+using System;
+using System.Collections.Generic;
+using Facebook.Unity;
+using UnityEngine;
+
+namespace QuameVio.Lannodex
+{
+	/// <summary>
+	/// The player's Facebook account: sign-in, the player's name and their friends (id to name). It
+	/// lives for the whole run and makes itself the first time it is asked for.
+	/// </summary>
+	public class FbService : MonoBehaviour
+	{
+		private static FbService s_instance;
+
+		private readonly Dictionary<string, string> m_friends = new Dictionary<string, string>();
+
+		public event Action LoginSuccessEvent;
+
+		public static FbService instance
+		{
+			get
+			{
+				if (s_instance == null)
+				{
+					GameObject go = new GameObject("FbService");
+					DontDestroyOnLoad(go);
+					s_instance = go.AddComponent<FbService>();
+				}
+				return s_instance;
+			}
+		}
+
+		public bool IsLoggedIn
+		{
+			get { return FB.IsLoggedIn; }
+		}
+
+		public string UserID
+		{
+			get { return FB.IsLoggedIn ? AccessToken.CurrentAccessToken.UserId : null; }
+		}
+
+		public string FirstName { get; private set; }
+
+		/// <summary>True once the friends list has been fetched.</summary>
+		public bool DidGetFriendsRun { get; private set; }
+
+		/// <summary>The player's friends who play, by Facebook id, with their names.</summary>
+		public IDictionary<string, string> Friends
+		{
+			get { return m_friends; }
+		}
+
+		/// <summary>Signs in; on success fetches the player's name and friends, then raises LoginSuccessEvent.</summary>
+		public void Login(string[] permissions)
+		{
+			FB.LogInWithReadPermissions(permissions, result =>
+			{
+				if (!FB.IsLoggedIn)
+				{
+					LogIt.Warn(this, "Facebook login failed: " + result.Error);
+					return;
+				}
+				GetFirstLastName(UserID, (first, last) => FirstName = first);
+				FetchFriends();
+				if (LoginSuccessEvent != null)
+				{
+					LoginSuccessEvent();
+				}
+			});
+		}
+
+		public void GetFirstLastName(string userId, Action<string, string> callback)
+		{
+			FB.API("/" + userId + "?fields=first_name,last_name", HttpMethod.GET, result =>
+			{
+				if (!string.IsNullOrEmpty(result.Error))
+				{
+					callback(null, null);
+					return;
+				}
+				callback((string)result.ResultDictionary["first_name"], (string)result.ResultDictionary["last_name"]);
+			});
+		}
+
+		private void FetchFriends()
+		{
+			FB.API("/me/friends", HttpMethod.GET, result =>
+			{
+				m_friends.Clear();
+				if (string.IsNullOrEmpty(result.Error))
+				{
+					foreach (object friend in (IEnumerable<object>)result.ResultDictionary["data"])
+					{
+						var fields = (IDictionary<string, object>)friend;
+						m_friends[(string)fields["id"]] = (string)fields["name"];
+					}
+				}
+				DidGetFriendsRun = true;
+			});
+		}
+	}
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace QuameVio.Lannodex
+{
+	/// <summary>Where the player's characters and decorations stand on the village placemats.</summary>
+	[Serializable]
+	public class PlacematModel
+	{
+		public NpcPlacematData[] npcs;
+	}
+}

@@ -1,0 +1,66 @@
+// Stand-in for the Swrve SDK (remote constants, events, in-app messages, push): it keeps what it is
+// sent, and answers from what the host gave it.
+using System.Collections.Generic;
+using UnityEngine;
+
+public class SwrveComponent : MonoBehaviour
+{
+    static SwrveComponent s_instance;
+
+    public SwrveSDK SDK { get; } = new SwrveSDK();
+
+    public static SwrveComponent Instance
+    {
+        get
+        {
+            if (s_instance == null)
+            {
+                var go = new GameObject("SwrveComponent");
+                DontDestroyOnLoad(go);
+                s_instance = go.AddComponent<SwrveComponent>();
+            }
+            return s_instance;
+        }
+    }
+}
+
+public class SwrveBaseMessage
+{
+    public string trigger;
+}
+
+public class SwrveSDK
+{
+    /// <summary>Every event sent, as "name" or "name key=value ...".</summary>
+    public readonly List<string> events = new List<string>();
+    /// <summary>The triggers that have an in-app message (the host sets them).</summary>
+    public readonly HashSet<string> messageTriggers = new HashSet<string>();
+
+    public string UserId { get { return "swrve-" + SystemInfo.deviceUniqueIdentifier; } }
+
+    public void NamedEvent(string name, Dictionary<string, string> payload = null)
+    {
+        string entry = name;
+        if (payload != null)
+            foreach (var pair in payload) entry += " " + pair.Key + "=" + pair.Value;
+        events.Add(entry);
+        Debug.Log("[Swrve] event " + entry);
+    }
+
+    /// <summary>Every push sent, as "user template key=value ...".</summary>
+    public readonly List<string> pushes = new List<string>();
+
+    public void SendPush(string userId, string template, Dictionary<string, string> payload)
+    {
+        string entry = userId + " " + template;
+        foreach (var pair in payload) entry += " " + pair.Key + "=" + pair.Value;
+        pushes.Add(entry);
+        Debug.Log("[Swrve] push " + entry);
+    }
+
+    /// <summary>The in-app message for the trigger, or null when there is none.</summary>
+    public SwrveBaseMessage GetBaseMessage(string trigger, IDictionary<string, string> payload)
+    {
+        return messageTriggers.Contains(trigger) ? new SwrveBaseMessage { trigger = trigger } : null;
+    }
+}
