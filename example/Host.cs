@@ -27,6 +27,8 @@ namespace Example
             EngineHost.Reset(dataFolder);
             Screen.SetResolution(screenWidth, screenHeight, true);
             BossAnimationTestScene.Register();
+            ServicePrefabs.Register();
+            ServicePrefabs.CreatePersistent();
             s_lastShown = new List<string>();
         }
 

@@ -1,0 +1,29 @@
+// The host's part of the services that live through every scene: the save service prefab that the
+// game instantiates from Resources, and the objects the first scene held (cloud save, pushes).
+using QuameVio.Lannodex;
+using UnityEngine;
+
+namespace Example
+{
+    public static class ServicePrefabs
+    {
+        public static void Register()
+        {
+            EngineHost.RegisterPrefab("LannodexSaveService", EngineHost.Asset(() =>
+            {
+                GameObject service = Build.Object("LannodexSaveService");
+                service.AddComponent<LannodexSaveService>().Set("m_missionDatabase", Resources.Load<MissionDatabase>("MissionDatabase"));
+                return service;
+            }));
+        }
+
+        /// <summary>The cloud save (its table is the folder "cloud-save" under the persistent data) and the push sender.</summary>
+        public static void CreatePersistent()
+        {
+            GameObject services = Build.Object("Services");
+            Object.DontDestroyOnLoad(services);
+            services.AddComponent<LannodexDynamoDB>().Set("m_table", "cloud-save");
+            services.AddComponent<TransactionalManager>();
+        }
+    }
+}
