@@ -58,6 +58,17 @@ public class SwrveSDK
         Debug.Log("[Swrve] push " + entry);
     }
 
+    /// <summary>The in-app messages shown, by trigger.</summary>
+    public readonly List<string> shownMessages = new List<string>();
+
+    /// <summary>Shows the trigger's message, when there is one.</summary>
+    public bool ShowMessage(string trigger)
+    {
+        if (!messageTriggers.Contains(trigger)) return false;
+        shownMessages.Add(trigger);
+        return true;
+    }
+
     /// <summary>The in-app message for the trigger, or null when there is none.</summary>
     public SwrveBaseMessage GetBaseMessage(string trigger, IDictionary<string, string> payload)
     {
