@@ -19,6 +19,67 @@ namespace UnityEngine.Events
     }
 }
 
+namespace UnityEngine
+{
+    /// <summary>A transform of the UI, placed by its anchored position.</summary>
+    public class RectTransform : Transform
+    {
+        public Vector2 anchoredPosition
+        {
+            get { return localPosition; }
+            set { localPosition = new Vector3(value.x, value.y, localPosition.z); }
+        }
+
+        public Vector2 sizeDelta { get; set; }
+    }
+
+    public class Canvas : Behaviour
+    {
+        public bool overrideSorting { get; set; }
+        public int sortingOrder { get; set; }
+    }
+
+    public class CanvasGroup : Behaviour
+    {
+        public float alpha { get; set; } = 1f;
+        public bool interactable { get; set; } = true;
+        public bool blocksRaycasts { get; set; } = true;
+    }
+
+    public class SpriteRenderer : Renderer
+    {
+        public Sprite sprite { get; set; }
+        public Color color { get; set; } = Color.white;
+    }
+}
+
+namespace UnityEngine.EventSystems
+{
+    public class EventSystem : Behaviour { }
+
+    public class BaseInputModule : Behaviour { }
+
+    public class StandaloneInputModule : BaseInputModule { }
+
+    public class PointerEventData
+    {
+        public PointerEventData(EventSystem eventSystem) { }
+
+        public enum InputButton { Left, Right, Middle }
+
+        public InputButton button { get; set; }
+        public Vector2 position { get; set; }
+        public bool dragging { get; set; }
+        public bool eligibleForClick { get; set; }
+    }
+
+    /// <summary>Told when the player clicks it (the host's "tap").</summary>
+    public interface IPointerClickHandler
+    {
+        void OnPointerClick(PointerEventData eventData);
+    }
+}
+
 namespace UnityEngine.UI
 {
     public class Graphic : Behaviour
@@ -34,6 +95,20 @@ namespace UnityEngine.UI
     public class Image : Graphic
     {
         public Sprite sprite { get; set; }
+    }
+
+    public class RawImage : Graphic
+    {
+        public Texture texture { get; set; }
+    }
+
+    public class ScrollRect : Behaviour
+    {
+        public float horizontalNormalizedPosition { get; set; }
+        public float verticalNormalizedPosition { get; set; }
+        public Vector2 velocity { get; set; }
+
+        public void OnEndDrag(EventSystems.PointerEventData eventData) { velocity = Vector2.zero; }
     }
 
     public class Button : Behaviour
