@@ -16,4 +16,10 @@ public class BaseGameInitializer
 		object value;
 		return s_levelConfiguration.TryGetValue(key, out value) && value is T ? (T)value : defaultValue;
 	}
+
+	/// <summary>Loads the gameplay scene, which plays the configured level.</summary>
+	public static void PlayLevel(string gameplaySceneName)
+	{
+		QuameVio.BubbleShooter.LoadingScreen.LoadLevel(gameplaySceneName);
+	}
 }

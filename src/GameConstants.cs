@@ -89,4 +89,34 @@ public static class GameConstants
 		int maxLevel;
 		return TryGetInt("MAX_LEVEL", out maxLevel) ? maxLevel : 0;
 	}
+
+	/// <summary>The coins that the in-app product gives (constant "IAP_" + its id); 0 when unknown, with an error if asked for.</summary>
+	public static int GetCoinQuantityForIap(string iapId, bool logMissing = true)
+	{
+		int coins;
+		if (!TryGetInt("IAP_" + iapId, out coins) && logMissing)
+		{
+			LogIt.Error("GameConstants", "No coin quantity for " + iapId);
+		}
+		return coins;
+	}
+
+	/// <summary>The sale on offer, from the constants "IAM_SALE_ID", "IAM_SALE_TRIGGER", "IAM_SALE_SKU", "IAM_SALE_MAX_PURCHASES" and "IAM_SALE_END" (a UTC date).</summary>
+	public static IamSaleInfo iamSaleInfo
+	{
+		get
+		{
+			var info = new IamSaleInfo();
+			string endDate;
+			TryGetString("IAM_SALE_ID", out info.saleId);
+			TryGetString("IAM_SALE_TRIGGER", out info.triggerName);
+			TryGetString("IAM_SALE_SKU", out info.saleSku);
+			TryGetInt("IAM_SALE_MAX_PURCHASES", out info.maxPurchases);
+			if (TryGetString("IAM_SALE_END", out endDate))
+			{
+				DateTimeOffset.TryParse(endDate, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AssumeUniversal, out info.endDate);
+			}
+			return info;
+		}
+	}
 }

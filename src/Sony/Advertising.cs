@@ -134,7 +134,7 @@ namespace Sony {
       while (!doContinue) {
         if (SaveService != null && SaveService.playerData != null) {
           // No videos if a booster has been in use, but not been used AND there is a set last booster
-          if (SaveService.playerData.rvLastBoosterUsed == false && SaveService.playerData.rvLastBoosterType != RewardBooster.NONE) {
+          if (SaveService.playerData.rvLastBoosterUsed == false && SaveService.playerData.rvLastBoosterType != BoosterType.None) {
             SonyLog.Log(this, "Previous booster unused. Delaying ads. Booster to use: " + SaveService.playerData.rvLastBoosterType);
             LogAnalyticsEvent(AdEventType.DEBUG, null, "Previously rewarded booster unused.");
             // The booster and level gates are polled every few seconds until both pass. After that

@@ -9,7 +9,6 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Random = UnityEngine.Random;
 using WWW = UnityEngine.WWW;
-using Sony.Analytics;
 using Newtonsoft.Json;
 using UnityEngine.Purchasing;
 

@@ -1,6 +1,7 @@
 // Stand-in for the Facebook SDK (sign-in and the graph): it signs in the user that the settings file
 // "facebook-user.json" under the persistent data names (id, first_name, last_name, friends), and
-// fails when there is no such file. The graph answers for that user and their friends.
+// fails when there is no such file. The graph answers for that user and their friends. App requests
+// are kept in "facebook-requests.json" under the persistent data, read and deleted through the graph.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -12,7 +13,7 @@ namespace Facebook.Unity
 {
     public delegate void FacebookDelegate<T>(T result);
 
-    public enum HttpMethod { GET, POST }
+    public enum HttpMethod { GET, POST, DELETE }
 
     public interface IResult
     {
@@ -26,10 +27,18 @@ namespace Facebook.Unity
 
     public interface IShareResult : IResult { }
 
-    class Result : ILoginResult, IGraphResult, IShareResult
+    public interface IAppRequestResult : IResult
+    {
+        bool Cancelled { get; }
+        string RequestID { get; }
+    }
+
+    class Result : ILoginResult, IGraphResult, IShareResult, IAppRequestResult
     {
         public string Error { get; set; }
         public IDictionary<string, object> ResultDictionary { get; set; }
+        public bool Cancelled { get; set; }
+        public string RequestID { get; set; }
     }
 
     public class AccessToken
@@ -60,7 +69,47 @@ namespace Facebook.Unity
 
         public static void LogOut() { AccessToken.CurrentAccessToken = null; }
 
-        /// <summary>Answers "/me", "/{id}" (with fields) and "/me/friends" for the signed-in user.</summary>
+        /// <summary>The app events logged, in order.</summary>
+        public static readonly List<string> appEvents = new List<string>();
+
+        public static void LogAppEvent(string logEvent, float? valueToSum = null, Dictionary<string, object> parameters = null)
+        {
+            appEvents.Add(logEvent);
+            Debug.Log("[Facebook] app event " + logEvent);
+        }
+
+        static string RequestsPath { get { return Path.Combine(Application.persistentDataPath, "facebook-requests.json"); } }
+
+        static JArray Requests
+        {
+            get { return File.Exists(RequestsPath) ? JArray.Parse(File.ReadAllText(RequestsPath)) : new JArray(); }
+            set { File.WriteAllText(RequestsPath, value.ToString()); }
+        }
+
+        /// <summary>Sends a request from the signed-in user to each of the users.</summary>
+        public static void AppRequest(string message, IEnumerable<string> to = null, IEnumerable<object> filters = null,
+            IEnumerable<string> excludeIds = null, int? maxRecipients = null, string data = "", string title = "",
+            FacebookDelegate<IAppRequestResult> callback = null)
+        {
+            if (!IsLoggedIn)
+            {
+                callback?.Invoke(new Result { Error = "not logged in", ResultDictionary = new Dictionary<string, object>() });
+                return;
+            }
+            JArray requests = Requests;
+            string requestId = "request-" + (requests.Count + 1) + "-" + DateTime.UtcNow.Ticks;
+            foreach (string recipient in to ?? Enumerable.Empty<string>())
+            {
+                requests.Add(new JObject { { "id", requestId + "_" + recipient }, { "from", AccessToken.CurrentAccessToken.UserId }, { "to", recipient }, { "data", data }, { "message", message } });
+            }
+            Requests = requests;
+            callback?.Invoke(new Result { RequestID = requestId, ResultDictionary = new Dictionary<string, object> { { "request", requestId } } });
+        }
+
+        /// <summary>
+        /// Answers "/me", "/{id}" (with fields), "/me/friends" and "/me/apprequests" for the
+        /// signed-in user; DELETE "/{request id}" deletes an app request.
+        /// </summary>
         public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback)
         {
             JObject user = IsLoggedIn ? Settings : null;
@@ -70,6 +119,23 @@ namespace Facebook.Unity
                 return;
             }
             string path = query.Split('?')[0].Trim('/');
+            if (method == HttpMethod.DELETE)
+            {
+                JArray kept = new JArray(Requests.Where(r => (string)r["id"] != path));
+                Requests = kept;
+                callback(new Result { ResultDictionary = new Dictionary<string, object> { { "success", true } } });
+                return;
+            }
+            if (path == "me/apprequests")
+            {
+                var mine = Requests.Where(r => (string)r["to"] == (string)user["id"]).Select(r => (object)new Dictionary<string, object>
+                {
+                    { "id", (string)r["id"] }, { "data", (string)r["data"] }, { "message", (string)r["message"] },
+                    { "from", new Dictionary<string, object> { { "id", (string)r["from"] } } },
+                }).ToList();
+                callback(new Result { ResultDictionary = new Dictionary<string, object> { { "data", mine } } });
+                return;
+            }
             var people = new[] { user }.Concat(user["friends"]?.Children<JObject>() ?? Enumerable.Empty<JObject>()).ToList();
             if (path == "me/friends")
             {

@@ -1,6 +1,7 @@
 // Stand-in for the Swrve SDK (remote constants, events, in-app messages, push): it keeps what it is
 // sent, and answers from what the host gave it.
 using System.Collections.Generic;
+using SwrveUnity;
 using UnityEngine;
 
 public class SwrveComponent : MonoBehaviour
@@ -24,6 +25,8 @@ public class SwrveComponent : MonoBehaviour
     }
 }
 
+namespace SwrveUnity
+{
 public class SwrveBaseMessage
 {
     public string trigger;
@@ -61,17 +64,44 @@ public class SwrveSDK
     /// <summary>The in-app messages shown, by trigger.</summary>
     public readonly List<string> shownMessages = new List<string>();
 
-    /// <summary>Shows the trigger's message, when there is one.</summary>
+    string m_displayed;
+
+    /// <summary>Shows the trigger's message, when there is one; it stays on screen until dismissed.</summary>
     public bool ShowMessage(string trigger)
     {
         if (!messageTriggers.Contains(trigger)) return false;
         shownMessages.Add(trigger);
+        m_displayed = trigger;
         return true;
     }
+
+    public bool IsMessageDisplaying() { return m_displayed != null; }
+
+    /// <summary>Host: the player closes the message on screen.</summary>
+    public void HostDismissMessage() { m_displayed = null; }
 
     /// <summary>The in-app message for the trigger, or null when there is none.</summary>
     public SwrveBaseMessage GetBaseMessage(string trigger, IDictionary<string, string> payload)
     {
         return messageTriggers.Contains(trigger) ? new SwrveBaseMessage { trigger = trigger } : null;
+    }
+}
+}
+
+namespace SwrveUnity.Helpers
+{
+    public static class SwrveHelper
+    {
+        /// <summary>Puts the items in a random order (the engine's random numbers).</summary>
+        public static void Shuffle<T>(IList<T> items)
+        {
+            for (int i = items.Count - 1; i > 0; i--)
+            {
+                int j = Random.Range(0, i + 1);
+                T swap = items[i];
+                items[i] = items[j];
+                items[j] = swap;
+            }
+        }
     }
 }

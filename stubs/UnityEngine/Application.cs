@@ -5,9 +5,37 @@ using System.Text.Json;
 
 namespace UnityEngine
 {
+    public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
+
     public static class Application
     {
         public static string persistentDataPath { get; internal set; }
+
+        /// <summary>The host sets it; the device is online unless it says otherwise.</summary>
+        public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
+
+        /// <summary>The URLs opened, in order.</summary>
+        public static readonly List<string> openedUrls = new List<string>();
+
+        public static void OpenURL(string url)
+        {
+            openedUrls.Add(url);
+            Debug.Log("[Application] open " + url);
+        }
+
+        public static bool isQuitting { get; internal set; }
+
+        public static void Quit()
+        {
+            isQuitting = true;
+            Debug.Log("[Application] quit");
+        }
+    }
+
+    public static class WWW
+    {
+        /// <summary>Escapes a string for a URL, spaces as "+".</summary>
+        public static string EscapeURL(string s) { return System.Net.WebUtility.UrlEncode(s); }
     }
 
     public static class PlayerPrefs

@@ -58,6 +58,14 @@ namespace UnityEngine
             Input.Reset();
             Screen.SetResolution(1080, 1920, true);
             SceneManager.Reset();
+            Purchasing.StoreController.Reset();
+            GoogleMobileAds.Api.RewardBasedVideoAd.Reset();
+            Application.openedUrls.Clear();
+            Application.isQuitting = false;
+            Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+            Facebook.Unity.AccessToken.CurrentAccessToken = null;
+            Facebook.Unity.FB.appEvents.Clear();
+            NativeShare.shared.Clear();
             Directory.CreateDirectory(persistentDataPath);
             Application.persistentDataPath = persistentDataPath;
             PlayerPrefs.Load();

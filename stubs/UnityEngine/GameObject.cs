@@ -24,10 +24,10 @@ namespace UnityEngine
         {
             this.name = name;
             isAsset = EngineHost.buildingAssets > 0;
-            m_transform = new Transform();
+            m_transform = Array.IndexOf(components, typeof(RectTransform)) >= 0 ? new RectTransform() : new Transform();
             AttachComponent(m_transform);
             EngineHost.Register(this);
-            foreach (Type t in components) AddComponent(t);
+            foreach (Type t in components) if (t != typeof(RectTransform)) AddComponent(t);
         }
 
         public Transform transform { get { return m_transform; } }
@@ -169,6 +169,8 @@ namespace UnityEngine
             foreach (MonoBehaviour b in GetComponentsInChildren<MonoBehaviour>())
                 EngineHost.Call(b, methodName);
         }
+
+        public void BroadcastMessage(string methodName, SendMessageOptions options) { BroadcastMessage(methodName); }
     }
 
     public class Behaviour : Component

@@ -17,6 +17,19 @@ namespace UnityEngine.Events
             foreach (UnityAction call in m_listeners.ToArray()) call();
         }
     }
+
+    public class UnityEvent<T0>
+    {
+        [System.NonSerialized] readonly List<UnityAction<T0>> m_listeners = new List<UnityAction<T0>>();
+
+        public void AddListener(UnityAction<T0> call) { m_listeners.Add(call); }
+        public void RemoveListener(UnityAction<T0> call) { m_listeners.Remove(call); }
+
+        public void Invoke(T0 arg0)
+        {
+            foreach (UnityAction<T0> call in m_listeners.ToArray()) call(arg0);
+        }
+    }
 }
 
 namespace UnityEngine
@@ -36,6 +49,8 @@ namespace UnityEngine
     public class Canvas : Behaviour
     {
         public bool overrideSorting { get; set; }
+        /// <summary>The layout is always up to date here.</summary>
+        public static void ForceUpdateCanvases() { }
         public int sortingOrder { get; set; }
     }
 
@@ -70,10 +85,26 @@ namespace UnityEngine.EventSystems
         public InputButton button { get; set; }
         public Vector2 position { get; set; }
         public bool dragging { get; set; }
+        public Vector2 delta { get; set; }
         public bool eligibleForClick { get; set; }
     }
 
     /// <summary>Told when the player clicks it (the host's "tap").</summary>
+    public interface IPointerDownHandler
+    {
+        void OnPointerDown(PointerEventData eventData);
+    }
+
+    public interface IPointerUpHandler
+    {
+        void OnPointerUp(PointerEventData eventData);
+    }
+
+    public interface IDragHandler
+    {
+        void OnDrag(PointerEventData eventData);
+    }
+
     public interface IPointerClickHandler
     {
         void OnPointerClick(PointerEventData eventData);
@@ -124,6 +155,35 @@ namespace UnityEngine.UI
         {
             if (!isActiveAndEnabled || !interactable) return false;
             onClick.Invoke();
+            return true;
+        }
+    }
+
+    public class Toggle : Behaviour
+    {
+        public class ToggleEvent : UnityEvent<bool> { }
+
+        bool m_isOn;
+
+        public ToggleEvent onValueChanged { get; } = new ToggleEvent();
+
+        /// <summary>A change is announced to onValueChanged, as the player's click would.</summary>
+        public bool isOn
+        {
+            get { return m_isOn; }
+            set
+            {
+                if (m_isOn == value) return;
+                m_isOn = value;
+                onValueChanged.Invoke(value);
+            }
+        }
+
+        /// <summary>Host: the player clicks the toggle.</summary>
+        public bool HostClick()
+        {
+            if (!isActiveAndEnabled) return false;
+            isOn = !isOn;
             return true;
         }
     }

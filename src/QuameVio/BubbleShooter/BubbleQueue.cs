@@ -39,7 +39,29 @@ namespace QuameVio.BubbleShooter
 		public event Action<IBubble> BubbleAddedEvent;
 		public event Action BubbleSwapEvent;
 
-		public int bubbleCount { get; set; }
+		/// <summary>The count and whether it had been low (at most m_lowCount) before this change.</summary>
+		public event Action<int, bool> BubbleCountChangeEvent;
+
+		[SerializeField]
+		private int m_lowCount = 5;
+
+		private int m_bubbleCount;
+		private bool m_hasBeenLow;
+
+		public int bubbleCount
+		{
+			get { return m_bubbleCount; }
+			set
+			{
+				m_bubbleCount = value;
+				bool hasBeenLow = m_hasBeenLow;
+				m_hasBeenLow |= value <= m_lowCount;
+				if (BubbleCountChangeEvent != null)
+				{
+					BubbleCountChangeEvent(value, hasBeenLow);
+				}
+			}
+		}
 
 		public int size
 		{

@@ -18,6 +18,8 @@ namespace QuameVio.BubbleShooter
 		/// <summary>Takes every bubble off the board.</summary>
 		void Clear();
 		void Resize(int colCount, int rowCount);
+		/// <summary>Puts every bubble back at its cell's place.</summary>
+		void RepositionBubbles();
 
 		int colCount { get; }
 		float cellRadius { get; }

@@ -37,12 +37,12 @@ namespace QuameVio.ExampleProject
 			}
 		}
 
-		public TimeSpan timeUntilNextHeart
+		public TimeSpan? timeUntilNextHeart
 		{
 			get
 			{
 				Regain();
-				return playerData.hearts >= m_maxHearts ? TimeSpan.Zero : playerData.heartReplenishStartTime + Interval - DateTimeOffset.Now;
+				return playerData.hearts >= m_maxHearts ? (TimeSpan?)null : playerData.heartReplenishStartTime + Interval - DateTimeOffset.Now;
 			}
 		}
 
@@ -53,7 +53,11 @@ namespace QuameVio.ExampleProject
 
 		public bool isUnlimitedHeartsEventActive
 		{
-			get { return DateTimeOffset.Now < playerData.unlimitedHeartsEventEndTime; }
+			get
+			{
+				UnlimitedHeartsEventManager.GetCurrentEvent();
+				return DateTimeOffset.Now < playerData.unlimitedHeartsEventEndTime;
+			}
 		}
 
 		public bool isUnlimitedHeartsActive
@@ -72,23 +76,28 @@ namespace QuameVio.ExampleProject
 			playerData.hearts = Mathf.Min(m_maxHearts, playerData.hearts + 1);
 		}
 
-		public void RemoveHeart()
+		public bool RemoveHeart()
 		{
 			Regain();
 			if (isUnlimitedHeartsActive)
 			{
-				return;
+				return true;
 			}
 			if (playerData.extraHearts > 0)
 			{
 				playerData.extraHearts--;
-				return;
+				return true;
+			}
+			if (playerData.hearts <= 0)
+			{
+				return false;
 			}
 			if (playerData.hearts >= m_maxHearts)
 			{
 				playerData.heartReplenishStartTime = DateTimeOffset.Now;
 			}
-			playerData.hearts = Mathf.Max(0, playerData.hearts - 1);
+			playerData.hearts--;
+			return true;
 		}
 
 		public void FillHearts()

@@ -52,14 +52,21 @@ namespace QuameVio.Lannodex
 			get { return m_friends; }
 		}
 
-		/// <summary>Signs in; on success fetches the player's name and friends, then raises LoginSuccessEvent.</summary>
-		public void Login(string[] permissions)
+		/// <summary>
+		/// Signs in; on success fetches the player's name and friends, then raises LoginSuccessEvent.
+		/// onDone hears whether it worked.
+		/// </summary>
+		public void Login(string[] permissions, Action<bool> onDone = null)
 		{
 			FB.LogInWithReadPermissions(permissions, result =>
 			{
 				if (!FB.IsLoggedIn)
 				{
 					LogIt.Warn(this, "Facebook login failed: " + result.Error);
+					if (onDone != null)
+					{
+						onDone(false);
+					}
 					return;
 				}
 				GetFirstLastName(UserID, (first, last) => FirstName = first);
@@ -68,8 +75,42 @@ namespace QuameVio.Lannodex
 				{
 					LoginSuccessEvent();
 				}
+				if (onDone != null)
+				{
+					onDone(true);
+				}
 			});
 		}
+
+		public void LogOut()
+		{
+			FB.LogOut();
+			m_friends.Clear();
+			DidGetFriendsRun = false;
+		}
+
+		/// <summary>Asks every friend for a heart.</summary>
+		public void AskFriendsForHearts()
+		{
+			FB.AppRequest(HeartRequestMessage, new List<string>(m_friends.Keys), data: AskForHeartData, callback: result =>
+			{
+				if (!string.IsNullOrEmpty(result.Error))
+				{
+					LogIt.Warn(this, "Asking for hearts failed: " + result.Error);
+				}
+			});
+		}
+
+		/// <summary>Sends a heart to each of the friends.</summary>
+		public void SendHeartsToListOfFriends(List<string> friendIds, Action<IAppRequestResult> callback)
+		{
+			FB.AppRequest(HeartGiftMessage, friendIds, data: SendHeartData, callback: result => callback(result));
+		}
+
+		public const string AskForHeartData = "askForHeart";
+		public const string SendHeartData = "sendHeart";
+		private const string HeartRequestMessage = "Can you send me a heart?";
+		private const string HeartGiftMessage = "Here is a heart for you!";
 
 		public void GetFirstLastName(string userId, Action<string, string> callback)
 		{

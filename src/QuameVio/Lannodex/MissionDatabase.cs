@@ -33,5 +33,18 @@ namespace QuameVio.Lannodex
 			}
 			return null;
 		}
+	
+		/// <summary>The mission that unlocks the character; null when none does.</summary>
+		public MissionInfo GetMissionInfoUnlocking(string mivilinId)
+		{
+			foreach (MissionInfo mission in m_missions)
+			{
+				if (mission.unlocksMivilinId == mivilinId)
+				{
+					return mission;
+				}
+			}
+			return null;
+		}
 	}
 }

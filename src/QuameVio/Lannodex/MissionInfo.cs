@@ -10,5 +10,6 @@ namespace QuameVio.Lannodex
 		public string missionGiverMivilinId;
 		public string unlocksMivilinId;
 		public int mivilinUnlockLevelNumber;
+		public string dialogueIdOnComplete;
 	}
 }

@@ -131,6 +131,18 @@ namespace QuameVio.Lannodex
 			m_rowCount = rowCount;
 		}
 
+		/// <summary>Puts every bubble back at its cell's place.</summary>
+		public void RepositionBubbles()
+		{
+			foreach (KeyValuePair<VectorHex, SortedDictionary<int, IBubble>> cell in m_cells)
+			{
+				foreach (IBubble bubble in cell.Value.Values)
+				{
+					bubble.gameObject.transform.localPosition = GetLocalPosition(cell.Key);
+				}
+			}
+		}
+
 		public void AnnounceSuperActivated(IBubble superBubble)
 		{
 			if (SuperActivated != null)

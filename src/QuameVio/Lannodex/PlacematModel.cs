@@ -4,7 +4,7 @@ namespace QuameVio.Lannodex
 {
 	/// <summary>Where the player's characters and decorations stand on the village placemats.</summary>
 	[Serializable]
-	public class PlacematModel
+	public struct PlacematModel
 	{
 		public NpcPlacematData[] npcs;
 	}

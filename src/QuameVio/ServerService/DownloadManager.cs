@@ -27,7 +27,7 @@ namespace QuameVio.ServerService
 			}
 		}
 
-		private static string DownloadFolder
+		internal static string DownloadFolder
 		{
 			get { return Path.Combine(Application.persistentDataPath, "downloads"); }
 		}
@@ -38,15 +38,25 @@ namespace QuameVio.ServerService
 			return File.Exists(path) ? path : null;
 		}
 
-		private void Sync()
+		/// <summary>The CDN that the constant CDN_FOLDER names; null when none is set.</summary>
+		internal static Servers.Cdn OpenCdn()
 		{
 			string cdnFolder;
 			if (!GameConstants.TryGetString("CDN_FOLDER", out cdnFolder))
 			{
 				LogIt.Warn("DownloadManager", "No CDN to download from");
+				return null;
+			}
+			return new Servers.Cdn(Path.Combine(Application.persistentDataPath, cdnFolder));
+		}
+
+		private void Sync()
+		{
+			Servers.Cdn cdn = OpenCdn();
+			if (cdn == null)
+			{
 				return;
 			}
-			var cdn = new Servers.Cdn(Path.Combine(Application.persistentDataPath, cdnFolder));
 			Directory.CreateDirectory(DownloadFolder);
 			foreach (string fileName in cdn.Files())
 			{

@@ -39,6 +39,28 @@ namespace QuameVio.Frameworks.Localization
 			}
 		}
 
+		/// <summary>
+		/// Takes the texts downloaded from the CDN ("Localization.json", the same format), over the
+		/// ones the game holds.
+		/// </summary>
+		public static void CdnRefresh()
+		{
+			string path = QuameVio.ServerService.DownloadManager.Instance.GetLocalPath(STRINGS_FILE + ".json");
+			if (string.IsNullOrEmpty(path))
+			{
+				return;
+			}
+			var languages = JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, string>>>(System.IO.File.ReadAllText(path));
+			Dictionary<string, string> downloaded;
+			if (languages.TryGetValue(GetLanguage(), out downloaded))
+			{
+				foreach (KeyValuePair<string, string> text in downloaded)
+				{
+					Texts[text.Key] = text.Value;
+				}
+			}
+		}
+
 		public static string GetLanguage()
 		{
 			return Texts != null ? s_language : null;

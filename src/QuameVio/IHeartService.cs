@@ -1,6 +1,6 @@
 using System;
 
-namespace QuameVio.ExampleProject
+namespace QuameVio
 {
 	/// <summary>The hearts a level costs: they regain over time up to the maximum; extra hearts and unlimited hearts come on top.</summary>
 	public interface IHeartService
@@ -8,14 +8,15 @@ namespace QuameVio.ExampleProject
 		int maxHearts { get; }
 		/// <summary>The hearts the player can spend now, extra hearts included.</summary>
 		int heartsRemaining { get; }
-		/// <summary>Zero while the hearts are full.</summary>
-		TimeSpan timeUntilNextHeart { get; }
+		/// <summary>Null while the hearts are full.</summary>
+		TimeSpan? timeUntilNextHeart { get; }
 		bool isUnlimitedHeartsActive { get; }
 		bool isUnlimitedHeartsBoosterActive { get; }
 		bool isUnlimitedHeartsEventActive { get; }
 
 		void AddHeart();
-		void RemoveHeart();
+		/// <summary>Spends a heart; false when there was none to spend.</summary>
+		bool RemoveHeart();
 		void FillHearts();
 		void AddExtraHeart(int count);
 		void GrantUnlimitedHeartsBooster(TimeSpan duration);

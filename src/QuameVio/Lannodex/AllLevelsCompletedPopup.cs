@@ -1,0 +1,9 @@
+using QuameVio.BubbleShooter;
+
+namespace QuameVio.Lannodex
+{
+	/// <summary>Every level is completed; it only closes.</summary>
+	public class AllLevelsCompletedPopup : ClosePopup
+	{
+	}
+}

@@ -1,0 +1,50 @@
+using System;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace QuameVio.Lannodex
+{
+	/// <summary>The play button: it shows the number of the level it plays.</summary>
+	public class PlayButtonHud : MonoBehaviour
+	{
+		[SerializeField]
+		private Button m_button;
+
+		[SerializeField]
+		private Text m_levelText;
+
+		private int m_level;
+
+		public event Action PlayGameplayRequested;
+
+		public int level
+		{
+			get { return m_level; }
+			set
+			{
+				m_level = value;
+				m_levelText.text = value.ToString();
+			}
+		}
+
+		public void DisableButton()
+		{
+			m_button.interactable = false;
+		}
+
+		private void OnEnable()
+		{
+			m_button.onClick.AddListener(OnClicked);
+		}
+
+		private void OnDisable()
+		{
+			m_button.onClick.RemoveListener(OnClicked);
+		}
+
+		private void OnClicked()
+		{
+			PlayGameplayRequested?.Invoke();
+		}
+	}
+}
