@@ -34,7 +34,3 @@ namespace QuameVio.Services
 namespace QuameVio.StandardAssets.CameraUtilities
 {
 }
-
-namespace QuameVio.ToolTips
-{
-}

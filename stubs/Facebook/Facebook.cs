@@ -23,7 +23,10 @@ namespace Facebook.Unity
 
     public interface ILoginResult : IResult { }
 
-    public interface IGraphResult : IResult { }
+    public interface IGraphResult : IResult
+    {
+        Texture2D Texture { get; }
+    }
 
     public interface IShareResult : IResult { }
 
@@ -39,6 +42,7 @@ namespace Facebook.Unity
         public IDictionary<string, object> ResultDictionary { get; set; }
         public bool Cancelled { get; set; }
         public string RequestID { get; set; }
+        public Texture2D Texture { get; set; }
     }
 
     public class AccessToken
@@ -107,7 +111,7 @@ namespace Facebook.Unity
         }
 
         /// <summary>
-        /// Answers "/me", "/{id}" (with fields), "/me/friends" and "/me/apprequests" for the
+        /// Answers "/me", "/{id}" (with fields), "/{id}/picture" (a blank picture), "/me/friends" and "/me/apprequests" for the
         /// signed-in user; DELETE "/{request id}" deletes an app request.
         /// </summary>
         public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback)
@@ -141,6 +145,13 @@ namespace Facebook.Unity
             {
                 var friends = people.Skip(1).Select(f => (object)new Dictionary<string, object> { { "id", (string)f["id"] }, { "name", (string)f["name"] } }).ToList();
                 callback(new Result { ResultDictionary = new Dictionary<string, object> { { "data", friends } } });
+                return;
+            }
+            if (path.EndsWith("/picture"))
+            {
+                string id = path.Substring(0, path.Length - "/picture".Length);
+                bool known = people.Any(p => (string)p["id"] == id);
+                callback(new Result { Error = known ? null : "no such user", Texture = known ? new Texture2D(50, 50, TextureFormat.RGBA32, false) : null, ResultDictionary = new Dictionary<string, object>() });
                 return;
             }
             JObject person = path == "me" ? user : people.FirstOrDefault(p => (string)p["id"] == path);

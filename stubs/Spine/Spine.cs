@@ -134,26 +134,64 @@ namespace Spine.Unity
         }
     }
 
+    /// <summary>A skeleton asset brought to life: its data, animation state and skeleton.</summary>
+    internal class SkeletonInstance
+    {
+        internal SkeletonData data;
+        internal AnimationState state;
+        internal Skeleton skeleton;
+
+        internal static SkeletonInstance Of(SkeletonDataAsset asset, ref SkeletonInstance instance)
+        {
+            if (instance == null && asset != null)
+            {
+                SkeletonData data = asset.GetSkeletonData(true);
+                instance = new SkeletonInstance { data = data, state = new AnimationState(data), skeleton = new Skeleton() };
+            }
+            return instance;
+        }
+    }
+
     /// <summary>A skeleton in the world, animated by the player loop.</summary>
     public class SkeletonAnimation : MonoBehaviour
     {
         public SkeletonDataAsset skeletonDataAsset;
-        [System.NonSerialized] AnimationState m_state;
-        [System.NonSerialized] Skeleton m_skeleton;
+        [System.NonSerialized] SkeletonInstance m_instance;
 
-        public AnimationState AnimationState { get { Initialize(); return m_state; } }
-        public Skeleton skeleton { get { Initialize(); return m_skeleton; } }
-
-        void Initialize()
-        {
-            if (m_state != null || skeletonDataAsset == null) return;
-            m_state = new AnimationState(skeletonDataAsset.GetSkeletonData(true));
-            m_skeleton = new Skeleton();
-        }
+        public AnimationState AnimationState { get { return SkeletonInstance.Of(skeletonDataAsset, ref m_instance)?.state; } }
+        public Skeleton skeleton { get { return SkeletonInstance.Of(skeletonDataAsset, ref m_instance)?.skeleton; } }
 
         void Update()
         {
             if (AnimationState != null) AnimationState.Update(Time.deltaTime);
         }
+    }
+
+    /// <summary>A skeleton drawn in the UI, animated by the player loop unless frozen.</summary>
+    public class SkeletonGraphic : UnityEngine.UI.Graphic
+    {
+        public SkeletonDataAsset skeletonDataAsset;
+        public string initialSkinName;
+        public bool freeze;
+        [System.NonSerialized] SkeletonInstance m_instance;
+
+        public AnimationState AnimationState { get { return SkeletonInstance.Of(skeletonDataAsset, ref m_instance)?.state; } }
+        public SkeletonData SkeletonData { get { return SkeletonInstance.Of(skeletonDataAsset, ref m_instance)?.data; } }
+        public Skeleton Skeleton { get { return SkeletonInstance.Of(skeletonDataAsset, ref m_instance)?.skeleton; } }
+
+        void Update()
+        {
+            if (!freeze && AnimationState != null) AnimationState.Update(Time.deltaTime);
+        }
+    }
+
+    /// <summary>A skeleton whose animations the Animator drives; it draws through its mesh renderer.</summary>
+    [RequireComponent(typeof(MeshRenderer))]
+    public class SkeletonAnimator : MonoBehaviour
+    {
+        public SkeletonDataAsset skeletonDataAsset;
+        [System.NonSerialized] SkeletonInstance m_instance;
+
+        public Skeleton skeleton { get { return SkeletonInstance.Of(skeletonDataAsset, ref m_instance)?.skeleton; } }
     }
 }

@@ -25,6 +25,7 @@ namespace UnityEngine
     {
         internal string name;
         public int shortNameHash { get { return Animator.StringToHash(name); } }
+        public int fullPathHash { get { return Animator.StringToHash("Base Layer." + name); } }
         public bool IsName(string stateName) { return name == stateName; }
     }
 
@@ -57,11 +58,13 @@ namespace UnityEngine
         }
 
         public int GetInteger(string name) { object v; return m_values.TryGetValue(name, out v) && v is int ? (int)v : 0; }
+        public bool GetBool(string name) { object v; return m_values.TryGetValue(name, out v) && v is bool && (bool)v; }
         public void ResetTrigger(string name) { m_values.Remove(name); }
 
         public void SetTrigger(string name) { Set(name, true, name); }
         public void SetBool(string name, bool value) { Set(name, value, name + "=" + value); }
         public void SetInteger(string name, int value) { Set(name, value, name + "=" + value); }
+        public void SetFloat(string name, float value) { Set(name, value, name + "=" + value.ToString(System.Globalization.CultureInfo.InvariantCulture)); }
 
         void Set(string name, object value, string entry)
         {

@@ -51,6 +51,11 @@ namespace QuameVio.BubbleShooter
 			}
 		}
 
+		public static void PoolObject(Component instance)
+		{
+			PoolObject(instance != null ? instance.gameObject : null);
+		}
+
 		public static void PoolObject(GameObject instance)
 		{
 			if (instance == null)

@@ -107,6 +107,12 @@ namespace QuameVio.Lannodex
 			FB.AppRequest(HeartGiftMessage, friendIds, data: SendHeartData, callback: result => callback(result));
 		}
 
+		/// <summary>Fetches the user's profile picture; the callback gets the id and the picture (null when there is none).</summary>
+		public void GetProfilePicture(string facebookId, Action<string, Texture2D> callback)
+		{
+			FB.API("/" + facebookId + "/picture?type=large", HttpMethod.GET, result => callback(facebookId, result.Texture));
+		}
+
 		public const string AskForHeartData = "askForHeart";
 		public const string SendHeartData = "sendHeart";
 		private const string HeartRequestMessage = "Can you send me a heart?";

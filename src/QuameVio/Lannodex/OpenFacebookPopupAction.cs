@@ -21,7 +21,7 @@ namespace QuameVio.Lannodex {
 
 			if (m_openOnlyOnSpecificConditions)
 			{
-				PlayerData data = saveService.playerData;
+				LannodexPlayerData data = saveService.playerData;
 
 				bool userHasNotBeenRewarded = !data.earnedFacebookIncent;
 				bool userHasNotFBLoggedIn = !FbService.instance.IsLoggedIn;

@@ -36,6 +36,7 @@ namespace QuameVio.Lannodex
 
 		public bool isMissionGiver
 		{
+			get { return m_missionGiverMarker.activeSelf; }
 			set { m_missionGiverMarker.SetActive(value); }
 		}
 

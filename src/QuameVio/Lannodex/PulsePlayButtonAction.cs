@@ -1,4 +1,5 @@
 using HutongGames.PlayMaker;
+using QuameVio.BubbleShooter;
 
 namespace QuameVio.Lannodex {
 	[ActionCategory("Collection")]

@@ -1,0 +1,71 @@
+using System;
+using System.Collections;
+using QuameVio.BubbleShooter;
+using QuameVio.Lannodex;
+using QuameVio.Popups;
+using UnityEngine;
+
+/// <summary>
+/// The mission half of the collection start: the main mission is the mission service's current
+/// mission; its items were just collected when the level won last left a character to award, and
+/// all of them when that character is the mission's own.
+/// </summary>
+public partial class CollectionStarter
+{
+	[SerializeField]
+	private MissionService m_missionService;
+
+	private static LannodexPlayerData playerData
+	{
+		get { return LannodexSaveService.Instance.playerData; }
+	}
+
+	private bool GetMainMissionIsInProgress()
+	{
+		return m_missionService.missionIsInProgress;
+	}
+
+	private bool GetItemsWereJustCollected()
+	{
+		return !string.IsNullOrEmpty(playerData.missionNpcNotYetAwarded);
+	}
+
+	private bool GetAllItemsWereJustCollected()
+	{
+		MissionInfo mission = m_missionService.GetCurrentMissionInfo();
+		return mission != null && mission.unlocksMivilinId == playerData.missionNpcNotYetAwarded;
+	}
+
+	private IEnumerator ShowItemMissionProgress()
+	{
+		return ShowUntilClosed("MissionProgressPopup");
+	}
+
+	private IEnumerator ShowFindMivilinPopup()
+	{
+		return ShowUntilClosed("FindMivilinPopup");
+	}
+
+	private IEnumerator ShowNewMainMissionPopup()
+	{
+		return ShowUntilClosed("MissionPopup");
+	}
+
+	/// <summary>Opens the popup of that name and waits until the player closes it.</summary>
+	private static IEnumerator ShowUntilClosed(string key)
+	{
+		IPopupService popupService = NewPopupService.Instance;
+		ClosePopup popup = popupService.GetPopup<ClosePopup>(key);
+		if (popup == null)
+		{
+			yield break;
+		}
+		bool closed = false;
+		Action close = () => closed = true;
+		popup.CloseEvent += close;
+		popupService.OpenAndGoToFrontOfQueue(popup);
+		yield return new WaitUntil(() => closed);
+		popup.CloseEvent -= close;
+		popupService.ClosePopup(popup);
+	}
+}
