@@ -85,6 +85,7 @@ namespace Lannodex.Tests
         [Fact]
         public void CataloguesAnswerBoostersIconsAndCollectablesById()
         {
+            Host.Start(null);
             var boosters = Resources.Load<BoosterDatabase>("BoosterDatabase");
             Assert.True(boosters.BoosterIsLocked(BoosterType.RainbowBubble, 8));
             Assert.False(boosters.BoosterIsLocked(BoosterType.RainbowBubble, 9));

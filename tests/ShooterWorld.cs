@@ -13,11 +13,13 @@ namespace Lannodex.Tests
         protected PlaymakerBubbleShooter Shooter;
         protected PlayMakerFSM Fsm;
 
-        protected void StartLevel(int levelNumber)
+        /// <summary>Plays the level on the core shooter, or on the game's shooter (supers, heroes, the turn's special bubble actions).</summary>
+        protected void StartLevel(int levelNumber, bool gameShooter = false)
         {
             Host.Start(null);
             Build.Camera();
-            Shooter = UnityEngine.Object.Instantiate(ShooterPrefabs.Shooter()).GetComponent<PlaymakerBubbleShooter>();
+            GameObject prefab = gameShooter ? ShooterPrefabs.GameShooter() : ShooterPrefabs.Shooter();
+            Shooter = UnityEngine.Object.Instantiate(prefab).GetComponent<PlaymakerBubbleShooter>();
             Fsm = Shooter.GetComponent<PlayMakerFSM>();
             Shooter.Init();
             Shooter.Load(LevelDatabase.GetLevelData(levelNumber), levelNumber - 1);

@@ -34,6 +34,40 @@ namespace Lannodex.Tests
         }
 
         [Fact]
+        public void GumPopsThreeOfAKindAndADroppedGumFliesIntoTheShotQueue()
+        {
+            StartLevel(18, true);
+            ShootAt(3, 1);
+            Assert.Equal("board . . . . . B B B . . .", BoardRows()[0]);
+            Assert.Equal("board  . . . . . t t . . .", BoardRows()[1]);
+            Assert.Equal(new[] { Example.BubblePrefabs.TripleDentGum, Example.BubblePrefabs.TripleDentGum }, Shooter.bubbleQueue.bubbles.Select(b => b.bubbleType));
+            ShootAt(4, 1);
+            Assert.Null(At(5, 1));
+            Assert.Null(At(6, 1));
+        }
+
+        [Fact]
+        public void ButterflyFliesToAnotherPlainBubbleWhenANeighbourPops()
+        {
+            StartLevel(19, true);
+            ShootAt(3, 1);
+            IBubble butterfly = Shooter.board.cells.Single(b => b is ButterflyBubble);
+            Assert.Equal(new VectorHex(0, 0), butterfly.Position);
+            Assert.Equal("board b R . . B B G G . . .", BoardRows()[0]);
+            Assert.True(At(1, 0).isPoppable);
+        }
+
+        [Fact]
+        public void DuplicatorAbsorbsAShotAndTakesItsColour()
+        {
+            StartLevel(20, true);
+            IBubble duplicator = Shooter.board.cells.Single(b => b is LannodexDuplicatorBubble);
+            ShootAt(2, 0);
+            Assert.Equal(BubbleColorMask.RedMask, duplicator.bubbleColorMask);
+            Assert.Equal(duplicator, At(2, 0, duplicator.layer));
+        }
+
+        [Fact]
         public void SpikePopsAShotThatLandsNextToIt()
         {
             StartLevel(7);

@@ -1,5 +1,6 @@
 // The host's part of the gameplay prefabs: the bubbles, their art and database, the launcher (with
-// its queue and fireworks) and the shooter with its board and turn graph.
+// its queue and fireworks) and the shooters with their board and turn graph: the core shooter, and
+// the game's shooter with its super meter and the super heroes on its board.
 using System;
 using System.Collections.Generic;
 using QuameVio.BubbleShooter;
@@ -10,13 +11,47 @@ namespace Example
 {
     public static class ShooterPrefabs
     {
-        /// <summary>The shooter prefab, made once per world with everything it holds.</summary>
+        /// <summary>The core shooter prefab, made once per world with everything it holds.</summary>
         public static GameObject Shooter()
+        {
+            return EngineHost.Asset(() => Make<PlaymakerBubbleShooter>("BubbleShooter").gameObject);
+        }
+
+        /// <summary>The game's shooter prefab: the core shooter's parts, its super meter, and a hero for each super.</summary>
+        public static GameObject GameShooter()
         {
             return EngineHost.Asset(() =>
             {
+                LannodexBubbleShooter shooter = Make<LannodexBubbleShooter>("LannodexBubbleShooter");
+                shooter.Set("m_superManager", shooter.gameObject.AddComponent<SuperManager>().Set("m_superSfx", Build.Clip("SuperFull")));
+                var heroes = new List<MivilinBoard.SuperMivilin>();
+                foreach (string superType in new[] { SuperType.bomb, SuperType.north, SuperType.vSplit, SuperType.bounce })
+                    heroes.Add(new MivilinBoard.SuperMivilin { superType = superType, anim = Hero("Hero " + superType, shooter.board.bubbleContainer.parent), superSfx = Build.Clip("Hero " + superType) });
+                ((MivilinBoard)shooter.board).Set("m_superMivilins", heroes.ToArray());
+                return shooter.gameObject;
+            });
+        }
+
+        /// <summary>A hero beside the board: a Spine skeleton with idle, super, win and lose clips.</summary>
+        static NpcSkeletonAnimationController Hero(string name, Transform parent)
+        {
+            GameObject hero = Build.Object(name, parent);
+            var data = ScriptableObject.CreateInstance<Spine.Unity.SkeletonDataAsset>();
+            data.animationNames = new[] { "Idle", "Super", "Win", "Lose" };
+            data.animationDurations = new[] { 1f, 1.5f, 1.5f, 1.5f };
+            var skeleton = hero.AddComponent<Spine.Unity.SkeletonAnimation>();
+            skeleton.skeletonDataAsset = data;
+            return hero.AddComponent<NpcSkeletonAnimationController>()
+                .Set("m_skeletonAnimation", skeleton)
+                .Set("m_idleClips", new[] { new IdleClip { name = "Idle", weight = 1f } })
+                .Set("m_winClipName", "Win");
+        }
+
+        static T Make<T>(string name) where T : PlaymakerBubbleShooter
+        {
+            {
                 BubbleDatabase database = BubblePrefabs.Database();
-                GameObject shooter = Build.Object("BubbleShooter");
+                GameObject shooter = Build.Object(name);
                 GameObject board = Build.Object("Board", shooter.transform);
                 board.transform.localPosition = new Vector3(-5.5f, 9f, 0f);
                 Transform container = Build.Object("Bubbles", board.transform).transform;
@@ -27,12 +62,13 @@ namespace Example
                     .Set("m_ceiling", ceiling);
                 PlayMakerFSM fsm = shooter.AddComponent<PlayMakerFSM>();
                 fsm.template = Resources.Load<TextAsset>("Graphs/BubbleShooterTurns");
-                shooter.AddComponent<PlaymakerBubbleShooter>()
+                T component = shooter.AddComponent<T>()
                     .Set("m_fsm", fsm)
                     .Set("bubbleDatabase", database)
                     .Set("bubbleLauncherPrefab", Launcher(database));
-                return shooter;
-            });
+                component.board = board.GetComponent<MivilinBoard>();
+                return component;
+            }
         }
 
         /// <summary>The launcher with its queue slots, firework point and aim line.</summary>
