@@ -273,10 +273,11 @@ public static class RewardSystem
     }
 
     /// <summary>
-    /// Ends by always setting currentCohort to 1, overriding any name match in the loop.
+    /// The cohort with the group's name; cohort 1 when none has it.
     /// </summary>
     public static void SetCohort(string group)
     {
+        rewardDatabase.currentCohort = 1;
         for (int i = 0; i < rewardDatabase.cohorts.Count; ++i)
         {
             if (rewardDatabase.cohorts[i].name == group)
@@ -284,7 +285,6 @@ public static class RewardSystem
                 rewardDatabase.currentCohort = i;
             }
         }
-        rewardDatabase.currentCohort = 1;
     }
 
     //NOTE: Based on pools, unlocked levels, and weight,
