@@ -25,11 +25,27 @@ namespace Example
         public static void Boot(string dataFolder, int screenWidth = 1080, int screenHeight = 1920)
         {
             EngineHost.Reset(dataFolder);
+            PublishContent(dataFolder);
             Screen.SetResolution(screenWidth, screenHeight, true);
             BossAnimationTestScene.Register();
             ServicePrefabs.Register();
             ServicePrefabs.CreatePersistent();
             s_lastShown = new List<string>();
+        }
+
+        /// <summary>
+        /// The server's part: the content that the game downloads (src/Resources/Cdn) is put on the
+        /// CDN, the folder that the constant CDN_FOLDER ("cdn") names; files already there stay.
+        /// </summary>
+        static void PublishContent(string dataFolder)
+        {
+            string cdn = System.IO.Path.Combine(dataFolder, "cdn");
+            System.IO.Directory.CreateDirectory(cdn);
+            foreach (string file in System.IO.Directory.GetFiles(System.IO.Path.Combine(EngineHost.resourcesPath, "Cdn")))
+            {
+                string target = System.IO.Path.Combine(cdn, System.IO.Path.GetFileName(file));
+                if (!System.IO.File.Exists(target)) System.IO.File.Copy(file, target);
+            }
         }
 
         /// <summary>Starts the player on the scene that the start word names, or on no scene when it is null.</summary>
