@@ -61,6 +61,28 @@ namespace Example
 
         public static void Wait(float seconds) { EngineHost.Run(seconds, FrameTime); }
 
+        /// <summary>
+        /// The player taps the button, toggle or clickable object of that name that is on screen (a
+        /// right click when asked), and a frame runs; false when there is none.
+        /// </summary>
+        public static bool Tap(string name, bool right = false)
+        {
+            List<GameObject> named = EngineHost.Objects().Where(o => o.name == name && o.activeInHierarchy).ToList();
+            bool tapped = named.Select(o => o.GetComponent<UnityEngine.UI.Button>()).Any(b => b != null && b.HostClick())
+                || named.Select(o => o.GetComponent<UnityEngine.UI.Toggle>()).Any(t => t != null && t.HostClick());
+            if (!tapped)
+            {
+                var click = new UnityEngine.EventSystems.PointerEventData(null) { button = right ? UnityEngine.EventSystems.PointerEventData.InputButton.Right : UnityEngine.EventSystems.PointerEventData.InputButton.Left };
+                foreach (var handler in named.SelectMany(o => o.GetComponents<UnityEngine.EventSystems.IPointerClickHandler>()))
+                {
+                    handler.OnPointerClick(click);
+                    tapped = true;
+                }
+            }
+            if (tapped) EngineHost.Step(FrameTime);
+            return tapped;
+        }
+
         /// <summary>Runs one typed command; returns what it prints: the whole view for "show", else what changed.</summary>
         public static string Execute(string line)
         {
@@ -78,11 +100,14 @@ namespace Example
                     Input.HostKeyUp(key);
                     EngineHost.Step(FrameTime);
                     break;
+                case "tap":
+                    if (!Tap(words[1], words.Length > 2 && words[2] == "right")) return "nothing to tap named '" + words[1] + "'";
+                    break;
                 case "show":
                     s_lastShown = Show.Lines();
                     return string.Join("\n", s_lastShown);
                 default:
-                    return "unknown command '" + words[0] + "'; commands: wait SECONDS, key NAME, show, quit";
+                    return "unknown command '" + words[0] + "'; commands: wait SECONDS, key NAME, tap NAME [right], show, quit";
             }
             List<string> now = Show.Lines();
             string changed = string.Join("\n", now.Except(s_lastShown));

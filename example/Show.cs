@@ -20,6 +20,8 @@ namespace Example
                 lines.AddRange(Board(shooter));
             foreach (Animator animator in objects.SelectMany(o => o.GetComponents<Animator>()))
                 lines.Add("animator " + PathOf(animator.transform) + ": " + string.Join(", ", animator.history));
+            foreach (AnimatorPopup popup in objects.SelectMany(o => o.GetComponents<AnimatorPopup>()).Where(p => p.isOn))
+                lines.Add(Popup(popup));
             foreach (AudioSource source in objects.SelectMany(o => o.GetComponents<AudioSource>()).Where(s => s.isPlaying && !s.loop))
                 lines.Add("sound playing: " + source.clip.name);
             return lines;
@@ -47,6 +49,14 @@ namespace Example
             BubbleColorMask color = bubble.bubbleColorMask;
             if (color.IsSingleColor()) return color.ToString().Substring(0, 1).ToUpperInvariant();
             return bubble.GetType().Name.Substring(0, 1).ToLowerInvariant();
+        }
+
+        /// <summary>An open popup: its name, the texts it shows and the buttons that can be tapped.</summary>
+        public static string Popup(AnimatorPopup popup)
+        {
+            var texts = popup.GetComponentsInChildren<UnityEngine.UI.Text>().Where(t => !string.IsNullOrEmpty(t.text)).Select(t => t.name + "=\"" + t.text + "\"");
+            var buttons = popup.GetComponentsInChildren<UnityEngine.UI.Button>().Where(b => b.interactable).Select(b => b.name);
+            return "popup " + popup.name + ": " + string.Join(", ", texts) + " [buttons: " + string.Join(" ", buttons) + "]";
         }
 
         public static string PathOf(Transform t)

@@ -206,6 +206,6 @@ public class MissionTallyPopupView : ClosePopup, IView<IMissionTallyPopupViewMod
 		}
 
 
-		m_alertBadgeObject.SetActive(PapaQuestService.instance.hasCompletedQuest);
+		m_alertBadgeObject.SetActive(ViewModel.DailyGiveActive > 0 || PapaQuestService.instance.hasCompletedQuest);
 	}
 }

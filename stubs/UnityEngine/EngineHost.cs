@@ -343,7 +343,8 @@ namespace UnityEngine
 
         static GameObject CloneTree(GameObject source, Dictionary<Object, Object> map)
         {
-            var go = new GameObject(source.name);
+            var go = source.transform is RectTransform ? new GameObject(source.name, typeof(RectTransform)) : new GameObject(source.name);
+            if (go.transform is RectTransform) ((RectTransform)go.transform).sizeDelta = ((RectTransform)source.transform).sizeDelta;
             map[source] = go;
             map[source.transform] = go.transform;
             go.SetActive(source.activeSelf);

@@ -5,9 +5,9 @@ namespace QuameVio.Popups
 {
 	/// <summary>
 	/// The scene's popup service. A popup is made once from the prefab of its key, under the attach
-	/// point, and reused. One popup is active; a popup opened behind it waits in the queue and opens
-	/// when the active one has closed and nothing is moving. A closed popup is hidden when its outro
-	/// ends.
+	/// point, and reused. One popup is active: opening another closes it, or (front of the queue)
+	/// sends it back to wait in the queue. When the active one has closed and nothing is moving, the
+	/// next in the queue opens. A closed popup is hidden when its outro ends.
 	/// </summary>
 	public class NewPopupService : MonoBehaviour, IPopupService
 	{
@@ -84,6 +84,7 @@ namespace QuameVio.Popups
 			Open(popup);
 		}
 
+		/// <summary>Opens the popup now; the one on screen steps back to the front of the queue and comes back when this one closes.</summary>
 		public void OpenAndGoToFrontOfQueue(IPopup popup)
 		{
 			if (activePopup == popup)
@@ -91,14 +92,13 @@ namespace QuameVio.Popups
 				return;
 			}
 			m_queue.Remove(popup);
-			if (activePopup == null && !isTransitioning)
+			IPopup interrupted = activePopup;
+			if (interrupted != null)
 			{
-				Open(popup);
+				ClosePopup(interrupted);
+				m_queue.Insert(0, interrupted);
 			}
-			else
-			{
-				m_queue.Insert(0, popup);
-			}
+			Open(popup);
 		}
 
 		public void ClosePopup(IPopup popup)

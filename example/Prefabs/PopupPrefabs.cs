@@ -1,0 +1,107 @@
+// The host's part of the popups: each popup prefab as the scenes held it (its component, and a child
+// object for each serialized part, named after the field), and the scene's popup service that
+// opens them by name.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using QuameVio.BubbleShooter;
+using QuameVio.ExampleProject;
+using QuameVio.Frameworks.Localization;
+using QuameVio.Lannodex;
+using QuameVio.Popups;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Example
+{
+    public static class PopupPrefabs
+    {
+        /// <summary>Every popup of the game: its name (the key the code opens it by), its type and its parts.</summary>
+        static readonly (string key, Type type, string parts)[] s_popups =
+        {
+            ("NoHeartsPopup", typeof(NoHeartsPopup), "m_playerCoinText:Text m_heartTimerText:Text m_heartRequestButton:Button m_facebookButton:Button m_neverFacebookObject:GameObject m_regularObject:GameObject attachPoint:Transform"),
+            ("NewBoosterUnlockedPopup", typeof(NewBoosterUnlockedPopup), "m_boosterText:Text m_boosterDescriptionText:Text m_boosterImage:Image m_rainbowBoosterSprite:Sprite m_aimLineBoosterSprite:Sprite m_queueExtendBoosterSprite:Sprite m_superFillBoosterSprite:Sprite m_moreBubblesBoosterSprite:Sprite"),
+            ("MissionTallyPopup", typeof(MissionTallyPopupView), "m_subHeaderText:Text m_regularButtonsParent:GameObject m_collectButtonParent:GameObject m_homeButton:Button m_collectButton:Button m_shareButton:Button m_playButton:Button m_alertBadgeObject:GameObject m_levelBonusObject:Bonus m_levelBonusImage:Image m_levelBonusQty:Text"),
+            ("NewLocationPopup", typeof(NewLocationPopupView), "m_closeButtons:Button[] m_locationPrettyNameText:Text m_locationThumbnailImage:Image"),
+            ("PapaQuestVictoryFlowPopup", typeof(PapaQuestVictoryFlowPopup), "m_progressText:Text m_objectiveIcon:Image rewardIcon:Image m_progressMeter:ImageFillMeter"),
+            ("FtueOnePanelPopup", typeof(FtueOnePanelPopup), "m_ftueInitializer:FtueInitializer"),
+            ("FtuePlaceMivilinPopUp", typeof(FtuePlaceMivilinPopup), "m_okayButton:Button"),
+            ("FtueStoreMivilinPopUp", typeof(FtueStoreMivilinPopUp), "m_okayButton:Button"),
+            ("ExitPopup", typeof(ExitPopup), ""),
+            ("PurchaseFailPopup", typeof(ExtraClosePopup), "m_closeButtons:Button[]"),
+            ("MissionPopup", typeof(MissionPopup), "m_playButton:Button"),
+            ("DimPopup", typeof(DimPopup), ""),
+        };
+
+        static readonly Dictionary<string, Func<GameObject>> s_builders = s_popups.ToDictionary(p => p.key, p => (Func<GameObject>)(() => Make(p.key, p.type, p.parts)));
+
+        /// <summary>The popup prefab of that name.</summary>
+        public static GameObject Prefab(string key) { return EngineHost.Asset(s_builders[key]); }
+
+        /// <summary>The scene's popup service, under the canvas, with every popup prefab.</summary>
+        public static NewPopupService Service(Transform canvas)
+        {
+            GameObject service = Build.Object("PopupService", canvas);
+            service.SetActive(false);
+            NewPopupService popups = service.AddComponent<NewPopupService>()
+                .Set("m_popupPrefabs", s_popups.Select(p => Prefab(p.key)).ToArray())
+                .Set("m_attachPoint", Build.Object("Popups", service.transform).transform);
+            service.SetActive(true);
+            return popups;
+        }
+
+        static GameObject Make(string key, Type type, string parts)
+        {
+            GameObject popup = Build.Object(key);
+            var component = (Component)popup.AddComponent(type);
+            if (component is AnimatorPopup) component.Set("m_animator", popup.AddComponent<Animator>());
+            if (component is ClosePopup && !(component is ExtraClosePopup)) component.Set("m_closeButton", Part<Button>(popup, "CloseButton"));
+            if (component is ConfirmPopup || component is ConfirmCancelPopup) component.Set("m_confirmButton", Part<Button>(popup, "ConfirmButton"));
+            if (component is ConfirmCancelPopup) component.Set("m_cancelButton", Part<Button>(popup, "CancelButton"));
+            foreach (string part in parts.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                string[] field = part.Split(':');
+                string name = field[0].StartsWith("m_") ? field[0].Substring(2) : field[0];
+                component.Set(field[0], Value(popup, name, field[1]));
+            }
+            return popup;
+        }
+
+        /// <summary>The part of a popup that a serialized field names, made as a child object (or an asset).</summary>
+        static object Value(GameObject popup, string name, string kind)
+        {
+            switch (kind)
+            {
+                case "Text": return Part<Text>(popup, name);
+                case "Image": return Part<Image>(popup, name);
+                case "Button": return Part<Button>(popup, name);
+                case "Button[]": return new[] { Part<Button>(popup, name + "0"), Part<Button>(popup, name + "1") };
+                case "GameObject": return Build.Object(name, popup.transform);
+                case "Transform": return Build.Object(name, popup.transform).transform;
+                case "Sprite": return Sprite.Create(new Texture2D(1, 1, TextureFormat.RGBA32, false), new Rect(0, 0, 1, 1), Vector2.zero).Named(name);
+                case "Bonus":
+                    GameObject bonus = new GameObject(name, typeof(RectTransform));
+                    bonus.transform.SetParent(popup.transform, false);
+                    bonus.AddComponent<CanvasGroup>();
+                    return (RectTransform)bonus.transform;
+                case "ImageFillMeter":
+                    ImageFillMeter meter = Build.Object(name, popup.transform).AddComponent<ImageFillMeter>();
+                    return meter.Set("m_fillImage", Part<Image>(meter.gameObject, "Fill"));
+                case "FtueInitializer":
+                    return Build.Object(name, popup.transform).AddComponent<FtueInitializer>().Set("m_text", Part<Text>(popup, "PanelText"));
+            }
+            throw new ArgumentException("no part of kind " + kind);
+        }
+
+        static T Part<T>(GameObject popup, string name) where T : Component
+        {
+            return Build.Object(name, popup.transform).AddComponent<T>();
+        }
+
+        static Sprite Named(this Sprite sprite, string name)
+        {
+            sprite.name = name;
+            return sprite;
+        }
+    }
+}
