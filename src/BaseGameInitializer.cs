@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using QuameVio.Lannodex;
+using UnityEngine;
 
 /// <summary>The configuration of the level about to be played (its index, its mode, the boosters it starts with).</summary>
 public class BaseGameInitializer
@@ -15,6 +17,30 @@ public class BaseGameInitializer
 	{
 		object value;
 		return s_levelConfiguration.TryGetValue(key, out value) && value is T ? (T)value : defaultValue;
+	}
+
+	/// <summary>
+	/// Starts the services that the first scene holds, once the player has started: the rewarded
+	/// videos with the constants' rules, the deeplinks, and the save's cloud sync.
+	/// </summary>
+	[RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.AfterSceneLoad)]
+	private static void StartServices()
+	{
+		Sony.Advertising advertising = Object.FindObjectOfType<Sony.Advertising>();
+		if (advertising != null)
+		{
+			advertising.Init();
+			Sony.Advertising.SetDisplayRulesAndInitRewardedVideo(Sony.AdDisplayRules.FromConstants());
+		}
+		Sony.Deeplinks deeplinks = Object.FindObjectOfType<Sony.Deeplinks>();
+		if (deeplinks != null)
+		{
+			deeplinks.Init();
+		}
+		if (LannodexSaveService.Instance != null)
+		{
+			LannodexSaveService.Instance.SyncPlayerData();
+		}
 	}
 
 	/// <summary>Loads the gameplay scene, which plays the configured level.</summary>

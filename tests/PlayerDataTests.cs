@@ -30,6 +30,7 @@ namespace Lannodex.Tests
         {
             Host.Start(null);
             LannodexSaveService save = LannodexSaveService.Instance;
+            Host.Wait(0.5f);
             LannodexPlayerData remote = save.GetNewSave();
             remote.playerId = SystemInfo.deviceUniqueIdentifier;
             remote.highestLevelCompletedIndex = 7;

@@ -31,6 +31,27 @@ namespace Example
             ("PurchaseFailPopup", typeof(ExtraClosePopup), "m_closeButtons:Button[]"),
             ("MissionPopup", typeof(MissionPopup), "m_playButton:Button"),
             ("DimPopup", typeof(DimPopup), ""),
+            ("LevelInfoPopup", typeof(MivilinLevelInfoPopup), "m_boosters:LevelInfoBoosterHud m_levelText:Text m_iconDatabase:IconDatabase m_goalPrefab:Prefab.Image m_goalContainer:Transform m_playButton:Button m_closeButtonObject:Ref.CancelButton"),
+            ("BuyBoosterPopup", typeof(BuyBoosterPopup), "m_boosterDatabase:BoosterDatabase m_iconDatabase:IconDatabase m_icon:Image m_nameText:Text m_descriptionText:Text m_priceText:Text m_coinsText:Text attachPoint:Transform"),
+            ("SecondChancePopup", typeof(MivilinSecondChancePopup), "m_priceText:Text m_coinsText:Text m_freebeeButton:Button m_ftuePanel:GameObject m_questWarning:GameObject FTUEName:Text FTUEText:Text attachPoint:Transform"),
+            ("LosePopup", typeof(MivilinLosePopup), "m_heartsText:Text"),
+            ("PausePopup", typeof(PausePopup), "m_levelText:Text m_sfxToggle:Toggle m_bgmToggle:Toggle m_quitButton:Button"),
+            ("LoseHeartWarningPopup", typeof(ConfirmCancelPopup), ""),
+            ("WontLoseHeartWarningPopup", typeof(ConfirmCancelPopup), ""),
+            ("MinimapLoseProgressWarningPopup", typeof(MinimapLoseProgressWarningPopup), "m_levelsToGoText:Text"),
+            ("ClearAllBubblesWinPopup", typeof(ClearAllBubblesWinPopup), "m_countText:Text"),
+            ("LannodexMinimapEventWinPopup", typeof(LannodexMinimapEventWinPopup), "m_countText:Text"),
+            ("CollectItemsWinPopup", typeof(CollectItemsWinPopup), "m_iconDatabase:IconDatabase m_rowPrefab:Prefab.Image m_rowContainer:Transform"),
+            ("CollectMivilinWinPopup", typeof(CollectMivilinWinPopup), "m_mivilinDatabase:MivilinDatabase m_iconDatabase:IconDatabase m_nameText:Text m_icon:Image"),
+            ("BossBeatenPopup", typeof(BossBeatenPopup), ""),
+            ("SeasonalEventVictoryFlowPopup", typeof(SeasonalEventVictoryFlowPopup), "m_progressMeter:ImageFillMeter m_progressText:Text"),
+            ("HeftysChallengeLeaderboardPopup", typeof(HeftysChallengeLeaderboardPopup), "m_rowPrefab:Prefab.Text m_rowContainer:Transform m_rankText:Text m_papasQuestRewardImage:Image m_dailyGiftBadge:GameObject m_playButton:Button m_homeButton:Button m_collectButton:Button"),
+            ("WinProgressPopup", typeof(WinProgressPopup), "m_nextButton:Button"),
+            ("CoinStorePopup", typeof(CoinStorePopup), "m_rowPrefab:Prefab.Button m_rowContainer:Transform m_coinsText:Text"),
+            ("PurchaseSuccessPopup", typeof(PurchaseSuccessPopup), "m_quantityText:Text m_productImage:Image"),
+            ("NoInternetPopup", typeof(ClosePopup), ""),
+            ("PapaQuestIntroPopup", typeof(ClosePopup), ""),
+            ("PapaQuestPopup", typeof(ClosePopup), ""),
         };
 
         static readonly Dictionary<string, Func<GameObject>> s_builders = s_popups.ToDictionary(p => p.key, p => (Func<GameObject>)(() => Make(p.key, p.type, p.parts)));
@@ -70,8 +91,20 @@ namespace Example
         /// <summary>The part of a popup that a serialized field names, made as a child object (or an asset).</summary>
         static object Value(GameObject popup, string name, string kind)
         {
+            if (kind.StartsWith("Ref.")) return popup.transform.Find(kind.Substring(4)).gameObject;
+            if (kind.StartsWith("Prefab.")) return EngineHost.Asset(() => Row(name, kind.Substring(7)));
             switch (kind)
             {
+                case "Toggle": return Part<Toggle>(popup, name);
+                case "IconDatabase": return Resources.Load<IconDatabase>("IconDatabase");
+                case "BoosterDatabase": return Resources.Load<BoosterDatabase>("BoosterDatabase");
+                case "MivilinDatabase": return MivilinDatabase.Instance;
+                case "LevelInfoBoosterHud":
+                    LevelInfoBoosterHud boosters = Build.Object(name, popup.transform).AddComponent<LevelInfoBoosterHud>();
+                    boosters.Set("m_boosterDatabase", Resources.Load<BoosterDatabase>("BoosterDatabase"));
+                    foreach (string booster in new[] { "aimline", "queueExtend", "superFill", "moreBubbles" })
+                        boosters.Set("m_" + booster + "Button", BoosterButton(boosters.transform, booster + "Button"));
+                    return boosters;
                 case "Text": return Part<Text>(popup, name);
                 case "Image": return Part<Image>(popup, name);
                 case "Button": return Part<Button>(popup, name);
@@ -91,6 +124,29 @@ namespace Example
                     return Build.Object(name, popup.transform).AddComponent<FtueInitializer>().Set("m_text", Part<Text>(popup, "PanelText"));
             }
             throw new ArgumentException("no part of kind " + kind);
+        }
+
+        /// <summary>A row of a list (an asset): the component, with a text child.</summary>
+        static Component Row(string name, string kind)
+        {
+            GameObject row = Build.Object(name);
+            if (kind == "Text") return row.AddComponent<Text>();
+            Build.Object("Label", row.transform).AddComponent<Text>();
+            if (kind == "Image") return row.AddComponent<Image>();
+            return row.AddComponent<Button>();
+        }
+
+        /// <summary>A booster slot: its button, quantity, buy-more plus and the highlight shown while it is on.</summary>
+        public static BoosterButton BoosterButton(Transform parent, string name)
+        {
+            GameObject slot = Build.Object(name, parent);
+            GameObject highlight = Build.Object("Highlight", Build.Object("HighlightParent", slot.transform).transform);
+            return slot.AddComponent<BoosterButton>()
+                .Set("m_button", slot.AddComponent<Button>())
+                .Set("m_quantityText", Build.Object("Quantity", slot.transform).AddComponent<Text>())
+                .Set("m_buyMorePlus", Build.Object("Plus", slot.transform).AddComponent<Image>())
+                .Set("m_quantityBackground", Build.Object("QuantityBackground", slot.transform).AddComponent<Image>())
+                .Set("m_boosterActiveHighlight", highlight.AddComponent<Image>());
         }
 
         static T Part<T>(GameObject popup, string name) where T : Component

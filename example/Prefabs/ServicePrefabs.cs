@@ -17,13 +17,18 @@ namespace Example
             }));
         }
 
-        /// <summary>The cloud save (its table is the folder "cloud-save" under the persistent data) and the push sender.</summary>
+        /// <summary>
+        /// The cloud save (its table is the folder "cloud-save" under the persistent data), the push
+        /// sender, the rewarded videos and the deeplinks.
+        /// </summary>
         public static void CreatePersistent()
         {
             GameObject services = Build.Object("Services");
             Object.DontDestroyOnLoad(services);
             services.AddComponent<LannodexDynamoDB>().Set("m_table", "cloud-save");
             services.AddComponent<TransactionalManager>();
+            services.AddComponent<Sony.Advertising>();
+            services.AddComponent<Sony.Deeplinks>().Set("purchaseService", services.AddComponent<Sony.DeeplinkPurchasing>());
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using QuameVio.BubbleShooter;
 using QuameVio.Purchasing;
 using UnityEngine;
@@ -7,21 +8,22 @@ using UnityEngine.UI;
 namespace QuameVio.Lannodex
 {
 	/// <summary>
-	/// The coin store: a buy button per coin product. A paid purchase adds its coins to the
+	/// The coin store: a buy button per coin pack on sale. A paid purchase adds its coins to the
 	/// inventory and is then announced; closing is refused while a purchase is in progress.
 	/// </summary>
 	public class CoinStorePopup : ClosePopup
 	{
 		[SerializeField]
-		private string[] m_iapIds = new string[0];
+		private Button m_rowPrefab;
 
 		[SerializeField]
-		private Button[] m_buyButtons = new Button[0];
+		private Transform m_rowContainer;
 
 		[SerializeField]
 		private Text m_coinsText;
 
 		private MivilinInventory m_inventory;
+		private readonly List<Button> m_rows = new List<Button>();
 
 		public event Action<string> PurchaseSuccessful;
 
@@ -39,23 +41,29 @@ namespace QuameVio.Lannodex
 			}
 		}
 
+		/// <summary>A row per coin pack on sale, named after its product; a click buys it.</summary>
 		protected override void OnEnable()
 		{
 			base.OnEnable();
-			for (int i = 0; i < m_buyButtons.Length; i++)
+			foreach (string iapId in PurchaseService.Instance.Products)
 			{
-				string iapId = m_iapIds[i];
-				m_buyButtons[i].onClick.AddListener(() => Buy(iapId));
+				string product = iapId;
+				Button row = Instantiate(m_rowPrefab, m_rowContainer);
+				row.name = product;
+				row.GetComponentInChildren<Text>().text = GameConstants.GetCoinQuantityForIap(product).ToString();
+				row.onClick.AddListener(() => Buy(product));
+				m_rows.Add(row);
 			}
 		}
 
 		protected override void OnDisable()
 		{
 			base.OnDisable();
-			foreach (Button button in m_buyButtons)
+			foreach (Button row in m_rows)
 			{
-				button.onClick.RemoveAllListeners();
+				Destroy(row.gameObject);
 			}
+			m_rows.Clear();
 		}
 
 		protected override void OnCloseClicked()

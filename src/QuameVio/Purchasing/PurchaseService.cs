@@ -4,14 +4,25 @@ using UnityEngine.Purchasing;
 namespace QuameVio.Purchasing
 {
 	/// <summary>
-	/// Buys the game's in-app products from the store. A paid purchase is handed to the caller with
-	/// a fulfil step, which confirms it with the store and announces it.
+	/// Buys the game's in-app products (the coin packs that the constants list) from the store. A
+	/// paid purchase is handed to the caller with a fulfil step, which confirms it with the store and
+	/// announces it.
 	/// </summary>
 	public class PurchaseService
 	{
 		public static PurchaseService Instance { get; } = new PurchaseService();
 
 		public event Action<Product> ProductFulfilled;
+
+		/// <summary>The coin packs on sale: the constant "IAP_PRODUCTS", a comma-separated list of product ids.</summary>
+		public string[] Products
+		{
+			get
+			{
+				string products;
+				return GameConstants.TryGetString("IAP_PRODUCTS", out products) ? products.Split(',') : new string[0];
+			}
+		}
 
 		public bool PurchaseEnabled()
 		{
