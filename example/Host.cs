@@ -17,7 +17,11 @@ namespace Example
         public static readonly Dictionary<string, string> Scenes = new Dictionary<string, string>
         {
             { "bossanims", BossAnimationTestScene.Name },
+            { "gameplay", GameplayScene.Name },
         };
+
+        /// <summary>Scenes that hold no first-commit code: loading one only changes the scene's name.</summary>
+        static readonly string[] EmptyScenes = { "Collection", "CollectionFriend", "LannodexMiniMap", "LannodexMap", "LannodexLevelEditor", "EmptyScene" };
 
         static List<string> s_lastShown = new List<string>();
 
@@ -28,6 +32,8 @@ namespace Example
             PublishContent(dataFolder);
             Screen.SetResolution(screenWidth, screenHeight, true);
             BossAnimationTestScene.Register();
+            GameplayScene.Register();
+            foreach (string scene in EmptyScenes) EngineHost.RegisterScene(scene, () => { });
             ServicePrefabs.Register();
             ServicePrefabs.CreatePersistent();
             s_lastShown = new List<string>();
@@ -49,11 +55,12 @@ namespace Example
         }
 
         /// <summary>Starts the player on the scene that the start word names, or on no scene when it is null.</summary>
-        public static void Start(string startWord)
+        public static void Start(string startWord, string sceneArgument = null)
         {
             string scene = null;
             if (startWord != null && !Scenes.TryGetValue(startWord, out scene))
                 throw new ArgumentException("unknown scene '" + startWord + "'; known: " + string.Join(", ", Scenes.Keys));
+            if (scene == GameplayScene.Name) GameplayScene.Configure(int.Parse(sceneArgument ?? "1"));
             EngineHost.Start(typeof(LogIt).Assembly, scene);
             EngineHost.Step(FrameTime);
             s_lastShown = Show.Lines();

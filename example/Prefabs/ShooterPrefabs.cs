@@ -17,12 +17,15 @@ namespace Example
             return EngineHost.Asset(() => Make<PlaymakerBubbleShooter>("BubbleShooter").gameObject);
         }
 
-        /// <summary>The game's shooter prefab: the core shooter's parts, its super meter, and a hero for each super.</summary>
-        public static GameObject GameShooter()
+        /// <summary>
+        /// The game's shooter prefab (or the boss levels' one): the core shooter's parts, its super
+        /// meter, and a hero for each super.
+        /// </summary>
+        public static GameObject GameShooter(bool boss = false)
         {
             return EngineHost.Asset(() =>
             {
-                LannodexBubbleShooter shooter = Make<LannodexBubbleShooter>("LannodexBubbleShooter");
+                LannodexBubbleShooter shooter = boss ? Make<BossBubbleShooter>("BossBubbleShooter") : Make<LannodexBubbleShooter>("LannodexBubbleShooter");
                 shooter.Set("m_superManager", shooter.gameObject.AddComponent<SuperManager>().Set("m_superSfx", Build.Clip("SuperFull")));
                 var heroes = new List<MivilinBoard.SuperMivilin>();
                 foreach (string superType in new[] { SuperType.bomb, SuperType.north, SuperType.vSplit, SuperType.bounce })
