@@ -90,6 +90,24 @@ namespace Example
             return tapped;
         }
 
+        /// <summary>
+        /// The player aims at the board's cell (column, row as show prints them) and lets go; frames run
+        /// until the shooter waits for the next shot again (10 game seconds at most). False when no shooter waits.
+        /// </summary>
+        public static bool Shoot(int column, int row)
+        {
+            var shooter = EngineHost.Objects().SelectMany(o => o.GetComponents<QuameVio.BubbleShooter.PlaymakerBubbleShooter>()).FirstOrDefault(s => s.board != null);
+            PlayMakerFSM turn = shooter == null ? null : shooter.GetComponent<PlayMakerFSM>();
+            if (turn == null || turn.ActiveStateName != "Wait For Shot") return false;
+            Vector2 screen = Camera.main.WorldToScreenPoint(shooter.board.GetWorldPosition(QuameVio.BubbleShooter.VectorHex.FromColumnRowCoordinates(column, row)));
+            Input.HostMouse(screen, true);
+            EngineHost.Step(FrameTime);
+            Input.HostMouse(screen, false);
+            EngineHost.Step(FrameTime);
+            for (int i = 0; i < 300 && turn.ActiveStateName != "Wait For Shot"; i++) EngineHost.Step(FrameTime);
+            return true;
+        }
+
         /// <summary>Runs one typed command; returns what it prints: the whole view for "show", else what changed.</summary>
         public static string Execute(string line)
         {
@@ -110,11 +128,22 @@ namespace Example
                 case "tap":
                     if (!Tap(words[1], words.Length > 2 && words[2] == "right")) return "nothing to tap named '" + words[1] + "'";
                     break;
+                case "shoot":
+                    if (!Shoot(int.Parse(words[1]), int.Parse(words[2]))) return "no shooter waits for a shot";
+                    break;
+                case "video":
+                    GoogleMobileAds.Api.RewardBasedVideoAd.Instance.HostFinish(words[1] == "watched");
+                    EngineHost.Step(FrameTime);
+                    break;
+                case "pause":
+                    EngineHost.ApplicationPause(words[1] == "on");
+                    EngineHost.Step(FrameTime);
+                    break;
                 case "show":
                     s_lastShown = Show.Lines();
                     return string.Join("\n", s_lastShown);
                 default:
-                    return "unknown command '" + words[0] + "'; commands: wait SECONDS, key NAME, tap NAME [right], show, quit";
+                    return "unknown command '" + words[0] + "'; commands: wait SECONDS, key NAME, tap NAME [right], shoot COLUMN ROW, video watched|closed, pause on|off, show, quit";
             }
             List<string> now = Show.Lines();
             string changed = string.Join("\n", now.Except(s_lastShown));

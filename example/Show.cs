@@ -18,7 +18,10 @@ namespace Example
                 lines.Add("camera " + camera.name + " on " + Screen.width + "x" + Screen.height + ": viewport " + camera.rect);
             foreach (BubbleShooter shooter in objects.SelectMany(o => o.GetComponents<BubbleShooter>()).Where(s => s.board != null))
                 lines.AddRange(Board(shooter));
-            foreach (Animator animator in objects.SelectMany(o => o.GetComponents<Animator>()))
+            foreach (LannodexGameplayHud hud in objects.SelectMany(o => o.GetComponents<LannodexGameplayHud>()).Where(h => h.isOn))
+                lines.Add("hud: " + string.Join(", ", hud.GetComponentsInChildren<UnityEngine.UI.Text>().Where(t => !string.IsNullOrEmpty(t.text)).Select(t => PathOf(t.transform).Substring(PathOf(hud.transform).Length + 1) + "=\"" + t.text + "\"")));
+            // Bubbles' animators are left out: the board shows them.
+            foreach (Animator animator in objects.SelectMany(o => o.GetComponents<Animator>()).Where(a => a.GetComponentInParent<IBubble>() == null))
                 lines.Add("animator " + PathOf(animator.transform) + ": " + string.Join(", ", animator.history));
             foreach (AnimatorPopup popup in objects.SelectMany(o => o.GetComponents<AnimatorPopup>()).Where(p => p.isOn))
                 lines.Add(Popup(popup));
@@ -56,7 +59,8 @@ namespace Example
         {
             var texts = popup.GetComponentsInChildren<UnityEngine.UI.Text>().Where(t => !string.IsNullOrEmpty(t.text)).Select(t => t.name + "=\"" + t.text + "\"");
             var buttons = popup.GetComponentsInChildren<UnityEngine.UI.Button>().Where(b => b.interactable).Select(b => b.name);
-            return "popup " + popup.name + ": " + string.Join(", ", texts) + " [buttons: " + string.Join(" ", buttons) + "]";
+            var toggles = popup.GetComponentsInChildren<UnityEngine.UI.Toggle>().Select(t => t.name + (t.isOn ? " on" : " off"));
+            return "popup " + popup.name + ": " + string.Join(", ", texts) + " [buttons: " + string.Join(" ", buttons.Concat(toggles)) + "]";
         }
 
         public static string PathOf(Transform t)

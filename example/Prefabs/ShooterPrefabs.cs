@@ -19,7 +19,8 @@ namespace Example
 
         /// <summary>
         /// The game's shooter prefab (or the boss levels' one): the core shooter's parts, its super
-        /// meter, and a hero for each super.
+        /// meter, a hero for each super, and the game's turn graph (the pre-level boosters are taken
+        /// from the inventory, and the level's hero idles, before the first turn).
         /// </summary>
         public static GameObject GameShooter(bool boss = false)
         {
@@ -31,6 +32,7 @@ namespace Example
                 foreach (string superType in new[] { SuperType.bomb, SuperType.north, SuperType.vSplit, SuperType.bounce })
                     heroes.Add(new MivilinBoard.SuperMivilin { superType = superType, anim = Hero("Hero " + superType, shooter.board.bubbleContainer.parent), superSfx = Build.Clip("Hero " + superType) });
                 ((MivilinBoard)shooter.board).Set("m_superMivilins", heroes.ToArray());
+                shooter.GetComponent<PlayMakerFSM>().template = Resources.Load<TextAsset>("Graphs/LannodexTurns");
                 return shooter.gameObject;
             });
         }

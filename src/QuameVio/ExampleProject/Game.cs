@@ -137,6 +137,16 @@ namespace QuameVio.ExampleProject
 		{
 		}
 
+		/// <summary>Unity's message when the app goes to the background (true) and comes back (false).</summary>
+		private void OnApplicationPause(bool paused)
+		{
+			ApplicationPause(paused);
+		}
+
+		protected virtual void ApplicationPause(bool paused)
+		{
+		}
+
 		protected virtual void OnDestroy()
 		{
 			Unbind();

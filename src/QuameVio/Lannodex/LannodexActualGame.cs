@@ -2084,7 +2084,7 @@ namespace QuameVio.Lannodex
 			}
 		}
 
-		protected virtual void ApplicationPause(bool paused)
+		protected override void ApplicationPause(bool paused)
 		{
 			if (!bubbleShooter)
 			{
