@@ -60,9 +60,11 @@ namespace Example
             string scene = null;
             if (startWord != null && !Scenes.TryGetValue(startWord, out scene))
                 throw new ArgumentException("unknown scene '" + startWord + "'; known: " + string.Join(", ", Scenes.Keys));
-            if (scene == GameplayScene.Name) GameplayScene.Configure(int.Parse(sceneArgument ?? "1"));
+            if (scene == GameplayScene.Name) GameplayScene.Configure(sceneArgument ?? "1");
             EngineHost.Start(typeof(LogIt).Assembly, scene);
             EngineHost.Step(FrameTime);
+            // The start's cloud sync ends before the player acts, as it would behind the loading screen.
+            for (int i = 0; i < 60 && QuameVio.Lannodex.LannodexSaveService.Instance != null && QuameVio.Lannodex.LannodexSaveService.Instance.isSyncingPlayerData; i++) EngineHost.Step(FrameTime);
             s_lastShown = Show.Lines();
         }
 

@@ -17,12 +17,19 @@ namespace Example
             EngineHost.RegisterScene(Name, Build);
         }
 
-        /// <summary>The level that the gameplay scene plays first, as the collection's play button sets it.</summary>
-        public static void Configure(int levelNumber)
+        /// <summary>
+        /// The level that the gameplay scene plays first, as the collection's (or the mini-map's)
+        /// play button sets it: "N" is level N, "challenge" the challenge's level, "minimap N" the
+        /// mini-map event's level N.
+        /// </summary>
+        public static void Configure(string level)
         {
+            string[] words = level.Split(' ');
+            bool challenge = words[0] == "challenge", minimap = words[0] == "minimap";
+            int levelNumber = challenge ? 1 : int.Parse(words[words.Length - 1]);
             BaseGameInitializer.SetLevelConfiguration("levelIndex", levelNumber - 1);
-            BaseGameInitializer.SetLevelConfiguration("isInfinity", false);
-            BaseGameInitializer.SetLevelConfiguration("isMiniMapLevel", false);
+            BaseGameInitializer.SetLevelConfiguration("isInfinity", challenge);
+            BaseGameInitializer.SetLevelConfiguration("isMiniMapLevel", minimap);
         }
 
         static void Build()

@@ -50,7 +50,7 @@ namespace QuameVio.Lannodex
 				string product = iapId;
 				Button row = Instantiate(m_rowPrefab, m_rowContainer);
 				row.name = product;
-				row.GetComponentInChildren<Text>().text = GameConstants.GetCoinQuantityForIap(product).ToString();
+				row.GetComponentInChildren<Text>(true).text = GameConstants.GetCoinQuantityForIap(product).ToString();
 				row.onClick.AddListener(() => Buy(product));
 				m_rows.Add(row);
 			}

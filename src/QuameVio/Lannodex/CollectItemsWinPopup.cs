@@ -30,7 +30,7 @@ namespace QuameVio.Lannodex
 			{
 				Image row = Instantiate(m_rowPrefab, m_rowContainer);
 				row.sprite = m_iconDatabase.GetIcon(goal.itemName);
-				row.GetComponentInChildren<Text>().text = goal.currentQuantity + "/" + goal.totalQuantity;
+				row.GetComponentInChildren<Text>(true).text = goal.currentQuantity + "/" + goal.totalQuantity;
 				m_rows.Add(row);
 			}
 		}

@@ -40,7 +40,7 @@ namespace QuameVio.Lannodex
 					DecorationsPaneViewModel.DecorationItemData decoration = item;
 					Button row = Instantiate(m_rowPrefab, m_rowContainer);
 					row.name = item.decorationId;
-					row.GetComponentInChildren<Text>().text = Localization.GetText(item.mivilinData.prettyName) + (item.isStored ? "" : " " + item.npcItemPrice);
+					row.GetComponentInChildren<Text>(true).text = Localization.GetText(item.mivilinData.prettyName) + (item.isStored ? "" : " " + item.npcItemPrice);
 					row.onClick.AddListener(() => Choose(decoration, row.transform.position));
 					m_rows.Add(row);
 				}

@@ -56,7 +56,7 @@ namespace QuameVio.Lannodex
 					Level = player.highestLevelCompletedIndex + 1,
 				};
 				Button row = Instantiate(m_rowPrefab, m_rowContainer);
-				row.GetComponentInChildren<Text>().text = entry.Rank + " " + entry.FbUserName + " " + entry.Level;
+				row.GetComponentInChildren<Text>(true).text = entry.Rank + " " + entry.FbUserName + " " + entry.Level;
 				row.onClick.AddListener(() => OpenSecondLeaderBoardPopupEvent?.Invoke(entry));
 				m_rows.Add(row);
 			}

@@ -25,7 +25,7 @@ namespace QuameVio.Lannodex
 				string npcId = data.mivilinId;
 				Button row = Instantiate(m_rowPrefab, m_rowContainer);
 				row.name = npcId;
-				row.GetComponentInChildren<Text>().text = Localization.GetText(data.prettyName);
+				row.GetComponentInChildren<Text>(true).text = Localization.GetText(data.prettyName);
 				row.onClick.AddListener(() => ViewModel.PlaceNpc(row.transform.position, npcId));
 				m_rows.Add(row);
 			}

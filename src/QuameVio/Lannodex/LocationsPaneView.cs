@@ -30,7 +30,7 @@ namespace QuameVio.Lannodex
 				CollectionLocationData chosen = location;
 				Button row = Instantiate(m_rowPrefab, m_rowContainer);
 				row.name = location.Id;
-				row.GetComponentInChildren<Text>().text = Localization.GetText(location.NameLocalizationId);
+				row.GetComponentInChildren<Text>(true).text = Localization.GetText(location.NameLocalizationId);
 				row.interactable = ViewModel.IsUnlocked(location);
 				row.onClick.AddListener(() => ViewModel.SelectLocation(chosen));
 				m_rows.Add(row);

@@ -62,7 +62,7 @@ namespace QuameVio.Lannodex
 			{
 				Image goal = Instantiate(m_goalPrefab, m_goalContainer);
 				goal.sprite = m_iconDatabase.GetIcon(item.stringId);
-				goal.GetComponentInChildren<Text>().text = item.totalQuantity.ToString();
+				goal.GetComponentInChildren<Text>(true).text = item.totalQuantity.ToString();
 				m_goals.Add(goal);
 			}
 		}
