@@ -137,6 +137,11 @@ namespace Example
                     GoogleMobileAds.Api.RewardBasedVideoAd.Instance.HostFinish(words[1] == "watched");
                     EngineHost.Step(FrameTime);
                     break;
+                case "deeplink":
+                    // The in-app message's button (or the link that opened the app) hands the link on.
+                    Sony.Deeplinks.Process(words[1]);
+                    EngineHost.Step(FrameTime);
+                    break;
                 case "pause":
                     EngineHost.ApplicationPause(words[1] == "on");
                     EngineHost.Step(FrameTime);
@@ -145,7 +150,7 @@ namespace Example
                     s_lastShown = Show.Lines();
                     return string.Join("\n", s_lastShown);
                 default:
-                    return "unknown command '" + words[0] + "'; commands: wait SECONDS, key NAME, tap NAME [right], shoot COLUMN ROW, video watched|closed, pause on|off, show, quit";
+                    return "unknown command '" + words[0] + "'; commands: wait SECONDS, key NAME, tap NAME [right], shoot COLUMN ROW, video watched|closed, pause on|off, deeplink LINK, show, quit";
             }
             List<string> now = Show.Lines();
             string changed = string.Join("\n", now.Except(s_lastShown));

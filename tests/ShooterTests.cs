@@ -194,8 +194,8 @@ namespace Lannodex.Tests
             var center = (QuameVio.Lannodex.NpcBubble)Shooter.board.GetCell(4, 1, 0);
             Assert.True(center.isCenter);
             Assert.Equal("Brainy", center.npcId);
-            Dictionary<string, object> saved = Shooter.board.GetCell(2, 2, 0).GetSaveData();
-            Assert.Equal(new object[] { 2, 2, (int)BubbleColorMask.Red, false }, new[] { saved["col"], saved["row"], saved["color"], saved["isRandomizable"] });
+            Dictionary<string, object> saved = Shooter.board.GetCell(2, 0, 0).GetSaveData();
+            Assert.Equal(new object[] { 2, 0, (int)BubbleColorMask.Red, false }, new[] { saved["col"], saved["row"], saved["color"], saved["isRandomizable"] });
         }
     }
 }

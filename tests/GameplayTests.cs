@@ -1,0 +1,191 @@
+using System;
+using System.IO;
+using System.Linq;
+using Newtonsoft.Json;
+using QuameVio.BubbleShooter;
+using QuameVio.ExampleProject;
+using QuameVio.Lannodex;
+using QuameVio.Popups;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+using Host = Example.Host;
+
+namespace Lannodex.Tests
+{
+    /// <summary>The gameplay scene as the example starts it: level info, play, win and lose flows.</summary>
+    public class GameplayTests : World
+    {
+        /// <summary>The player's save on this device before the game starts.</summary>
+        void Player(Action<LannodexPlayerData> change)
+        {
+            var data = new LannodexPlayerData
+            {
+                playerId = SystemInfo.deviceUniqueIdentifier, hearts = 5, timeOfInstall = DateTimeOffset.Now,
+                highestLevelCompletedIndex = -1, missionNpcNotYetAwarded = "",
+                placematPositions = new PlacematModel { npcs = new NpcPlacematData[0] },
+            };
+            change(data);
+            File.WriteAllText(Path.Combine(DataFolder, "save_" + data.playerId + ".json"), JsonConvert.SerializeObject(data));
+        }
+
+        static LannodexPlayerData Data { get { return LannodexSaveService.Instance.playerData; } }
+        static LannodexActualGame Game { get { return UnityEngine.Object.FindObjectOfType<LannodexActualGame>(); } }
+        static LannodexBubbleShooter Shooter { get { return UnityEngine.Object.FindObjectOfType<LannodexBubbleShooter>(); } }
+        static int Hearts { get { return UnityEngine.Object.FindObjectOfType<HeartService>().heartsRemaining; } }
+
+        static bool IsOpen(string popup) { return NewPopupService.Instance.GetPopup<AnimatorPopup>(popup).isOn; }
+
+        /// <summary>Taps and lets the popups' transitions end.</summary>
+        static void Tap(string name)
+        {
+            Assert.True(Host.Tap(name), "nothing to tap named " + name);
+            Host.Wait(1f);
+        }
+
+        static void Shoot(int column, int row)
+        {
+            Assert.True(Host.Shoot(column, row));
+            Host.Wait(0.5f);
+        }
+
+        /// <summary>Starts the scene on the level ("N", "challenge", "minimap N") and taps Play.</summary>
+        static void Play(string level, int seed = 1, params string[] boosters)
+        {
+            Host.Start("gameplay", level);
+            UnityEngine.Random.InitState(seed);
+            foreach (string booster in boosters) Tap(booster);
+            Tap("playButton");
+        }
+
+        static void LoseAllShots()
+        {
+            while (Shooter.bubbleQueue.bubbleCount > 0) Shoot(10, 5);
+            Host.Wait(2f);
+        }
+
+        [Fact]
+        public void PlayAppliesTheChosenBoostersTakesThemFromTheInventoryAndSetsMusicAndBackground()
+        {
+            Player(p =>
+            {
+                p.highestLevelCompletedIndex = 11;
+                foreach (var b in new[] { BoosterType.Aimline, BoosterType.QueueExtend, BoosterType.SuperFill, BoosterType.MoreBubbles }) p.boosterInventory.Add(b, 2);
+            });
+            Host.Start("gameplay", "12");
+            Assert.True(IsOpen("LevelInfoPopup"));
+            Assert.Equal("12", GameObject.Find("levelText").GetComponent<UnityEngine.UI.Text>().text);
+            foreach (string booster in new[] { "aimlineButton", "queueExtendButton", "superFillButton", "moreBubblesButton" }) Tap(booster);
+            Tap("playButton");
+
+            Assert.False(IsOpen("LevelInfoPopup"));
+            Assert.Equal(LevelDatabase.GetLevelData(12).bubbleCount + 5, Shooter.bubbleQueue.bubbleCount);
+            Assert.Equal(BubbleLauncher.AimLineMode.infinite, Shooter.bubbleLauncher.aimLineMode);
+            Assert.Equal(3, Shooter.bubbleQueue.bubbles.Count());
+            Assert.All(new[] { BoosterType.Aimline, BoosterType.QueueExtend, BoosterType.SuperFill, BoosterType.MoreBubbles }, b => Assert.Equal(1, Data.boosterInventory.GetQuantity(b)));
+            Assert.Contains(EngineHost.Objects().SelectMany(o => o.GetComponents<AudioSource>()), s => s.isPlaying && s.loop);
+            Assert.NotNull(GameObject.Find("Background").GetComponent<SpriteRenderer>().sprite);
+        }
+
+        [Fact]
+        public void PopsCountDownTheObjectiveAndShotsAndTheWinEndsOnTheMissionTallyWithTheLevelReward()
+        {
+            Play("1");
+            Shoot(4, 0);
+            Assert.Equal("4", GameObject.Find("BubbleObjective/BubblesLeft/Count").GetComponent<UnityEngine.UI.Text>().text);
+            Assert.Equal(9, Shooter.bubbleQueue.bubbleCount);
+            Shoot(0, 0);
+            Shoot(8, 0);
+            Host.Wait(3f);
+
+            Assert.Equal(0, Data.highestLevelCompletedIndex);
+            Assert.Contains("\"highestLevelCompletedIndex\": 0", File.ReadAllText(Path.Combine(DataFolder, "save_" + Data.playerId + ".json")));
+            Assert.True(IsOpen("ClearAllBubblesWinPopup"));
+            Tap("CloseButton");
+            Assert.True(IsOpen("SeasonalEventVictoryFlowPopup"));
+            Host.Wait(3f);
+            Assert.True(IsOpen("MissionTallyPopup"));
+            Assert.Equal(1, Data.boosterInventory.GetQuantity(BoosterType.Aimline));
+            Tap("shareButton");
+            Assert.Contains(NativeShare.shared, s => s.Contains("I beat level 1!") && s.Contains("AppIcon_e.png"));
+            Tap("playButton");
+            Assert.Equal("Collection", SceneManager.GetActiveScene().name);
+        }
+
+        [Fact]
+        public void NextOnTheTallyPlaysTheNextLevelOnceTheFirstLevelsTutorialIsDone()
+        {
+            PlayerPrefs.SetInt("MIVILIN_MOVE_FTUE_KEY", 1);
+            Play("1");
+            Shoot(4, 0);
+            Shoot(0, 0);
+            Shoot(8, 0);
+            Host.Wait(3f);
+            Tap("CloseButton");
+            Host.Wait(3f);
+            Tap("playButton");
+            Host.Wait(1f);
+            Assert.Equal("LannodexGameplay", SceneManager.GetActiveScene().name);
+            Assert.Equal(1, BaseGameInitializer.GetLevelConfiguration("levelIndex", 0));
+            Assert.Equal("2", GameObject.Find("levelText").GetComponent<UnityEngine.UI.Text>().text);
+        }
+
+        [Fact]
+        public void InLevelBoostersAreUsedFromStockOrBoughtForCoinsOrEarnedWithAVideo()
+        {
+            Player(p =>
+            {
+                p.highestLevelCompletedIndex = p.lastLevelCompleted = 11;
+                p.boosterInventory.Add(BoosterType.Aimline, 1);
+                p.coinTransactions["gift"] = 100;
+            });
+            Play("12");
+            Host.Wait(3f);
+            Tap("AimLine");
+            Assert.Equal(BubbleLauncher.AimLineMode.infinite, Shooter.bubbleLauncher.aimLineMode);
+            Assert.Equal(0, Data.boosterInventory.GetQuantity(BoosterType.Aimline));
+
+            Tap("RainbowBubble");
+            Assert.True(IsOpen("BuyBoosterPopup"));
+            Tap("WatchVideo");
+            GoogleMobileAds.Api.RewardBasedVideoAd.Instance.HostFinish(true);
+            Host.Wait(1f);
+            Assert.True(IsOpen("PurchaseSuccessPopup"));
+            Tap("CloseButton");
+            Assert.IsType<RainbowBubble>(Shooter.bubbleQueue.bubbles.First());
+            Assert.Equal(0, Data.boosterInventory.GetQuantity(BoosterType.RainbowBubble));
+            Shoot(5, 3);
+
+            Tap("RainbowBubble");
+            Tap("ConfirmButton");
+            Assert.Equal(20, Data.GetCoins());
+            Assert.Equal(1, Data.boosterInventory.GetQuantity(BoosterType.RainbowBubble));
+            Tap("CloseButton");
+            Tap("RainbowBubble");
+            Assert.IsType<RainbowBubble>(Shooter.bubbleQueue.bubbles.First());
+            Assert.Equal(0, Data.boosterInventory.GetQuantity(BoosterType.RainbowBubble));
+        }
+
+        [Fact]
+        public void DroppedItemsAndTheRescuedCharacterMeetTheGoalsAndWinWithTheirPopups()
+        {
+            Play("3", 3);
+            Assert.Equal("0/2", GameObject.Find("ItemObjectives/Item0/Count").GetComponent<UnityEngine.UI.Text>().text);
+            for (int shot = 0; shot < 12 && !Shooter.isGameOver; shot++)
+            {
+                // Each shot goes to the group of its own colour that holds an item up.
+                BubbleColorMask color = Shooter.bubbleQueue.bubbles.First().bubbleColorMask;
+                Shoot(color == BubbleColorMask.Green ? 3 : color == BubbleColorMask.Red ? 6 : 0, 1);
+            }
+            Host.Wait(3f);
+            Assert.True(IsOpen("CollectItemsWinPopup"));
+
+            Play("4");
+            for (int shot = 0; shot < 12 && !Shooter.isGameOver; shot++)
+                Shoot(Shooter.bubbleQueue.bubbles.First().bubbleColorMask == BubbleColorMask.Blue ? 6 : 0, 1);
+            Host.Wait(3f);
+            Assert.True(IsOpen("CollectMivilinWinPopup"));
+            Assert.Equal("Brainy", GameObject.Find("nameText").GetComponent<UnityEngine.UI.Text>().text);
+        }
+    }
+}
