@@ -32,7 +32,7 @@ namespace Lannodex.Tests
         static LannodexPlayerData Data { get { return LannodexSaveService.Instance.playerData; } }
         static LannodexActualGame Game { get { return UnityEngine.Object.FindObjectOfType<LannodexActualGame>(); } }
         static LannodexBubbleShooter Shooter { get { return UnityEngine.Object.FindObjectOfType<LannodexBubbleShooter>(); } }
-        static int Hearts { get { return UnityEngine.Object.FindObjectOfType<HeartService>().heartsRemaining; } }
+        static int Hearts { get { return Data.hearts + Data.extraHearts; } }
 
         static bool IsOpen(string popup) { return NewPopupService.Instance.GetPopup<AnimatorPopup>(popup).isOn; }
 
@@ -186,6 +186,173 @@ namespace Lannodex.Tests
             Host.Wait(3f);
             Assert.True(IsOpen("CollectMivilinWinPopup"));
             Assert.Equal("Brainy", GameObject.Find("nameText").GetComponent<UnityEngine.UI.Text>().text);
+        }
+
+        static string Text(string name) { return GameObject.Find(name).GetComponent<UnityEngine.UI.Text>().text; }
+
+        [Fact]
+        public void OutOfShotsOffersAFreeSecondChanceOnceThenCoinTiersThenTheCoinStoreAndDecliningCostsAHeart()
+        {
+            Player(p => p.coinTransactions["gift"] = 150);
+            Play("2");
+            LoseAllShots();
+            Assert.True(IsOpen("SecondChancePopup"));
+            Tap("freebeeButton");
+            Assert.Equal(5, Shooter.bubbleQueue.bubbleCount);
+            LoseAllShots();
+            Assert.Null(GameObject.Find("freebeeButton"));
+            Assert.Equal("100", Text("priceText"));
+            Tap("ConfirmButton");
+            Assert.Equal(50, Data.GetCoins());
+            LoseAllShots();
+            // The next tier's rainbow bubble is still locked for this player, so the price stays.
+            Assert.Equal("100", Text("priceText"));
+            Tap("ConfirmButton");
+            Assert.True(IsOpen("CoinStorePopup"));
+            Tap("CloseButton");
+            Assert.True(IsOpen("SecondChancePopup"));
+
+            Tap("CancelButton");
+            Assert.Equal(4, Hearts);
+            Assert.True(IsOpen("LosePopup"));
+            Tap("CancelButton");
+            Assert.Equal("Collection", SceneManager.GetActiveScene().name);
+        }
+
+        [Fact]
+        public void WithoutHeartsReplayOpensTheNoHeartsPopupWhereCoinsRefillThemAndTheLevelReplays()
+        {
+            Player(p =>
+            {
+                p.hearts = 1;
+                p.heartReplenishStartTime = DateTimeOffset.Now;
+                p.coinTransactions["gift"] = 120;
+            });
+            Play("2");
+            LoseAllShots();
+            Tap("CancelButton");
+            Assert.Equal(0, Hearts);
+            Tap("ConfirmButton");
+            Assert.True(IsOpen("NoHeartsPopup"));
+            Tap("ConfirmButton");
+            Host.Wait(1f);
+            Assert.Equal(5, Hearts);
+            Assert.Equal(20, Data.GetCoins());
+            Assert.True(IsOpen("LevelInfoPopup"));
+        }
+
+        [Fact]
+        public void QuittingBeforeTheFirstShotRefundsTheBoostersAndAfterItAConfirmedQuitCostsAHeart()
+        {
+            Player(p =>
+            {
+                p.highestLevelCompletedIndex = 11;
+                p.boosterInventory.Add(BoosterType.MoreBubbles, 1);
+            });
+            Play("12", 1, "moreBubblesButton");
+            Assert.Equal(0, Data.boosterInventory.GetQuantity(BoosterType.MoreBubbles));
+            Tap("Pause");
+            Assert.True(IsOpen("PausePopup"));
+            Tap("sfxToggle");
+            Assert.Equal(0f, AudioManager.instance.sfxVolume);
+            Tap("quitButton");
+            Assert.Equal(1, Data.boosterInventory.GetQuantity(BoosterType.MoreBubbles));
+            Assert.Equal(5, Hearts);
+            Assert.Equal("Collection", SceneManager.GetActiveScene().name);
+
+            LoadingScreen.LoadLevel(GameplayScene);
+            Host.Wait(1f);
+            Tap("playButton");
+            Shoot(0, 3);
+            Tap("Pause");
+            Tap("quitButton");
+            Assert.True(IsOpen("LoseHeartWarningPopup"));
+            Tap("ConfirmButton");
+            Assert.Equal(4, Hearts);
+            Assert.True(IsOpen("LosePopup"));
+        }
+
+        const string GameplayScene = "LannodexGameplay";
+
+        [Fact]
+        public void LeavingTheAppMidLevelTakesAHeartAndComingBackReturnsIt()
+        {
+            Play("2");
+            EngineHost.ApplicationPause(true);
+            Assert.Equal(5, Hearts);
+            EngineHost.ApplicationPause(false);
+            Shoot(0, 3);
+            EngineHost.ApplicationPause(true);
+            Host.Wait(1f);
+            Assert.Equal(4, Hearts);
+            Assert.True(IsOpen("PausePopup"));
+            EngineHost.ApplicationPause(false);
+            Assert.Equal(5, Hearts);
+        }
+
+        /// <summary>Shoots each bubble at the pair of its colour on the first row (red 0, green 4, blue 8) until the level ends.</summary>
+        static void ClearPairs()
+        {
+            for (int shot = 0; shot < 10 && !Shooter.isGameOver; shot++)
+            {
+                BubbleColorMask color = Shooter.bubbleQueue.bubbles.First().bubbleColorMask;
+                Shoot(color == BubbleColorMask.Red ? 0 : color == BubbleColorMask.Green ? 4 : 8, 0);
+            }
+            Host.Wait(3f);
+        }
+
+        [Fact]
+        public void AChallengeWinShowsTheLeaderboardThenAFreshChallengeLevelAndAMiniMapWinGoesBackToTheMiniMap()
+        {
+            Player(p =>
+            {
+                p.highestLevelCompletedIndex = 11;
+                p.infinityLevelsPlayed = new System.Collections.Generic.Dictionary<InfinityLevelDifficulty, System.Collections.Generic.List<int>> { { InfinityLevelDifficulty.Easy, new System.Collections.Generic.List<int> { 2 } } };
+            });
+            Host.Start("gameplay", "challenge");
+            ChallengeManager.CheckWhichChallengeIsActive();
+            Tap("playButton");
+            ClearPairs();
+            Assert.True(IsOpen("ClearAllBubblesWinPopup"));
+            Tap("CloseButton");
+            Host.Wait(3f);
+            Assert.True(IsOpen("HeftysChallengeLeaderboardPopup"));
+            Assert.Equal(1, Data.highestInfinityLevelCompleted);
+            Assert.Equal(11, Data.highestLevelCompletedIndex);
+            Tap("playButton");
+            Assert.Equal("Challenge", Text("levelText"));
+            Assert.StartsWith("Easy,", Data.currentInfinityLevelInfo);
+
+            Example.GameplayScene.Configure("minimap 1");
+            LoadingScreen.LoadLevel(GameplayScene);
+            Host.Wait(1f);
+            Assert.Equal("Mini-map 1", Text("levelText"));
+            Tap("playButton");
+            ClearPairs();
+            Assert.True(IsOpen("LannodexMinimapEventWinPopup"));
+            Assert.Equal(1, Data.activeMinimapEventProgress);
+            Tap("CloseButton");
+            Assert.Equal("LannodexMiniMap", SceneManager.GetActiveScene().name);
+            Assert.Equal(11, Data.highestLevelCompletedIndex);
+        }
+
+        [Fact]
+        public void GrantsAndTheCoinStoreFromALinkOpenOverTheLevel()
+        {
+            Play("2");
+            Sony.Deeplinks.Process("grantBooster-aimLine-2");
+            Host.Wait(1f);
+            Assert.True(IsOpen("PurchaseSuccessPopup"));
+            Assert.Equal(2, Data.boosterInventory.GetQuantity(BoosterType.Aimline));
+            Tap("CloseButton");
+            Sony.Deeplinks.Process("showShop");
+            Host.Wait(1f);
+            Assert.True(IsOpen("CoinStorePopup"));
+            Tap("CloseButton");
+            Sony.Deeplinks.Process("iap-coins_small-500");
+            Host.Wait(1f);
+            Assert.True(IsOpen("PurchaseFailPopup"));
+            Assert.Equal(0, Data.GetCoins());
         }
     }
 }

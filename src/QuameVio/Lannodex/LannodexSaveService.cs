@@ -537,6 +537,7 @@ namespace QuameVio.Lannodex {
                 playerData.iapPurchaseHistory = mergedPurchaseHistory;
             }
 
+            playerData.highestInfinityLevelCompleted = Mathf.Max(localData.highestInfinityLevelCompleted, remoteData.highestInfinityLevelCompleted);
             // The infinity levels list follows whichever side has completed the higher infinity
             // level. Remote wins ties.
             playerData.infinityLevelsPlayed = localData.highestInfinityLevelCompleted <= remoteData.highestInfinityLevelCompleted ? remoteData.infinityLevelsPlayed : localData.infinityLevelsPlayed;
