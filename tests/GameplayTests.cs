@@ -36,6 +36,13 @@ namespace Lannodex.Tests
 
         static bool IsOpen(string popup) { return NewPopupService.Instance.GetPopup<AnimatorPopup>(popup).isOn; }
 
+        /// <summary>Runs frames until the popup is open (5 game seconds at most).</summary>
+        static bool OpensNext(string popup)
+        {
+            for (int i = 0; i < 150 && !IsOpen(popup); i++) EngineHost.Step(Host.FrameTime);
+            return IsOpen(popup);
+        }
+
         /// <summary>Taps and lets the popups' transitions end.</summary>
         static void Tap(string name)
         {
@@ -90,6 +97,13 @@ namespace Lannodex.Tests
         [Fact]
         public void PopsCountDownTheObjectiveAndShotsAndTheWinEndsOnTheMissionTallyWithTheLevelReward()
         {
+            Player(p =>
+            {
+                p.activePapaQuestId = "pop_greens";
+                p.activePapaQuestCohortName = "CONTROL";
+                p.activePapaQuestExpiration = DateTimeOffset.UtcNow.AddDays(1);
+                p.activePapaQuestPlayerHasSeen = true;
+            });
             Play("1");
             Shoot(4, 0);
             Assert.Equal("4", GameObject.Find("BubbleObjective/BubblesLeft/Count").GetComponent<UnityEngine.UI.Text>().text);
@@ -103,8 +117,9 @@ namespace Lannodex.Tests
             Assert.True(IsOpen("ClearAllBubblesWinPopup"));
             Tap("CloseButton");
             Assert.True(IsOpen("SeasonalEventVictoryFlowPopup"));
-            Host.Wait(3f);
-            Assert.True(IsOpen("MissionTallyPopup"));
+            Assert.True(OpensNext("PapaQuestVictoryFlowPopup"));
+            Assert.Equal(3, Data.activePapaQuestProgress);
+            Assert.True(OpensNext("MissionTallyPopup"));
             Assert.Equal(1, Data.boosterInventory.GetQuantity(BoosterType.Aimline));
             Tap("shareButton");
             Assert.Contains(NativeShare.shared, s => s.Contains("I beat level 1!") && s.Contains("AppIcon_e.png"));

@@ -1,5 +1,5 @@
-// Stand-in for Unity IAP (the store's billing): it answers unpaid. A purchase fails unless the
-// host or a test's own call has allowed payments; a paid purchase stays pending until confirmed.
+// Stand-in for Unity IAP (the store's billing): it answers unpaid. A purchase fails unless a
+// test's own call has allowed payments; a paid purchase stays pending until confirmed.
 using System;
 using System.Collections.Generic;
 
@@ -31,7 +31,7 @@ namespace UnityEngine.Purchasing
         /// <summary>The ids of the purchases confirmed, in order.</summary>
         public readonly List<string> confirmed = new List<string>();
 
-        /// <summary>Host or test: from now on the player pays (or not).</summary>
+        /// <summary>A test only: from now on the player pays (or not). No start or setting calls it.</summary>
         public void HostAllowPayments(bool allowed) { m_paymentsAllowed = allowed; }
 
         public void InitiatePurchase(string productId, Action<Product> onPaid, Action<Product, PurchaseFailureReason> onFailed)
