@@ -29,6 +29,8 @@ namespace Example
         public static void Boot(string dataFolder, int screenWidth = 1080, int screenHeight = 1920)
         {
             EngineHost.Reset(dataFolder);
+            // A new launch: no cloud sync has run yet.
+            QuameVio.Lannodex.LannodexSaveService.cloudSyncSuccessful = false;
             PublishContent(dataFolder);
             Screen.SetResolution(screenWidth, screenHeight, true);
             BossAnimationTestScene.Register();

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using Newtonsoft.Json;
 using QuameVio.BubbleShooter;
 using QuameVio.ExampleProject;
 using QuameVio.Lannodex;
@@ -16,21 +15,7 @@ namespace Lannodex.Tests
     /// <summary>The gameplay scene as the example starts it: level info, play, win and lose flows.</summary>
     public class GameplayTests : World
     {
-        /// <summary>The player's save on this device before the game starts.</summary>
-        void Player(Action<LannodexPlayerData> change)
-        {
-            var data = new LannodexPlayerData
-            {
-                playerId = SystemInfo.deviceUniqueIdentifier, hearts = 5, timeOfInstall = DateTimeOffset.Now,
-                highestLevelCompletedIndex = -1, missionNpcNotYetAwarded = "",
-                placematPositions = new PlacematModel { npcs = new NpcPlacematData[0] },
-            };
-            change(data);
-            File.WriteAllText(Path.Combine(DataFolder, "save_" + data.playerId + ".json"), JsonConvert.SerializeObject(data));
-        }
-
         static LannodexPlayerData Data { get { return LannodexSaveService.Instance.playerData; } }
-        static LannodexActualGame Game { get { return UnityEngine.Object.FindObjectOfType<LannodexActualGame>(); } }
         static LannodexBubbleShooter Shooter { get { return UnityEngine.Object.FindObjectOfType<LannodexBubbleShooter>(); } }
         static int Hearts { get { return Data.hearts + Data.extraHearts; } }
 
@@ -74,7 +59,7 @@ namespace Lannodex.Tests
         [Fact]
         public void PlayAppliesTheChosenBoostersTakesThemFromTheInventoryAndSetsMusicAndBackground()
         {
-            Player(p =>
+            SaveBeforeStart(p =>
             {
                 p.highestLevelCompletedIndex = 11;
                 foreach (var b in new[] { BoosterType.Aimline, BoosterType.QueueExtend, BoosterType.SuperFill, BoosterType.MoreBubbles }) p.boosterInventory.Add(b, 2);
@@ -97,7 +82,7 @@ namespace Lannodex.Tests
         [Fact]
         public void PopsCountDownTheObjectiveAndShotsAndTheWinEndsOnTheMissionTallyWithTheLevelReward()
         {
-            Player(p =>
+            SaveBeforeStart(p =>
             {
                 p.activePapaQuestId = "pop_greens";
                 p.activePapaQuestCohortName = "CONTROL";
@@ -148,7 +133,7 @@ namespace Lannodex.Tests
         [Fact]
         public void InLevelBoostersAreUsedFromStockOrBoughtForCoinsOrEarnedWithAVideo()
         {
-            Player(p =>
+            SaveBeforeStart(p =>
             {
                 p.highestLevelCompletedIndex = p.lastLevelCompleted = 11;
                 p.boosterInventory.Add(BoosterType.Aimline, 1);
@@ -208,7 +193,7 @@ namespace Lannodex.Tests
         [Fact]
         public void OutOfShotsOffersAFreeSecondChanceOnceThenCoinTiersThenTheCoinStoreAndDecliningCostsAHeart()
         {
-            Player(p => p.coinTransactions["gift"] = 150);
+            SaveBeforeStart(p => p.coinTransactions["gift"] = 150);
             Play("2");
             LoseAllShots();
             Assert.True(IsOpen("SecondChancePopup"));
@@ -237,7 +222,7 @@ namespace Lannodex.Tests
         [Fact]
         public void WithoutHeartsReplayOpensTheNoHeartsPopupWhereCoinsRefillThemAndTheLevelReplays()
         {
-            Player(p =>
+            SaveBeforeStart(p =>
             {
                 p.hearts = 1;
                 p.heartReplenishStartTime = DateTimeOffset.Now;
@@ -259,7 +244,7 @@ namespace Lannodex.Tests
         [Fact]
         public void QuittingBeforeTheFirstShotRefundsTheBoostersAndAfterItAConfirmedQuitCostsAHeart()
         {
-            Player(p =>
+            SaveBeforeStart(p =>
             {
                 p.highestLevelCompletedIndex = 11;
                 p.boosterInventory.Add(BoosterType.MoreBubbles, 1);
@@ -319,7 +304,7 @@ namespace Lannodex.Tests
         [Fact]
         public void AChallengeWinShowsTheLeaderboardThenAFreshChallengeLevelAndAMiniMapWinGoesBackToTheMiniMap()
         {
-            Player(p =>
+            SaveBeforeStart(p =>
             {
                 p.highestLevelCompletedIndex = 11;
                 p.infinityLevelsPlayed = new System.Collections.Generic.Dictionary<InfinityLevelDifficulty, System.Collections.Generic.List<int>> { { InfinityLevelDifficulty.Easy, new System.Collections.Generic.List<int> { 2 } } };
@@ -368,6 +353,28 @@ namespace Lannodex.Tests
             Host.Wait(1f);
             Assert.True(IsOpen("PurchaseFailPopup"));
             Assert.Equal(0, Data.GetCoins());
+        }
+
+        [Fact]
+        public void TheCoinStoreFailsWhileBillingIsUnpaidAndOnceATestAllowsItTheCoinsAreAddedAndSaved()
+        {
+            Play("2");
+            LoseAllShots();
+            Tap("ConfirmButton");
+            Assert.True(IsOpen("CoinStorePopup"));
+            Tap("coins_small");
+            Assert.True(IsOpen("PurchaseFailPopup"));
+            Assert.Equal(0, Data.GetCoins());
+            Tap("closeButtons0");
+            Assert.True(IsOpen("SecondChancePopup"));
+
+            UnityEngine.Purchasing.StoreController.Instance.HostAllowPayments(true);
+            Tap("ConfirmButton");
+            Tap("coins_small");
+            Assert.Equal(500, Data.GetCoins());
+            Assert.True(IsOpen("PurchaseSuccessPopup"));
+            Assert.Equal(new[] { "coins_small" }, UnityEngine.Purchasing.StoreController.Instance.confirmed);
+            Assert.Contains("500", File.ReadAllText(Path.Combine(DataFolder, "save_" + Data.playerId + ".json")));
         }
     }
 }

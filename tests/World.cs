@@ -20,6 +20,19 @@ namespace Lannodex.Tests
             Example.Host.Boot(DataFolder, screenWidth, screenHeight);
         }
 
+        /// <summary>The player's save on this device before the game starts.</summary>
+        protected void SaveBeforeStart(Action<QuameVio.Lannodex.LannodexPlayerData> change)
+        {
+            var data = new QuameVio.Lannodex.LannodexPlayerData
+            {
+                playerId = SystemInfo.deviceUniqueIdentifier, hearts = 5, timeOfInstall = DateTimeOffset.Now.AddDays(-1),
+                highestLevelCompletedIndex = -1, missionNpcNotYetAwarded = "",
+                placematPositions = new QuameVio.Lannodex.PlacematModel { npcs = new QuameVio.Lannodex.NpcPlacematData[0] },
+            };
+            change(data);
+            File.WriteAllText(Path.Combine(DataFolder, "save_" + data.playerId + ".json"), Newtonsoft.Json.JsonConvert.SerializeObject(data));
+        }
+
         public void Dispose()
         {
             EngineHost.log = Console.Error;
