@@ -29,8 +29,10 @@ namespace Example
         public static void Boot(string dataFolder, int screenWidth = 1080, int screenHeight = 1920)
         {
             EngineHost.Reset(dataFolder);
-            // A new launch: no cloud sync has run yet.
+            // A new launch: no cloud sync has run yet, no input is locked and no pre-level booster is chosen.
             QuameVio.Lannodex.LannodexSaveService.cloudSyncSuccessful = false;
+            QuameVio.BubbleShooter.InputLocker.Reset();
+            BaseGameInitializer.SetLevelConfiguration("startBoosters", new HashSet<string>());
             PublishContent(dataFolder);
             Screen.SetResolution(screenWidth, screenHeight, true);
             BossAnimationTestScene.Register();

@@ -41,6 +41,8 @@ namespace Example
                     cells.Add(Letter(board.GetCells(VectorHex.FromColumnRowCoordinates(col, row)).LastOrDefault()));
                 yield return "board " + (row % 2 == 0 ? "" : " ") + string.Join(" ", cells);
             }
+            if (shooter is BossBubbleShooter boss)
+                yield return "boss life: " + boss.bossLife.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture) + " (segment " + (boss.segmentIndex + 1) + ")";
             if (shooter.bubbleQueue != null)
                 yield return "queue: " + string.Join(" ", shooter.bubbleQueue.bubbles.Select(Letter)) + " (shots left " + shooter.bubbleQueue.bubbleCount + ")";
         }

@@ -376,5 +376,81 @@ namespace Lannodex.Tests
             Assert.Equal(new[] { "coins_small" }, UnityEngine.Purchasing.StoreController.Instance.confirmed);
             Assert.Contains("500", File.ReadAllText(Path.Combine(DataFolder, "save_" + Data.playerId + ".json")));
         }
+
+        static BossBubbleShooter Boss { get { return UnityEngine.Object.FindObjectOfType<BossBubbleShooter>(); } }
+
+        static string BossAnimations { get { return string.Join(", ", Boss.BossAnimController.GetComponentInChildren<Animator>(true).history); } }
+
+        [Fact]
+        public void ABubbleLandingOnRowTwelvePopsAndFreeingTheCentreCharacterWinsABossWithCharacterLevel()
+        {
+            Play("26");
+            Host.Wait(6f);
+            Assert.Equal("Azrael(Clone)", Boss.BossAnimController.name);
+            Assert.Equal("AzraelHead", GameObject.Find("BossHud/BossHead").GetComponent<UnityEngine.UI.Image>().sprite.name);
+            // The level deals red and blue in turn, so shots stacked towards the corner never match.
+            for (int shot = 0; shot < 15; shot++) Shoot(9, 14);
+            Assert.Equal(11, Boss.board.lastOccupiedRow);
+            Assert.Equal(5, Boss.bubbleQueue.bubbleCount);
+            Assert.False(Boss.isGameOver);
+
+            LoadingScreen.LoadLevel(GameplayScene);
+            Host.Wait(1f);
+            Tap("playButton");
+            Host.Wait(6f);
+            Shoot(0, 1);
+            Shoot(3, 1);
+            Host.Wait(3f);
+            Assert.True(Boss.IsGameWon());
+            Assert.Contains("DeathState", BossAnimations);
+            Assert.True(IsOpen("BossBeatenPopup"));
+            Tap("CloseButton");
+            Assert.True(OpensNext("CollectMivilinWinPopup"));
+        }
+
+        [Fact]
+        public void TheBossIsLoadedByLocationIntroducedCastsFreezeBallsEachSegmentIdlesLowAndDiesOnTheWin()
+        {
+            Play("21");
+            Host.Wait(6f);
+            Assert.Equal("Gargamel(Clone)", Boss.BossAnimController.name);
+            Assert.Equal("> Intro, CastState", BossAnimations);
+            Assert.All(Boss.board.cells.OfType<FreezeBallBubble>(), f => Assert.Same(f, Boss.board.GetCell(f.col, f.row, 0)));
+
+            UnityEngine.Random.InitState(4);
+            for (int shot = 0; shot < 16 && !Boss.isGameOver; shot++)
+            {
+                Shoot(Boss.bubbleQueue.bubbles.First().bubbleColorMask == BubbleColorMask.Red ? 0 : 3, 1);
+            }
+            Host.Wait(3f);
+            Assert.True(Boss.IsGameWon());
+            Assert.Equal(1, Boss.segmentIndex);
+            Assert.Contains("WhichIdle=1", BossAnimations);
+            Assert.EndsWith("DeathState", BossAnimations);
+            Assert.True(IsOpen("BossBeatenPopup"));
+        }
+
+        [Fact]
+        public void EachHealthThresholdCrossedRaisesTheCounterAttackBubblesFromBelowAndTheHudMetersFollow()
+        {
+            Play("21");
+            Host.Wait(6f);
+            int counterEvents = 0;
+            Boss.BossCounterActivated += () => counterEvents++;
+            Shoot(0, 1);
+            Assert.Equal(0.75f, Boss.bossLife);
+            Assert.Equal(0, counterEvents);
+            int bubbles = Boss.board.cells.Length;
+
+            UnityEngine.Random.InitState(2);
+            Shoot(3, 1);
+            Host.Wait(2f);
+            Assert.Equal(0.5f, Boss.bossLife);
+            Assert.Equal(0.5f, GameObject.Find("BossHud/BossLife/Fill").GetComponent<UnityEngine.UI.Image>().fillAmount);
+            Assert.Equal(1, counterEvents);
+            Assert.Contains("RaiseBubblesState", BossAnimations);
+            // The blues and the freeze ball fell, the segment came back and the attack added two.
+            Assert.Equal(bubbles - 5 + 10 + 2, Boss.board.cells.Length);
+        }
     }
 }

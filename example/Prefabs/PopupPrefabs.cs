@@ -111,7 +111,7 @@ namespace Example
                 case "Button[]": return new[] { Part<Button>(popup, name + "0"), Part<Button>(popup, name + "1") };
                 case "GameObject": return Build.Object(name, popup.transform);
                 case "Transform": return Build.Object(name, popup.transform).transform;
-                case "Sprite": return Sprite.Create(new Texture2D(1, 1, TextureFormat.RGBA32, false), new Rect(0, 0, 1, 1), Vector2.zero).Named(name);
+                case "Sprite": return Build.Sprite(name);
                 case "Bonus":
                     GameObject bonus = new GameObject(name, typeof(RectTransform));
                     bonus.transform.SetParent(popup.transform, false);
@@ -152,12 +152,6 @@ namespace Example
         static T Part<T>(GameObject popup, string name) where T : Component
         {
             return Build.Object(name, popup.transform).AddComponent<T>();
-        }
-
-        static Sprite Named(this Sprite sprite, string name)
-        {
-            sprite.name = name;
-            return sprite;
         }
     }
 }

@@ -20,7 +20,8 @@ namespace Example
         /// <summary>
         /// The game's shooter prefab (or the boss levels' one): the core shooter's parts, its super
         /// meter, a hero for each super, and the game's turn graph (the pre-level boosters are taken
-        /// from the inventory, and the level's hero idles, before the first turn).
+        /// from the inventory, and the level's hero idles, before the first turn); the boss levels'
+        /// one also loads its boss and plays the boss's turns (segments, counter attacks, death).
         /// </summary>
         public static GameObject GameShooter(bool boss = false)
         {
@@ -32,7 +33,8 @@ namespace Example
                 foreach (string superType in new[] { SuperType.bomb, SuperType.north, SuperType.vSplit, SuperType.bounce })
                     heroes.Add(new MivilinBoard.SuperMivilin { superType = superType, anim = Hero("Hero " + superType, shooter.board.bubbleContainer.parent), superSfx = Build.Clip("Hero " + superType) });
                 ((MivilinBoard)shooter.board).Set("m_superMivilins", heroes.ToArray());
-                shooter.GetComponent<PlayMakerFSM>().template = Resources.Load<TextAsset>("Graphs/LannodexTurns");
+                shooter.GetComponent<PlayMakerFSM>().template = Resources.Load<TextAsset>(boss ? "Graphs/BossTurns" : "Graphs/LannodexTurns");
+                if (boss) Build.Object("BossAnimationLoader", shooter.transform).AddComponent<BossAnimationLoader>();
                 return shooter.gameObject;
             });
         }

@@ -106,7 +106,9 @@ namespace Example
             GameObject boss = Example.Build.Object("BossHud", t);
             BossHud bossHud = boss.AddComponent<BossHud>()
                 .Set("m_bossLifeMeters", new[] { Meter(boss.transform, "BossLife") })
-                .Set("m_bossImage", Example.Build.Object("BossHead", boss.transform).AddComponent<Image>());
+                .Set("m_bossImage", Example.Build.Object("BossHead", boss.transform).AddComponent<Image>())
+                .Set("m_gargamelHeadImage", Example.Build.Sprite("GargamelHead"))
+                .Set("m_azraelHeadImage", Example.Build.Sprite("AzraelHead"));
 
             GameObject items = Example.Build.Object("ItemObjectives", t);
             GameplayItemObjectiveHud itemObjectives = items.AddComponent<GameplayItemObjectiveHud>();

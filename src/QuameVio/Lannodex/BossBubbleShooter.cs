@@ -41,6 +41,7 @@ namespace QuameVio.Lannodex
 		public override void Load(ILevelData iLevelData, int loadingLevelIndex, bool testing)
 		{
 			levelData = iLevelData;
+			bossAnimationLoader = GetComponentInChildren<BossAnimationLoader>();
 			if (levelData != null)
 			{
 				m_totalBossHealth = levelData.LannodexData.FreezeBallsRequired;
