@@ -18,6 +18,7 @@ namespace Example
         {
             { "bossanims", BossAnimationTestScene.Name },
             { "gameplay", GameplayScene.Name },
+            { "placemat", PlacematScene.Name },
         };
 
         /// <summary>Scenes that hold no first-commit code: loading one only changes the scene's name.</summary>
@@ -37,6 +38,7 @@ namespace Example
             Screen.SetResolution(screenWidth, screenHeight, true);
             BossAnimationTestScene.Register();
             GameplayScene.Register();
+            PlacematScene.Register();
             foreach (string scene in EmptyScenes) EngineHost.RegisterScene(scene, () => { });
             ServicePrefabs.Register();
             ServicePrefabs.CreatePersistent();
@@ -114,6 +116,30 @@ namespace Example
             return true;
         }
 
+        /// <summary>
+        /// The player presses on the object of that name (or the placemat character of that unique id), drags it by (dx, dy) screen pixels over a
+        /// few frames and lets go; false when there is none to drag.
+        /// </summary>
+        public static bool Drag(string name, float dx, float dy)
+        {
+            GameObject target = EngineHost.Objects().FirstOrDefault(o => o.activeInHierarchy && o.GetComponent<UnityEngine.EventSystems.IDragHandler>() != null
+                && (o.name == name || o.GetComponent<QuameVio.Lannodex.PlacematNpc>()?.uniqueNpcId == name));
+            if (target == null) return false;
+            var pointer = new UnityEngine.EventSystems.PointerEventData(null);
+            foreach (var down in target.GetComponents<UnityEngine.EventSystems.IPointerDownHandler>()) down.OnPointerDown(pointer);
+            EngineHost.Step(FrameTime);
+            const int steps = 5;
+            pointer.delta = new Vector2(dx / steps, dy / steps);
+            for (int i = 0; i < steps; i++)
+            {
+                foreach (var drag in target.GetComponents<UnityEngine.EventSystems.IDragHandler>()) drag.OnDrag(pointer);
+                EngineHost.Step(FrameTime);
+            }
+            foreach (var up in target.GetComponents<UnityEngine.EventSystems.IPointerUpHandler>()) up.OnPointerUp(pointer);
+            EngineHost.Step(FrameTime);
+            return true;
+        }
+
         /// <summary>Runs one typed command; returns what it prints: the whole view for "show", else what changed.</summary>
         public static string Execute(string line)
         {
@@ -137,6 +163,9 @@ namespace Example
                 case "shoot":
                     if (!Shoot(int.Parse(words[1]), int.Parse(words[2]))) return "no shooter waits for a shot";
                     break;
+                case "drag":
+                    if (!Drag(words[1], float.Parse(words[2], CultureInfo.InvariantCulture), float.Parse(words[3], CultureInfo.InvariantCulture))) return "nothing to drag named '" + words[1] + "'";
+                    break;
                 case "video":
                     GoogleMobileAds.Api.RewardBasedVideoAd.Instance.HostFinish(words[1] == "watched");
                     EngineHost.Step(FrameTime);
@@ -154,7 +183,7 @@ namespace Example
                     s_lastShown = Show.Lines();
                     return string.Join("\n", s_lastShown);
                 default:
-                    return "unknown command '" + words[0] + "'; commands: wait SECONDS, key NAME, tap NAME [right], shoot COLUMN ROW, video watched|closed, pause on|off, deeplink LINK, show, quit";
+                    return "unknown command '" + words[0] + "'; commands: wait SECONDS, key NAME, tap NAME [right], shoot COLUMN ROW, drag NAME DX DY, video watched|closed, pause on|off, deeplink LINK, show, quit";
             }
             List<string> now = Show.Lines();
             string changed = string.Join("\n", now.Except(s_lastShown));

@@ -18,10 +18,12 @@ namespace Example
                 lines.Add("camera " + camera.name + " on " + Screen.width + "x" + Screen.height + ": viewport " + camera.rect);
             foreach (BubbleShooter shooter in objects.SelectMany(o => o.GetComponents<BubbleShooter>()).Where(s => s.board != null))
                 lines.AddRange(Board(shooter));
+            foreach (PlacematPresenter placemat in objects.SelectMany(o => o.GetComponents<PlacematPresenter>()))
+                lines.AddRange(Placemat(placemat));
             foreach (LannodexGameplayHud hud in objects.SelectMany(o => o.GetComponents<LannodexGameplayHud>()).Where(h => h.isOn))
                 lines.Add("hud: " + string.Join(", ", hud.GetComponentsInChildren<UnityEngine.UI.Text>().Where(t => !string.IsNullOrEmpty(t.text)).Select(t => PathOf(t.transform).Substring(PathOf(hud.transform).Length + 1) + "=\"" + t.text + "\"")));
-            // Bubbles' animators are left out: the board shows them.
-            foreach (Animator animator in objects.SelectMany(o => o.GetComponents<Animator>()).Where(a => a.GetComponentInParent<IBubble>() == null))
+            // Bubbles' and placemat characters' animators are left out: the board and the placemat lines show them.
+            foreach (Animator animator in objects.SelectMany(o => o.GetComponents<Animator>()).Where(a => a.GetComponentInParent<IBubble>() == null && a.GetComponentInParent<PlacematNpc>() == null))
                 lines.Add("animator " + PathOf(animator.transform) + ": " + string.Join(", ", animator.history));
             foreach (AnimatorPopup popup in objects.SelectMany(o => o.GetComponents<AnimatorPopup>()).Where(p => p.isOn))
                 lines.Add(Popup(popup));
@@ -45,6 +47,16 @@ namespace Example
                 yield return "boss life: " + boss.bossLife.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture) + " (segment " + (boss.segmentIndex + 1) + ")";
             if (shooter.bubbleQueue != null)
                 yield return "queue: " + string.Join(" ", shooter.bubbleQueue.bubbles.Select(Letter)) + " (shots left " + shooter.bubbleQueue.bubbleCount + ")";
+        }
+
+        /// <summary>The placemat: its location, scroll and zoom, then its characters front to back (position, carried, mission giver).</summary>
+        public static IEnumerable<string> Placemat(PlacematPresenter placemat)
+        {
+            var scroll = placemat.GetComponent<UnityEngine.UI.ScrollRect>();
+            yield return "placemat " + placemat.CurrentLocationId + ": scroll (" + scroll.horizontalNormalizedPosition.ToString("0.00") + ", " + scroll.verticalNormalizedPosition.ToString("0.00") + "), zoom " + scroll.content.localScale.x.ToString("0.00");
+            foreach (PlacematNpc npc in placemat.GetPlacematNpcs().OrderByDescending(n => n.transform.GetSiblingIndex()))
+                yield return "npc " + npc.uniqueNpcId + " (" + npc.npcId + ") at (" + npc.rectTransform.anchoredPosition.x.ToString("0") + ", " + npc.rectTransform.anchoredPosition.y.ToString("0") + ")"
+                    + (npc.character != null && npc.character.pickedUp ? " carried" : "") + (npc.isMissionGiver ? " mission giver" : "");
         }
 
         /// <summary>A bubble as a letter: its colour's initial, else the initial of its kind in lower case.</summary>

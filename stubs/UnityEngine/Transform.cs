@@ -49,6 +49,8 @@ namespace UnityEngine
             m_parent.children.Add(this);
         }
 
+        public int GetSiblingIndex() { return m_parent == null ? 0 : m_parent.children.IndexOf(this); }
+
         public void SetSiblingIndex(int index)
         {
             if (m_parent == null) return;

@@ -134,11 +134,27 @@ namespace UnityEngine.UI
         public Texture texture { get; set; }
     }
 
+    /// <summary>
+    /// A scroll view over its content: a normalized position of 0 shows the content's left (bottom)
+    /// edge, 1 its right (top) edge, and the content moves to match (its size, scaled, against the
+    /// scroll rect's own size). It starts at the centre.
+    /// </summary>
     public class ScrollRect : Behaviour
     {
-        public float horizontalNormalizedPosition { get; set; }
-        public float verticalNormalizedPosition { get; set; }
+        public RectTransform content;
+        float m_horizontal = 0.5f, m_vertical = 0.5f;
+
+        public float horizontalNormalizedPosition { get { return m_horizontal; } set { m_horizontal = value; Scroll(); } }
+        public float verticalNormalizedPosition { get { return m_vertical; } set { m_vertical = value; Scroll(); } }
         public Vector2 velocity { get; set; }
+
+        void Scroll()
+        {
+            if (content == null) return;
+            Vector2 view = transform is RectTransform rect ? rect.sizeDelta : Vector2.zero;
+            Vector2 size = content.sizeDelta * content.localScale.x;
+            content.anchoredPosition = new Vector2(-(size.x - view.x) * (m_horizontal - 0.5f), -(size.y - view.y) * (m_vertical - 0.5f));
+        }
 
         public void OnEndDrag(EventSystems.PointerEventData eventData) { velocity = Vector2.zero; }
     }

@@ -7,7 +7,7 @@ namespace QuameVio.Lannodex
 	/// <summary>
 	/// A character on the placemat that the player can pick up and drag. A drag reports the pick-up,
 	/// every move, then the start of the drop and the drop. Characters sort by height: the lower one
-	/// comes first and is drawn in front.
+	/// comes first and is drawn in front. It shows its animated character, which tilts while carried.
 	/// </summary>
 	public class PlacematNpc : MonoBehaviour, IComparable<PlacematNpc>, IPointerDownHandler, IDragHandler, IPointerUpHandler
 	{
@@ -21,6 +21,7 @@ namespace QuameVio.Lannodex
 
 		private bool m_pickUpEnabled;
 		private bool m_dragging;
+		private CollectNpcAnimController m_character;
 
 		public event Action<PlacematNpc> PositionChanged;
 
@@ -61,6 +62,21 @@ namespace QuameVio.Lannodex
 			get { return m_giftPlacement; }
 		}
 
+		/// <summary>The animated character, once loaded.</summary>
+		public CollectNpcAnimController character
+		{
+			get { return m_character; }
+		}
+
+		private void Start()
+		{
+			CollectionNpcAnimationData? animData = MivilinDatabase.Instance.GetAnimData(npcId);
+			if (animData.HasValue)
+			{
+				new CollectionNpcAnimationLoader(this).GetAnimInstance(npcId, animData.Value, loaded => m_character = loaded, transform);
+			}
+		}
+
 		public int CompareTo(PlacematNpc other)
 		{
 			return rectTransform.anchoredPosition.y.CompareTo(other.rectTransform.anchoredPosition.y);
@@ -73,6 +89,10 @@ namespace QuameVio.Lannodex
 				return;
 			}
 			m_dragging = true;
+			if (m_character != null)
+			{
+				m_character.pickedUp = true;
+			}
 			NpcPickedUp?.Invoke(uniqueNpcId);
 		}
 
@@ -94,6 +114,10 @@ namespace QuameVio.Lannodex
 				return;
 			}
 			m_dragging = false;
+			if (m_character != null)
+			{
+				m_character.pickedUp = false;
+			}
 			NpcDropStarted?.Invoke(this);
 			NpcDroppedOntoPlacemat?.Invoke(uniqueNpcId);
 		}
