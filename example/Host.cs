@@ -163,6 +163,10 @@ namespace Example
                 case "shoot":
                     if (!Shoot(int.Parse(words[1]), int.Parse(words[2]))) return "no shooter waits for a shot";
                     break;
+                case "placemat":
+                    if (!PlacematScene.Command(words)) return "usage: placemat location ID | move ID LOCATION | pan ID | giver NPC | friend";
+                    EngineHost.Step(FrameTime);
+                    break;
                 case "drag":
                     if (!Drag(words[1], float.Parse(words[2], CultureInfo.InvariantCulture), float.Parse(words[3], CultureInfo.InvariantCulture))) return "nothing to drag named '" + words[1] + "'";
                     break;
@@ -183,7 +187,7 @@ namespace Example
                     s_lastShown = Show.Lines();
                     return string.Join("\n", s_lastShown);
                 default:
-                    return "unknown command '" + words[0] + "'; commands: wait SECONDS, key NAME, tap NAME [right], shoot COLUMN ROW, drag NAME DX DY, video watched|closed, pause on|off, deeplink LINK, show, quit";
+                    return "unknown command '" + words[0] + "'; commands: wait SECONDS, key NAME, tap NAME [right], shoot COLUMN ROW, drag NAME DX DY, video watched|closed, pause on|off, deeplink LINK, placemat ..., show, quit";
             }
             List<string> now = Show.Lines();
             string changed = string.Join("\n", now.Except(s_lastShown));

@@ -1,0 +1,148 @@
+using System.IO;
+using System.Linq;
+using Example;
+using QuameVio.BubbleShooter;
+using QuameVio.Lannodex;
+using UnityEngine;
+using Xunit;
+using Host = Example.Host;
+
+namespace Lannodex.Tests
+{
+    /// <summary>The placemat scene: the first commit's tester lays out its model; the collection's commands act on it.</summary>
+    public class PlacematTests : World
+    {
+        static PlacematPresenter Placemat { get { return Object.FindObjectOfType<PlacematPresenter>(); } }
+
+        static PlacematNpc Npc(string uniqueId) { return Placemat.GetPlacematNpcs().Single(n => n.uniqueNpcId == uniqueId); }
+
+        static string[] Shown() { return Placemat.GetPlacematNpcs().Select(n => n.uniqueNpcId).OrderBy(id => id).ToArray(); }
+
+        static void Run(string command) { Assert.Equal("", Host.Execute(command).Split('\n').FirstOrDefault(l => l.StartsWith("usage")) ?? ""); }
+
+        [Fact]
+        public void TheModelIsLaidOutForTheCurrentLocationWithTheLowerCharactersInFront()
+        {
+            Host.Start("placemat");
+            Assert.Equal(new[] { "brainy-1", "clumsy-1", "hefty-1", "mushroom-1", "papa-1" }, Shown());
+            Assert.Equal(new Vector2(400f, 300f), Npc("brainy-1").rectTransform.anchoredPosition);
+            Assert.True(Npc("clumsy-1").transform.GetSiblingIndex() > Npc("papa-1").transform.GetSiblingIndex());
+            Assert.NotNull(Npc("papa-1").character);
+        }
+
+        [Fact]
+        public void ADroppedCharacterStaysInBoundsPushesItsNeighboursAwayAndTheLayoutIsSaved()
+        {
+            Host.Start("placemat");
+            Assert.True(Host.Drag("papa-1", 350f, 250f));
+            Host.Wait(3f);
+            Vector2 papa = Npc("papa-1").rectTransform.anchoredPosition, brainy = Npc("brainy-1").rectTransform.anchoredPosition;
+            Assert.Equal(new Vector2(350f, 250f), papa);
+            float x = (brainy.x - papa.x) / 225f, y = (brainy.y - papa.y) / 165f;
+            Assert.True(x * x + y * y >= 1f);
+            Assert.True(Npc("brainy-1").transform.GetSiblingIndex() < Npc("papa-1").transform.GetSiblingIndex());
+
+            Assert.True(Host.Drag("clumsy-1", 5000f, 0f));
+            Assert.Equal(PlacematScene.MapSize.x / 2f - 150f, Npc("clumsy-1").rectTransform.anchoredPosition.x);
+
+            EngineHost.ApplicationQuit();
+            string save = File.ReadAllText(Path.Combine(DataFolder, "save_" + LannodexSaveService.Instance.userId + ".json"));
+            Assert.Contains("\"x\": 350.0", save);
+        }
+
+        [Fact]
+        public void CarryingACharacterDrawsItOnTopAndTiltsIt()
+        {
+            Host.Start("placemat");
+            PlacematNpc hefty = Npc("hefty-1");
+            var pointer = new UnityEngine.EventSystems.PointerEventData(null) { delta = new Vector2(10f, 0f) };
+            hefty.OnPointerDown(pointer);
+            hefty.OnDrag(pointer);
+            EngineHost.Step(Host.FrameTime);
+            Assert.Equal(-5f, hefty.transform.localPosition.z);
+            Assert.True(hefty.character.pickedUp);
+            hefty.OnPointerUp(pointer);
+            Assert.False(hefty.character.pickedUp);
+        }
+
+        [Fact]
+        public void CharactersMoveBetweenLocationsAndTheInventoryAndTheShownLocationSwitches()
+        {
+            Host.Start("placemat");
+            Run("placemat move brainy-1 INVENTORY");
+            Run("placemat move hefty-1 forestLocation");
+            Assert.Equal(new[] { "clumsy-1", "mushroom-1", "papa-1" }, Shown());
+            Run("placemat location forestLocation");
+            Assert.Equal(new[] { "hefty-1", "smurfette-1" }, Shown());
+            Assert.Equal("INVENTORY", Placemat.Model.npcs.Single(n => n.uniqueNpcId == "brainy-1").location);
+        }
+
+        [Fact]
+        public void PanningScrollsUntilTheCharacterIsCentredOrTheMapEdgeAndLocksInputMeanwhile()
+        {
+            Host.Start("placemat");
+            Run("placemat pan papa-1");
+            Assert.Equal(InputLocker.Inputs.NONE, InputLocker.allowedInputs);
+            Host.Wait(3f);
+            Vector3 viewport = Camera.main.WorldToViewportPoint(Npc("papa-1").transform.position);
+            Assert.InRange(viewport.x, 0.495f, 0.505f);
+            Assert.InRange(viewport.y, 0.345f, 0.355f);
+            Assert.Equal(InputLocker.Inputs.OTHER | InputLocker.Inputs.PLAY_LEVEL | InputLocker.Inputs.BOOST, InputLocker.allowedInputs);
+
+            Run("placemat pan clumsy-1");
+            Host.Wait(3f);
+            var scroll = Placemat.GetComponent<UnityEngine.UI.ScrollRect>();
+            Assert.Equal(new Vector2(1f, 0f), new Vector2(scroll.horizontalNormalizedPosition, scroll.verticalNormalizedPosition));
+        }
+
+        [Fact]
+        public void AMissionGiverCountsOnlyInTheShownLocationAndMarksAreCleared()
+        {
+            Host.Start("placemat");
+            Assert.True(Placemat.IsMivilinAvailableInCurrentLocation("papa-1"));
+            Assert.False(Placemat.IsMivilinAvailableInCurrentLocation("smurfette-1"));
+            Assert.True(Placemat.IsMivilinAvailableOnLocation("Smurfette", "forestLocation"));
+            Npc("papa-1").isMissionGiver = true;
+            Placemat.UnmarkMissionGivers();
+            Assert.False(Npc("papa-1").isMissionGiver);
+        }
+
+        [Fact]
+        public void AFriendsVillageIsShownReadOnlyAndLeavesThePlayersLayoutAlone()
+        {
+            Host.Start("placemat");
+            Run("placemat friend");
+            Assert.Equal(new[] { "clumsy-9", "hefty-9" }, Shown());
+            Assert.True(Host.Drag("hefty-9", 300f, 0f));
+            Assert.Equal(new Vector2(-200f, 100f), Npc("hefty-9").rectTransform.anchoredPosition);
+            Assert.DoesNotContain(LannodexSaveService.Instance.playerData.placematPositions.npcs, n => n.uniqueNpcId == "hefty-9");
+        }
+
+        [Fact]
+        public void AnimatedCharactersRotateTheirIdlesByWeightAndReactWithTheirOccasionalClip()
+        {
+            Host.Start("placemat");
+            CollectNpcGraphicController papa = null;
+            new CollectionNpcGraphicLoader(Placemat).GetGraphicInstance("Papa", MivilinDatabase.Instance.GetAnimData("Papa").Value, loaded => papa = loaded);
+            Host.Wait(0.5f);
+            Assert.NotNull(papa);
+            Spine.AnimationState state = papa.GetComponent<Spine.Unity.SkeletonGraphic>().AnimationState;
+            papa.PlayLoopingAnimation("Idle");
+            Random.InitState(3);
+            var played = new System.Collections.Generic.List<string>();
+            for (int i = 0; i < 40; i++)
+            {
+                Host.Wait(0.5f);
+                played.Add(papa.GetCurrentAnimationName());
+            }
+            Assert.Contains("Idle", played);
+            Assert.Contains("Idle2", played);
+            Assert.True(played.Count(c => c == "Idle") > played.Count(c => c == "Idle2"));
+
+            papa.Hit();
+            Assert.Equal("Wave", papa.GetCurrentAnimationName());
+            Host.Wait(1.5f);
+            Assert.Equal("Idle", papa.GetCurrentAnimationName());
+        }
+    }
+}
