@@ -16,13 +16,14 @@ namespace Example
         /// <summary>The scene each start word opens.</summary>
         public static readonly Dictionary<string, string> Scenes = new Dictionary<string, string>
         {
+            { "collection", CollectionScene.Name },
             { "bossanims", BossAnimationTestScene.Name },
             { "gameplay", GameplayScene.Name },
             { "placemat", PlacematScene.Name },
         };
 
         /// <summary>Scenes that hold no first-commit code: loading one only changes the scene's name.</summary>
-        static readonly string[] EmptyScenes = { "Collection", "CollectionFriend", "LannodexMiniMap", "LannodexMap", "LannodexLevelEditor", "EmptyScene" };
+        static readonly string[] EmptyScenes = { "LannodexMiniMap", "LannodexMap", "LannodexLevelEditor", "EmptyScene" };
 
         static List<string> s_lastShown = new List<string>();
 
@@ -39,6 +40,7 @@ namespace Example
             BossAnimationTestScene.Register();
             GameplayScene.Register();
             PlacematScene.Register();
+            CollectionScene.Register();
             foreach (string scene in EmptyScenes) EngineHost.RegisterScene(scene, () => { });
             ServicePrefabs.Register();
             ServicePrefabs.CreatePersistent();

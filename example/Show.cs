@@ -18,6 +18,8 @@ namespace Example
                 lines.Add("camera " + camera.name + " on " + Screen.width + "x" + Screen.height + ": viewport " + camera.rect);
             foreach (BubbleShooter shooter in objects.SelectMany(o => o.GetComponents<BubbleShooter>()).Where(s => s.board != null))
                 lines.AddRange(Board(shooter));
+            foreach (PlayMakerFSM fsm in objects.SelectMany(o => o.GetComponents<PlayMakerFSM>()).Where(f => f.template != null && f.GetComponent<BubbleShooter>() == null))
+                lines.Add("fsm " + fsm.FsmName + ": " + fsm.ActiveStateName);
             foreach (PlacematPresenter placemat in objects.SelectMany(o => o.GetComponents<PlacematPresenter>()))
                 lines.AddRange(Placemat(placemat));
             foreach (LannodexGameplayHud hud in objects.SelectMany(o => o.GetComponents<LannodexGameplayHud>()).Where(h => h.isOn))

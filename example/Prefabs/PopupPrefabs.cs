@@ -52,6 +52,25 @@ namespace Example
             ("NoInternetPopup", typeof(ClosePopup), ""),
             ("PapaQuestIntroPopup", typeof(ClosePopup), ""),
             ("PapaQuestPopup", typeof(ClosePopup), ""),
+            ("MissionProgressPopup", typeof(ClosePopup), ""),
+            ("FindMivilinPopup", typeof(ClosePopup), ""),
+            ("ABTestingCheatPopup", typeof(ABTestingCheatPopup), ""),
+            ("AboutPopup", typeof(AboutPopup), "m_supportButton:Button m_newDailyGiftButton:Button m_dialogueDebugButton:Button m_abTestingCheatButton:Button"),
+            ("AllLevelsCompletedPopup", typeof(AllLevelsCompletedPopup), ""),
+            ("BuyHeartRefillPopup", typeof(BuyHeartRefillPopup), "m_coinsText:Text m_heartCostText:Text m_facebookButton:Button m_requestButton:Button m_sendButton:Button m_acceptButton:Button"),
+            ("CinematicDebugPopup", typeof(CinematicDebugPopup), "m_indexText:Text m_doneButton:Button"),
+            ("ComingSoonPopup", typeof(LannodexComingSoonPopup), ""),
+            ("FacebookConnectPopup", typeof(ConfirmCancelPopup), ""),
+            ("LannodexMinimapEventCompletedPopup", typeof(LannodexMinimapEventCompletedPopup), "m_shareButton:Button"),
+            ("LeaderboardPopup", typeof(LannodexLeaderboardPopup), "m_rowPrefab:Prefab.Button m_rowContainer:Transform m_facebookButton:Button"),
+            ("LeaderboardUserInfoPopup", typeof(LannodexLeaderboardUserInfoPopup), "m_nameText:Text m_rankText:Text m_levelText:Text m_collectionButton:Button"),
+            ("MailboxPopup", typeof(MailboxPopup), "m_mailItemPrefab:Prefab.MailItem m_mailItemContainer:Transform m_sendLivesButton:Button m_facebookButton:Button"),
+            ("MissionGoalPopup", typeof(MissionGoalPopup), "m_levelText:Text m_rewardImage:Image"),
+            ("RewardsSequencePopup", typeof(RewardsSequencePopup), "m_rewardIcon:Image m_rowPrefab:Prefab.Text m_rowContainer:Transform m_collectButton:Button m_movementTarget:Transform"),
+            ("SendLivesPopup", typeof(SendLivesPopup), ""),
+            ("SettingsPopup", typeof(MivilinSettingsPopup), "m_bgmToggle:Toggle m_sfxToggle:Toggle m_supportButton:Button m_aboutButton:Button m_facebookButton:Button"),
+            ("UnlimitedHeartsBoosterPopup", typeof(UnlimitedHeartsBoosterPopup), "m_timeLeftText:Text"),
+            ("UnlimitedHeartsEventPopup", typeof(UnlimitedHeartsEventPopup), "m_messageText:Text"),
         };
 
         static readonly Dictionary<string, Func<GameObject>> s_builders = s_popups.ToDictionary(p => p.key, p => (Func<GameObject>)(() => Make(p.key, p.type, p.parts)));
@@ -131,6 +150,11 @@ namespace Example
         {
             GameObject row = Build.Object(name);
             if (kind == "Text") return row.AddComponent<Text>();
+            if (kind == "MailItem")
+                return row.AddComponent<MailItem>()
+                    .Set("m_text", Part<Text>(row, "Text"))
+                    .Set("m_acceptButton", Part<Button>(row, "acceptButton"))
+                    .Set("m_sendButton", Part<Button>(row, "sendButton"));
             Build.Object("Label", row.transform).AddComponent<Text>();
             if (kind == "Image") return row.AddComponent<Image>();
             return row.AddComponent<Button>();

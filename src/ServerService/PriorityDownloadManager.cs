@@ -5,8 +5,8 @@ using QuameVio.ServerService;
 namespace ServerService
 {
 	/// <summary>
-	/// Downloads a requested file from the CDN into the download folder at once, and calls back on
-	/// the next frame with its local path.
+	/// Hands back a file that is already on the device at once; else downloads it from the CDN into
+	/// the download folder and calls back on the next frame with its local path.
 	/// </summary>
 	public class PriorityDownloadManager : IPriorityDownloadManager
 	{
@@ -19,6 +19,12 @@ namespace ServerService
 
 		public void GetLocalPathAsync(DownloadRequest request)
 		{
+			string local = DownloadManager.Instance.GetLocalPath(request.fileName);
+			if (local != null)
+			{
+				request.callback(new CdnResult { Success = true, LocalPath = local });
+				return;
+			}
 			CoroutineRunner.Instance.StartCoroutine(Download(request));
 		}
 

@@ -1,6 +1,7 @@
 // Stand-in for PlayMaker (an outside visual state-machine library): an FSM of named states, each with
-// its actions and its event transitions. The graph comes from a template (json) that the host sets
-// on the component, as the prefab or scene held it.
+// its actions and its event transitions, global transitions and bool variables, and two of the
+// library's standard actions (SendMessage, BoolTest). The graph comes from a template (json) that
+// the host sets on the component, as the prefab or scene held it.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -79,6 +80,7 @@ namespace HutongGames.PlayMaker
     public class Fsm
     {
         internal readonly List<FsmState> states = new List<FsmState>();
+        internal readonly Dictionary<string, string> globalTransitions = new Dictionary<string, string>();
         internal string startState;
         string m_pendingEvent;
         bool m_transitioning;
@@ -95,6 +97,8 @@ namespace HutongGames.PlayMaker
         public void Event(string eventName)
         {
             if (ActiveState == null && !m_transitioning) Start();
+            // The first event a state sends is the one it leaves by (a Finish after it changes nothing).
+            if (m_transitioning && m_pendingEvent != null) return;
             m_pendingEvent = eventName;
             if (!m_transitioning) Run(null);
         }
@@ -114,6 +118,7 @@ namespace HutongGames.PlayMaker
                     m_pendingEvent = null;
                     string next;
                     if (ActiveState != null && ActiveState.transitions.TryGetValue(e, out next)) Enter(next);
+                    else if (globalTransitions.TryGetValue(e, out next)) Enter(next);
                 }
             }
             finally { m_transitioning = false; }
@@ -188,6 +193,11 @@ public class PlayMakerFSM : MonoBehaviour
             JsonElement root = doc.RootElement;
             fsm.Name = root.GetProperty("name").GetString();
             fsm.startState = root.GetProperty("start").GetString();
+            JsonElement extra;
+            if (root.TryGetProperty("globalTransitions", out extra))
+                foreach (JsonProperty t in extra.EnumerateObject()) fsm.globalTransitions[t.Name] = t.Value.GetString();
+            if (root.TryGetProperty("boolVariables", out extra))
+                foreach (JsonProperty v in extra.EnumerateObject()) fsm.Variables.FindFsmBool(v.Name).Value = v.Value.GetBoolean();
             foreach (JsonElement s in root.GetProperty("states").EnumerateArray())
             {
                 var state = new FsmState { Name = s.GetProperty("name").GetString() };
@@ -228,5 +238,33 @@ public class PlayMakerFSM : MonoBehaviour
             }
         }
         return action;
+    }
+}
+
+namespace HutongGames.PlayMaker.Actions
+{
+    /// <summary>Standard action: calls the method on every behaviour of the FSM's object that has it, then finishes.</summary>
+    public class SendMessage : FsmStateAction
+    {
+        public FsmString functionName;
+
+        public override void OnEnter()
+        {
+            Owner.SendMessage(functionName.Value, UnityEngine.SendMessageOptions.DontRequireReceiver);
+            Finish();
+        }
+    }
+
+    /// <summary>Standard action: sends isTrue or isFalse by the FSM's bool variable of that name.</summary>
+    public class BoolTest : FsmStateAction
+    {
+        public FsmString boolVariable;
+        public FsmEvent isTrue;
+        public FsmEvent isFalse;
+
+        public override void OnEnter()
+        {
+            Fsm.Event(Fsm.Variables.FindFsmBool(boolVariable.Value).Value ? isTrue : isFalse);
+        }
     }
 }
