@@ -142,6 +142,23 @@ namespace Example
             return true;
         }
 
+        /// <summary>
+        /// Two fingers touch the screen's centre 300 pixels apart, move over ten frames until they
+        /// are 300 times the factor apart (above 1 spreads, below 1 pinches), then lift.
+        /// </summary>
+        public static void Pinch(float factor)
+        {
+            var centre = new Vector2(Screen.width / 2f, Screen.height / 2f);
+            for (int i = 0; i <= 10; i++)
+            {
+                float half = 150f * (1f + (factor - 1f) * i / 10f);
+                Input.HostTouches(new Touch { fingerId = 0, position = centre - new Vector2(half, 0f) }, new Touch { fingerId = 1, position = centre + new Vector2(half, 0f) });
+                EngineHost.Step(FrameTime);
+            }
+            Input.HostTouches();
+            EngineHost.Step(FrameTime);
+        }
+
         /// <summary>Runs one typed command; returns what it prints: the whole view for "show", else what changed.</summary>
         public static string Execute(string line)
         {
@@ -169,6 +186,9 @@ namespace Example
                     if (!PlacematScene.Command(words)) return "usage: placemat location ID | move ID LOCATION | pan ID | giver NPC | friend";
                     EngineHost.Step(FrameTime);
                     break;
+                case "pinch":
+                    Pinch(float.Parse(words[1], CultureInfo.InvariantCulture));
+                    break;
                 case "drag":
                     if (!Drag(words[1], float.Parse(words[2], CultureInfo.InvariantCulture), float.Parse(words[3], CultureInfo.InvariantCulture))) return "nothing to drag named '" + words[1] + "'";
                     break;
@@ -189,7 +209,7 @@ namespace Example
                     s_lastShown = Show.Lines();
                     return string.Join("\n", s_lastShown);
                 default:
-                    return "unknown command '" + words[0] + "'; commands: wait SECONDS, key NAME, tap NAME [right], shoot COLUMN ROW, drag NAME DX DY, video watched|closed, pause on|off, deeplink LINK, placemat ..., show, quit";
+                    return "unknown command '" + words[0] + "'; commands: wait SECONDS, key NAME, tap NAME [right], shoot COLUMN ROW, drag NAME DX DY, pinch FACTOR, video watched|closed, pause on|off, deeplink LINK, placemat ..., show, quit";
             }
             List<string> now = Show.Lines();
             string changed = string.Join("\n", now.Except(s_lastShown));

@@ -52,6 +52,7 @@ namespace Example
             ("NoInternetPopup", typeof(ClosePopup), ""),
             ("PapaQuestIntroPopup", typeof(ClosePopup), ""),
             ("PapaQuestPopup", typeof(ClosePopup), ""),
+            ("PressPlayFTUE", typeof(ConfirmPopup), ""),
             ("MissionProgressPopup", typeof(ClosePopup), ""),
             ("FindMivilinPopup", typeof(ClosePopup), ""),
             ("ABTestingCheatPopup", typeof(ABTestingCheatPopup), ""),

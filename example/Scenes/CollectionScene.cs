@@ -16,6 +16,8 @@ namespace Example
 
         public static void Register()
         {
+            // The hint arrow that the play-button tutorial points with (a BounceArrow by the play button).
+            EngineHost.RegisterPrefab("Hints/PlayButtonArrow", EngineHost.Asset(() => Example.Build.Object("PlayButtonArrow").AddComponent<BounceArrow>().gameObject));
             EngineHost.RegisterScene(Name, Build);
             EngineHost.RegisterScene(FriendName, BuildFriend);
         }

@@ -233,7 +233,9 @@ public class PlayMakerFSM : MonoBehaviour
                 if (f.FieldType == typeof(FsmString)) value = new FsmString { Value = p.Value.GetString() };
                 else if (f.FieldType == typeof(FsmBool)) value = new FsmBool { Value = p.Value.GetBoolean() };
                 else if (f.FieldType == typeof(FsmEvent)) value = new FsmEvent(p.Value.GetString());
-                else value = JsonSerializer.Deserialize(p.Value.GetRawText(), f.FieldType);
+                // An object (a prefab or asset) is named by its Resources path.
+                else if (typeof(UnityEngine.Object).IsAssignableFrom(f.FieldType)) value = Resources.Load(p.Value.GetString(), f.FieldType);
+                else value = JsonSerializer.Deserialize(p.Value.GetRawText(), f.FieldType, new JsonSerializerOptions { IncludeFields = true });
                 f.SetValue(action, value);
             }
         }
