@@ -106,6 +106,9 @@ namespace Example
                 .Set("m_collectionViewModel", viewModel)
                 .Set("m_collectionView", view)
                 .Set("m_collectionPanesController", panes);
+            // The location arrows call the controller, as the scene's buttons were wired.
+            GameObject.Find("LocationLeft").GetComponent<Button>().onClick.AddListener(controller.HandleLeftArrowLocationClick);
+            GameObject.Find("LocationRight").GetComponent<Button>().onClick.AddListener(controller.HandleRightArrowLocationClick);
             services.SetActive(true);
             flow.SetActive(true);
         }
