@@ -71,26 +71,6 @@ namespace Lannodex.Tests
         }
 
         [Fact]
-        public void PinchingZoomsTheMapWithinItsLimitsAndLeavingForALevelHalvesTheZoomAndRecentresTheMap()
-        {
-            Returning(3);
-            StartAndSettle();
-            var zoom = UnityEngine.Object.FindObjectOfType<PinchToZoom>();
-            Host.Pinch(1.5f);
-            Host.Wait(2f);
-            float zoomed = zoom.targetScale;
-            Assert.InRange(zoomed, 1.05f, 3f);
-            Host.Pinch(20f);
-            Assert.Equal(3f, zoom.targetScale);
-
-            var scroll = UnityEngine.Object.FindObjectOfType<PlacematPresenter>().GetComponent<ScrollRect>();
-            scroll.horizontalNormalizedPosition = 0.9f;
-            Assert.True(GameObject.Find("Play").GetComponent<Button>().HostClick());
-            Assert.Equal(1.5f, zoom.targetScale);
-            Assert.InRange(scroll.horizontalNormalizedPosition, 0.5f, 0.899f);
-        }
-
-        [Fact]
         public void PlayStartsTheNextLevelAndWithoutHeartsOffersARefillThatThePlusButtonAlsoBuys()
         {
             Returning(3, p => { p.hearts = 0; p.coinTransactions["gift"] = 500; });

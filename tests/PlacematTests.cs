@@ -144,5 +144,24 @@ namespace Lannodex.Tests
             Host.Wait(1.5f);
             Assert.Equal("Idle", papa.GetCurrentAnimationName());
         }
+
+        [Fact]
+        public void PinchingZoomsTheMapWithinItsLimitsAndLeavingForALevelHalvesTheZoomAndRecentresTheMap()
+        {
+            Host.Start("placemat");
+            var zoom = Object.FindObjectOfType<PinchToZoom>();
+            Host.Pinch(1.5f);
+            Host.Wait(2f);
+            Assert.InRange(zoom.targetScale, 1.05f, 3f);
+            Assert.InRange(Placemat.GetComponent<UnityEngine.UI.ScrollRect>().content.localScale.x, 1.05f, 3f);
+            Host.Pinch(20f);
+            Assert.Equal(3f, zoom.targetScale);
+
+            var scroll = Placemat.GetComponent<UnityEngine.UI.ScrollRect>();
+            scroll.horizontalNormalizedPosition = 0.9f;
+            Assert.True(GameObject.Find("Play").GetComponent<UnityEngine.UI.Button>().HostClick());
+            Assert.Equal(1.5f, zoom.targetScale);
+            Assert.InRange(scroll.horizontalNormalizedPosition, 0.5f, 0.899f);
+        }
     }
 }

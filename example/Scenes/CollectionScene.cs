@@ -60,10 +60,7 @@ namespace Example
             PlacematPresenter placemat = PlacematScene.Placemat(canvas);
 
             CollectionHudManager hud = Hud(canvas, services.transform, hearts, inventory, missions, icons, placemat);
-            placemat.GetComponent<PlacematView>().Set("m_pinchToZoom", Zoom(placemat, hud));
-            placemat.gameObject.AddComponent<PlacematReturnToCenterOnGameplay>()
-                .Set("m_hudManager", hud)
-                .Set("m_scrollRect", placemat.GetComponent<ScrollRect>());
+            ZoomAndRecentre(placemat, hud);
             CollectionPanesController panes = Panes(canvas, hud);
             CoinBagController coinBags = services.AddComponent<CoinBagController>()
                 .Set("m_coinBagCoinParent", PlacematScene.Rect("BagCoins", canvas, Vector2.zero, Vector2.zero))
@@ -114,7 +111,7 @@ namespace Example
         }
 
         /// <summary>The HUD: coins, hearts, play, mail, the event HUDs, the mission HUDs and the reward sequence.</summary>
-        static CollectionHudManager Hud(Transform canvas, Transform services, HeartService hearts, MivilinInventory inventory, MissionService missions, IconDatabase icons, PlacematPresenter placemat)
+        public static CollectionHudManager Hud(Transform canvas, Transform services, HeartService hearts, MivilinInventory inventory, MissionService missions, IconDatabase icons, PlacematPresenter placemat)
         {
             GameObject root = PlacematScene.Rect("CollectionHud", canvas, new Vector2(1080f, 1920f), Vector2.zero).gameObject;
             root.SetActive(false);
@@ -186,8 +183,8 @@ namespace Example
                 .Set("m_collectAnim", counter.AddComponent<Animator>());
         }
 
-        /// <summary>Pinch to zoom on the map, between the scene's limits.</summary>
-        static PinchToZoom Zoom(PlacematPresenter placemat, CollectionHudManager hud)
+        /// <summary>Pinch to zoom on the map, between the scene's limits, and the recentre when the HUD leaves for a level.</summary>
+        public static void ZoomAndRecentre(PlacematPresenter placemat, CollectionHudManager hud)
         {
             PlacematView view = placemat.GetComponent<PlacematView>();
             PinchToZoom zoom = placemat.gameObject.AddComponent<PinchToZoom>();
@@ -198,7 +195,10 @@ namespace Example
                 .Set("m_targetScale", 1f);
             zoom.enabled = false;
             zoom.enabled = true;
-            return zoom;
+            view.Set("m_pinchToZoom", zoom);
+            placemat.gameObject.AddComponent<PlacematReturnToCenterOnGameplay>()
+                .Set("m_hudManager", hud)
+                .Set("m_scrollRect", view.scrollRect);
         }
 
         /// <summary>The side panes: the characters, decorations, locations and mission tabs, their rows and badges.</summary>

@@ -1,6 +1,7 @@
 // The host's part of the placemat test scene ("Placemat"): the village placemat as the collection
-// scene holds it (a scroll view over the map, the characters' layer, the bounds), the first commit's
-// PlacematTester with a model, and the character prefabs that the loaders fetch (blank art).
+// scene holds it (a scroll view over the map with pinch to zoom, the characters' layer, the bounds,
+// the HUD over it), the first commit's PlacematTester with a model, and the character prefabs that
+// the loaders fetch (blank art).
 using System.Collections.Generic;
 using QuameVio.Lannodex;
 using UnityEngine;
@@ -28,7 +29,16 @@ namespace Example
             EngineHost.RegisterScene(Name, () =>
             {
                 Build.Camera();
-                PlacematPresenter presenter = Placemat(Canvas());
+                Transform canvas = Canvas();
+                PlacematPresenter presenter = Placemat(canvas);
+                // The HUD over the map (play, coins, hearts): pinch to zoom and the recentre on leaving for a level hang on it.
+                Transform popupCanvas = Build.Object("Canvas", Build.Object("PopupCamera").transform).transform;
+                popupCanvas.gameObject.AddComponent<UnityEngine.Canvas>();
+                PopupPrefabs.Service(popupCanvas);
+                GameObject services = Build.Object("PlacematServices");
+                CollectionHudManager hud = CollectionScene.Hud(canvas, services.transform, services.AddComponent<QuameVio.ExampleProject.HeartService>(), services.AddComponent<MivilinInventory>(),
+                    services.AddComponent<MissionService>().Set("m_missionDatabase", Resources.Load<MissionDatabase>("MissionDatabase")), Resources.Load<IconDatabase>("IconDatabase"), presenter);
+                CollectionScene.ZoomAndRecentre(presenter, hud);
                 Build.Object("PlacematTester").AddComponent<PlacematTester>()
                     .Set("m_presenter", presenter)
                     .Set("m_model", Model());
