@@ -105,5 +105,38 @@ namespace Lannodex.Tests
             Host.Wait(2f);
             Assert.Equal("villageLocation", Data.CurrentCollectionLocationId);
         }
+
+        static PlacematModel Model { get { return UnityEngine.Object.FindObjectOfType<PlacematPresenter>().Model; } }
+
+        [Fact]
+        public void PanesPlaceACollectedCharacterBuyAndPlaceADecorationAndSwitchTheLocation()
+        {
+            Returning(8, p =>
+            {
+                p.coinTransactions["gift"] = 500;
+                p.placematPositions = new PlacematModel { npcs = new[]
+                {
+                    new NpcPlacematData("Papa", "Papa", true, Vector2.zero, "villageLocation"),
+                    new NpcPlacematData("Brainy", "Brainy", true, Vector2.zero, "INVENTORY"),
+                } };
+            });
+            StartAndSettle();
+            Tap("LannodexTab");
+            Tap("Brainy");
+            Host.Wait(3f);
+            Assert.Equal("villageLocation", Model.npcs.Single(n => n.npcId == "Brainy").location);
+
+            Tap("DecorationsTab");
+            int coins = Data.GetCoins();
+            Tap("Mushroom");
+            Host.Wait(3f);
+            Assert.Equal(coins - 100, Data.GetCoins());
+            Assert.Contains(Model.npcs, n => n.npcId == "Mushroom" && n.location == "villageLocation");
+
+            Tap("LocationsTab");
+            Tap("forestLocation");
+            Host.Wait(2f);
+            Assert.Equal("forestLocation", Data.CurrentCollectionLocationId);
+        }
     }
 }

@@ -245,14 +245,19 @@ public class PlayMakerFSM : MonoBehaviour
 
 namespace HutongGames.PlayMaker.Actions
 {
-    /// <summary>Standard action: calls the method on every behaviour of the FSM's object that has it, then finishes.</summary>
+    /// <summary>
+    /// Standard action: calls the method on every behaviour that has it, on the FSM's object or on
+    /// the object of the given name, then finishes.
+    /// </summary>
     public class SendMessage : FsmStateAction
     {
+        public FsmString gameObject;
         public FsmString functionName;
 
         public override void OnEnter()
         {
-            Owner.SendMessage(functionName.Value, UnityEngine.SendMessageOptions.DontRequireReceiver);
+            UnityEngine.GameObject target = gameObject == null ? Owner : UnityEngine.GameObject.Find(gameObject.Value);
+            if (target != null) target.SendMessage(functionName.Value, UnityEngine.SendMessageOptions.DontRequireReceiver);
             Finish();
         }
     }

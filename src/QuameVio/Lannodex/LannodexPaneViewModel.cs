@@ -33,7 +33,7 @@ namespace QuameVio.Lannodex
 			HashSet<string> unlocked = MivilinDb.GetUnlockedNpcIds(playerData);
 			NpcPlacematData[] placed = playerData.placematPositions.npcs ?? new NpcPlacematData[0];
 			return MivilinDb.GetAllLannodex()
-				.Where(data => unlocked.Contains(data.mivilinId) && !placed.Any(npc => npc.npcId == data.mivilinId))
+				.Where(data => unlocked.Contains(data.mivilinId) && !placed.Any(npc => npc.npcId == data.mivilinId && npc.location != "INVENTORY"))
 				.ToList();
 		}
 
