@@ -23,7 +23,10 @@ namespace Example
         };
 
         /// <summary>Scenes that hold no first-commit code: loading one only changes the scene's name.</summary>
-        static readonly string[] EmptyScenes = { "LannodexMiniMap", "LannodexMap", "LannodexLevelEditor", "EmptyScene" };
+        /// <summary>The boot scene, the loading screen: it holds nothing of the game's.</summary>
+        const string LoadingScene = "Loading";
+
+        static readonly string[] EmptyScenes = { LoadingScene, "LannodexMiniMap", "LannodexMap", "LannodexLevelEditor", "EmptyScene" };
 
         static List<string> s_lastShown = new List<string>();
 
@@ -69,10 +72,15 @@ namespace Example
             if (startWord != null && !Scenes.TryGetValue(startWord, out scene))
                 throw new ArgumentException("unknown scene '" + startWord + "'; known: " + string.Join(", ", Scenes.Keys));
             if (scene == GameplayScene.Name) GameplayScene.Configure(sceneArgument ?? "1");
-            EngineHost.Start(typeof(LogIt).Assembly, scene);
+            // The game boots on its loading screen; the start's cloud sync ends there, then the first scene loads.
+            EngineHost.Start(typeof(LogIt).Assembly, scene == null ? null : LoadingScene);
             EngineHost.Step(FrameTime);
-            // The start's cloud sync ends before the player acts, as it would behind the loading screen.
             for (int i = 0; i < 60 && QuameVio.Lannodex.LannodexSaveService.Instance != null && QuameVio.Lannodex.LannodexSaveService.Instance.isSyncingPlayerData; i++) EngineHost.Step(FrameTime);
+            if (scene != null)
+            {
+                UnityEngine.SceneManagement.SceneManager.LoadScene(scene);
+                for (int i = 0; i < 3; i++) EngineHost.Step(FrameTime);
+            }
             s_lastShown = Show.Lines();
         }
 

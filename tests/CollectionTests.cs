@@ -138,5 +138,93 @@ namespace Lannodex.Tests
             Host.Wait(2f);
             Assert.Equal("forestLocation", Data.CurrentCollectionLocationId);
         }
+
+        [Fact]
+        public void ACharactersCoinBagShowsOnItAndTappingItAddsItsCoinsToTheCounter()
+        {
+            var papa = new NpcPlacematData("Papa", "Papa", true, new Vector2(-300f, 0f), "villageLocation") { HasCoinBag = true, CoinsInBag = 12 };
+            Returning(6, p => p.placematPositions = new PlacematModel { npcs = new[]
+            {
+                papa,
+                new NpcPlacematData("Brainy", "Brainy", true, new Vector2(300f, 0f), "villageLocation"),
+            } });
+            StartAndSettle();
+            CoinBag bag = UnityEngine.Object.FindObjectOfType<CoinBag>();
+            Assert.Equal("Papa", bag.NpcId);
+            Assert.Equal(12, bag.coinCount);
+            int before = Data.GetCoins();
+
+            Tap("CoinBag(Clone)");
+            Host.Wait(5f);
+            Assert.Equal(before + 12, Data.GetCoins());
+            Assert.DoesNotContain(Model.npcs, n => n.HasCoinBag);
+            Assert.Equal((before + 12).ToString(), GameObject.Find("CoinCount(Clone)/Coins").GetComponent<Text>().text);
+        }
+
+        [Fact]
+        public void SettingsToggleSoundOpenSupportAndAboutAndBackOpensTheExitPopup()
+        {
+            Returning(3);
+            StartAndSettle();
+            Tap("Settings");
+            Assert.True(IsOpen("SettingsPopup"));
+            Tap("sfxToggle");
+            Assert.Equal(0f, AudioManager.instance.sfxVolume);
+            Tap("supportButton");
+            Assert.True(ZDKUI.IsDisplayed);
+            ZDKUI.HostClose();
+            Tap("aboutButton");
+            Assert.True(IsOpen("AboutPopup"));
+            Tap("CloseButton");
+            Assert.Null(NewPopupService.Instance.activePopup);
+
+            Host.Execute("key Escape");
+            Host.Wait(0.5f);
+            Assert.True(IsOpen("ExitPopup"));
+        }
+
+        [Fact]
+        public void LinksGrantCoinsAndBoostersOpenTheShopAndSettingsAndAPurchaseFailsWhileUnpaid()
+        {
+            Returning(3);
+            StartAndSettle();
+            int coins = Data.GetCoins();
+            Sony.Deeplinks.Process("grantCoins-150");
+            Host.Wait(1f);
+            Assert.Equal(coins + 150, Data.GetCoins());
+            Assert.True(IsOpen("PurchaseSuccessPopup"));
+            Tap("CloseButton");
+            Sony.Deeplinks.Process("grantBooster-rainbowBubble-2");
+            Host.Wait(1f);
+            Assert.Equal(2, Data.boosterInventory.GetQuantity(BoosterType.RainbowBubble));
+            Tap("CloseButton");
+            Sony.Deeplinks.Process("showShop");
+            Host.Wait(1f);
+            Assert.True(IsOpen("CoinStorePopup"));
+            Tap("CloseButton");
+            Sony.Deeplinks.Process("iap-coins_small-500");
+            Host.Wait(1f);
+            Assert.True(IsOpen("PurchaseFailPopup"));
+            Assert.Equal(coins + 150, Data.GetCoins());
+            Tap("closeButtons0");
+            Sony.Deeplinks.Process("showSettings");
+            Host.Wait(1f);
+            Assert.True(IsOpen("SettingsPopup"));
+        }
+
+        [Fact]
+        public void TheCurrentMissionIsAcceptedWithItsGoalShownAndItsGiverMarkedAndTheStarterShowsItsPopup()
+        {
+            Returning(3);
+            Host.Start("collection");
+            Host.Wait(3f);
+            Assert.Contains("isOn=True", NewPopupService.Instance.GetPopup<AnimatorPopup>("MissionPopup").GetComponent<Animator>().history);
+            var missions = UnityEngine.Object.FindObjectOfType<MissionService>();
+            Assert.Equal("FindBrainy", missions.GetCurrentMissionInfo().missionId);
+            Assert.True(GameObject.Find("MissionGoal").activeSelf);
+            Assert.Equal("4", GameObject.Find("GoalLevel").GetComponent<Text>().text);
+            missions.CompleteCurrentMission();
+            Assert.False(missions.missionIsInProgress);
+        }
     }
 }

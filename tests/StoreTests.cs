@@ -73,6 +73,7 @@ namespace Lannodex.Tests
         {
             SaveBeforeStart(p => p.highestLevelCompletedIndex = 0);
             Host.Start(null);
+            Host.Wait(0.5f);
             GameObject hidden = SaleButton();
             Assert.False(hidden.activeSelf);   // no in-app message for the sale's trigger
 

@@ -47,6 +47,7 @@ namespace Example
             MissionService missions = services.AddComponent<MissionService>()
                 .Set("m_missionDatabase", Resources.Load<MissionDatabase>("MissionDatabase"));
             ReloadOnNewDailyGift dailyGift = services.AddComponent<ReloadOnNewDailyGift>();
+            services.AddComponent<ZDKUI>();
             services.AddComponent<CollectionStarter>().Set("m_missionService", missions);
 
             // The village: its background (fade to black between locations) and the placemat.
@@ -63,6 +64,7 @@ namespace Example
             ZoomAndRecentre(placemat, hud);
             CollectionPanesController panes = Panes(canvas, hud);
             CoinBagController coinBags = services.AddComponent<CoinBagController>()
+                .Set("m_coinHudLocation", hud.transform)
                 .Set("m_coinBagCoinParent", PlacematScene.Rect("BagCoins", canvas, Vector2.zero, Vector2.zero))
                 .Set("m_inventory", inventory)
                 .Set("m_hudManager", hud)
@@ -164,6 +166,7 @@ namespace Example
                 .Set("m_mivilinDatabase", MivilinDatabase.Instance)
                 .Set("m_placematPresenter", placemat)
                 .Set("m_mivilinPlacementPosition", PlacematScene.Rect("PlacementPosition", placemat.GetComponent<PlacematView>().npcsParent, Vector2.zero, Vector2.zero));
+            Part<Button>(root, "Settings").onClick.AddListener(hud.OpenSettingsPopup);
             Example.Build.Object("LocationLeft", t).AddComponent<Button>();
             Example.Build.Object("LocationRight", t).AddComponent<Button>();
             root.SetActive(true);

@@ -66,6 +66,7 @@ namespace UnityEngine
             Facebook.Unity.AccessToken.CurrentAccessToken = null;
             Facebook.Unity.FB.appEvents.Clear();
             NativeShare.shared.Clear();
+            ZDKUI.HostClose();
             Directory.CreateDirectory(persistentDataPath);
             Application.persistentDataPath = persistentDataPath;
             PlayerPrefs.Load();

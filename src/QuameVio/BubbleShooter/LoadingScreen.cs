@@ -11,6 +11,13 @@ namespace QuameVio.BubbleShooter
 	{
 		public static bool isLoading { get; private set; }
 
+		/// <summary>The app starts with nothing loading.</summary>
+		[RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.BeforeSceneLoad)]
+		private static void OnLaunch()
+		{
+			isLoading = false;
+		}
+
 		public static void LoadLevel(string sceneName)
 		{
 			isLoading = true;
