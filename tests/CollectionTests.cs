@@ -226,5 +226,32 @@ namespace Lannodex.Tests
             missions.CompleteCurrentMission();
             Assert.False(missions.missionIsInProgress);
         }
+
+        [Fact]
+        public void TheMailboxAcceptsAFriendsHeartAndSendsOneBack()
+        {
+            System.IO.File.WriteAllText(System.IO.Path.Combine(DataFolder, "facebook-user.json"),
+                "{ \"id\": \"fb-1\", \"first_name\": \"Ann\", \"last_name\": \"Lee\", \"friends\": [ { \"id\": \"fb-2\", \"name\": \"Bob Ray\" } ] }");
+            System.IO.File.WriteAllText(System.IO.Path.Combine(DataFolder, "facebook-requests.json"),
+                "[ { \"id\": \"req-1\", \"from\": \"fb-2\", \"to\": \"fb-1\", \"data\": \"" + FbService.SendHeartData + "\", \"message\": \"A heart\" }," +
+                "  { \"id\": \"req-2\", \"from\": \"fb-2\", \"to\": \"fb-1\", \"data\": \"" + FbService.AskForHeartData + "\", \"message\": \"A heart\" } ]");
+            Returning(3, p => p.hearts = 3);
+            Host.Start(null);
+            FbService.instance.Login(new[] { "public_profile", "user_friends" });
+            StartAndSettle();
+            Tap("Mail");
+            Assert.True(IsOpen("MailboxPopup"));
+            MailItem[] mail = UnityEngine.Object.FindObjectsOfType<MailItem>();
+            Assert.Equal(2, mail.Length);
+            Assert.True(mail[0].transform.Find("acceptButton").GetComponent<Button>().HostClick());
+            Host.Wait(0.5f);
+            Assert.Equal(4, Data.hearts);
+            Assert.True(mail[1].transform.Find("sendButton").GetComponent<Button>().HostClick());
+            Host.Wait(0.5f);
+            string requests = System.IO.File.ReadAllText(System.IO.Path.Combine(DataFolder, "facebook-requests.json"));
+            Assert.DoesNotContain("req-1", requests);
+            Assert.DoesNotContain("req-2", requests);
+            Assert.Contains("\"to\": \"fb-2\"", requests);
+        }
     }
 }
