@@ -253,5 +253,77 @@ namespace Lannodex.Tests
             Assert.DoesNotContain("req-2", requests);
             Assert.Contains("\"to\": \"fb-2\"", requests);
         }
+
+        [Fact]
+        public void TheLeaderboardOpensAFriendsVillageReadOnlyAndBackReturnsHome()
+        {
+            System.IO.File.WriteAllText(System.IO.Path.Combine(DataFolder, "facebook-user.json"),
+                "{ \"id\": \"fb-1\", \"first_name\": \"Ann\", \"last_name\": \"Lee\", \"friends\": [ { \"id\": \"fb-2\", \"name\": \"Bob Ray\" } ] }");
+            Returning(3);
+            Host.Start(null);
+            PlayerPrefs.SetInt("Coppa_AgeSet", 1);
+            LannodexPlayerData friend = LannodexSaveService.Instance.GetNewSave();
+            friend.playerId = friend.facebookId = "fb-2";
+            friend.highestLevelCompletedIndex = 9;
+            friend.swrveIds.Add("swrve-fb-2");
+            friend.placematPositions = new PlacematModel { npcs = new[] { new NpcPlacematData("Hefty", "Hefty", true, new Vector2(100f, 50f), "villageLocation") } };
+            LannodexDynamoDB.Instance.SavePlayer(null, friend);
+            FbService.instance.Login(new[] { "public_profile", "user_friends" });
+            StartAndSettle();
+            LannodexSaveService.Instance.LoadAllFacebookFriendsData();
+            Host.Wait(0.5f);
+
+            Tap("Leaderboard");
+            Assert.True(IsOpen("LeaderboardPopup"));
+            Button bob = NewPopupService.Instance.GetPopup<LannodexLeaderboardPopup>("LeaderboardPopup").GetComponentsInChildren<Button>()
+                .Single(b => b.GetComponentInChildren<Text>() != null && b.GetComponentInChildren<Text>().text.Contains("Bob Ray"));
+            Assert.Equal("1 Bob Ray 10", bob.GetComponentInChildren<Text>().text);
+            Assert.True(bob.HostClick());
+            Host.Wait(1f);
+            Assert.True(IsOpen("LeaderboardUserInfoPopup"));
+            Tap("collectionButton");
+            Host.Wait(3f);
+            Assert.Equal("CollectionFriend", SceneManager.GetActiveScene().name);
+            PlacematPresenter village = UnityEngine.Object.FindObjectOfType<PlacematPresenter>();
+            Assert.Equal(new[] { "Hefty" }, village.GetPlacematNpcs().Select(n => n.npcId));
+            Assert.False(village.AreNPCsInteractable);
+            Tap("Back");
+            Host.Wait(2f);
+            Assert.Equal("Collection", SceneManager.GetActiveScene().name);
+        }
+
+        [Fact]
+        public void ACompletedQuestPopsItsRewardSequenceWhichGrantsTheRewardsAndANewDailyGiftReloadsTheScene()
+        {
+            Returning(3, p =>
+            {
+                p.activePapaQuestId = "pop_greens";
+                p.activePapaQuestCohortName = "CONTROL";
+                p.activePapaQuestExpiration = DateTimeOffset.UtcNow.AddDays(1);
+                p.activePapaQuestPlayerHasSeen = true;
+                p.activePapaQuestProgress = 30;
+            });
+            Host.Start("collection");
+            Host.Wait(3f);
+            for (int i = 0; i < 4 && !IsOpen("RewardsSequencePopup"); i++) Tap("CloseButton");
+            Assert.Equal("Quest Reward", FlowState);
+            Assert.True(IsOpen("RewardsSequencePopup"));
+            int coins = Data.GetCoins();
+            int boosters = Data.GetTotalBoosters();
+            int hearts = Data.hearts + Data.extraHearts;
+            Tap("collectButton");
+            Host.Wait(3f);
+            Assert.NotEqual("Quest Reward", FlowState);
+            Assert.True(Data.GetCoins() > coins || Data.GetTotalBoosters() > boosters || Data.hearts + Data.extraHearts > hearts);
+
+            for (int i = 0; i < 6 && FlowState != "Idle"; i++) Tap("CloseButton");
+            Assert.Equal("Idle", FlowState);
+            GameObject scene = GameObject.Find("CollectionController");
+            Data.dailyGiftStreak = 0;
+            Data.dailyGiftLastTimeAwarded = DateTimeOffset.Now.AddDays(-1);
+            Host.Wait(2f);
+            Assert.Equal("Collection", SceneManager.GetActiveScene().name);
+            Assert.NotSame(scene, GameObject.Find("CollectionController"));
+        }
     }
 }
