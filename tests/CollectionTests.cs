@@ -325,5 +325,40 @@ namespace Lannodex.Tests
             Assert.Equal("Collection", SceneManager.GetActiveScene().name);
             Assert.NotSame(scene, GameObject.Find("CollectionController"));
         }
+
+        [Fact]
+        public void TheMissionPanesChallengeOpensItsLeaderboardWhosePlayStartsAChallengeLevel()
+        {
+            Returning(14);
+            StartAndSettle();
+            Tap("MissionTab");
+            Tap("ChallengePlay");
+            Assert.True(IsOpen("HeftysChallengeLeaderboardPopup"));
+            Tap("playButton");
+            Host.Wait(1f);
+            Assert.Equal("LannodexGameplay", SceneManager.GetActiveScene().name);
+            Assert.True(BaseGameInitializer.GetLevelConfiguration("isInfinity", false));
+            Assert.Equal("Challenge", GameObject.Find("levelText").GetComponent<Text>().text);
+        }
+
+        [Fact]
+        public void AfterLevelFiveTheFacebookPromptConnectsAndTheConnectLinkRewardsTheLogin()
+        {
+            System.IO.File.WriteAllText(System.IO.Path.Combine(DataFolder, "facebook-user.json"),
+                "{ \"id\": \"fb-1\", \"first_name\": \"Ann\", \"last_name\": \"Lee\", \"friends\": [] }");
+            Returning(5);
+            Host.Start("collection");
+            Host.Wait(3f);
+            for (int i = 0; i < 4 && FlowState != "Facebook"; i++) Tap("CloseButton");
+            Assert.True(IsOpen("FacebookConnectPopup"));
+            Tap("CancelButton");
+            Assert.False(FbService.instance.IsLoggedIn);
+
+            int coins = Data.GetCoins();
+            Sony.Deeplinks.Process("connectFacebook-50");
+            Host.Wait(2f);
+            Assert.True(FbService.instance.IsLoggedIn);
+            Assert.Equal(coins + 50, Data.GetCoins());
+        }
     }
 }
