@@ -45,9 +45,10 @@ namespace Lannodex.Tests
         static void Play(string level, int seed = 1, params string[] boosters)
         {
             Host.Start("gameplay", level);
-            UnityEngine.Random.InitState(seed);
             foreach (string booster in boosters) Tap(booster);
             Tap("playButton");
+            // Loading the level seeds Random from the clock; the rest of the deal follows the seed.
+            UnityEngine.Random.InitState(seed);
         }
 
         static void LoseAllShots()
