@@ -360,5 +360,21 @@ namespace Lannodex.Tests
             Assert.True(FbService.instance.IsLoggedIn);
             Assert.Equal(coins + 50, Data.GetCoins());
         }
+
+        [Fact]
+        public void AfterTheLastLevelTheAllLevelsCompletedPopupShowsAndPlayIsOff()
+        {
+            Returning(3);
+            Host.Start(null);
+            Data.highestLevelCompletedIndex = Data.lastLevelCompleted = MaxPlayableLevel.MaxLevelNumber - 1;
+            LannodexSaveService.Instance.Save();
+            Host.Start("collection");
+            Host.Wait(3f);
+            for (int i = 0; i < 5 && FlowState != "All Levels Completed"; i++) Tap("CloseButton");
+            Assert.True(IsOpen("AllLevelsCompletedPopup"));
+            Assert.True(Data.allLevelsCompletedPopupShown);
+            Tap("CloseButton");
+            Assert.False(Host.Tap("Play"));
+        }
     }
 }
