@@ -68,6 +68,8 @@ namespace Lannodex.Tests
             Host.Start("collection");
             Host.Wait(3f);
             Assert.Equal(200, Data.GetCoins());
+            // The second visit does not show the challenge's leaderboard again and goes on.
+            Assert.NotEqual("Challenge Leaderboard", FlowState);
         }
 
         [Fact]

@@ -27,6 +27,8 @@ namespace QuameVio.Lannodex {
 					hud.challengeModeHud.OpenHeftysChallengeLeaderboard (Finish);
 					SecurePlayerPrefs.SetInt (prefsName, 1);
 					SecurePlayerPrefs.Save ();
+				} else {
+					Finish ();
 				}
 			} else {
 				Finish();
