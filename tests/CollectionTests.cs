@@ -225,8 +225,24 @@ namespace Lannodex.Tests
             Assert.Equal("FindBrainy", missions.GetCurrentMissionInfo().missionId);
             Assert.True(GameObject.Find("MissionGoal").activeSelf);
             Assert.Equal("4", GameObject.Find("GoalLevel").GetComponent<Text>().text);
-            missions.CompleteCurrentMission();
-            Assert.False(missions.missionIsInProgress);
+        }
+
+        [Fact]
+        public void WinningTheMissionsLevelShowsTheMissionCompleteHudWhoseTapCompletesItAndTheNextMissionStarts()
+        {
+            Returning(4, p =>
+            {
+                p.smurfetteFtueLevelPlayed = true;
+                p.currentMissionId = "FindBrainy";
+                p.missionNpcNotYetAwarded = "Brainy";
+            });
+            Host.Start("collection");
+            Host.Wait(2f);
+            Assert.Equal("Mission Complete", FlowState);
+            Assert.True(GameObject.Find("MissionComplete").activeSelf);
+            Tap("MissionCompleteButton");
+            Assert.Null(GameObject.Find("MissionComplete"));
+            Assert.Equal("FindHefty", UnityEngine.Object.FindObjectOfType<MissionService>().GetCurrentMissionInfo().missionId);
         }
 
         [Fact]

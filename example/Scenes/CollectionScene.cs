@@ -91,7 +91,7 @@ namespace Example
             flow.AddComponent<CollectionFsmReferences>()
                 .Set("m_missionService", missions)
                 .Set("m_hud", hud)
-                .Set("m_cinematicDatabase", ScriptableObject.CreateInstance<CinematicDatabase>())
+                .Set("m_cinematicDatabase", Resources.Load<CinematicDatabase>("CinematicDatabase"))
                 .Set("m_mivilinDatabase", MivilinDatabase.Instance)
                 .Set("m_collectionController", controller)
                 .Set("m_cardContainerTransform", PlacematScene.Rect("Cards", canvas, Vector2.zero, Vector2.zero))
