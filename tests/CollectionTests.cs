@@ -128,6 +128,7 @@ namespace Lannodex.Tests
             Host.Wait(3f);
             Assert.Equal("villageLocation", Model.npcs.Single(n => n.npcId == "Brainy").location);
 
+            Assert.NotNull(GameObject.Find("DecorationsBadge"));
             Tap("DecorationsTab");
             int coins = Data.GetCoins();
             Tap("Mushroom");
