@@ -194,6 +194,13 @@ namespace Example
                     if (!PlacematScene.Command(words)) return "usage: placemat location ID | move ID LOCATION | pan ID | giver NPC | friend";
                     EngineHost.Step(FrameTime);
                     break;
+                case "touch":
+                    // A tap on the screen's centre, on no button (a tutorial closes on it).
+                    Input.HostMouse(new Vector2(Screen.width / 2f, Screen.height / 2f), true);
+                    EngineHost.Step(FrameTime);
+                    Input.HostMouse(new Vector2(Screen.width / 2f, Screen.height / 2f), false);
+                    EngineHost.Step(FrameTime);
+                    break;
                 case "pinch":
                     Pinch(float.Parse(words[1], CultureInfo.InvariantCulture));
                     break;
@@ -217,7 +224,7 @@ namespace Example
                     s_lastShown = Show.Lines();
                     return string.Join("\n", s_lastShown);
                 default:
-                    return "unknown command '" + words[0] + "'; commands: wait SECONDS, key NAME, tap NAME [right], shoot COLUMN ROW, drag NAME DX DY, pinch FACTOR, video watched|closed, pause on|off, deeplink LINK, placemat ..., show, quit";
+                    return "unknown command '" + words[0] + "'; commands: wait SECONDS, key NAME, tap NAME [right], shoot COLUMN ROW, drag NAME DX DY, touch, pinch FACTOR, video watched|closed, pause on|off, deeplink LINK, placemat ..., show, quit";
             }
             List<string> now = Show.Lines();
             string changed = string.Join("\n", now.Except(s_lastShown));

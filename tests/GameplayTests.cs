@@ -453,5 +453,60 @@ namespace Lannodex.Tests
             // The blues and the freeze ball fell, the segment came back and the attack added two.
             Assert.Equal(bubbles - 5 + 10 + 2, Boss.board.cells.Length);
         }
+
+        static string Tutorial
+        {
+            get
+            {
+                var popup = NewPopupService.Instance.GetPopup<FtueOnePanelPopup>("FtueOnePanelPopup");
+                return popup.isOn ? popup.GetComponentInChildren<UnityEngine.UI.Text>().text : null;
+            }
+        }
+
+        /// <summary>A tap on the screen, on no button.</summary>
+        static void Touch()
+        {
+            Host.Execute("touch");
+            Host.Wait(1f);
+        }
+
+        [Fact]
+        public void ALevelsTutorialsShowAtTheirTriggersLockInputCompleteWhenClosedAndNeverShowAgain()
+        {
+            Play("1");
+            Assert.Equal("Touch to aim, let go to shoot.", Tutorial);
+            Assert.Equal(InputLocker.Inputs.OTHER, InputLocker.allowedInputs);
+            Shoot(4, 0);
+            Assert.Equal("Tap the queue to swap bubbles.", Tutorial);
+            Touch();
+            Assert.Null(Tutorial);
+            Assert.Contains("FTUE_Swap", Data.completedFtues);
+            Assert.DoesNotContain("FTUE_Aim", Data.completedFtues);
+
+            // The aim tutorial is kept for a win; the swap one, done, does not follow it again.
+            Play("1");
+            Assert.Equal("Touch to aim, let go to shoot.", Tutorial);
+            Shoot(4, 0);
+            Assert.Null(Tutorial);
+
+            Play("2");
+            for (int shot = 0; shot < 2; shot++) Shoot(0, 3);
+            Assert.Equal("Only a few bubbles left!", Tutorial);
+            Touch();
+
+            Play("5");
+            Assert.Equal("A cover locks the bubble under it.", Tutorial);
+            Touch();
+
+            Data.highestLevelCompletedIndex = 6;
+            LannodexSaveService.Instance.Save();
+            Host.Wait(0.5f);
+            Host.Start("gameplay", "4");
+            Host.Wait(1f);
+            Assert.Equal("Take a booster into the level.", Tutorial);
+            Assert.Equal(InputLocker.Inputs.BOOST, InputLocker.allowedInputs);
+            Tap("queueExtendButton");
+            Assert.Null(Tutorial);
+        }
     }
 }

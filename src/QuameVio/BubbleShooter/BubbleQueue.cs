@@ -39,14 +39,11 @@ namespace QuameVio.BubbleShooter
 		public event Action<IBubble> BubbleAddedEvent;
 		public event Action BubbleSwapEvent;
 
-		/// <summary>The count and whether it had been low (at most m_lowCount) before this change.</summary>
+		/// <summary>The count and whether the queue had already held this few (or fewer) before.</summary>
 		public event Action<int, bool> BubbleCountChangeEvent;
 
-		[SerializeField]
-		private int m_lowCount = 5;
-
 		private int m_bubbleCount;
-		private bool m_hasBeenLow;
+		private int m_fewest = int.MaxValue;
 
 		public int bubbleCount
 		{
@@ -54,8 +51,8 @@ namespace QuameVio.BubbleShooter
 			set
 			{
 				m_bubbleCount = value;
-				bool hasBeenLow = m_hasBeenLow;
-				m_hasBeenLow |= value <= m_lowCount;
+				bool hasBeenLow = value >= m_fewest;
+				m_fewest = Math.Min(m_fewest, value);
 				if (BubbleCountChangeEvent != null)
 				{
 					BubbleCountChangeEvent(value, hasBeenLow);

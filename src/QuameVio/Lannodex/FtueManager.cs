@@ -556,8 +556,8 @@ namespace QuameVio.Lannodex
 		private IEnumerator WaitThenOpen(Ftue ftue)
 		{
 			// Waits until no popup is moving or open, then one more frame, so the tutorial never
-			// stacks on another popup.
-			yield return new WaitWhile(() => m_popupService.isTransitioning || m_popupService.activePopup != null);
+			// stacks on another popup; a start tutorial is the exception, it opens over the level info.
+			yield return new WaitWhile(() => m_popupService.isTransitioning || (m_popupService.activePopup != null && ftue.openCondition != Ftue.OpenCondition.START));
 			yield return new WaitForEndOfFrame();
 
 			ShowFtueContinued(ftue);
