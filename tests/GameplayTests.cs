@@ -508,5 +508,71 @@ namespace Lannodex.Tests
             Tap("queueExtendButton");
             Assert.Null(Tutorial);
         }
+
+        [Fact]
+        public void BossAndSuperLevelsShowTheFreezeFullMeterAndSuperTutorials()
+        {
+            SaveBeforeStart(p =>
+            {
+                p.highestLevelCompletedIndex = 21;
+                p.boosterInventory.Add(BoosterType.SuperFill, 1);
+            });
+            Play("21");
+            Host.Wait(6f);
+            Shoot(0, 1);
+            Host.Wait(3f);
+            Assert.Equal("Drop the freeze balls to hurt the boss.", Tutorial);
+            Touch();
+
+            Play("22");
+            Tap("SuperFill");
+            Host.Wait(1f);
+            Assert.Equal("The super is ready: tap the meter.", Tutorial);
+            Tap("SuperMeter");
+            Host.Wait(1f);
+            Assert.Equal("Shoot the super bubble!", Tutorial);
+        }
+
+        [Fact]
+        public void TutorialsAreNotShownOnChallengeAndMiniMapLevelsInTheEditorOrAfterAWinHasStarted()
+        {
+            SaveBeforeStart(p =>
+            {
+                p.highestLevelCompletedIndex = 11;
+                p.completedFtues.Add("FTUE_Aim");
+                p.completedFtues.Add("FTUE_Swap");
+            });
+            Host.Start("gameplay", "challenge");
+            ChallengeManager.CheckWhichChallengeIsActive();
+            Tap("playButton");
+            for (int shot = 0; shot < 3; shot++) Shoot(10, 5);
+            Assert.Null(Tutorial);
+
+            Example.GameplayScene.Configure("minimap 2");
+            LoadingScreen.LoadLevel(GameplayScene);
+            Host.Wait(1f);
+            Tap("playButton");
+            for (int shot = 0; shot < 3; shot++) Shoot(10, 5);
+            Assert.Null(Tutorial);
+
+            Example.GameplayScene.Configure("1");
+            BaseGameInitializer.SetLevelConfiguration("isTesting", true);
+            LoadingScreen.LoadLevel(GameplayScene);
+            Host.Wait(1f);
+            Tap("playButton");
+            Assert.Null(Tutorial);
+            BaseGameInitializer.SetLevelConfiguration("isTesting", false);
+
+            // Level 1 won with shots left: they count down past the low-bubbles mark, and no tutorial shows.
+            LoadingScreen.LoadLevel(GameplayScene);
+            Host.Wait(1f);
+            Tap("playButton");
+            Shoot(4, 0);
+            Shoot(0, 0);
+            Shoot(8, 0);
+            Host.Wait(3f);
+            Assert.True(Shooter.IsGameWon());
+            Assert.Null(Tutorial);
+        }
     }
 }
