@@ -20,13 +20,14 @@ namespace Example
             { "bossanims", BossAnimationTestScene.Name },
             { "gameplay", GameplayScene.Name },
             { "placemat", PlacematScene.Name },
+            { "editor", LevelEditorScene.Name },
         };
 
         /// <summary>Scenes that hold no first-commit code: loading one only changes the scene's name.</summary>
         /// <summary>The boot scene, the loading screen: it holds nothing of the game's.</summary>
         const string LoadingScene = "Loading";
 
-        static readonly string[] EmptyScenes = { LoadingScene, "LannodexMiniMap", "LannodexMap", "LannodexLevelEditor", "EmptyScene" };
+        static readonly string[] EmptyScenes = { LoadingScene, "LannodexMiniMap", "LannodexMap", "EmptyScene" };
 
         static List<string> s_lastShown = new List<string>();
 
@@ -34,16 +35,18 @@ namespace Example
         public static void Boot(string dataFolder, int screenWidth = 1080, int screenHeight = 1920)
         {
             EngineHost.Reset(dataFolder);
-            // A new launch: no cloud sync has run yet, no input is locked and no pre-level booster is chosen.
+            // A new launch: no cloud sync has run yet, no input is locked, no pre-level booster is chosen and no edited level is tested.
             QuameVio.Lannodex.LannodexSaveService.cloudSyncSuccessful = false;
             QuameVio.BubbleShooter.InputLocker.Reset();
             BaseGameInitializer.SetLevelConfiguration("startBoosters", new HashSet<string>());
+            BaseGameInitializer.SetLevelConfiguration("isTesting", false);
             PublishContent(dataFolder);
             Screen.SetResolution(screenWidth, screenHeight, true);
             BossAnimationTestScene.Register();
             GameplayScene.Register();
             PlacematScene.Register();
             CollectionScene.Register();
+            LevelEditorScene.Register();
             foreach (string scene in EmptyScenes) EngineHost.RegisterScene(scene, () => { });
             ServicePrefabs.Register();
             ServicePrefabs.CreatePersistent();
@@ -194,6 +197,15 @@ namespace Example
                     if (!PlacematScene.Command(words)) return "usage: placemat location ID | move ID LOCATION | pan ID | giver NPC | friend";
                     EngineHost.Step(FrameTime);
                     break;
+                case "click":
+                    if (!LevelEditorScene.Click(int.Parse(words[1]), int.Parse(words[2]), words.Length > 3 && words[3] == "right")) return "no level editor";
+                    break;
+                case "test":
+                    var editor = UnityEngine.Object.FindObjectOfType<QuameVio.BubbleShooter.LevelEditor.LevelEditor>();
+                    if (editor == null) return "no level editor";
+                    editor.TestLevel();
+                    Wait(1f);
+                    break;
                 case "touch":
                     // A tap on the screen's centre, on no button (a tutorial closes on it).
                     Input.HostMouse(new Vector2(Screen.width / 2f, Screen.height / 2f), true);
@@ -224,7 +236,7 @@ namespace Example
                     s_lastShown = Show.Lines();
                     return string.Join("\n", s_lastShown);
                 default:
-                    return "unknown command '" + words[0] + "'; commands: wait SECONDS, key NAME, tap NAME [right], shoot COLUMN ROW, drag NAME DX DY, touch, pinch FACTOR, video watched|closed, pause on|off, deeplink LINK, placemat ..., show, quit";
+                    return "unknown command '" + words[0] + "'; commands: wait SECONDS, key NAME, tap NAME [right], shoot COLUMN ROW, drag NAME DX DY, touch, pinch FACTOR, video watched|closed, pause on|off, deeplink LINK, placemat ..., click COLUMN ROW [right], test, show, quit";
             }
             List<string> now = Show.Lines();
             string changed = string.Join("\n", now.Except(s_lastShown));

@@ -18,6 +18,8 @@ namespace Example
                 lines.Add("camera " + camera.name + " on " + Screen.width + "x" + Screen.height + ": viewport " + camera.rect);
             foreach (BubbleShooter shooter in objects.SelectMany(o => o.GetComponents<BubbleShooter>()).Where(s => s.board != null))
                 lines.AddRange(Board(shooter));
+            foreach (QuameVio.BubbleShooter.LevelEditor.LevelEditor editor in objects.SelectMany(o => o.GetComponents<QuameVio.BubbleShooter.LevelEditor.LevelEditor>()).Where(e => e.board != null && ((MonoBehaviour)e.board).gameObject.activeInHierarchy))
+                lines.AddRange(EditorBoard(editor));
             foreach (PlayMakerFSM fsm in objects.SelectMany(o => o.GetComponents<PlayMakerFSM>()).Where(f => f.template != null && f.GetComponent<BubbleShooter>() == null))
                 lines.Add("fsm " + fsm.FsmName + ": " + fsm.ActiveStateName);
             foreach (PlacematPresenter placemat in objects.SelectMany(o => o.GetComponents<PlacematPresenter>()))
@@ -32,6 +34,20 @@ namespace Example
             foreach (AudioSource source in objects.SelectMany(o => o.GetComponents<AudioSource>()).Where(s => s.isPlaying && !s.loop))
                 lines.Add("sound playing: " + source.clip.name);
             return lines;
+        }
+
+        /// <summary>The edited board: its rows as letters, then the two brushes.</summary>
+        public static IEnumerable<string> EditorBoard(QuameVio.BubbleShooter.LevelEditor.LevelEditor editor)
+        {
+            IBoard board = editor.board;
+            for (int row = 0; row <= board.lastOccupiedRow; row++)
+            {
+                var cells = new List<string>();
+                for (int col = 0; board.IsValidGridPosition(VectorHex.FromColumnRowCoordinates(col, row)); col++)
+                    cells.Add(Letter(board.GetCells(VectorHex.FromColumnRowCoordinates(col, row)).LastOrDefault()));
+                yield return "editor " + (row % 2 == 0 ? "" : " ") + string.Join(" ", cells);
+            }
+            yield return "brushes: paint 1 " + (editor.activePaint1 == null ? "none" : editor.activePaint1.name) + ", paint 2 " + (editor.activePaint2 == null ? "none" : editor.activePaint2.name);
         }
 
         /// <summary>The board as rows of letters (odd rows shifted), then the queue and the shots left.</summary>

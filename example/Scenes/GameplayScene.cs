@@ -83,7 +83,7 @@ namespace Example
         }
 
         /// <summary>The HUD over the level: pause, the super meter, the in-level boosters, the boss meters and the objectives.</summary>
-        static LannodexGameplayHud Hud(Transform canvas, IconDatabase icons, BoosterDatabase boosters)
+        public static LannodexGameplayHud Hud(Transform canvas, IconDatabase icons, BoosterDatabase boosters)
         {
             GameObject root = Example.Build.Object("GameplayHud", canvas);
             root.AddComponent<GameplayHudSlide>().Set("m_slideAnimation", root.AddComponent<Animator>());

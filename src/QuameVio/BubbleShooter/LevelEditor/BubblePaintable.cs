@@ -22,19 +22,19 @@ namespace QuameVio.BubbleShooter.LevelEditor
 			SetCell(levelEditor.board, gridPosition, bubble);
 		}
 
-		/// <summary>Puts the bubble in the cell, destroying what was on its layer.</summary>
+		/// <summary>Puts the bubble in the cell; what was on its layer goes back to the pool.</summary>
 		protected virtual void SetCell(IBoard board, VectorHex gridPosition, IBubble bubble)
 		{
 			IBubble existing = board.GetCell(gridPosition, bubble.layer);
 			if (existing != null)
 			{
 				board.RemoveCell(gridPosition, bubble.layer);
-				Destroy(existing.gameObject);
+				PoolManager.PoolObject(existing.gameObject);
 			}
 			board.SetCell(gridPosition, bubble, bubble.layer);
 		}
 
-		/// <summary>A new bubble of this brush's type from the editor's database; null when there is none.</summary>
+		/// <summary>A new bubble of this brush's type from the editor's database (spawned from the pool); null when there is none.</summary>
 		protected IBubble GetBubble(LevelEditor levelEditor)
 		{
 			GameObject prefab = levelEditor.bubbleDatabase.GetBubblePrefab(bubbleType);
@@ -42,7 +42,7 @@ namespace QuameVio.BubbleShooter.LevelEditor
 			{
 				return null;
 			}
-			IBubble bubble = Instantiate(prefab).GetComponent<IBubble>();
+			IBubble bubble = PoolManager.GetInstance(prefab).GetComponent<IBubble>();
 			bubble.bubbleType = bubbleType;
 			bubble.board = levelEditor.board;
 			return bubble;
