@@ -15,15 +15,8 @@ namespace Lannodex.Tests
     /// <summary>The collection scene (the home screen) as the example starts it, with its state machine.</summary>
     public class CollectionTests : World
     {
-        static LannodexPlayerData Data { get { return LannodexSaveService.Instance.playerData; } }
         static string FlowState { get { return GameObject.Find("CollectionController").GetComponent<PlayMakerFSM>().ActiveStateName; } }
-        static bool IsOpen(string popup) { return NewPopupService.Instance.GetPopup<AnimatorPopup>(popup).isOn; }
 
-        static void Tap(string name)
-        {
-            Assert.True(Host.Tap(name), "nothing to tap named " + name);
-            Host.Wait(1f);
-        }
 
         /// <summary>A player who has played: levels done, the play-button tutorial and the first coins behind them.</summary>
         void Returning(int levelsDone, Action<LannodexPlayerData> more = null)

@@ -15,11 +15,9 @@ namespace Lannodex.Tests
     /// <summary>The gameplay scene as the example starts it: level info, play, win and lose flows.</summary>
     public class GameplayTests : World
     {
-        static LannodexPlayerData Data { get { return LannodexSaveService.Instance.playerData; } }
         static LannodexBubbleShooter Shooter { get { return UnityEngine.Object.FindObjectOfType<LannodexBubbleShooter>(); } }
         static int Hearts { get { return Data.hearts + Data.extraHearts; } }
 
-        static bool IsOpen(string popup) { return NewPopupService.Instance.GetPopup<AnimatorPopup>(popup).isOn; }
 
         /// <summary>Runs frames until the popup is open (5 game seconds at most).</summary>
         static bool OpensNext(string popup)
@@ -28,12 +26,6 @@ namespace Lannodex.Tests
             return IsOpen(popup);
         }
 
-        /// <summary>Taps and lets the popups' transitions end.</summary>
-        static void Tap(string name)
-        {
-            Assert.True(Host.Tap(name), "nothing to tap named " + name);
-            Host.Wait(1f);
-        }
 
         static void Shoot(int column, int row)
         {

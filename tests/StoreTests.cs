@@ -17,7 +17,6 @@ namespace Lannodex.Tests
     /// <summary>Rewarded videos, the sale button and the pushes to friends (the coin store: GameplayTests).</summary>
     public class StoreTests : World
     {
-        static LannodexPlayerData Data { get { return LannodexSaveService.Instance.playerData; } }
 
         [Fact]
         public void AWatchedVideoMutesTheMusicWhileItPlaysCallsBackAndIsCountedAndSaved()

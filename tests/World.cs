@@ -20,6 +20,18 @@ namespace Lannodex.Tests
             Example.Host.Boot(DataFolder, screenWidth, screenHeight);
         }
 
+        /// <summary>The player's save as the game holds it.</summary>
+        protected static QuameVio.Lannodex.LannodexPlayerData Data { get { return QuameVio.Lannodex.LannodexSaveService.Instance.playerData; } }
+
+        protected static bool IsOpen(string popup) { return QuameVio.Popups.NewPopupService.Instance.GetPopup<QuameVio.BubbleShooter.AnimatorPopup>(popup).isOn; }
+
+        /// <summary>Taps and lets the popups' transitions end.</summary>
+        protected static void Tap(string name)
+        {
+            Xunit.Assert.True(Example.Host.Tap(name), "nothing to tap named " + name);
+            Example.Host.Wait(1f);
+        }
+
         /// <summary>The player's save on this device before the game starts.</summary>
         protected void SaveBeforeStart(Action<QuameVio.Lannodex.LannodexPlayerData> change)
         {

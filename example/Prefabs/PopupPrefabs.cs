@@ -79,6 +79,15 @@ namespace Example
         /// <summary>The popup prefab of that name.</summary>
         public static GameObject Prefab(string key) { return EngineHost.Asset(s_builders[key]); }
 
+        /// <summary>The scene's popup camera and its canvas, with the popup service under it; returns the canvas.</summary>
+        public static Transform PopupCanvas()
+        {
+            Transform canvas = Build.Object("Canvas", Build.Object("PopupCamera").transform).transform;
+            canvas.gameObject.AddComponent<Canvas>();
+            Service(canvas);
+            return canvas;
+        }
+
         /// <summary>The scene's popup service, under the canvas, with every popup prefab.</summary>
         public static NewPopupService Service(Transform canvas)
         {

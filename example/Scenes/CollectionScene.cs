@@ -25,25 +25,15 @@ namespace Example
         static void Build()
         {
             Example.Build.Camera();
-            Transform popupCanvas = Example.Build.Object("Canvas", Example.Build.Object("PopupCamera").transform).transform;
-            popupCanvas.gameObject.AddComponent<Canvas>();
-            PopupPrefabs.Service(popupCanvas);
+            Transform popupCanvas = PopupPrefabs.PopupCanvas();
             Transform canvas = PlacematScene.Canvas();
 
             GameObject services = Example.Build.Object("CollectionServices");
             services.SetActive(false);
             IconDatabase icons = Resources.Load<IconDatabase>("IconDatabase");
-            HeartService hearts = services.AddComponent<HeartService>();
-            MivilinInventory inventory = services.AddComponent<MivilinInventory>();
-            PapaQuestService quests = services.AddComponent<PapaQuestService>()
-                .Set("m_iconDatabase", icons)
-                .Set("m_coinInventory", inventory);
-            services.AddComponent<RewardSystemService>()
-                .Set("m_rewardDatabase", Resources.Load<RewardDatabase>("RewardDatabase"))
-                .Set("m_heartService", hearts)
-                .Set("m_coinInventory", inventory);
-            services.AddComponent<RewardedVideoAttachment>()
-                .Set("m_watchButton", Example.Build.Object("WatchVideo", services.transform).AddComponent<Button>());
+            PapaQuestService quests = ServicePrefabs.SceneServices(services, icons);
+            HeartService hearts = services.GetComponent<HeartService>();
+            MivilinInventory inventory = services.GetComponent<MivilinInventory>();
             MissionService missions = services.AddComponent<MissionService>()
                 .Set("m_missionDatabase", Resources.Load<MissionDatabase>("MissionDatabase"));
             ReloadOnNewDailyGift dailyGift = services.AddComponent<ReloadOnNewDailyGift>();
@@ -277,9 +267,7 @@ namespace Example
         static void BuildFriend()
         {
             Example.Build.Camera();
-            Transform popupCanvas = Example.Build.Object("Canvas", Example.Build.Object("PopupCamera").transform).transform;
-            popupCanvas.gameObject.AddComponent<Canvas>();
-            PopupPrefabs.Service(popupCanvas);
+            Transform popupCanvas = PopupPrefabs.PopupCanvas();
             Transform canvas = PlacematScene.Canvas();
             PlacematPresenter placemat = PlacematScene.Placemat(canvas);
             GameObject root = PlacematScene.Rect("FriendHud", canvas, new Vector2(1080f, 1920f), Vector2.zero).gameObject;

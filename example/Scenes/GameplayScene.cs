@@ -35,24 +35,13 @@ namespace Example
         static void Build()
         {
             Example.Build.Camera();
-            Transform canvas = Example.Build.Object("Canvas", Example.Build.Object("PopupCamera").transform).transform;
-            canvas.gameObject.AddComponent<Canvas>();
-            PopupPrefabs.Service(canvas);
+            Transform canvas = PopupPrefabs.PopupCanvas();
 
             GameObject services = Example.Build.Object("GameServices");
-            HeartService hearts = services.AddComponent<HeartService>();
-            MivilinInventory inventory = services.AddComponent<MivilinInventory>();
             IconDatabase icons = Resources.Load<IconDatabase>("IconDatabase");
             BoosterDatabase boosters = Resources.Load<BoosterDatabase>("BoosterDatabase");
-            PapaQuestService quests = services.AddComponent<PapaQuestService>()
-                .Set("m_iconDatabase", icons)
-                .Set("m_coinInventory", inventory);
-            services.AddComponent<RewardSystemService>()
-                .Set("m_rewardDatabase", Resources.Load<RewardDatabase>("RewardDatabase"))
-                .Set("m_heartService", hearts)
-                .Set("m_coinInventory", inventory);
-            services.AddComponent<RewardedVideoAttachment>()
-                .Set("m_watchButton", Example.Build.Object("WatchVideo", services.transform).AddComponent<Button>());
+            PapaQuestService quests = ServicePrefabs.SceneServices(services, icons);
+            HeartService hearts = services.GetComponent<HeartService>();
 
             LannodexGameplayHud hud = Hud(canvas, icons, boosters);
             LannodexActualGame game = Example.Build.Object("Game").AddComponent<LannodexActualGame>()

@@ -21,9 +21,7 @@ namespace Example
         static void Build()
         {
             Example.Build.Camera();
-            Transform canvas = Example.Build.Object("Canvas", Example.Build.Object("PopupCamera").transform).transform;
-            canvas.gameObject.AddComponent<Canvas>();
-            PopupPrefabs.Service(canvas);
+            Transform canvas = PopupPrefabs.PopupCanvas();
             BubbleDatabase database = EngineHost.Asset(BubblePrefabs.Database);
 
             GameObject boardObject = Example.Build.Object("EditorBoard");

@@ -32,9 +32,7 @@ namespace Example
                 Transform canvas = Canvas();
                 PlacematPresenter presenter = Placemat(canvas);
                 // The HUD over the map (play, coins, hearts): pinch to zoom and the recentre on leaving for a level hang on it.
-                Transform popupCanvas = Build.Object("Canvas", Build.Object("PopupCamera").transform).transform;
-                popupCanvas.gameObject.AddComponent<UnityEngine.Canvas>();
-                PopupPrefabs.Service(popupCanvas);
+                Transform popupCanvas = PopupPrefabs.PopupCanvas();
                 GameObject services = Build.Object("PlacematServices");
                 CollectionHudManager hud = CollectionScene.Hud(canvas, services.transform, services.AddComponent<QuameVio.ExampleProject.HeartService>(), services.AddComponent<MivilinInventory>(),
                     services.AddComponent<MissionService>().Set("m_missionDatabase", Resources.Load<MissionDatabase>("MissionDatabase")), Resources.Load<IconDatabase>("IconDatabase"), presenter);
