@@ -61,11 +61,8 @@ public partial class CollectionStarter
 			yield break;
 		}
 		bool closed = false;
-		Action close = () => closed = true;
-		popup.CloseEvent += close;
+		popup.CloseOnNextClose(popupService, () => closed = true);
 		popupService.OpenAndGoToFrontOfQueue(popup);
 		yield return new WaitUntil(() => closed);
-		popup.CloseEvent -= close;
-		popupService.ClosePopup(popup);
 	}
 }

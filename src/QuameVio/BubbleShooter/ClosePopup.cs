@@ -40,6 +40,19 @@ namespace QuameVio.BubbleShooter
 			}
 		}
 
+		/// <summary>The next close closes it through the service, then calls back once.</summary>
+		public void CloseOnNextClose(QuameVio.Popups.IPopupService popupService, Action onClosed = null)
+		{
+			Action close = null;
+			close = () =>
+			{
+				CloseEvent -= close;
+				popupService.ClosePopup(this);
+				onClosed?.Invoke();
+			};
+			CloseEvent += close;
+		}
+
 		public override void ClearListeners()
 		{
 			CloseEvent = null;

@@ -70,13 +70,7 @@ namespace QuameVio.Lannodex
 				return;
 			}
 			popup.ViewModel = new NewLocationPopupViewModel(location);
-			Action close = null;
-			close = () =>
-			{
-				popup.CloseEvent -= close;
-				popupService.ClosePopup(popup);
-			};
-			popup.CloseEvent += close;
+			popup.CloseOnNextClose(popupService);
 			popupService.OpenAndGoToFrontOfQueue(popup);
 		}
 	}

@@ -11,17 +11,7 @@ namespace QuameVio.Lannodex
 		{
 			IPopupService popupService = NewPopupService.Instance;
 			ClosePopup popup = popupService.GetPopup<ClosePopup>("NoInternetPopup");
-			Action close = null;
-			close = () =>
-			{
-				popup.CloseEvent -= close;
-				popupService.ClosePopup(popup);
-				if (onClosed != null)
-				{
-					onClosed();
-				}
-			};
-			popup.CloseEvent += close;
+			popup.CloseOnNextClose(popupService, onClosed);
 			popupService.OpenAndCloseOthers(popup);
 		}
 	}

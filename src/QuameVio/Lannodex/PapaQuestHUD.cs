@@ -25,15 +25,11 @@ namespace QuameVio.Lannodex
 			}
 			IPopupService popupService = NewPopupService.Instance;
 			ClosePopup popup = popupService.GetPopup<ClosePopup>("PapaQuestIntroPopup");
-			Action close = null;
-			close = () =>
+			popup.CloseOnNextClose(popupService, () =>
 			{
-				popup.CloseEvent -= close;
-				popupService.ClosePopup(popup);
 				service.UserViewedFTUE();
 				onDone();
-			};
-			popup.CloseEvent += close;
+			});
 			popupService.OpenAndCloseOthers(popup);
 		}
 
@@ -47,13 +43,7 @@ namespace QuameVio.Lannodex
 			}
 			IPopupService popupService = NewPopupService.Instance;
 			ClosePopup popup = popupService.GetPopup<ClosePopup>("PapaQuestPopup");
-			Action close = null;
-			close = () =>
-			{
-				popup.CloseEvent -= close;
-				popupService.ClosePopup(popup);
-			};
-			popup.CloseEvent += close;
+			popup.CloseOnNextClose(popupService);
 			service.UpdateUserViewedProgress();
 			popupService.OpenAndCloseOthers(popup);
 		}

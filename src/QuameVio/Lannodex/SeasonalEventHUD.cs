@@ -20,13 +20,7 @@ namespace QuameVio.Lannodex
 			}
 			IPopupService popupService = NewPopupService.Instance;
 			SeasonalEventVictoryFlowPopup popup = popupService.GetPopup<SeasonalEventVictoryFlowPopup>("SeasonalEventVictoryFlowPopup");
-			Action close = null;
-			close = () =>
-			{
-				popup.CloseEvent -= close;
-				popupService.ClosePopup(popup);
-			};
-			popup.CloseEvent += close;
+			popup.CloseOnNextClose(popupService);
 			popup.PopulateData(state, state.progress);
 			popupService.OpenAndCloseOthers(popup);
 		}
