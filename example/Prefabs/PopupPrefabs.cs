@@ -183,7 +183,8 @@ namespace Example
                 .Set("m_boosterActiveHighlight", highlight.AddComponent<Image>());
         }
 
-        static T Part<T>(GameObject popup, string name) where T : Component
+        /// <summary>A child object of that name with the component: a part of a popup or a HUD.</summary>
+        public static T Part<T>(GameObject popup, string name) where T : Component
         {
             return Build.Object(name, popup.transform).AddComponent<T>();
         }

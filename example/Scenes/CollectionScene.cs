@@ -6,6 +6,7 @@ using QuameVio.ExampleProject;
 using QuameVio.Lannodex;
 using UnityEngine;
 using UnityEngine.UI;
+using static Example.PopupPrefabs;
 
 namespace Example
 {
@@ -283,11 +284,6 @@ namespace Example
                 .Set("m_backgroundRawImage", Part<RawImage>(root, "FriendBackground"))
                 .Set("m_loadingIndicator", Example.Build.Object("Loading", root.transform));
             root.SetActive(true);
-        }
-
-        static T Part<T>(GameObject parent, string name) where T : Component
-        {
-            return Example.Build.Object(name, parent.transform).AddComponent<T>();
         }
 
         /// <summary>The click of a button calls the coin bag's tap, as the prefab's inspector wired it.</summary>
