@@ -75,6 +75,7 @@ namespace Example
             if (startWord != null && !Scenes.TryGetValue(startWord, out scene))
                 throw new ArgumentException("unknown scene '" + startWord + "'; known: " + string.Join(", ", Scenes.Keys));
             if (scene == GameplayScene.Name) GameplayScene.Configure(sceneArgument ?? "1");
+            if (scene == LevelEditorScene.Name) LevelEditorScene.Configure(sceneArgument);
             // The game boots on its loading screen; the start's cloud sync ends there, then the first scene loads.
             EngineHost.Start(typeof(LogIt).Assembly, scene == null ? null : LoadingScene);
             EngineHost.Step(FrameTime);

@@ -80,9 +80,11 @@ namespace Lannodex.Tests
             var script = ((Component)Cell(3, 0)).GetComponentInChildren<ThreeWayBlastEditorScript>();
             GameObject arrow = script.transform.Find("Arrow").gameObject;
             Assert.True(arrow.activeSelf);
-            script.RotateArrowLeft();
             Assert.Equal(180f, arrow.transform.localRotation.z);
-            script.RotateArrowRight();
+            // The brush of the other rotation direction restyles the blast and flips its arrow back.
+            Pick("ThreeWayBlastClockwiseBrush");
+            Paint(3, 0);
+            Assert.Equal(1, ((ThreeWayBlastBubble)Cell(3, 0)).RotationDirection);
             Assert.Equal(Quaternion.identity, arrow.transform.localRotation);
 
             Host.Start("gameplay", "17");
@@ -95,8 +97,9 @@ namespace Lannodex.Tests
         [Fact]
         public void TestingPlaysThePaintedLevelAWinOpensTheProgressPopupAndNextLeaves()
         {
+            // A level of blue bubbles: the queue deals the colours on the board.
             Host.Start("editor");
-            Pick("RedBrush");
+            Pick("BlueBrush");
             Paint(0, 0);
             Paint(1, 0);
             Editor.TestLevel();
@@ -111,10 +114,9 @@ namespace Lannodex.Tests
             Host.Wait(1f);
             Assert.Equal("Collection", SceneManager.GetActiveScene().name);
 
-            Host.Start("editor");
+            Host.Start("editor", "BossOnly");
             Pick("RedBrush");
             Paint(0, 0);
-            Editor.Set("m_gameMode", "BossOnly");
             Editor.TestLevel();
             Host.Wait(1f);
             Assert.IsType<BossBubbleShooter>(Object.FindObjectOfType<LannodexBubbleShooter>());

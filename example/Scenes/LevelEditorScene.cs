@@ -1,6 +1,7 @@
 // The host's part of the level editor scene ("LannodexLevelEditor"): the editor over a board, one
 // button per brush (each a paintable, as the scene held them), and the test game that plays the
 // edited level with the HUD and popups of the gameplay scene.
+using System.Linq;
 using QuameVio.BubbleShooter;
 using QuameVio.BubbleShooter.LevelEditor;
 using QuameVio.Lannodex;
@@ -12,6 +13,14 @@ namespace Example
     public static class LevelEditorScene
     {
         public const string Name = "LannodexLevelEditor";
+
+        /// <summary>The editor's game mode (its field m_gameMode), as the start names it: editor MODE.</summary>
+        static string s_gameMode;
+
+        public static void Configure(string gameMode)
+        {
+            s_gameMode = gameMode ?? GameMode.PopBubbles.ToString();
+        }
 
         public static void Register()
         {
@@ -33,7 +42,8 @@ namespace Example
             board.Resize(11, 20);
 
             Transform brushes = Example.Build.Object("Brushes").transform;
-            foreach (BubbleColorMask color in new[] { BubbleColorMask.Red, BubbleColorMask.Blue, BubbleColorMask.Green, BubbleColorMask.Yellow })
+            BubbleColorMask[] colors = { BubbleColorMask.Red, BubbleColorMask.Blue, BubbleColorMask.Green, BubbleColorMask.Yellow };
+            foreach (BubbleColorMask color in colors)
                 Brush<ColoredBubblePaintable>(brushes, color.ToString().Replace("Mask", "") + "Brush", BubbleType.NormalColored).color = color;
             Brush<RandomBubblePaintable>(brushes, "RandomBrush", BubbleType.NormalColored).colorRandomizer =
                 new ColorRandomizer { randomType = RandomType.R1, colors = BubbleColorMask.Red | BubbleColorMask.Blue | BubbleColorMask.Green };
@@ -47,6 +57,7 @@ namespace Example
             Brush<LannodexMagicMirrorPaintable>(brushes, "MagicMirrorBrush", BubbleType.MorphBubble);
             Brush<PrimeExplodeBubblePaintable>(brushes, "PrimeExplodeBrush", BubbleType.PrimeExplodeBubble).Set("primed", true);
             Brush<ThreeWayBlastBubblePaintable>(brushes, "ThreeWayBlastBrush", BubblePrefabs.ThreeWayBlast).Set("m_blastIndex", 0).Set("m_rotationDirection", -1);
+            Brush<ThreeWayBlastBubblePaintable>(brushes, "ThreeWayBlastClockwiseBrush", BubblePrefabs.ThreeWayBlast).Set("m_blastIndex", 0).Set("m_rotationDirection", 1);
             GameObject doubleColor = Example.Build.Object("DoubleColorBrush", brushes);
             doubleColor.SetActive(false);
             doubleColor.AddComponent<DoubleColorPaintable>()
@@ -66,7 +77,8 @@ namespace Example
                 .Set("m_bubbleDatabase", database)
                 .Set("m_testGame", testGame)
                 .Set("m_hud", GameplayScene.Hud(canvas, icons, Resources.Load<BoosterDatabase>("BoosterDatabase")))
-                .Set("m_colorWeights", new[] { new ColorWeightPair { color = BubbleColorMask.Red, weight = 1 } });
+                .Set("m_gameMode", s_gameMode)
+                .Set("m_colorWeights", colors.Select(color => new ColorWeightPair { color = color, weight = 1 }).ToArray());
         }
 
         static T Brush<T>(Transform parent, string name, int bubbleType) where T : BubblePaintable
