@@ -121,5 +121,24 @@ namespace Lannodex.Tests
             Host.Wait(1f);
             Assert.IsType<BossBubbleShooter>(Object.FindObjectOfType<LannodexBubbleShooter>());
         }
+
+        [Fact]
+        public void ALostTestPlaysThePaintedLevelAgain()
+        {
+            Host.Start("editor");
+            Pick("RedBrush");
+            Pick("BlueBrush", true);
+            for (int col = 0; col < 8; col++) Paint(col, 0, col % 2 == 1);
+            Editor.TestLevel();
+            Host.Wait(1f);
+            var lost = Object.FindObjectOfType<LannodexBubbleShooter>();
+            for (int shot = 0; shot < 30; shot++) Assert.True(Host.Shoot(10, 0));
+            Host.Wait(1f);
+            var again = Object.FindObjectOfType<LannodexBubbleShooter>();
+            Assert.False(lost);
+            Assert.Equal(LevelEditorScene.Name, SceneManager.GetActiveScene().name);
+            Assert.Equal(8, again.board.cells.Length);
+            Assert.Equal(30, again.bubbleQueue.bubbleCount);
+        }
     }
 }
