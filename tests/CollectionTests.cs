@@ -136,7 +136,7 @@ namespace Lannodex.Tests
         }
 
         [Fact]
-        public void ACharactersCoinBagShowsOnItAndTappingItAddsItsCoinsToTheCounter()
+        public void ACharactersCoinBagShowsOnItAndTappingItAddsItsCoinsToTheCounterOnce()
         {
             var papa = new NpcPlacematData("Papa", "Papa", true, new Vector2(-300f, 0f), "villageLocation") { HasCoinBag = true, CoinsInBag = 12 };
             Returning(6, p => p.placematPositions = new PlacematModel { npcs = new[]
@@ -150,9 +150,13 @@ namespace Lannodex.Tests
             Assert.Equal(12, bag.coinCount);
             int before = Data.GetCoins();
 
+            var log = new System.IO.StringWriter();
+            EngineHost.log = log;
             Tap("CoinBag(Clone)");
             Host.Wait(5f);
+            Tap("CoinBag(Clone)");
             Assert.Equal(before + 12, Data.GetCoins());
+            Assert.DoesNotContain("[error]", log.ToString());
             Assert.DoesNotContain(Model.npcs, n => n.HasCoinBag);
             Assert.Equal((before + 12).ToString(), GameObject.Find("CoinCount(Clone)/Coins").GetComponent<Text>().text);
         }

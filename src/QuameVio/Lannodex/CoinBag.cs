@@ -17,7 +17,8 @@ namespace QuameVio.Lannodex
 		{
 			NpcId = npcId;
 			this.coinCount = coinCount;
-			Init(bag => onTapped(this));
+			// An opened bag (its coins taken by the controller) answers no more taps.
+			Init(bag => { if (this.coinCount > 0) onTapped(this); });
 		}
 
 		public void AnimateBagAway()

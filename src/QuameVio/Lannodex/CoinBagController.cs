@@ -804,8 +804,8 @@ namespace QuameVio.Lannodex
                 Debug.LogError("this one", bag);
             }
 
-            // Zeroing coinCount before the comparison below means the mismatch error is logged
-            // whenever the saved count was nonzero.
+            // The bag's count is compared with the saved count below; the bag itself is emptied.
+            int coinCount = bag.coinCount;
             bag.coinCount = 0;
             string npcId = bag.NpcId;
             for (int i = 0; i < SaveService.playerData.placematPositions.npcs.Length; i++)
@@ -819,7 +819,7 @@ namespace QuameVio.Lannodex
                 {
                     LogIt.Error(this, "Trying to clear bag data but there was no bag to clear.");
                 }
-                if (bag.coinCount != SaveService.playerData.placematPositions.npcs[i].CoinsInBag)
+                if (coinCount != SaveService.playerData.placematPositions.npcs[i].CoinsInBag)
                 {
                     LogIt.Error(this, "Clearing bag data but found that coinCount did not match");
                 }
