@@ -343,6 +343,19 @@ namespace Lannodex.Tests
         }
 
         [Fact]
+        public void AFinishedMiniMapEventWhoseRewardIsACharacterUnlocksItThroughTheUnlockDialogueGraph()
+        {
+            string events = System.IO.Path.Combine(DataFolder, "cdn", "MinimapEventDatabase.json");
+            System.IO.File.WriteAllText(events, System.IO.File.ReadAllText(events).Replace("MinimapReward_Forest", "Gold_Hefty"));
+            Returning(3, p => { p.activeMinimapEventId = "forest"; p.activeMinimapEventProgress = 5; });
+            StartAndSettle();
+            Assert.Contains("Hefty", Data.unlockedNPCs);
+            Assert.Contains("forest", Data.minimapEventsPlayed);
+            string dialogue = GameObject.Find("NpcUnlockDialogue").GetComponent<PlayMakerFSM>().FsmVariables.FindFsmString("unlockNPCDialog").Value;
+            Assert.NotNull(Resources.Load<CinematicDatabase>("CinematicDatabase").GetCinematicData(dialogue));
+        }
+
+        [Fact]
         public void TheMissionPanesChallengeOpensItsLeaderboardWhosePlayStartsAChallengeLevel()
         {
             Returning(14);

@@ -1,6 +1,7 @@
 // The host's part of the collection scene ("Collection", the home screen) and of a friend's village
 // ("CollectionFriend"): the objects the scene files held, with their serialized fields, the
-// collection's state machine (src/Resources/Graphs/Collection.json) and the prefabs they use.
+// collection's state machine (src/Resources/Graphs/Collection.json), the character-unlock dialogue's
+// (Graphs/NpcUnlockDialogue.json) and the prefabs they use.
 using QuameVio.BubbleShooter;
 using QuameVio.ExampleProject;
 using QuameVio.Lannodex;
@@ -72,6 +73,7 @@ namespace Example
             PlayMakerFSM fsm = flow.AddComponent<PlayMakerFSM>();
             fsm.template = Resources.Load<TextAsset>("Graphs/Collection");
             PlayMakerFSM dialogue = Example.Build.Object("NpcUnlockDialogue", flow.transform).AddComponent<PlayMakerFSM>();
+            dialogue.template = Resources.Load<TextAsset>("Graphs/NpcUnlockDialogue");
             CollectionController controller = flow.AddComponent<CollectionController>()
                 .Set("m_papaQuestService", quests)
                 .Set("m_defaultMusic", Example.Build.Clip("CollectionMusic", 60f))
