@@ -44,6 +44,13 @@ namespace Lannodex.Tests
             Assert.Equal("Idle", FlowState);
         }
 
+        /// <summary>The Facebook user this device signs in: Ann (fb-1), with her friend Bob (fb-2).</summary>
+        void SignInWithAFriend()
+        {
+            System.IO.File.WriteAllText(System.IO.Path.Combine(DataFolder, "facebook-user.json"),
+                "{ \"id\": \"fb-1\", \"first_name\": \"Ann\", \"last_name\": \"Lee\", \"friends\": [ { \"id\": \"fb-2\", \"name\": \"Bob Ray\" } ] }");
+        }
+
         [Fact]
         public void ANewPlayerGetsTheFirstCoinsOnceTheMissionAndThePlacematAndThePlayButtonTutorial()
         {
@@ -84,6 +91,22 @@ namespace Lannodex.Tests
             Host.Wait(1f);
             Assert.Equal("LannodexGameplay", SceneManager.GetActiveScene().name);
             Assert.Equal(3, BaseGameInitializer.GetLevelConfiguration("levelIndex", 0));
+        }
+
+        [Fact]
+        public void OutOfHeartsASignedInPlayerAsksFriendsForHeartsFromTheNoHeartsPopup()
+        {
+            SignInWithAFriend();
+            Returning(3, p => p.hearts = 0);
+            Host.Start(null);
+            FbService.instance.Login(new[] { "public_profile", "user_friends" });
+            StartAndSettle();
+            Tap("Play");
+            Assert.True(IsOpen("NoHeartsPopup"));
+            Tap("heartRequestButton");
+            string requests = System.IO.File.ReadAllText(System.IO.Path.Combine(DataFolder, "facebook-requests.json"));
+            Assert.Contains("\"to\": \"fb-2\"", requests);
+            Assert.Contains(FbService.AskForHeartData, requests);
         }
 
         [Fact]
@@ -246,8 +269,7 @@ namespace Lannodex.Tests
         [Fact]
         public void TheMailboxAcceptsAFriendsHeartAndSendsOneBack()
         {
-            System.IO.File.WriteAllText(System.IO.Path.Combine(DataFolder, "facebook-user.json"),
-                "{ \"id\": \"fb-1\", \"first_name\": \"Ann\", \"last_name\": \"Lee\", \"friends\": [ { \"id\": \"fb-2\", \"name\": \"Bob Ray\" } ] }");
+            SignInWithAFriend();
             System.IO.File.WriteAllText(System.IO.Path.Combine(DataFolder, "facebook-requests.json"),
                 "[ { \"id\": \"req-1\", \"from\": \"fb-2\", \"to\": \"fb-1\", \"data\": \"" + FbService.SendHeartData + "\", \"message\": \"A heart\" }," +
                 "  { \"id\": \"req-2\", \"from\": \"fb-2\", \"to\": \"fb-1\", \"data\": \"" + FbService.AskForHeartData + "\", \"message\": \"A heart\" } ]");

@@ -114,6 +114,8 @@ namespace Example
                 string name = field[0].StartsWith("m_") ? field[0].Substring(2) : field[0];
                 component.Set(field[0], Value(popup, name, field[1]));
             }
+            // The request button's click asks friends for hearts, as the prefab wired it.
+            if (component is NoHeartsPopup) Build.OnClick(popup, popup.transform.Find("heartRequestButton").GetComponent<Button>(), nameof(NoHeartsPopup.HandleHeartRequestClickEvent));
             return popup;
         }
 

@@ -253,8 +253,7 @@ namespace Example
             GameObject bag = Example.Build.Object("CoinBag");
             GameObject art = Example.Build.Object("BagArt", bag.transform);
             bag.AddComponent<CoinBag>().Set("m_animator", art.AddComponent<Animator>()).Set("m_animatorTrigger", "Open");
-            bag.AddComponent<Button>();
-            bag.AddComponent<TapCalls>();
+            Example.Build.OnClick(bag, bag.AddComponent<Button>(), nameof(CoinMineBag.CallTapEvent));
             return bag;
         }
 
@@ -286,16 +285,6 @@ namespace Example
                 .Set("m_backgroundRawImage", Part<RawImage>(root, "FriendBackground"))
                 .Set("m_loadingIndicator", Example.Build.Object("Loading", root.transform));
             root.SetActive(true);
-        }
-
-        /// <summary>The click of a button calls the coin bag's tap, as the prefab's inspector wired it.</summary>
-        class TapCalls : MonoBehaviour
-        {
-            void Awake()
-            {
-                CoinMineBag bag = GetComponent<CoinMineBag>();
-                GetComponent<Button>().onClick.AddListener(bag.CallTapEvent);
-            }
         }
     }
 }
