@@ -44,6 +44,13 @@ namespace Lannodex.Tests
             Assert.Equal("Idle", FlowState);
         }
 
+        /// <summary>The Facebook user this device signs in: Ann (fb-1), with her friend Bob (fb-2).</summary>
+        void SignInWithAFriend()
+        {
+            System.IO.File.WriteAllText(System.IO.Path.Combine(DataFolder, "facebook-user.json"),
+                "{ \"id\": \"fb-1\", \"first_name\": \"Ann\", \"last_name\": \"Lee\", \"friends\": [ { \"id\": \"fb-2\", \"name\": \"Bob Ray\" } ] }");
+        }
+
         [Fact]
         public void ANewPlayerGetsTheFirstCoinsOnceTheMissionAndThePlacematAndThePlayButtonTutorial()
         {
@@ -84,6 +91,22 @@ namespace Lannodex.Tests
             Host.Wait(1f);
             Assert.Equal("LannodexGameplay", SceneManager.GetActiveScene().name);
             Assert.Equal(3, BaseGameInitializer.GetLevelConfiguration("levelIndex", 0));
+        }
+
+        [Fact]
+        public void OutOfHeartsASignedInPlayerAsksFriendsForHeartsFromTheNoHeartsPopup()
+        {
+            SignInWithAFriend();
+            Returning(3, p => p.hearts = 0);
+            Host.Start(null);
+            FbService.instance.Login(new[] { "public_profile", "user_friends" });
+            StartAndSettle();
+            Tap("Play");
+            Assert.True(IsOpen("NoHeartsPopup"));
+            Tap("heartRequestButton");
+            string requests = System.IO.File.ReadAllText(System.IO.Path.Combine(DataFolder, "facebook-requests.json"));
+            Assert.Contains("\"to\": \"fb-2\"", requests);
+            Assert.Contains(FbService.AskForHeartData, requests);
         }
 
         [Fact]
@@ -136,7 +159,7 @@ namespace Lannodex.Tests
         }
 
         [Fact]
-        public void ACharactersCoinBagShowsOnItAndTappingItAddsItsCoinsToTheCounter()
+        public void ACharactersCoinBagShowsOnItAndTappingItAddsItsCoinsToTheCounterOnce()
         {
             var papa = new NpcPlacematData("Papa", "Papa", true, new Vector2(-300f, 0f), "villageLocation") { HasCoinBag = true, CoinsInBag = 12 };
             Returning(6, p => p.placematPositions = new PlacematModel { npcs = new[]
@@ -150,9 +173,13 @@ namespace Lannodex.Tests
             Assert.Equal(12, bag.coinCount);
             int before = Data.GetCoins();
 
+            var log = new System.IO.StringWriter();
+            EngineHost.log = log;
             Tap("CoinBag(Clone)");
             Host.Wait(5f);
+            Tap("CoinBag(Clone)");
             Assert.Equal(before + 12, Data.GetCoins());
+            Assert.DoesNotContain("[error]", log.ToString());
             Assert.DoesNotContain(Model.npcs, n => n.HasCoinBag);
             Assert.Equal((before + 12).ToString(), GameObject.Find("CoinCount(Clone)/Coins").GetComponent<Text>().text);
         }
@@ -242,8 +269,7 @@ namespace Lannodex.Tests
         [Fact]
         public void TheMailboxAcceptsAFriendsHeartAndSendsOneBack()
         {
-            System.IO.File.WriteAllText(System.IO.Path.Combine(DataFolder, "facebook-user.json"),
-                "{ \"id\": \"fb-1\", \"first_name\": \"Ann\", \"last_name\": \"Lee\", \"friends\": [ { \"id\": \"fb-2\", \"name\": \"Bob Ray\" } ] }");
+            SignInWithAFriend();
             System.IO.File.WriteAllText(System.IO.Path.Combine(DataFolder, "facebook-requests.json"),
                 "[ { \"id\": \"req-1\", \"from\": \"fb-2\", \"to\": \"fb-1\", \"data\": \"" + FbService.SendHeartData + "\", \"message\": \"A heart\" }," +
                 "  { \"id\": \"req-2\", \"from\": \"fb-2\", \"to\": \"fb-1\", \"data\": \"" + FbService.AskForHeartData + "\", \"message\": \"A heart\" } ]");
@@ -336,6 +362,19 @@ namespace Lannodex.Tests
             Host.Wait(2f);
             Assert.Equal("Collection", SceneManager.GetActiveScene().name);
             Assert.NotSame(scene, GameObject.Find("CollectionController"));
+        }
+
+        [Fact]
+        public void AFinishedMiniMapEventWhoseRewardIsACharacterUnlocksItThroughTheUnlockDialogueGraph()
+        {
+            string events = System.IO.Path.Combine(DataFolder, "cdn", "MinimapEventDatabase.json");
+            System.IO.File.WriteAllText(events, System.IO.File.ReadAllText(events).Replace("MinimapReward_Forest", "Gold_Hefty"));
+            Returning(3, p => { p.activeMinimapEventId = "forest"; p.activeMinimapEventProgress = 5; });
+            StartAndSettle();
+            Assert.Contains("Hefty", Data.unlockedNPCs);
+            Assert.Contains("forest", Data.minimapEventsPlayed);
+            string dialogue = GameObject.Find("NpcUnlockDialogue").GetComponent<PlayMakerFSM>().FsmVariables.FindFsmString("unlockNPCDialog").Value;
+            Assert.NotNull(Resources.Load<CinematicDatabase>("CinematicDatabase").GetCinematicData(dialogue));
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 // The host's part of the collection scene ("Collection", the home screen) and of a friend's village
 // ("CollectionFriend"): the objects the scene files held, with their serialized fields, the
-// collection's state machine (src/Resources/Graphs/Collection.json) and the prefabs they use.
+// collection's state machine (src/Resources/Graphs/Collection.json), the character-unlock dialogue's
+// (Graphs/NpcUnlockDialogue.json) and the prefabs they use.
 using QuameVio.BubbleShooter;
 using QuameVio.ExampleProject;
 using QuameVio.Lannodex;
@@ -72,6 +73,7 @@ namespace Example
             PlayMakerFSM fsm = flow.AddComponent<PlayMakerFSM>();
             fsm.template = Resources.Load<TextAsset>("Graphs/Collection");
             PlayMakerFSM dialogue = Example.Build.Object("NpcUnlockDialogue", flow.transform).AddComponent<PlayMakerFSM>();
+            dialogue.template = Resources.Load<TextAsset>("Graphs/NpcUnlockDialogue");
             CollectionController controller = flow.AddComponent<CollectionController>()
                 .Set("m_papaQuestService", quests)
                 .Set("m_defaultMusic", Example.Build.Clip("CollectionMusic", 60f))
@@ -251,8 +253,7 @@ namespace Example
             GameObject bag = Example.Build.Object("CoinBag");
             GameObject art = Example.Build.Object("BagArt", bag.transform);
             bag.AddComponent<CoinBag>().Set("m_animator", art.AddComponent<Animator>()).Set("m_animatorTrigger", "Open");
-            bag.AddComponent<Button>();
-            bag.AddComponent<TapCalls>();
+            Example.Build.OnClick(bag, bag.AddComponent<Button>(), nameof(CoinMineBag.CallTapEvent));
             return bag;
         }
 
@@ -284,16 +285,6 @@ namespace Example
                 .Set("m_backgroundRawImage", Part<RawImage>(root, "FriendBackground"))
                 .Set("m_loadingIndicator", Example.Build.Object("Loading", root.transform));
             root.SetActive(true);
-        }
-
-        /// <summary>The click of a button calls the coin bag's tap, as the prefab's inspector wired it.</summary>
-        class TapCalls : MonoBehaviour
-        {
-            void Awake()
-            {
-                CoinMineBag bag = GetComponent<CoinMineBag>();
-                GetComponent<Button>().onClick.AddListener(bag.CallTapEvent);
-            }
         }
     }
 }
