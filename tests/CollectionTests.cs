@@ -18,7 +18,7 @@ namespace Lannodex.Tests
         static string FlowState { get { return GameObject.Find("CollectionController").GetComponent<PlayMakerFSM>().ActiveStateName; } }
 
 
-        /// <summary>A player who has played: levels done, the play-button tutorial and the first coins behind them.</summary>
+        /// <summary>A player who has played: levels done, the play-button tutorial, the first coins and today's gift behind them.</summary>
         void Returning(int levelsDone, Action<LannodexPlayerData> more = null)
         {
             SaveBeforeStart(p =>
@@ -27,6 +27,7 @@ namespace Lannodex.Tests
                 p.completedFtues.Add("lannodex_initial_ftue_play_button");
                 p.completedFtues.Add("INITIAL_LOCATION_FTUE");
                 p.heartReplenishStartTime = DateTimeOffset.Now;
+                p.dailyGiftLastTimeAwarded = DateTimeOffset.Now;
                 more?.Invoke(p);
             });
         }
@@ -52,6 +53,8 @@ namespace Lannodex.Tests
             Assert.Equal(200, Data.GetCoins());
             Assert.Contains(LannodexSaveService.Instance.playerData.placematPositions.npcs, n => n.npcId == "Papa");
             Assert.Equal("FindSmurfette", UnityEngine.Object.FindObjectOfType<MissionService>().GetCurrentMissionInfo().missionId);
+            Tap("collectButton");
+            int coins = Data.GetCoins();
             for (int i = 0; i < 4 && FlowState != "Play Button Tutorial"; i++) Tap("CloseButton");
             Assert.Equal("Play Button Tutorial", FlowState);
             Assert.True(IsOpen("PressPlayFTUE"));
@@ -60,7 +63,7 @@ namespace Lannodex.Tests
 
             Host.Start("collection");
             Host.Wait(3f);
-            Assert.Equal(200, Data.GetCoins());
+            Assert.Equal(coins, Data.GetCoins());
             // The second visit does not show the challenge's leaderboard again and goes on.
             Assert.NotEqual("Challenge Leaderboard", FlowState);
         }
@@ -336,6 +339,26 @@ namespace Lannodex.Tests
             Host.Wait(2f);
             Assert.Equal("Collection", SceneManager.GetActiveScene().name);
             Assert.NotSame(scene, GameObject.Find("CollectionController"));
+        }
+
+        [Fact]
+        public void TheDailyGiftGivesTheDaysBoxOnceADayAndItsClaimIsSaved()
+        {
+            Returning(3, p => { p.dailyGiftStreak = 1; p.dailyGiftLastTimeAwarded = DateTimeOffset.Now.AddDays(-1); });
+            Host.Start("collection");
+            Host.Wait(3f);
+            for (int i = 0; i < 4 && FlowState != "Daily Gift"; i++) Tap("CloseButton");
+            Assert.True(IsOpen("RewardsSequencePopup"));
+            int coins = Data.GetCoins();
+            int boosters = Data.GetTotalBoosters();
+            Tap("collectButton");
+            Assert.True(Data.GetCoins() > coins || Data.GetTotalBoosters() > boosters || Data.unlimitedHeartsBoosterEndTime > DateTimeOffset.Now);
+            Assert.Equal(2, Data.dailyGiftStreak);
+            Assert.Null(Data.GetDailyGiftDay());
+
+            Host.Boot(DataFolder);
+            StartAndSettle();
+            Assert.Equal(2, Data.dailyGiftStreak);
         }
 
         [Fact]
