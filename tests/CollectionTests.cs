@@ -307,6 +307,27 @@ namespace Lannodex.Tests
             Assert.Equal("Collection", SceneManager.GetActiveScene().name);
         }
 
+        /// <summary>A returning player's collection, on the quest of that cohort with that many hours left.</summary>
+        void StartOnQuest(string id, string cohort, int hoursLeft)
+        {
+            Returning(3, p =>
+            {
+                p.activePapaQuestId = id;
+                p.activePapaQuestCohortName = cohort;
+                p.activePapaQuestExpiration = DateTimeOffset.UtcNow.AddHours(hoursLeft);
+            });
+            Host.Start("collection");
+            Host.Wait(1f);
+        }
+
+        [Fact]
+        public void AnExpiredQuestIsReplacedByTheNextOne()
+        {
+            StartOnQuest("pop_greens", "CONTROL", -1);
+            Assert.NotEqual("pop_greens", Data.activePapaQuestId);
+            Assert.True(PapaQuestService.instance.missionIsInProgress);
+        }
+
         [Fact]
         public void ACompletedQuestPopsItsRewardSequenceWhichGrantsTheRewardsAndANewDailyGiftReloadsTheScene()
         {

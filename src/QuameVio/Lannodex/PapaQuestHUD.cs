@@ -7,12 +7,23 @@ namespace QuameVio.Lannodex
 {
 	/// <summary>
 	/// The timed quest on the collection HUD: its introduction the first time, and its reward once
-	/// completed, after which a new quest is drawn.
+	/// completed, after which a new quest is drawn; a new quest is drawn too once the current one
+	/// has expired unfinished.
 	/// </summary>
 	public class PapaQuestHUD : MonoBehaviour
 	{
 		[SerializeField]
 		private CollectionHudManager m_hud;
+
+		private void Update()
+		{
+			PapaQuestService service = PapaQuestService.instance;
+			LannodexPlayerData data = LannodexSaveService.Instance.playerData;
+			if (service != null && !string.IsNullOrEmpty(data.activePapaQuestId) && data.activePapaQuestExpiration < DateTimeOffset.UtcNow && !service.hasCompletedQuest)
+			{
+				service.RerollQuest();
+			}
+		}
 
 		/// <summary>Opens the "PapaQuestIntroPopup" for a player with a quest who has not seen it; then onDone.</summary>
 		public static void PopQuestIntro(Action onDone)
