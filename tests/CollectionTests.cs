@@ -329,6 +329,14 @@ namespace Lannodex.Tests
         }
 
         [Fact]
+        public void AQuestOfAnotherCohortKeepsItsCohortThroughTheSaveMerge()
+        {
+            StartOnQuest("pop_blues", "A", 24);
+            Assert.Equal("A", Data.activePapaQuestCohortName);
+            Assert.True(PapaQuestService.instance.missionIsInProgress);
+        }
+
+        [Fact]
         public void ACompletedQuestPopsItsRewardSequenceWhichGrantsTheRewardsAndANewDailyGiftReloadsTheScene()
         {
             Returning(3, p =>

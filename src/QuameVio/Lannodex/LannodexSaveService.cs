@@ -677,6 +677,8 @@ namespace QuameVio.Lannodex {
             }
 
             playerData.activePapaQuestId = localData.activePapaQuestId;
+            playerData.activePapaQuestCohort = localData.activePapaQuestCohort;
+            playerData.activePapaQuestCohortName = localData.activePapaQuestCohortName;
             // Quest state is combined only when both sides are on the same quest. In that case the
             // later expiration and the higher counters are kept, and a non-empty local planned
             // reward is preferred.
