@@ -245,8 +245,7 @@ namespace Lannodex.Tests
         [Fact]
         public void TheMailboxAcceptsAFriendsHeartAndSendsOneBack()
         {
-            System.IO.File.WriteAllText(System.IO.Path.Combine(DataFolder, "facebook-user.json"),
-                "{ \"id\": \"fb-1\", \"first_name\": \"Ann\", \"last_name\": \"Lee\", \"friends\": [ { \"id\": \"fb-2\", \"name\": \"Bob Ray\" } ] }");
+            FacebookUserAnnWithFriendBob();
             System.IO.File.WriteAllText(System.IO.Path.Combine(DataFolder, "facebook-requests.json"),
                 "[ { \"id\": \"req-1\", \"from\": \"fb-2\", \"to\": \"fb-1\", \"data\": \"" + FbService.SendHeartData + "\", \"message\": \"A heart\" }," +
                 "  { \"id\": \"req-2\", \"from\": \"fb-2\", \"to\": \"fb-1\", \"data\": \"" + FbService.AskForHeartData + "\", \"message\": \"A heart\" } ]");
@@ -270,10 +269,35 @@ namespace Lannodex.Tests
         }
 
         [Fact]
+        public void AskingFriendsForHeartsAndSendingOneBackPushToThoseFriends()
+        {
+            FacebookUserAnnWithFriendBob();
+            System.IO.File.WriteAllText(System.IO.Path.Combine(DataFolder, "facebook-requests.json"),
+                "[ { \"id\": \"req-1\", \"from\": \"fb-2\", \"to\": \"fb-1\", \"data\": \"" + FbService.AskForHeartData + "\", \"message\": \"A heart\" } ]");
+            Returning(3, p => p.hearts = 3);
+            Host.Start(null);
+            LannodexPlayerData friend = LannodexSaveService.Instance.GetNewSave();
+            friend.playerId = friend.facebookId = "fb-2";
+            friend.swrveIds.Add("swrve-fb-2");
+            LannodexDynamoDB.Instance.SavePlayer(null, friend);
+            FbService.instance.Login(new[] { "public_profile", "user_friends" });
+            StartAndSettle();
+            var pushes = SwrveComponent.Instance.SDK.pushes;
+            pushes.Clear();
+
+            Tap("HeartPlus");
+            Tap("requestButton");
+            Assert.Equal(new[] { "swrve-fb-2 heart_requested from=Ann" }, pushes);
+            Tap("CloseButton");
+            Tap("Mail");
+            Assert.True(UnityEngine.Object.FindObjectOfType<MailItem>().transform.Find("sendButton").GetComponent<Button>().HostClick());
+            Assert.Equal("swrve-fb-2 heart_sent from=Ann", pushes.Last());
+        }
+
+        [Fact]
         public void TheLeaderboardOpensAFriendsVillageReadOnlyAndBackReturnsHome()
         {
-            System.IO.File.WriteAllText(System.IO.Path.Combine(DataFolder, "facebook-user.json"),
-                "{ \"id\": \"fb-1\", \"first_name\": \"Ann\", \"last_name\": \"Lee\", \"friends\": [ { \"id\": \"fb-2\", \"name\": \"Bob Ray\" } ] }");
+            FacebookUserAnnWithFriendBob();
             Returning(3);
             Host.Start(null);
             PlayerPrefs.SetInt("Coppa_AgeSet", 1);
@@ -403,6 +427,13 @@ namespace Lannodex.Tests
             Assert.Equal("LannodexGameplay", SceneManager.GetActiveScene().name);
             Assert.True(BaseGameInitializer.GetLevelConfiguration("isInfinity", false));
             Assert.Equal("Challenge", GameObject.Find("levelText").GetComponent<Text>().text);
+        }
+
+        /// <summary>Ann (fb-1), who has a friend Bob (fb-2), is the Facebook user on this device.</summary>
+        void FacebookUserAnnWithFriendBob()
+        {
+            System.IO.File.WriteAllText(System.IO.Path.Combine(DataFolder, "facebook-user.json"),
+                "{ \"id\": \"fb-1\", \"first_name\": \"Ann\", \"last_name\": \"Lee\", \"friends\": [ { \"id\": \"fb-2\", \"name\": \"Bob Ray\" } ] }");
         }
 
         [Fact]

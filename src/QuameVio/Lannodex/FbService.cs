@@ -89,22 +89,36 @@ namespace QuameVio.Lannodex
 			DidGetFriendsRun = false;
 		}
 
-		/// <summary>Asks every friend for a heart.</summary>
+		/// <summary>Asks every friend for a heart; once asked, they get the heart-requested push.</summary>
 		public void AskFriendsForHearts()
 		{
-			FB.AppRequest(HeartRequestMessage, new List<string>(m_friends.Keys), data: AskForHeartData, callback: result =>
+			List<string> friendIds = new List<string>(m_friends.Keys);
+			FB.AppRequest(HeartRequestMessage, friendIds, data: AskForHeartData, callback: result =>
 			{
 				if (!string.IsNullOrEmpty(result.Error))
 				{
 					LogIt.Warn(this, "Asking for hearts failed: " + result.Error);
 				}
+				PushToFriends(result, TransactionalManager.NotificationType.HeartRequested, friendIds);
 			});
 		}
 
-		/// <summary>Sends a heart to each of the friends.</summary>
+		/// <summary>Sends a heart to each of the friends; once sent, they get the heart-sent push.</summary>
 		public void SendHeartsToListOfFriends(List<string> friendIds, Action<IAppRequestResult> callback)
 		{
-			FB.AppRequest(HeartGiftMessage, friendIds, data: SendHeartData, callback: result => callback(result));
+			FB.AppRequest(HeartGiftMessage, friendIds, data: SendHeartData, callback: result =>
+			{
+				PushToFriends(result, TransactionalManager.NotificationType.HeartSent, friendIds);
+				callback(result);
+			});
+		}
+
+		private static void PushToFriends(IAppRequestResult result, TransactionalManager.NotificationType type, List<string> friendIds)
+		{
+			if (string.IsNullOrEmpty(result.Error) && !result.Cancelled)
+			{
+				TransactionalManager.instance.SendNotifications(type, friendIds);
+			}
 		}
 
 		/// <summary>Fetches the user's profile picture; the callback gets the id and the picture (null when there is none).</summary>
