@@ -436,15 +436,20 @@ namespace Lannodex.Tests
                 "{ \"id\": \"fb-1\", \"first_name\": \"Ann\", \"last_name\": \"Lee\", \"friends\": [ { \"id\": \"fb-2\", \"name\": \"Bob Ray\" } ] }");
         }
 
-        [Fact]
-        public void AfterLevelFiveTheFacebookPromptConnectsAndTheConnectLinkRewardsTheLogin()
+        /// <summary>A player after level five, with a Facebook user on the device, starts and closes the popups up to the Facebook prompt.</summary>
+        void StartAtTheFacebookPrompt()
         {
-            System.IO.File.WriteAllText(System.IO.Path.Combine(DataFolder, "facebook-user.json"),
-                "{ \"id\": \"fb-1\", \"first_name\": \"Ann\", \"last_name\": \"Lee\", \"friends\": [] }");
+            FacebookUserAnnWithFriendBob();
             Returning(5);
             Host.Start("collection");
             Host.Wait(3f);
             for (int i = 0; i < 4 && FlowState != "Facebook"; i++) Tap("CloseButton");
+        }
+
+        [Fact]
+        public void AfterLevelFiveTheFacebookPromptConnectsAndTheConnectLinkRewardsTheLogin()
+        {
+            StartAtTheFacebookPrompt();
             Assert.True(IsOpen("FacebookConnectPopup"));
             Tap("CancelButton");
             Assert.False(FbService.instance.IsLoggedIn);
@@ -454,6 +459,21 @@ namespace Lannodex.Tests
             Host.Wait(2f);
             Assert.True(FbService.instance.IsLoggedIn);
             Assert.Equal(coins + 50, Data.GetCoins());
+        }
+
+        [Fact]
+        public void TheFacebookSignInFromThePromptLastsToTheNextLaunchWithOneSave()
+        {
+            StartAtTheFacebookPrompt();
+            Tap("ConfirmButton");
+            Host.Wait(3f);
+
+            Host.Boot(DataFolder);
+            StartAndSettle();
+            Assert.True(FbService.instance.IsLoggedIn);
+            Assert.Equal("Bob Ray", FbService.instance.Friends["fb-2"]);
+            Assert.Equal("fb-1", Data.facebookId);
+            Assert.Equal(new[] { "save_fb-1.json" }, System.IO.Directory.GetFiles(DataFolder, "save_*").Select(System.IO.Path.GetFileName));
         }
 
         [Fact]

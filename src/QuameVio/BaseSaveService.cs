@@ -38,12 +38,17 @@ namespace QuameVio
 			Load();
 		}
 
-		/// <summary>From now on the save belongs to this user.</summary>
+		/// <summary>From now on the save belongs to this user: the file on the device moves to their name.</summary>
 		public void SetUser(string id)
 		{
+			string previousPath = SavePath();
 			userId = id;
 			PlayerPrefs.SetString(USER_KEY, id);
 			PlayerPrefs.Save();
+			if (File.Exists(previousPath) && previousPath != SavePath())
+			{
+				File.Move(previousPath, SavePath(), true);
+			}
 		}
 
 		/// <summary>Writes the save to the device.</summary>

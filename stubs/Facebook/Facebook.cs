@@ -1,7 +1,9 @@
 // Stand-in for the Facebook SDK (sign-in and the graph): it signs in the user that the settings file
 // "facebook-user.json" under the persistent data names (id, first_name, last_name, friends), and
-// fails when there is no such file. The graph answers for that user and their friends. App requests
-// are kept in "facebook-requests.json" under the persistent data, read and deleted through the graph.
+// fails when there is no such file. The sign-in is kept between launches until logout, in
+// "facebook-login.txt" under the persistent data (the user's id). The graph answers for that user
+// and their friends. App requests are kept in "facebook-requests.json" under the persistent data,
+// read and deleted through the graph.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -47,8 +49,19 @@ namespace Facebook.Unity
 
     public class AccessToken
     {
+        static string LoginPath { get { return Path.Combine(Application.persistentDataPath, "facebook-login.txt"); } }
+
         public string UserId { get; internal set; }
-        public static AccessToken CurrentAccessToken { get; internal set; }
+
+        public static AccessToken CurrentAccessToken
+        {
+            get { return File.Exists(LoginPath) ? new AccessToken { UserId = File.ReadAllText(LoginPath) } : null; }
+            internal set
+            {
+                if (value == null) File.Delete(LoginPath);
+                else File.WriteAllText(LoginPath, value.UserId);
+            }
+        }
     }
 
     public static class FB

@@ -63,7 +63,6 @@ namespace UnityEngine
             Application.openedUrls.Clear();
             Application.isQuitting = false;
             Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
-            Facebook.Unity.AccessToken.CurrentAccessToken = null;
             Facebook.Unity.FB.appEvents.Clear();
             NativeShare.shared.Clear();
             ZDKUI.HostClose();

@@ -31,6 +31,15 @@ namespace QuameVio.Lannodex
 			}
 		}
 
+		/// <summary>The sign-in lasts between launches: one kept from before fetches the name and friends too.</summary>
+		private void Awake()
+		{
+			if (FB.IsLoggedIn)
+			{
+				FetchNameAndFriends();
+			}
+		}
+
 		public bool IsLoggedIn
 		{
 			get { return FB.IsLoggedIn; }
@@ -69,8 +78,7 @@ namespace QuameVio.Lannodex
 					}
 					return;
 				}
-				GetFirstLastName(UserID, (first, last) => FirstName = first);
-				FetchFriends();
+				FetchNameAndFriends();
 				if (LoginSuccessEvent != null)
 				{
 					LoginSuccessEvent();
@@ -145,8 +153,9 @@ namespace QuameVio.Lannodex
 			});
 		}
 
-		private void FetchFriends()
+		private void FetchNameAndFriends()
 		{
+			GetFirstLastName(UserID, (first, last) => FirstName = first);
 			FB.API("/me/friends", HttpMethod.GET, result =>
 			{
 				m_friends.Clear();
