@@ -331,6 +331,18 @@ namespace Lannodex.Tests
             Assert.Equal("Collection", SceneManager.GetActiveScene().name);
         }
 
+        [Fact]
+        public void ThePlayerUnderThirteenDoesNotSeeTheLeaderboardButton()
+        {
+            Returning(3);
+            Host.Start(null);
+            PlayerPrefs.SetInt("Coppa_AgeSet", 1);
+            PlayerPrefs.SetInt("Coppa_UnderThirteen", 1);
+            StartAndSettle();
+            Assert.False(Host.Tap("Leaderboard"));
+            Assert.False(IsOpen("LeaderboardPopup"));
+        }
+
         /// <summary>A returning player's collection, on the quest of that cohort with that many hours left.</summary>
         void StartOnQuest(string id, string cohort, int hoursLeft)
         {

@@ -70,19 +70,6 @@ namespace Lannodex.Tests
         }
 
         [Fact]
-        public void AgeGatedElementsHideForPlayersUnderThirteen()
-        {
-            var gated = new GameObject("Gated");
-            gated.AddComponent<AgeGatedElement>();
-            EngineHost.Step(Host.FrameTime);
-            Assert.True(gated.activeSelf);
-            PlayerPrefs.SetInt("Coppa_AgeSet", 1);
-            PlayerPrefs.SetInt("Coppa_UnderThirteen", 1);
-            EngineHost.Step(Host.FrameTime);
-            Assert.False(gated.activeSelf);
-        }
-
-        [Fact]
         public void CataloguesAnswerBoostersIconsAndCollectablesById()
         {
             Host.Start(null);

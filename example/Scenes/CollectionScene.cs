@@ -158,7 +158,9 @@ namespace Example
                 .Set("m_placematPresenter", placemat)
                 .Set("m_mivilinPlacementPosition", PlacematScene.Rect("PlacementPosition", placemat.GetComponent<PlacematView>().npcsParent, Vector2.zero, Vector2.zero));
             Part<Button>(root, "Settings").onClick.AddListener(hud.OpenSettingsPopup);
-            Part<Button>(root, "Leaderboard").onClick.AddListener(hud.HandleLeaderboardButtonClicked);
+            Button leaderboard = Part<Button>(root, "Leaderboard");
+            leaderboard.onClick.AddListener(hud.HandleLeaderboardButtonClicked);
+            leaderboard.gameObject.AddComponent<AgeGatedElement>();
             Example.Build.Object("LocationLeft", t).AddComponent<Button>();
             Example.Build.Object("LocationRight", t).AddComponent<Button>();
             root.SetActive(true);
