@@ -18,7 +18,7 @@ namespace Lannodex.Tests
         static string FlowState { get { return GameObject.Find("CollectionController").GetComponent<PlayMakerFSM>().ActiveStateName; } }
 
 
-        /// <summary>A player who has played: levels done, the play-button tutorial and the first coins behind them.</summary>
+        /// <summary>A player who has played: levels done, the play-button tutorial, the first coins and today's gift behind them.</summary>
         void Returning(int levelsDone, Action<LannodexPlayerData> more = null)
         {
             SaveBeforeStart(p =>
@@ -27,6 +27,7 @@ namespace Lannodex.Tests
                 p.completedFtues.Add("lannodex_initial_ftue_play_button");
                 p.completedFtues.Add("INITIAL_LOCATION_FTUE");
                 p.heartReplenishStartTime = DateTimeOffset.Now;
+                p.dailyGiftLastTimeAwarded = DateTimeOffset.Now;
                 more?.Invoke(p);
             });
         }
@@ -44,13 +45,6 @@ namespace Lannodex.Tests
             Assert.Equal("Idle", FlowState);
         }
 
-        /// <summary>The Facebook user this device signs in: Ann (fb-1), with her friend Bob (fb-2).</summary>
-        void SignInWithAFriend()
-        {
-            System.IO.File.WriteAllText(System.IO.Path.Combine(DataFolder, "facebook-user.json"),
-                "{ \"id\": \"fb-1\", \"first_name\": \"Ann\", \"last_name\": \"Lee\", \"friends\": [ { \"id\": \"fb-2\", \"name\": \"Bob Ray\" } ] }");
-        }
-
         [Fact]
         public void ANewPlayerGetsTheFirstCoinsOnceTheMissionAndThePlacematAndThePlayButtonTutorial()
         {
@@ -59,6 +53,8 @@ namespace Lannodex.Tests
             Assert.Equal(200, Data.GetCoins());
             Assert.Contains(LannodexSaveService.Instance.playerData.placematPositions.npcs, n => n.npcId == "Papa");
             Assert.Equal("FindSmurfette", UnityEngine.Object.FindObjectOfType<MissionService>().GetCurrentMissionInfo().missionId);
+            Tap("collectButton");
+            int coins = Data.GetCoins();
             for (int i = 0; i < 4 && FlowState != "Play Button Tutorial"; i++) Tap("CloseButton");
             Assert.Equal("Play Button Tutorial", FlowState);
             Assert.True(IsOpen("PressPlayFTUE"));
@@ -67,7 +63,7 @@ namespace Lannodex.Tests
 
             Host.Start("collection");
             Host.Wait(3f);
-            Assert.Equal(200, Data.GetCoins());
+            Assert.Equal(coins, Data.GetCoins());
             // The second visit does not show the challenge's leaderboard again and goes on.
             Assert.NotEqual("Challenge Leaderboard", FlowState);
         }
@@ -96,7 +92,7 @@ namespace Lannodex.Tests
         [Fact]
         public void OutOfHeartsASignedInPlayerAsksFriendsForHeartsFromTheNoHeartsPopup()
         {
-            SignInWithAFriend();
+            FacebookUserAnnWithFriendBob();
             Returning(3, p => p.hearts = 0);
             Host.Start(null);
             FbService.instance.Login(new[] { "public_profile", "user_friends" });
@@ -269,7 +265,7 @@ namespace Lannodex.Tests
         [Fact]
         public void TheMailboxAcceptsAFriendsHeartAndSendsOneBack()
         {
-            SignInWithAFriend();
+            FacebookUserAnnWithFriendBob();
             System.IO.File.WriteAllText(System.IO.Path.Combine(DataFolder, "facebook-requests.json"),
                 "[ { \"id\": \"req-1\", \"from\": \"fb-2\", \"to\": \"fb-1\", \"data\": \"" + FbService.SendHeartData + "\", \"message\": \"A heart\" }," +
                 "  { \"id\": \"req-2\", \"from\": \"fb-2\", \"to\": \"fb-1\", \"data\": \"" + FbService.AskForHeartData + "\", \"message\": \"A heart\" } ]");
@@ -293,10 +289,35 @@ namespace Lannodex.Tests
         }
 
         [Fact]
+        public void AskingFriendsForHeartsAndSendingOneBackPushToThoseFriends()
+        {
+            FacebookUserAnnWithFriendBob();
+            System.IO.File.WriteAllText(System.IO.Path.Combine(DataFolder, "facebook-requests.json"),
+                "[ { \"id\": \"req-1\", \"from\": \"fb-2\", \"to\": \"fb-1\", \"data\": \"" + FbService.AskForHeartData + "\", \"message\": \"A heart\" } ]");
+            Returning(3, p => p.hearts = 3);
+            Host.Start(null);
+            LannodexPlayerData friend = LannodexSaveService.Instance.GetNewSave();
+            friend.playerId = friend.facebookId = "fb-2";
+            friend.swrveIds.Add("swrve-fb-2");
+            LannodexDynamoDB.Instance.SavePlayer(null, friend);
+            FbService.instance.Login(new[] { "public_profile", "user_friends" });
+            StartAndSettle();
+            var pushes = SwrveComponent.Instance.SDK.pushes;
+            pushes.Clear();
+
+            Tap("HeartPlus");
+            Tap("requestButton");
+            Assert.Equal(new[] { "swrve-fb-2 heart_requested from=Ann" }, pushes);
+            Tap("CloseButton");
+            Tap("Mail");
+            Assert.True(UnityEngine.Object.FindObjectOfType<MailItem>().transform.Find("sendButton").GetComponent<Button>().HostClick());
+            Assert.Equal("swrve-fb-2 heart_sent from=Ann", pushes.Last());
+        }
+
+        [Fact]
         public void TheLeaderboardOpensAFriendsVillageReadOnlyAndBackReturnsHome()
         {
-            System.IO.File.WriteAllText(System.IO.Path.Combine(DataFolder, "facebook-user.json"),
-                "{ \"id\": \"fb-1\", \"first_name\": \"Ann\", \"last_name\": \"Lee\", \"friends\": [ { \"id\": \"fb-2\", \"name\": \"Bob Ray\" } ] }");
+            FacebookUserAnnWithFriendBob();
             Returning(3);
             Host.Start(null);
             PlayerPrefs.SetInt("Coppa_AgeSet", 1);
@@ -328,6 +349,47 @@ namespace Lannodex.Tests
             Tap("Back");
             Host.Wait(2f);
             Assert.Equal("Collection", SceneManager.GetActiveScene().name);
+        }
+
+        [Fact]
+        public void ThePlayerUnderThirteenDoesNotSeeTheLeaderboardButton()
+        {
+            Returning(3);
+            Host.Start(null);
+            PlayerPrefs.SetInt("Coppa_AgeSet", 1);
+            PlayerPrefs.SetInt("Coppa_UnderThirteen", 1);
+            StartAndSettle();
+            Assert.False(Host.Tap("Leaderboard"));
+            Assert.False(IsOpen("LeaderboardPopup"));
+        }
+
+        /// <summary>A returning player's collection, on the quest of that cohort with that many hours left.</summary>
+        void StartOnQuest(string id, string cohort, int hoursLeft)
+        {
+            Returning(3, p =>
+            {
+                p.activePapaQuestId = id;
+                p.activePapaQuestCohortName = cohort;
+                p.activePapaQuestExpiration = DateTimeOffset.UtcNow.AddHours(hoursLeft);
+            });
+            Host.Start("collection");
+            Host.Wait(1f);
+        }
+
+        [Fact]
+        public void AnExpiredQuestIsReplacedByTheNextOne()
+        {
+            StartOnQuest("pop_greens", "CONTROL", -1);
+            Assert.NotEqual("pop_greens", Data.activePapaQuestId);
+            Assert.True(PapaQuestService.instance.missionIsInProgress);
+        }
+
+        [Fact]
+        public void AQuestOfAnotherCohortKeepsItsCohortThroughTheSaveMerge()
+        {
+            StartOnQuest("pop_blues", "A", 24);
+            Assert.Equal("A", Data.activePapaQuestCohortName);
+            Assert.True(PapaQuestService.instance.missionIsInProgress);
         }
 
         [Fact]
@@ -378,6 +440,26 @@ namespace Lannodex.Tests
         }
 
         [Fact]
+        public void TheDailyGiftGivesTheDaysBoxOnceADayAndItsClaimIsSaved()
+        {
+            Returning(3, p => { p.dailyGiftStreak = 1; p.dailyGiftLastTimeAwarded = DateTimeOffset.Now.AddDays(-1); });
+            Host.Start("collection");
+            Host.Wait(3f);
+            for (int i = 0; i < 4 && FlowState != "Daily Gift"; i++) Tap("CloseButton");
+            Assert.True(IsOpen("RewardsSequencePopup"));
+            int coins = Data.GetCoins();
+            int boosters = Data.GetTotalBoosters();
+            Tap("collectButton");
+            Assert.True(Data.GetCoins() > coins || Data.GetTotalBoosters() > boosters || Data.unlimitedHeartsBoosterEndTime > DateTimeOffset.Now);
+            Assert.Equal(2, Data.dailyGiftStreak);
+            Assert.Null(Data.GetDailyGiftDay());
+
+            Host.Boot(DataFolder);
+            StartAndSettle();
+            Assert.Equal(2, Data.dailyGiftStreak);
+        }
+
+        [Fact]
         public void TheMissionPanesChallengeOpensItsLeaderboardWhosePlayStartsAChallengeLevel()
         {
             Returning(14);
@@ -392,15 +474,27 @@ namespace Lannodex.Tests
             Assert.Equal("Challenge", GameObject.Find("levelText").GetComponent<Text>().text);
         }
 
-        [Fact]
-        public void AfterLevelFiveTheFacebookPromptConnectsAndTheConnectLinkRewardsTheLogin()
+        /// <summary>Ann (fb-1), who has a friend Bob (fb-2), is the Facebook user on this device.</summary>
+        void FacebookUserAnnWithFriendBob()
         {
             System.IO.File.WriteAllText(System.IO.Path.Combine(DataFolder, "facebook-user.json"),
-                "{ \"id\": \"fb-1\", \"first_name\": \"Ann\", \"last_name\": \"Lee\", \"friends\": [] }");
+                "{ \"id\": \"fb-1\", \"first_name\": \"Ann\", \"last_name\": \"Lee\", \"friends\": [ { \"id\": \"fb-2\", \"name\": \"Bob Ray\" } ] }");
+        }
+
+        /// <summary>A player after level five, with a Facebook user on the device, starts and closes the popups up to the Facebook prompt.</summary>
+        void StartAtTheFacebookPrompt()
+        {
+            FacebookUserAnnWithFriendBob();
             Returning(5);
             Host.Start("collection");
             Host.Wait(3f);
             for (int i = 0; i < 4 && FlowState != "Facebook"; i++) Tap("CloseButton");
+        }
+
+        [Fact]
+        public void AfterLevelFiveTheFacebookPromptConnectsAndTheConnectLinkRewardsTheLogin()
+        {
+            StartAtTheFacebookPrompt();
             Assert.True(IsOpen("FacebookConnectPopup"));
             Tap("CancelButton");
             Assert.False(FbService.instance.IsLoggedIn);
@@ -410,6 +504,21 @@ namespace Lannodex.Tests
             Host.Wait(2f);
             Assert.True(FbService.instance.IsLoggedIn);
             Assert.Equal(coins + 50, Data.GetCoins());
+        }
+
+        [Fact]
+        public void TheFacebookSignInFromThePromptLastsToTheNextLaunchWithOneSave()
+        {
+            StartAtTheFacebookPrompt();
+            Tap("ConfirmButton");
+            Host.Wait(3f);
+
+            Host.Boot(DataFolder);
+            StartAndSettle();
+            Assert.True(FbService.instance.IsLoggedIn);
+            Assert.Equal("Bob Ray", FbService.instance.Friends["fb-2"]);
+            Assert.Equal("fb-1", Data.facebookId);
+            Assert.Equal(new[] { "save_fb-1.json" }, System.IO.Directory.GetFiles(DataFolder, "save_*").Select(System.IO.Path.GetFileName));
         }
 
         [Fact]

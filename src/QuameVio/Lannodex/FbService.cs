@@ -31,6 +31,15 @@ namespace QuameVio.Lannodex
 			}
 		}
 
+		/// <summary>The sign-in lasts between launches: one kept from before fetches the name and friends too.</summary>
+		private void Awake()
+		{
+			if (FB.IsLoggedIn)
+			{
+				FetchNameAndFriends();
+			}
+		}
+
 		public bool IsLoggedIn
 		{
 			get { return FB.IsLoggedIn; }
@@ -69,8 +78,7 @@ namespace QuameVio.Lannodex
 					}
 					return;
 				}
-				GetFirstLastName(UserID, (first, last) => FirstName = first);
-				FetchFriends();
+				FetchNameAndFriends();
 				if (LoginSuccessEvent != null)
 				{
 					LoginSuccessEvent();
@@ -89,22 +97,36 @@ namespace QuameVio.Lannodex
 			DidGetFriendsRun = false;
 		}
 
-		/// <summary>Asks every friend for a heart.</summary>
+		/// <summary>Asks every friend for a heart; once asked, they get the heart-requested push.</summary>
 		public void AskFriendsForHearts()
 		{
-			FB.AppRequest(HeartRequestMessage, new List<string>(m_friends.Keys), data: AskForHeartData, callback: result =>
+			List<string> friendIds = new List<string>(m_friends.Keys);
+			FB.AppRequest(HeartRequestMessage, friendIds, data: AskForHeartData, callback: result =>
 			{
 				if (!string.IsNullOrEmpty(result.Error))
 				{
 					LogIt.Warn(this, "Asking for hearts failed: " + result.Error);
 				}
+				PushToFriends(result, TransactionalManager.NotificationType.HeartRequested, friendIds);
 			});
 		}
 
-		/// <summary>Sends a heart to each of the friends.</summary>
+		/// <summary>Sends a heart to each of the friends; once sent, they get the heart-sent push.</summary>
 		public void SendHeartsToListOfFriends(List<string> friendIds, Action<IAppRequestResult> callback)
 		{
-			FB.AppRequest(HeartGiftMessage, friendIds, data: SendHeartData, callback: result => callback(result));
+			FB.AppRequest(HeartGiftMessage, friendIds, data: SendHeartData, callback: result =>
+			{
+				PushToFriends(result, TransactionalManager.NotificationType.HeartSent, friendIds);
+				callback(result);
+			});
+		}
+
+		private static void PushToFriends(IAppRequestResult result, TransactionalManager.NotificationType type, List<string> friendIds)
+		{
+			if (string.IsNullOrEmpty(result.Error) && !result.Cancelled)
+			{
+				TransactionalManager.instance.SendNotifications(type, friendIds);
+			}
 		}
 
 		/// <summary>Fetches the user's profile picture; the callback gets the id and the picture (null when there is none).</summary>
@@ -131,8 +153,9 @@ namespace QuameVio.Lannodex
 			});
 		}
 
-		private void FetchFriends()
+		private void FetchNameAndFriends()
 		{
+			GetFirstLastName(UserID, (first, last) => FirstName = first);
 			FB.API("/me/friends", HttpMethod.GET, result =>
 			{
 				m_friends.Clear();
