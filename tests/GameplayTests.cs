@@ -265,6 +265,18 @@ namespace Lannodex.Tests
             Assert.True(IsOpen("LosePopup"));
         }
 
+        [Fact]
+        public void CancellingTheQuitWarningBringsThePausePopupBack()
+        {
+            Play("2");
+            Shoot(0, 3);
+            Host.Execute("key Escape");
+            Host.Wait(1f);
+            Tap("quitButton");
+            Tap("CancelButton");
+            Assert.True(IsOpen("PausePopup"));
+        }
+
         const string GameplayScene = "LannodexGameplay";
 
         [Fact]

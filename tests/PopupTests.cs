@@ -39,6 +39,7 @@ namespace Lannodex.Tests
             ExitPopup exit = m_popups.GetPopup<ExitPopup>("ExitPopup");
             m_popups.OpenAndCloseOthers(exit);
             Assert.Same(exit, m_popups.activePopup);
+            Host.Wait(Host.FrameTime);
             Assert.True(m_popups.isTransitioning);
             Host.Wait(0.5f);
             Assert.False(m_popups.isTransitioning);

@@ -22,6 +22,7 @@ namespace QuameVio.BubbleShooter
 		private bool m_isOn;
 		private bool m_interactable = true;
 		private Coroutine m_transition;
+		private int m_changedFrame = -1;
 
 		public event Action<IPopup> OutroEndEvent;
 
@@ -29,9 +30,10 @@ namespace QuameVio.BubbleShooter
 
 		public bool isTransitioningOut { get; private set; }
 
+		/// <summary>The animator takes up a change of isOn in the next frame: until then the popup is not transitioning.</summary>
 		public bool isTransitioning
 		{
-			get { return isTransitioningIn || isTransitioningOut; }
+			get { return (isTransitioningIn || isTransitioningOut) && Time.frameCount != m_changedFrame; }
 		}
 
 		public bool isOn
@@ -44,6 +46,7 @@ namespace QuameVio.BubbleShooter
 					return;
 				}
 				m_isOn = value;
+				m_changedFrame = Time.frameCount;
 				if (m_animator != null)
 				{
 					m_animator.SetBool("isOn", value);

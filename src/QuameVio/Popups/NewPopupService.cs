@@ -22,6 +22,7 @@ namespace QuameVio.Popups
 		private readonly Dictionary<string, GameObject> m_popups = new Dictionary<string, GameObject>();
 		private readonly List<IPopup> m_queue = new List<IPopup>();
 		private readonly List<IPopup> m_closing = new List<IPopup>();
+		private int m_closedFrame = -1;
 
 		public IPopup activePopup { get; private set; }
 
@@ -112,6 +113,7 @@ namespace QuameVio.Popups
 			{
 				popup.isOn = false;
 				m_closing.Add(popup);
+				m_closedFrame = Time.frameCount;
 			}
 		}
 
@@ -134,6 +136,11 @@ namespace QuameVio.Popups
 
 		private void Update()
 		{
+			// A popup closed in this frame starts its outro in the next one.
+			if (m_closedFrame == Time.frameCount)
+			{
+				return;
+			}
 			for (int i = m_closing.Count - 1; i >= 0; i--)
 			{
 				IPopup popup = m_closing[i];
