@@ -91,11 +91,12 @@ namespace Example
 
         /// <summary>
         /// The player taps the button, toggle or clickable object of that name that is on screen (a
-        /// right click when asked), and a frame runs; false when there is none.
+        /// right click when asked; not on a popup that is closing or closed), and a frame runs; false when there is none.
         /// </summary>
         public static bool Tap(string name, bool right = false)
         {
-            List<GameObject> named = EngineHost.Objects().Where(o => o.name == name && o.activeInHierarchy).ToList();
+            List<GameObject> named = EngineHost.Objects().Where(o => o.name == name && o.activeInHierarchy
+                && o.transform.GetComponentInParent<QuameVio.BubbleShooter.AnimatorPopup>()?.isOn != false).ToList();
             bool tapped = named.Select(o => o.GetComponent<UnityEngine.UI.Button>()).Any(b => b != null && b.HostClick())
                 || named.Select(o => o.GetComponent<UnityEngine.UI.Toggle>()).Any(t => t != null && t.HostClick());
             if (!tapped)

@@ -266,6 +266,21 @@ namespace Lannodex.Tests
         }
 
         [Fact]
+        public void ATapReachesOnlyThePopupOnScreenAndTheBuyBoosterPopupCancelsBackToTheLevelInfo()
+        {
+            SaveBeforeStart(p => p.highestLevelCompletedIndex = 11);
+            Host.Start("gameplay", "12");
+            Host.Execute("deeplink grantBooster-aimLine-2");
+            Assert.False(Host.Tap("playButton"));   // the level info is closing under the grant
+            Tap("CloseButton");
+            Tap("queueExtendButton");
+            Assert.True(IsOpen("BuyBoosterPopup"));
+            Assert.False(Host.Tap("CloseButton"));
+            Tap("CancelButton");
+            Assert.True(IsOpen("LevelInfoPopup"));
+        }
+
+        [Fact]
         public void CancellingTheQuitWarningBringsThePausePopupBack()
         {
             Play("2");

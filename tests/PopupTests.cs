@@ -108,6 +108,7 @@ namespace Lannodex.Tests
             Assert.Equal("2", TextOf(popup, "levelBonusQty"));
             Assert.Equal("Aimline", popup.transform.Find("levelBonusImage").GetComponent<Image>().sprite.name);
             Assert.True(popup.transform.Find("alertBadgeObject").gameObject.activeSelf);
+            Assert.False(Host.Tap("collectButton"));   // no character rescued: home, share and play
             Host.Tap("playButton");
             Host.Tap("shareButton");
             Host.Tap("CloseButton");

@@ -21,7 +21,7 @@ namespace Example
         {
             ("NoHeartsPopup", typeof(NoHeartsPopup), "m_playerCoinText:Text m_heartTimerText:Text m_heartRequestButton:Button m_facebookButton:Button m_neverFacebookObject:GameObject m_regularObject:GameObject attachPoint:Transform"),
             ("NewBoosterUnlockedPopup", typeof(NewBoosterUnlockedPopup), "m_boosterText:Text m_boosterDescriptionText:Text m_boosterImage:Image m_rainbowBoosterSprite:Sprite m_aimLineBoosterSprite:Sprite m_queueExtendBoosterSprite:Sprite m_superFillBoosterSprite:Sprite m_moreBubblesBoosterSprite:Sprite"),
-            ("MissionTallyPopup", typeof(MissionTallyPopupView), "m_subHeaderText:Text m_regularButtonsParent:GameObject m_collectButtonParent:GameObject m_homeButton:Button m_collectButton:Button m_shareButton:Button m_playButton:Button m_alertBadgeObject:GameObject m_levelBonusObject:Bonus m_levelBonusImage:Image m_levelBonusQty:Text"),
+            ("MissionTallyPopup", typeof(MissionTallyPopupView), "m_subHeaderText:Text m_regularButtonsParent:GameObject m_collectButtonParent:GameObject m_homeButton:Button@regularButtonsParent m_collectButton:Button@collectButtonParent m_shareButton:Button@regularButtonsParent m_playButton:Button@regularButtonsParent m_alertBadgeObject:GameObject m_levelBonusObject:Bonus m_levelBonusImage:Image m_levelBonusQty:Text"),
             ("NewLocationPopup", typeof(NewLocationPopupView), "m_closeButtons:Button[] m_locationPrettyNameText:Text m_locationThumbnailImage:Image"),
             ("PapaQuestVictoryFlowPopup", typeof(PapaQuestVictoryFlowPopup), "m_progressText:Text m_objectiveIcon:Image rewardIcon:Image m_progressMeter:ImageFillMeter"),
             ("FtueOnePanelPopup", typeof(FtueOnePanelPopup), "m_ftueInitializer:FtueInitializer"),
@@ -105,14 +105,17 @@ namespace Example
             GameObject popup = Build.Object(key);
             var component = (Component)popup.AddComponent(type);
             if (component is AnimatorPopup) component.Set("m_animator", popup.AddComponent<Animator>());
-            if (component is ClosePopup && !(component is ExtraClosePopup)) component.Set("m_closeButton", Part<Button>(popup, "CloseButton"));
+            // A close button where the code listens to one: the confirm-cancel popups close on cancel, the win progress on next.
+            if (component is ClosePopup && !(component is ExtraClosePopup || component is ConfirmCancelPopup || component is WinProgressPopup)) component.Set("m_closeButton", Part<Button>(popup, "CloseButton"));
             if (component is ConfirmPopup || component is ConfirmCancelPopup) component.Set("m_confirmButton", Part<Button>(popup, "ConfirmButton"));
             if (component is ConfirmCancelPopup) component.Set("m_cancelButton", Part<Button>(popup, "CancelButton"));
             foreach (string part in parts.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
             {
                 string[] field = part.Split(':');
                 string name = field[0].StartsWith("m_") ? field[0].Substring(2) : field[0];
-                component.Set(field[0], Value(popup, name, field[1]));
+                // "Kind@parent": the part stands under another part (a group of buttons).
+                string[] kind = field[1].Split('@');
+                component.Set(field[0], Value(kind.Length > 1 ? popup.transform.Find(kind[1]).gameObject : popup, name, kind[0]));
             }
             return popup;
         }
