@@ -91,10 +91,17 @@ namespace Example
 
         /// <summary>
         /// The player taps the button, toggle or clickable object of that name that is on screen (a
-        /// right click when asked; not on a popup that is closing or closed), and a frame runs; false when there is none.
+        /// right click when asked; not on a popup that is closing or closed), or the in-app message
+        /// on screen ("InAppMessage", which closes it), and a frame runs; false when there is none.
         /// </summary>
         public static bool Tap(string name, bool right = false)
         {
+            if (name == "InAppMessage" && SwrveComponent.Instance.SDK.IsMessageDisplaying())
+            {
+                SwrveComponent.Instance.SDK.HostDismissMessage();
+                EngineHost.Step(FrameTime);
+                return true;
+            }
             List<GameObject> named = EngineHost.Objects().Where(o => o.name == name && o.activeInHierarchy
                 && o.transform.GetComponentInParent<QuameVio.BubbleShooter.AnimatorPopup>()?.isOn != false).ToList();
             bool tapped = named.Select(o => o.GetComponent<UnityEngine.UI.Button>()).Any(b => b != null && b.HostClick())

@@ -33,6 +33,9 @@ namespace Example
                 lines.Add(Popup(popup));
             foreach (AudioSource source in objects.SelectMany(o => o.GetComponents<AudioSource>()).Where(s => s.isPlaying && !s.loop))
                 lines.Add("sound playing: " + source.clip.name);
+            SwrveComponent swrve = Object.FindObjectOfType<SwrveComponent>();
+            if (swrve != null && swrve.SDK.IsMessageDisplaying())
+                lines.Add("in-app message " + swrve.SDK.shownMessages.Last() + " [buttons: InAppMessage]");
             return lines;
         }
 

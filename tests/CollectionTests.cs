@@ -66,6 +66,25 @@ namespace Lannodex.Tests
         }
 
         [Fact]
+        public void AnInAppMessageTheDataFolderNamesShowsAndHoldsPlayUntilBackClosesIt()
+        {
+            Returning(3);
+            System.IO.File.WriteAllText(System.IO.Path.Combine(DataFolder, "swrve-messages.json"), "[ \"iam.screen.collectionOpened\" ]");
+            StartAndSettle();
+            Assert.Equal(Sony.IAMState.DISPLAYED, Sony.IAM.InAppMessageStatus);
+            Tap("Play");
+            Assert.Equal("Collection", SceneManager.GetActiveScene().name);
+
+            Host.Execute("key Escape");
+            Host.Wait(0.5f);
+            Assert.Equal(Sony.IAMState.INACTIVE, Sony.IAM.InAppMessageStatus);
+            Assert.Null(NewPopupService.Instance.activePopup);
+            Tap("Play");
+            Host.Wait(1f);
+            Assert.Equal("LannodexGameplay", SceneManager.GetActiveScene().name);
+        }
+
+        [Fact]
         public void PlayStartsTheNextLevelAndWithoutHeartsOffersARefillThatThePlusButtonAlsoBuys()
         {
             Returning(3, p => { p.hearts = 0; p.coinTransactions["gift"] = 500; });

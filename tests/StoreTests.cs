@@ -54,37 +54,26 @@ namespace Lannodex.Tests
             Assert.Equal(ready, Advertising.IsVideoReadyAndAvailable(AdLocation.INGAMEBOOSTER));
         }
 
-        /// <summary>The sale button as a scene holds it: its countdown label and its button.</summary>
-        static GameObject SaleButton()
-        {
-            var sale = new GameObject("SaleButton");
-            sale.SetActive(false);
-            Text label = new GameObject("Timer").AddComponent<Text>();
-            label.transform.SetParent(sale.transform);
-            new GameObject("Button").AddComponent<Button>().transform.SetParent(sale.transform);
-            sale.AddComponent<IamSaleButton>().Set("timerLabel", label);
-            sale.SetActive(true);
-            return sale;
-        }
-
         [Fact]
-        public void TheSaleButtonCountsDownRequestsTheSaleMessageAndHidesAfterTheMaximumPurchases()
+        public void TheCollectionsSaleButtonCountsDownRequestsTheSaleMessageAndHidesAfterTheMaximumPurchases()
         {
             SaveBeforeStart(p => p.highestLevelCompletedIndex = 0);
-            Host.Start(null);
-            Host.Wait(0.5f);
-            GameObject hidden = SaleButton();
-            Assert.False(hidden.activeSelf);   // no in-app message for the sale's trigger
+            Host.Start("collection");
+            Assert.Null(UnityEngine.Object.FindObjectOfType<IamSaleButton>());   // no in-app message for the sale's trigger
 
-            SwrveComponent.Instance.SDK.messageTriggers.Add("iam.sale.winter");
-            GameObject sale = SaleButton();
-            Assert.True(sale.activeSelf);
-            string[] left = sale.GetComponentInChildren<Text>().text.Split(':');
+            File.WriteAllText(Path.Combine(DataFolder, "swrve-messages.json"), "[ \"iam.sale.winter\" ]");
+            QuameVio.BubbleShooter.LoadingScreen.LoadLevel("Collection");
+            Host.Wait(1f);
+            GameObject sale = UnityEngine.Object.FindObjectOfType<IamSaleButton>().gameObject;
+            string[] left = GameObject.Find("SaleTimer").GetComponent<Text>().text.Split(':');
             Assert.Equal((int)(GameConstants.iamSaleInfo.endDate - DateTimeOffset.Now).TotalHours, int.Parse(left[0]));
             Assert.Equal(3, left.Length);
 
-            Assert.True(sale.GetComponentInChildren<Button>().HostClick());
-            Assert.Contains("iam.sale.winter", SwrveComponent.Instance.SDK.shownMessages);
+            Tap("SaleButton");
+            Assert.Equal(new[] { "iam.sale.winter" }, SwrveComponent.Instance.SDK.shownMessages);
+            Tap("InAppMessage");
+            Host.Execute("deeplink saleIAM");
+            Assert.Equal(2, SwrveComponent.Instance.SDK.shownMessages.Count);
 
             StoreController.Instance.HostAllowPayments(true);
             for (int i = 0; i < 2; i++) PurchaseService.Instance.Purchase("coins_sale", (paid, fulfil) => fulfil());

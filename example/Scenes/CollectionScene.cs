@@ -52,6 +52,12 @@ namespace Example
             PlacematPresenter placemat = PlacematScene.Placemat(canvas);
 
             CollectionHudManager hud = Hud(canvas, services.transform, hearts, inventory, missions, icons, placemat);
+            // The sale button on the HUD: its countdown and its button.
+            GameObject sale = Example.Build.Object("Sale", hud.transform);
+            sale.SetActive(false);
+            sale.AddComponent<IamSaleButton>().Set("timerLabel", Part<Text>(sale, "SaleTimer"));
+            Part<Button>(sale, "SaleButton");
+            sale.SetActive(true);
             ZoomAndRecentre(placemat, hud);
             CollectionPanesController panes = Panes(canvas, hud);
             CoinBagController coinBags = services.AddComponent<CoinBagController>()

@@ -1,6 +1,10 @@
 // Stand-in for the Swrve SDK (remote constants, events, in-app messages, push): it keeps what it is
-// sent, and answers from what the host gave it.
+// sent. The triggers that have an in-app message are listed in the settings file "swrve-messages.json"
+// under the persistent data (a json array of trigger names); a message shown stays on screen until
+// the player closes it (Android back, or the host's tap).
 using System.Collections.Generic;
+using System.IO;
+using Newtonsoft.Json.Linq;
 using SwrveUnity;
 using UnityEngine;
 
@@ -23,6 +27,12 @@ public class SwrveComponent : MonoBehaviour
             return s_instance;
         }
     }
+
+    /// <summary>Android back goes to the message on screen (after the game's own Update has seen it displayed) and closes it.</summary>
+    void LateUpdate()
+    {
+        if (Input.GetKeyUp(KeyCode.Escape)) SDK.HostDismissMessage();
+    }
 }
 
 namespace SwrveUnity
@@ -36,8 +46,15 @@ public class SwrveSDK
 {
     /// <summary>Every event sent, as "name" or "name key=value ...".</summary>
     public readonly List<string> events = new List<string>();
-    /// <summary>The triggers that have an in-app message (the host sets them).</summary>
-    public readonly HashSet<string> messageTriggers = new HashSet<string>();
+    /// <summary>The triggers that have an in-app message: those the settings file names.</summary>
+    static HashSet<string> MessageTriggers
+    {
+        get
+        {
+            string path = Path.Combine(Application.persistentDataPath, "swrve-messages.json");
+            return File.Exists(path) ? new HashSet<string>(JArray.Parse(File.ReadAllText(path)).Values<string>()) : new HashSet<string>();
+        }
+    }
 
     public string UserId { get { return "swrve-" + SystemInfo.deviceUniqueIdentifier; } }
 
@@ -69,7 +86,7 @@ public class SwrveSDK
     /// <summary>Shows the trigger's message, when there is one; it stays on screen until dismissed.</summary>
     public bool ShowMessage(string trigger)
     {
-        if (!messageTriggers.Contains(trigger)) return false;
+        if (!MessageTriggers.Contains(trigger)) return false;
         shownMessages.Add(trigger);
         m_displayed = trigger;
         return true;
@@ -83,7 +100,7 @@ public class SwrveSDK
     /// <summary>The in-app message for the trigger, or null when there is none.</summary>
     public SwrveBaseMessage GetBaseMessage(string trigger, IDictionary<string, string> payload)
     {
-        return messageTriggers.Contains(trigger) ? new SwrveBaseMessage { trigger = trigger } : null;
+        return MessageTriggers.Contains(trigger) ? new SwrveBaseMessage { trigger = trigger } : null;
     }
 }
 }
