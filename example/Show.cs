@@ -36,6 +36,7 @@ namespace Example
             SwrveComponent swrve = Object.FindObjectOfType<SwrveComponent>();
             if (swrve != null && swrve.SDK.IsMessageDisplaying())
                 lines.Add("in-app message " + swrve.SDK.shownMessages.Last() + " [buttons: InAppMessage]");
+            if (ZDKUI.IsDisplayed) lines.Add("support: help center");
             return lines;
         }
 

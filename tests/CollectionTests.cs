@@ -187,7 +187,8 @@ namespace Lannodex.Tests
             Assert.Equal(0f, AudioManager.instance.sfxVolume);
             Tap("supportButton");
             Assert.True(ZDKUI.IsDisplayed);
-            ZDKUI.HostClose();
+            Host.Execute("key Escape");
+            Assert.False(ZDKUI.IsDisplayed);
             Tap("aboutButton");
             Assert.True(IsOpen("AboutPopup"));
             Tap("CloseButton");

@@ -1,4 +1,4 @@
-// Stand-in for the Zendesk support SDK's UI: it records that the help center was shown.
+// Stand-in for the Zendesk support SDK's UI: it records that the help center was shown; Android back closes it.
 using UnityEngine;
 
 public class ZDKUI : MonoBehaviour
@@ -12,6 +12,12 @@ public class ZDKUI : MonoBehaviour
         Debug.Log("[Zendesk] help center" + (showContactUs ? " with contact us" : ""));
     }
 
-    /// <summary>Host: the player closes the help center.</summary>
+    /// <summary>Host: the help center closes (a new world).</summary>
     public static void HostClose() { IsDisplayed = false; }
+
+    /// <summary>Android back goes to the help center on screen (after the game's own Update has seen it displayed) and closes it.</summary>
+    void LateUpdate()
+    {
+        if (Input.GetKeyUp(KeyCode.Escape)) IsDisplayed = false;
+    }
 }
