@@ -265,6 +265,33 @@ namespace Lannodex.Tests
             Assert.True(IsOpen("LosePopup"));
         }
 
+        [Fact]
+        public void ATapReachesOnlyThePopupOnScreenAndTheBuyBoosterPopupCancelsBackToTheLevelInfo()
+        {
+            SaveBeforeStart(p => p.highestLevelCompletedIndex = 11);
+            Host.Start("gameplay", "12");
+            Host.Execute("deeplink grantBooster-aimLine-2");
+            Assert.False(Host.Tap("playButton"));   // the level info is closing under the grant
+            Tap("CloseButton");
+            Tap("queueExtendButton");
+            Assert.True(IsOpen("BuyBoosterPopup"));
+            Assert.False(Host.Tap("CloseButton"));
+            Tap("CancelButton");
+            Assert.True(IsOpen("LevelInfoPopup"));
+        }
+
+        [Fact]
+        public void CancellingTheQuitWarningBringsThePausePopupBack()
+        {
+            Play("2");
+            Shoot(0, 3);
+            Host.Execute("key Escape");
+            Host.Wait(1f);
+            Tap("quitButton");
+            Tap("CancelButton");
+            Assert.True(IsOpen("PausePopup"));
+        }
+
         const string GameplayScene = "LannodexGameplay";
 
         [Fact]

@@ -39,6 +39,7 @@ namespace Lannodex.Tests
             ExitPopup exit = m_popups.GetPopup<ExitPopup>("ExitPopup");
             m_popups.OpenAndCloseOthers(exit);
             Assert.Same(exit, m_popups.activePopup);
+            Host.Wait(Host.FrameTime);
             Assert.True(m_popups.isTransitioning);
             Host.Wait(0.5f);
             Assert.False(m_popups.isTransitioning);
@@ -107,6 +108,7 @@ namespace Lannodex.Tests
             Assert.Equal("2", TextOf(popup, "levelBonusQty"));
             Assert.Equal("Aimline", popup.transform.Find("levelBonusImage").GetComponent<Image>().sprite.name);
             Assert.True(popup.transform.Find("alertBadgeObject").gameObject.activeSelf);
+            Assert.False(Host.Tap("collectButton"));   // no character rescued: home, share and play
             Host.Tap("playButton");
             Host.Tap("shareButton");
             Host.Tap("CloseButton");
