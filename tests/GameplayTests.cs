@@ -490,7 +490,8 @@ namespace Lannodex.Tests
             Assert.Equal("A cover locks the bubble under it.", Tutorial);
             Touch();
 
-            Data.highestLevelCompletedIndex = 6;
+            // Levels 1 to 3 done: the queue extend the tutorial asks for is unlocked on level 4.
+            Data.highestLevelCompletedIndex = 2;
             LannodexSaveService.Instance.Save();
             Host.Wait(0.5f);
             Host.Start("gameplay", "4");
