@@ -30,7 +30,7 @@ namespace Lannodex.Tests
         }
 
         [Fact]
-        public void EachSuperBlastsItsShapeAndItsHeroPlaysTheSuper()
+        public void EachSuperBlastsItsShapeAndItsHeroIdlesBeforeTheFirstTurnThenPlaysTheSuper()
         {
             var expected = new Dictionary<int, string>
             {
@@ -42,13 +42,14 @@ namespace Lannodex.Tests
             foreach (KeyValuePair<int, string> level in expected)
             {
                 StartLevel(level.Key, true);
+                var hero = ((MivilinBoard)Shooter.board).mivilinAnim.GetComponent<Spine.Unity.SkeletonAnimation>();
+                Assert.Equal(new[] { "Idle" }, hero.AnimationState.played);
                 Super.Fill();
                 ((LannodexBubbleShooter)Shooter).ActivateSuper();
                 List<string> before = Cells();
                 ShootAt(5, 3);
                 EngineHost.Run(2f, Host.FrameTime);
                 Assert.Equal(level.Value, string.Join(" ", before.Except(Cells())));
-                var hero = ((MivilinBoard)Shooter.board).mivilinAnim.GetComponent<Spine.Unity.SkeletonAnimation>();
                 Assert.Contains("Super", hero.AnimationState.played);
             }
         }

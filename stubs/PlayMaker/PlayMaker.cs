@@ -1,7 +1,7 @@
 // Stand-in for PlayMaker (an outside visual state-machine library): an FSM of named states, each with
-// its actions and its event transitions, global transitions and bool variables, and two of the
-// library's standard actions (SendMessage, BoolTest). The graph comes from a template (json) that
-// the host sets on the component, as the prefab or scene held it.
+// its actions and its event transitions, global transitions and bool variables, and three of the
+// library's standard actions (SendMessage, NextFrameEvent, BoolTest). The graph comes from a
+// template (json) that the host sets on the component, as the prefab or scene held it.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -260,6 +260,14 @@ namespace HutongGames.PlayMaker.Actions
             if (target != null) target.SendMessage(functionName.Value, UnityEngine.SendMessageOptions.DontRequireReceiver);
             Finish();
         }
+    }
+
+    /// <summary>Standard action: sends the event on the next frame.</summary>
+    public class NextFrameEvent : FsmStateAction
+    {
+        public FsmEvent sendEvent;
+
+        public override void OnUpdate() { Fsm.Event(sendEvent); }
     }
 
     /// <summary>Standard action: sends isTrue or isFalse by the FSM's bool variable of that name.</summary>
