@@ -381,6 +381,7 @@ namespace Lannodex.Tests
             Host.Wait(6f);
             Assert.Equal("Azrael(Clone)", Boss.BossAnimController.name);
             Assert.Equal("AzraelHead", GameObject.Find("BossHud/BossHead").GetComponent<UnityEngine.UI.Image>().sprite.name);
+            Assert.Equal("Lair", GameObject.Find("Background").GetComponent<SpriteRenderer>().sprite.name);
             // The level deals red and blue in turn, so shots stacked towards the corner never match.
             for (int shot = 0; shot < 15; shot++) Shoot(9, 14);
             Assert.Equal(11, Boss.board.lastOccupiedRow);
