@@ -81,6 +81,8 @@ namespace Example
             for (int i = 0; i < 60 && QuameVio.Lannodex.LannodexSaveService.Instance != null && QuameVio.Lannodex.LannodexSaveService.Instance.isSyncingPlayerData; i++) EngineHost.Step(FrameTime);
             if (scene != null)
             {
+                // A challenge level started here joins the running challenge, as the collection's start does.
+                if (scene == GameplayScene.Name && sceneArgument == "challenge") QuameVio.Lannodex.ChallengeManager.CheckWhichChallengeIsActive();
                 UnityEngine.SceneManagement.SceneManager.LoadScene(scene);
                 for (int i = 0; i < 3; i++) EngineHost.Step(FrameTime);
             }

@@ -295,7 +295,7 @@ namespace Lannodex.Tests
         }
 
         [Fact]
-        public void AChallengeWinShowsTheLeaderboardThenAFreshChallengeLevelAndAMiniMapWinGoesBackToTheMiniMap()
+        public void AChallengeStartedDirectlyWinsOnToItsLeaderboardThenAFreshChallengeLevelAndAMiniMapWinGoesBackToTheMiniMap()
         {
             SaveBeforeStart(p =>
             {
@@ -303,13 +303,13 @@ namespace Lannodex.Tests
                 p.infinityLevelsPlayed = new System.Collections.Generic.Dictionary<InfinityLevelDifficulty, System.Collections.Generic.List<int>> { { InfinityLevelDifficulty.Easy, new System.Collections.Generic.List<int> { 2 } } };
             });
             Host.Start("gameplay", "challenge");
-            ChallengeManager.CheckWhichChallengeIsActive();
             Tap("playButton");
             ClearPairs();
             Assert.True(IsOpen("ClearAllBubblesWinPopup"));
             Tap("CloseButton");
             Host.Wait(3f);
             Assert.True(IsOpen("HeftysChallengeLeaderboardPopup"));
+            Assert.Equal("1", Text("rankText"));
             Assert.Equal(1, Data.highestInfinityLevelCompleted);
             Assert.Equal(11, Data.highestLevelCompletedIndex);
             Tap("playButton");
@@ -537,7 +537,6 @@ namespace Lannodex.Tests
                 p.completedFtues.Add("FTUE_Swap");
             });
             Host.Start("gameplay", "challenge");
-            ChallengeManager.CheckWhichChallengeIsActive();
             Tap("playButton");
             for (int shot = 0; shot < 3; shot++) Shoot(10, 5);
             Assert.Null(Tutorial);
