@@ -215,6 +215,16 @@ namespace Example
                     Input.HostMouse(new Vector2(Screen.width / 2f, Screen.height / 2f), false);
                     EngineHost.Step(FrameTime);
                     break;
+                case "swap":
+                    // A finger presses and lets go on the queue's second bubble: the queue swaps.
+                    var queue = EngineHost.Objects().Select(o => o.GetComponent<QuameVio.BubbleShooter.BubbleQueue>()).FirstOrDefault(q => q != null && q.isActiveAndEnabled);
+                    if (queue == null) return "no queue on screen";
+                    Vector2 slot = Camera.main.WorldToScreenPoint(queue.GetPositionOfSpawnPoint(1));
+                    Input.HostMouse(slot, true);
+                    EngineHost.Step(FrameTime);
+                    Input.HostMouse(slot, false);
+                    EngineHost.Step(FrameTime);
+                    break;
                 case "pinch":
                     Pinch(float.Parse(words[1], CultureInfo.InvariantCulture));
                     break;
@@ -238,7 +248,7 @@ namespace Example
                     s_lastShown = Show.Lines();
                     return string.Join("\n", s_lastShown);
                 default:
-                    return "unknown command '" + words[0] + "'; commands: wait SECONDS, key NAME, tap NAME [right], shoot COLUMN ROW, drag NAME DX DY, touch, pinch FACTOR, video watched|closed, pause on|off, deeplink LINK, placemat ..., click COLUMN ROW [right], test, show, quit";
+                    return "unknown command '" + words[0] + "'; commands: wait SECONDS, key NAME, tap NAME [right], shoot COLUMN ROW, swap, drag NAME DX DY, touch, pinch FACTOR, video watched|closed, pause on|off, deeplink LINK, placemat ..., click COLUMN ROW [right], test, show, quit";
             }
             List<string> now = Show.Lines();
             string changed = string.Join("\n", now.Except(s_lastShown));
