@@ -1,4 +1,5 @@
-// What the screen would show, as text: the scene, the cameras, the animations played and the sounds playing.
+// What the screen would show, as text: the scene, the cameras, the boards, the HUDs and meters, the
+// animations played, the popups, and the sounds and music playing.
 using System.Collections.Generic;
 using System.Linq;
 using QuameVio.BubbleShooter;
@@ -24,15 +25,25 @@ namespace Example
                 lines.Add("fsm " + fsm.FsmName + ": " + fsm.ActiveStateName);
             foreach (PlacematPresenter placemat in objects.SelectMany(o => o.GetComponents<PlacematPresenter>()))
                 lines.AddRange(Placemat(placemat));
-            foreach (LannodexGameplayHud hud in objects.SelectMany(o => o.GetComponents<LannodexGameplayHud>()).Where(h => h.isOn))
+            foreach (MonoBehaviour hud in objects.SelectMany(o => o.GetComponents<LannodexGameplayHud>()).Where(h => h.isOn).Concat<MonoBehaviour>(objects.SelectMany(o => o.GetComponents<CollectionHudManager>()).Where(h => h.isActiveAndEnabled)))
                 lines.Add("hud: " + string.Join(", ", hud.GetComponentsInChildren<UnityEngine.UI.Text>().Where(t => !string.IsNullOrEmpty(t.text)).Select(t => PathOf(t.transform).Substring(PathOf(hud.transform).Length + 1) + "=\"" + t.text + "\"")));
+            foreach (ImageFillMeter meter in objects.SelectMany(o => o.GetComponents<ImageFillMeter>()).Where(m => m.isActiveAndEnabled && m.GetComponentInParent<LannodexGameplayHud>()?.isOn != false))
+                lines.Add("meter " + PathOf(meter.transform) + ": " + meter.fillAmount.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture));
+            foreach (BounceArrow arrow in objects.SelectMany(o => o.GetComponents<BounceArrow>()).Where(a => a.isActiveAndEnabled))
+                lines.Add("arrow " + PathOf(arrow.transform) + " at " + arrow.transform.position);
+            // The three-way blast's direction arrow (the editor shows it): its rotation.
+            foreach (Transform arrow in objects.SelectMany(o => o.GetComponents<ThreeWayBlastEditorScript>()).Select(b => b.transform.Find("Arrow")).Where(a => a.gameObject.activeInHierarchy))
+            {
+                IBubble bubble = arrow.GetComponentInParent<IBubble>();
+                lines.Add("blast arrow at " + bubble.col + "," + bubble.row + ": rotation " + arrow.localRotation.eulerAngles.z.ToString("0", System.Globalization.CultureInfo.InvariantCulture));
+            }
             // Bubbles' and placemat characters' animators are left out: the board and the placemat lines show them.
             foreach (Animator animator in objects.SelectMany(o => o.GetComponents<Animator>()).Where(a => a.GetComponentInParent<IBubble>() == null && a.GetComponentInParent<PlacematNpc>() == null))
                 lines.Add("animator " + PathOf(animator.transform) + ": " + string.Join(", ", animator.history));
             foreach (AnimatorPopup popup in objects.SelectMany(o => o.GetComponents<AnimatorPopup>()).Where(p => p.isOn))
                 lines.Add(Popup(popup));
-            foreach (AudioSource source in objects.SelectMany(o => o.GetComponents<AudioSource>()).Where(s => s.isPlaying && !s.loop))
-                lines.Add("sound playing: " + source.clip.name);
+            foreach (AudioSource source in objects.SelectMany(o => o.GetComponents<AudioSource>()).Where(s => s.isPlaying))
+                lines.Add((source.loop ? "music playing: " : "sound playing: ") + source.clip.name);
             return lines;
         }
 

@@ -154,7 +154,7 @@ namespace Lannodex.Tests
             Host.Wait(5f);
             Assert.Equal(before + 12, Data.GetCoins());
             Assert.DoesNotContain(Model.npcs, n => n.HasCoinBag);
-            Assert.Equal((before + 12).ToString(), GameObject.Find("CoinCount(Clone)/Coins").GetComponent<Text>().text);
+            Assert.Equal((before + 12).ToString(), GameObject.Find("CoinCount(Clone)").GetComponent<Text>().text);
         }
 
         [Fact]

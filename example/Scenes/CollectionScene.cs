@@ -165,14 +165,11 @@ namespace Example
             return hud;
         }
 
-        /// <summary>The coin counter prefab that the HUD instantiates.</summary>
+        /// <summary>The coin counter prefab that the HUD instantiates; the count is the text it requires.</summary>
         static CoinCountHud CoinCount(MivilinInventory inventory)
         {
             GameObject counter = Example.Build.Object("CoinCount");
-            GameObject text = Example.Build.Object("Coins", counter.transform);
-            text.AddComponent<Text>();
             return counter.AddComponent<CoinCountHud>()
-                .Set("m_coinCountText", text.AddComponent<UITextInteger>())
                 .Set("m_coinShopButton", Part<Button>(counter, "CoinShop"))
                 .Set("m_inventory", inventory)
                 .Set("m_collectAnim", counter.AddComponent<Animator>());
