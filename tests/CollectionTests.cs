@@ -196,7 +196,7 @@ namespace Lannodex.Tests
             Assert.Equal(before + 12, Data.GetCoins());
             Assert.DoesNotContain("[error]", log.ToString());
             Assert.DoesNotContain(Model.npcs, n => n.HasCoinBag);
-            Assert.Equal((before + 12).ToString(), GameObject.Find("CoinCount(Clone)/Coins").GetComponent<Text>().text);
+            Assert.Equal((before + 12).ToString(), GameObject.Find("CoinCount(Clone)").GetComponent<Text>().text);
         }
 
         [Fact]

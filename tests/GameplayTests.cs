@@ -322,7 +322,7 @@ namespace Lannodex.Tests
         }
 
         [Fact]
-        public void AChallengeWinShowsTheLeaderboardThenAFreshChallengeLevelAndAMiniMapWinGoesBackToTheMiniMap()
+        public void AChallengeStartedDirectlyWinsOnToItsLeaderboardThenAFreshChallengeLevelAndAMiniMapWinGoesBackToTheMiniMap()
         {
             SaveBeforeStart(p =>
             {
@@ -330,13 +330,13 @@ namespace Lannodex.Tests
                 p.infinityLevelsPlayed = new System.Collections.Generic.Dictionary<InfinityLevelDifficulty, System.Collections.Generic.List<int>> { { InfinityLevelDifficulty.Easy, new System.Collections.Generic.List<int> { 2 } } };
             });
             Host.Start("gameplay", "challenge");
-            ChallengeManager.CheckWhichChallengeIsActive();
             Tap("playButton");
             ClearPairs();
             Assert.True(IsOpen("ClearAllBubblesWinPopup"));
             Tap("CloseButton");
             Host.Wait(3f);
             Assert.True(IsOpen("HeftysChallengeLeaderboardPopup"));
+            Assert.Equal("1", Text("rankText"));
             Assert.Equal(1, Data.highestInfinityLevelCompleted);
             Assert.Equal(11, Data.highestLevelCompletedIndex);
             Tap("playButton");
@@ -408,6 +408,7 @@ namespace Lannodex.Tests
             Host.Wait(6f);
             Assert.Equal("Azrael(Clone)", Boss.BossAnimController.name);
             Assert.Equal("AzraelHead", GameObject.Find("BossHud/BossHead").GetComponent<UnityEngine.UI.Image>().sprite.name);
+            Assert.Equal("Lair", GameObject.Find("Background").GetComponent<SpriteRenderer>().sprite.name);
             // The level deals red and blue in turn, so shots stacked towards the corner never match.
             for (int shot = 0; shot < 15; shot++) Shoot(9, 14);
             Assert.Equal(11, Boss.board.lastOccupiedRow);
@@ -517,7 +518,8 @@ namespace Lannodex.Tests
             Assert.Equal("A cover locks the bubble under it.", Tutorial);
             Touch();
 
-            Data.highestLevelCompletedIndex = 6;
+            // Levels 1 to 3 done: the queue extend the tutorial asks for is unlocked on level 4.
+            Data.highestLevelCompletedIndex = 2;
             LannodexSaveService.Instance.Save();
             Host.Wait(0.5f);
             Host.Start("gameplay", "4");
@@ -562,7 +564,6 @@ namespace Lannodex.Tests
                 p.completedFtues.Add("FTUE_Swap");
             });
             Host.Start("gameplay", "challenge");
-            ChallengeManager.CheckWhichChallengeIsActive();
             Tap("playButton");
             for (int shot = 0; shot < 3; shot++) Shoot(10, 5);
             Assert.Null(Tutorial);
