@@ -66,6 +66,19 @@ namespace Lannodex.Tests
         }
 
         [Fact]
+        public void TheMissionAcceptedAtTheFirstStartIsInProgressAtTheNext()
+        {
+            Host.Start("collection");
+            Host.Wait(3f);
+            Host.Boot(DataFolder);
+            Host.Start("collection");
+            Host.Wait(3f);
+            // The first mission shows no goal on the HUD; it is in progress and no popup offers it again.
+            Assert.True(UnityEngine.Object.FindObjectOfType<MissionService>().missionIsInProgress);
+            Assert.False(IsOpen("MissionPopup"));
+        }
+
+        [Fact]
         public void PlayStartsTheNextLevelAndWithoutHeartsOffersARefillThatThePlusButtonAlsoBuys()
         {
             Returning(3, p => { p.hearts = 0; p.coinTransactions["gift"] = 500; });
@@ -237,6 +250,33 @@ namespace Lannodex.Tests
             Tap("MissionCompleteButton");
             Assert.Null(GameObject.Find("MissionComplete"));
             Assert.Equal("FindHefty", UnityEngine.Object.FindObjectOfType<MissionService>().GetCurrentMissionInfo().missionId);
+        }
+
+        [Fact]
+        public void TheMissionCompleteStepShowsOnceAtTheStartAfterTheWinThatRescuesTheMissionsCharacter()
+        {
+            Returning(3, p => { p.smurfetteFtueLevelPlayed = true; p.currentMissionId = "FindBrainy"; });
+            Host.Start("collection");
+            Host.Wait(3f);
+            Assert.NotEqual("Mission Complete", FlowState);
+
+            // Level 4 rescues Brainy.
+            Host.Start("gameplay", "4");
+            Tap("playButton");
+            LannodexBubbleShooter shooter = UnityEngine.Object.FindObjectOfType<LannodexBubbleShooter>();
+            for (int shot = 0; shot < 12 && !shooter.isGameOver; shot++)
+                Host.Shoot(shooter.bubbleQueue.bubbles.First().bubbleColorMask == BubbleColorMask.Blue ? 6 : 0, 1);
+            Host.Boot(DataFolder);
+            Host.Start("collection");
+            Host.Wait(3f);
+            Assert.Equal("Mission Complete", FlowState);
+            Assert.Equal("BrainyBubble", GameObject.Find("CompleteIcon").GetComponent<Image>().sprite.name);
+            Tap("MissionCompleteButton");
+
+            Host.Boot(DataFolder);
+            Host.Start("collection");
+            Host.Wait(3f);
+            Assert.NotEqual("Mission Complete", FlowState);
         }
 
         [Fact]

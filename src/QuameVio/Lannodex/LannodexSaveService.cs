@@ -403,9 +403,10 @@ namespace QuameVio.Lannodex {
 
             // Attempts, the current mission and mission progress follow whichever side has
             // completed more levels. Remote wins ties: at local 10 and remote 10, the remote
-            // values are used.
+            // values are used, except the current mission, which local keeps on a tie (a mission
+            // is accepted at the level the cloud already holds).
             playerData.currentLevelAttempts = localData.highestLevelCompletedIndex <= remoteData.highestLevelCompletedIndex ? remoteData.currentLevelAttempts : localData.currentLevelAttempts;
-            playerData.currentMissionId = localData.highestLevelCompletedIndex <= remoteData.highestLevelCompletedIndex ? remoteData.currentMissionId : localData.currentMissionId;
+            playerData.currentMissionId = localData.highestLevelCompletedIndex < remoteData.highestLevelCompletedIndex ? remoteData.currentMissionId : localData.currentMissionId;
             playerData.missionProgress = localData.highestLevelCompletedIndex <= remoteData.highestLevelCompletedIndex ? remoteData.missionProgress : localData.missionProgress;
 
             // here we merge
@@ -444,16 +445,6 @@ namespace QuameVio.Lannodex {
             playerData.smurfetteFtueLevelPlayed = localData.smurfetteFtueLevelPlayed || remoteData.smurfetteFtueLevelPlayed;
             if (!String.IsNullOrEmpty(localData.missionNpcNotYetAwarded)) {
                 playerData.missionNpcNotYetAwarded = localData.missionNpcNotYetAwarded;
-            }
-            // The npc still to be awarded is derived from the merged highest level, or from the
-            // FindSmurfette mission while that tutorial level is unplayed. When a mission is
-            // found, this overwrites the local value copied just above.
-            MissionInfo missionInfo = m_missionDatabase.GetMissionInfoBasedOnPlayerLevel(playerData.highestLevelCompletedIndex);
-            if (!playerData.smurfetteFtueLevelPlayed) {
-                missionInfo = m_missionDatabase.GetMissionInfo("FindSmurfette");
-            }
-            if (missionInfo != null) {
-                playerData.missionNpcNotYetAwarded = missionInfo.unlocksMivilinId;
             }
 
             // The booster inventory is taken as a whole from the side with the newer update stamp.

@@ -37,9 +37,11 @@ namespace QuameVio.Lannodex
 			LannodexSaveService.Instance.Save();
 		}
 
+		/// <summary>The mission ends and its character is awarded.</summary>
 		public void CompleteCurrentMission()
 		{
 			playerData.currentMissionId = string.Empty;
+			playerData.missionNpcNotYetAwarded = string.Empty;
 			LannodexSaveService.Instance.Save();
 		}
 
