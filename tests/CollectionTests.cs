@@ -117,7 +117,7 @@ namespace Lannodex.Tests
         static PlacematModel Model { get { return UnityEngine.Object.FindObjectOfType<PlacematPresenter>().Model; } }
 
         [Fact]
-        public void PanesPlaceACollectedCharacterBuyAndPlaceADecorationAndSwitchTheLocation()
+        public void PanesPlaceACollectedCharacterBuyAndPlaceADecorationAndSwitchTheLocationEachOpeningListingItsRows()
         {
             Returning(8, p =>
             {
@@ -131,18 +131,21 @@ namespace Lannodex.Tests
             StartAndSettle();
             Tap("LannodexTab");
             Tap("Brainy");
-            Host.Wait(3f);
+            Host.Wait(1f);
             Assert.Equal("villageLocation", Model.npcs.Single(n => n.npcId == "Brainy").location);
 
+            // A pane opened just after another closed keeps its rows.
             Assert.NotNull(GameObject.Find("DecorationsBadge"));
             Tap("DecorationsTab");
+            Host.Wait(3f);
             int coins = Data.GetCoins();
             Tap("Mushroom");
-            Host.Wait(3f);
+            Host.Wait(1f);
             Assert.Equal(coins - 100, Data.GetCoins());
             Assert.Contains(Model.npcs, n => n.npcId == "Mushroom" && n.location == "villageLocation");
 
             Tap("LocationsTab");
+            Host.Wait(3f);
             Tap("forestLocation");
             Host.Wait(2f);
             Assert.Equal("forestLocation", Data.CurrentCollectionLocationId);

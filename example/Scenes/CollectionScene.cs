@@ -206,6 +206,9 @@ namespace Example
             GameObject decorations = Example.Build.Object("DecorationsPane", t);
             GameObject locations = Example.Build.Object("LocationsPane", t);
             GameObject mission = Example.Build.Object("MissionPane", t);
+            // The panes' controller rests in IdleOut, where a pane's close ends.
+            Animator paneAnimator = root.AddComponent<Animator>();
+            paneAnimator.runtimeAnimatorController = new RuntimeAnimatorController { name = "Panes", defaultState = "IdleOut" };
             CollectionPanesController panes = root.AddComponent<CollectionPanesController>()
                 .Set("m_lannodexTabButton", Part<Button>(root, "LannodexTab"))
                 .Set("m_lannodexPaneView", lannodex.AddComponent<LannodexPaneView>().Set("m_rowPrefab", EngineHost.Asset(() => Row("LannodexRow"))).Set("m_rowContainer", lannodex.transform))
@@ -220,7 +223,7 @@ namespace Example
                     .Set("m_missionLevelText", Part<Text>(mission, "MissionLevel"))
                     .Set("m_playButton", Part<Button>(mission, "MissionPlay"))
                     .Set("m_heftysPlayButton", Part<Button>(mission, "ChallengePlay")))
-                .Set("m_paneAnimator", root.AddComponent<Animator>())
+                .Set("m_paneAnimator", paneAnimator)
                 .Set("m_closeButton", Part<Button>(root, "PanesClose"))
                 .Set("m_closeScrimButton", Part<Button>(root, "PanesScrim"))
                 .Set("m_collectionHudManager", hud)
