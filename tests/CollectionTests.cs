@@ -114,6 +114,23 @@ namespace Lannodex.Tests
             Assert.Equal("villageLocation", Data.CurrentCollectionLocationId);
         }
 
+        [Fact]
+        public void WithASecondLocationTheLocationTutorialOpensTheLocationsTabAndTheChoiceShowsAtTheNextStart()
+        {
+            Returning(6, p => p.completedFtues.Remove("INITIAL_LOCATION_FTUE"));
+            Host.Start("collection");
+            Host.Wait(3f);
+            for (int i = 0; i < 5 && FlowState != "Location Tutorial"; i++) Tap("CloseButton");
+            Assert.NotNull(GameObject.Find("LocationHint"));
+            Tap("forestLocation");
+            Host.Wait(2f);
+            Assert.Equal("Idle", FlowState);
+            Host.Boot(DataFolder);
+            Host.Start("collection");
+            Host.Wait(3f);
+            Assert.Equal("forestLocation", UnityEngine.Object.FindObjectOfType<PlacematPresenter>().CurrentLocationId);
+        }
+
         static PlacematModel Model { get { return UnityEngine.Object.FindObjectOfType<PlacematPresenter>().Model; } }
 
         [Fact]
