@@ -15,6 +15,9 @@ public partial class CollectionStarter
 	[SerializeField]
 	private MissionService m_missionService;
 
+	[SerializeField]
+	private CollectionHudManager m_hud;
+
 	private static LannodexPlayerData playerData
 	{
 		get { return LannodexSaveService.Instance.playerData; }
@@ -46,13 +49,27 @@ public partial class CollectionStarter
 		return ShowUntilClosed("FindMivilinPopup");
 	}
 
+	/// <summary>The new mission's popup; its Play closes it and plays the next level, as the HUD's Play does.</summary>
 	private IEnumerator ShowNewMainMissionPopup()
 	{
-		return ShowUntilClosed("MissionPopup");
+		MissionPopup popup = NewPopupService.Instance.GetPopup<MissionPopup>("MissionPopup");
+		bool played = false;
+		Action play = () =>
+		{
+			played = true;
+			NewPopupService.Instance.ClosePopup(popup);
+			m_hud.HandleGameplayRequested();
+		};
+		popup.PlayEvent += play;
+		yield return ShowUntilClosed("MissionPopup", () => played);
+		popup.PlayEvent -= play;
 	}
 
-	/// <summary>Opens the popup of that name and waits until the player closes it.</summary>
-	private static IEnumerator ShowUntilClosed(string key)
+	/// <summary>
+	/// Opens the popup of that name and waits until the player closes it, or until ended is true.
+	/// Another popup opened over it in the meantime waits in the queue until then.
+	/// </summary>
+	private static IEnumerator ShowUntilClosed(string key, Func<bool> ended = null)
 	{
 		IPopupService popupService = NewPopupService.Instance;
 		ClosePopup popup = popupService.GetPopup<ClosePopup>(key);
@@ -62,7 +79,13 @@ public partial class CollectionStarter
 		}
 		bool closed = false;
 		popup.CloseOnNextClose(popupService, () => closed = true);
-		popupService.OpenAndGoToFrontOfQueue(popup);
-		yield return new WaitUntil(() => closed);
+		while (!closed && (ended == null || !ended()))
+		{
+			if (!popup.isOn)
+			{
+				popupService.OpenAndGoToFrontOfQueue(popup);
+			}
+			yield return null;
+		}
 	}
 }

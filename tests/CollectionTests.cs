@@ -45,14 +45,20 @@ namespace Lannodex.Tests
         }
 
         [Fact]
-        public void ANewPlayerGetsTheFirstCoinsOnceTheMissionAndThePlacematAndThePlayButtonTutorial()
+        public void ANewPlayerGetsTheFirstCoinsOnceTheMissionAndThePlacematTheStartPopupsInTurnAndThePlayButtonTutorial()
         {
             Host.Start("collection");
             Host.Wait(3f);
             Assert.Equal(200, Data.GetCoins());
             Assert.Contains(LannodexSaveService.Instance.playerData.placematPositions.npcs, n => n.npcId == "Papa");
             Assert.Equal("FindSmurfette", UnityEngine.Object.FindObjectOfType<MissionService>().GetCurrentMissionInfo().missionId);
-            for (int i = 0; i < 4 && FlowState != "Play Button Tutorial"; i++) Tap("CloseButton");
+            // The starter's mission popup stays first; the flow's popups follow it, each in turn.
+            foreach (string popup in new[] { "MissionPopup", "HeftysChallengeLeaderboardPopup", "PapaQuestIntroPopup" })
+            {
+                Assert.True(IsOpen(popup), popup + " is not open");
+                Tap("CloseButton");
+            }
+            Assert.False(IsOpen("MissionPopup"));
             Assert.Equal("Play Button Tutorial", FlowState);
             Assert.True(IsOpen("PressPlayFTUE"));
             Assert.Equal(InputLocker.Inputs.PLAY_LEVEL, InputLocker.allowedInputs);
@@ -242,7 +248,7 @@ namespace Lannodex.Tests
         }
 
         [Fact]
-        public void TheCurrentMissionIsAcceptedWithItsGoalShownAndItsGiverMarkedAndTheStarterShowsItsPopup()
+        public void TheCurrentMissionIsAcceptedWithItsGoalShownAndItsGiverMarkedAndTheStarterShowsItsPopupWhosePlayPlaysTheNextLevel()
         {
             Returning(3);
             Host.Start("collection");
@@ -252,6 +258,10 @@ namespace Lannodex.Tests
             Assert.Equal("FindBrainy", missions.GetCurrentMissionInfo().missionId);
             Assert.True(GameObject.Find("MissionGoal").activeSelf);
             Assert.Equal("4", GameObject.Find("GoalLevel").GetComponent<Text>().text);
+
+            Tap("playButton");
+            Assert.Equal("LannodexGameplay", SceneManager.GetActiveScene().name);
+            Assert.Equal(3, BaseGameInitializer.GetLevelConfiguration("levelIndex", 0));
         }
 
         [Fact]

@@ -39,7 +39,7 @@ namespace Example
                 .Set("m_missionDatabase", Resources.Load<MissionDatabase>("MissionDatabase"));
             ReloadOnNewDailyGift dailyGift = services.AddComponent<ReloadOnNewDailyGift>();
             services.AddComponent<ZDKUI>();
-            services.AddComponent<CollectionStarter>().Set("m_missionService", missions);
+            CollectionStarter starter = services.AddComponent<CollectionStarter>().Set("m_missionService", missions);
 
             // The village: its background (fade to black between locations) and the placemat.
             RectTransform background = PlacematScene.Rect("Background", canvas, new Vector2(1080f, 1920f), Vector2.zero);
@@ -52,6 +52,7 @@ namespace Example
             PlacematPresenter placemat = PlacematScene.Placemat(canvas);
 
             CollectionHudManager hud = Hud(canvas, services.transform, hearts, inventory, missions, icons, placemat);
+            starter.Set("m_hud", hud);
             ZoomAndRecentre(placemat, hud);
             CollectionPanesController panes = Panes(canvas, hud);
             CoinBagController coinBags = services.AddComponent<CoinBagController>()
