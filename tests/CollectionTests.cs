@@ -46,16 +46,21 @@ namespace Lannodex.Tests
         }
 
         [Fact]
-        public void ANewPlayerGetsTheFirstCoinsOnceTheMissionAndThePlacematAndThePlayButtonTutorial()
+        public void ANewPlayerGetsTheFirstCoinsOnceTheMissionAndThePlacematTheStartPopupsInTurnAndThePlayButtonTutorial()
         {
             Host.Start("collection");
             Host.Wait(3f);
             Assert.Equal(200, Data.GetCoins());
             Assert.Contains(LannodexSaveService.Instance.playerData.placematPositions.npcs, n => n.npcId == "Papa");
             Assert.Equal("FindSmurfette", UnityEngine.Object.FindObjectOfType<MissionService>().GetCurrentMissionInfo().missionId);
-            Tap("collectButton");
+            // The starter's mission popup stays first; the flow's popups follow it, each in turn (the day's gift is collected).
+            foreach (string popup in new[] { "MissionPopup", "RewardsSequencePopup", "HeftysChallengeLeaderboardPopup", "PapaQuestIntroPopup" })
+            {
+                Assert.True(IsOpen(popup), popup + " is not open");
+                Tap(popup == "RewardsSequencePopup" ? "collectButton" : "CloseButton");
+            }
+            Assert.False(IsOpen("MissionPopup"));
             int coins = Data.GetCoins();
-            for (int i = 0; i < 4 && FlowState != "Play Button Tutorial"; i++) Tap("CloseButton");
             Assert.Equal("Play Button Tutorial", FlowState);
             Assert.True(IsOpen("PressPlayFTUE"));
             Assert.Equal(InputLocker.Inputs.PLAY_LEVEL, InputLocker.allowedInputs);
@@ -85,6 +90,19 @@ namespace Lannodex.Tests
             Tap("Play");
             Host.Wait(1f);
             Assert.Equal("LannodexGameplay", SceneManager.GetActiveScene().name);
+        }
+
+        [Fact]
+        public void TheMissionAcceptedAtTheFirstStartIsInProgressAtTheNext()
+        {
+            Host.Start("collection");
+            Host.Wait(3f);
+            Host.Boot(DataFolder);
+            Host.Start("collection");
+            Host.Wait(3f);
+            // The first mission shows no goal on the HUD; it is in progress and no popup offers it again.
+            Assert.True(UnityEngine.Object.FindObjectOfType<MissionService>().missionIsInProgress);
+            Assert.False(IsOpen("MissionPopup"));
         }
 
         [Fact]
@@ -139,10 +157,27 @@ namespace Lannodex.Tests
             Assert.Equal("villageLocation", Data.CurrentCollectionLocationId);
         }
 
+        [Fact]
+        public void WithASecondLocationTheLocationTutorialOpensTheLocationsTabAndTheChoiceShowsAtTheNextStart()
+        {
+            Returning(6, p => p.completedFtues.Remove("INITIAL_LOCATION_FTUE"));
+            Host.Start("collection");
+            Host.Wait(3f);
+            for (int i = 0; i < 5 && FlowState != "Location Tutorial"; i++) Tap("CloseButton");
+            Assert.NotNull(GameObject.Find("LocationHint"));
+            Tap("forestLocation");
+            Host.Wait(2f);
+            Assert.Equal("Idle", FlowState);
+            Host.Boot(DataFolder);
+            Host.Start("collection");
+            Host.Wait(3f);
+            Assert.Equal("forestLocation", UnityEngine.Object.FindObjectOfType<PlacematPresenter>().CurrentLocationId);
+        }
+
         static PlacematModel Model { get { return UnityEngine.Object.FindObjectOfType<PlacematPresenter>().Model; } }
 
         [Fact]
-        public void PanesPlaceACollectedCharacterBuyAndPlaceADecorationAndSwitchTheLocation()
+        public void PanesPlaceACollectedCharacterBuyAndPlaceADecorationAndSwitchTheLocationEachOpeningListingItsRows()
         {
             Returning(8, p =>
             {
@@ -156,18 +191,21 @@ namespace Lannodex.Tests
             StartAndSettle();
             Tap("LannodexTab");
             Tap("Brainy");
-            Host.Wait(3f);
+            Host.Wait(1f);
             Assert.Equal("villageLocation", Model.npcs.Single(n => n.npcId == "Brainy").location);
 
+            // A pane opened just after another closed keeps its rows.
             Assert.NotNull(GameObject.Find("DecorationsBadge"));
             Tap("DecorationsTab");
+            Host.Wait(3f);
             int coins = Data.GetCoins();
             Tap("Mushroom");
-            Host.Wait(3f);
+            Host.Wait(1f);
             Assert.Equal(coins - 100, Data.GetCoins());
             Assert.Contains(Model.npcs, n => n.npcId == "Mushroom" && n.location == "villageLocation");
 
             Tap("LocationsTab");
+            Host.Wait(3f);
             Tap("forestLocation");
             Host.Wait(2f);
             Assert.Equal("forestLocation", Data.CurrentCollectionLocationId);
@@ -252,7 +290,7 @@ namespace Lannodex.Tests
         }
 
         [Fact]
-        public void TheCurrentMissionIsAcceptedWithItsGoalShownAndItsGiverMarkedAndTheStarterShowsItsPopup()
+        public void TheCurrentMissionIsAcceptedWithItsGoalShownAndItsGiverMarkedAndTheStarterShowsItsPopupWhosePlayPlaysTheNextLevel()
         {
             Returning(3);
             Host.Start("collection");
@@ -262,6 +300,10 @@ namespace Lannodex.Tests
             Assert.Equal("FindBrainy", missions.GetCurrentMissionInfo().missionId);
             Assert.True(GameObject.Find("MissionGoal").activeSelf);
             Assert.Equal("4", GameObject.Find("GoalLevel").GetComponent<Text>().text);
+
+            Tap("playButton");
+            Assert.Equal("LannodexGameplay", SceneManager.GetActiveScene().name);
+            Assert.Equal(3, BaseGameInitializer.GetLevelConfiguration("levelIndex", 0));
         }
 
         [Fact]
@@ -280,6 +322,33 @@ namespace Lannodex.Tests
             Tap("MissionCompleteButton");
             Assert.Null(GameObject.Find("MissionComplete"));
             Assert.Equal("FindHefty", UnityEngine.Object.FindObjectOfType<MissionService>().GetCurrentMissionInfo().missionId);
+        }
+
+        [Fact]
+        public void TheMissionCompleteStepShowsOnceAtTheStartAfterTheWinThatRescuesTheMissionsCharacter()
+        {
+            Returning(3, p => { p.smurfetteFtueLevelPlayed = true; p.currentMissionId = "FindBrainy"; });
+            Host.Start("collection");
+            Host.Wait(3f);
+            Assert.NotEqual("Mission Complete", FlowState);
+
+            // Level 4 rescues Brainy.
+            Host.Start("gameplay", "4");
+            Tap("playButton");
+            LannodexBubbleShooter shooter = UnityEngine.Object.FindObjectOfType<LannodexBubbleShooter>();
+            for (int shot = 0; shot < 12 && !shooter.isGameOver; shot++)
+                Host.Shoot(shooter.bubbleQueue.bubbles.First().bubbleColorMask == BubbleColorMask.Blue ? 6 : 0, 1);
+            Host.Boot(DataFolder);
+            Host.Start("collection");
+            Host.Wait(3f);
+            Assert.Equal("Mission Complete", FlowState);
+            Assert.Equal("BrainyBubble", GameObject.Find("CompleteIcon").GetComponent<Image>().sprite.name);
+            Tap("MissionCompleteButton");
+
+            Host.Boot(DataFolder);
+            Host.Start("collection");
+            Host.Wait(3f);
+            Assert.NotEqual("Mission Complete", FlowState);
         }
 
         [Fact]
@@ -328,7 +397,7 @@ namespace Lannodex.Tests
             Tap("HeartPlus");
             Tap("requestButton");
             Assert.Equal(new[] { "swrve-fb-2 heart_requested from=Ann" }, pushes);
-            Tap("CloseButton");
+            Tap("CancelButton");
             Tap("Mail");
             Assert.True(UnityEngine.Object.FindObjectOfType<MailItem>().transform.Find("sendButton").GetComponent<Button>().HostClick());
             Assert.Equal("swrve-fb-2 heart_sent from=Ann", pushes.Last());
@@ -465,8 +534,8 @@ namespace Lannodex.Tests
             Returning(3, p => { p.dailyGiftStreak = 1; p.dailyGiftLastTimeAwarded = DateTimeOffset.Now.AddDays(-1); });
             Host.Start("collection");
             Host.Wait(3f);
-            for (int i = 0; i < 4 && FlowState != "Daily Gift"; i++) Tap("CloseButton");
-            Assert.True(IsOpen("RewardsSequencePopup"));
+            for (int i = 0; i < 4 && !IsOpen("RewardsSequencePopup"); i++) Tap("CloseButton");
+            Assert.Equal("Daily Gift", FlowState);
             int coins = Data.GetCoins();
             int boosters = Data.GetTotalBoosters();
             Tap("collectButton");

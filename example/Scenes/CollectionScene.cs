@@ -40,7 +40,7 @@ namespace Example
                 .Set("m_missionDatabase", Resources.Load<MissionDatabase>("MissionDatabase"));
             ReloadOnNewDailyGift dailyGift = services.AddComponent<ReloadOnNewDailyGift>();
             services.AddComponent<ZDKUI>();
-            services.AddComponent<CollectionStarter>().Set("m_missionService", missions);
+            CollectionStarter starter = services.AddComponent<CollectionStarter>().Set("m_missionService", missions);
 
             // The village: its background (fade to black between locations) and the placemat.
             RectTransform background = PlacematScene.Rect("Background", canvas, new Vector2(1080f, 1920f), Vector2.zero);
@@ -53,6 +53,7 @@ namespace Example
             PlacematPresenter placemat = PlacematScene.Placemat(canvas);
 
             CollectionHudManager hud = Hud(canvas, services.transform, hearts, inventory, missions, icons, placemat);
+            starter.Set("m_hud", hud);
             // The sale button on the HUD: its countdown and its button.
             GameObject sale = Example.Build.Object("Sale", hud.transform);
             sale.SetActive(false);
@@ -213,6 +214,9 @@ namespace Example
             GameObject decorations = Example.Build.Object("DecorationsPane", t);
             GameObject locations = Example.Build.Object("LocationsPane", t);
             GameObject mission = Example.Build.Object("MissionPane", t);
+            // The panes' controller rests in IdleOut, where a pane's close ends.
+            Animator paneAnimator = root.AddComponent<Animator>();
+            paneAnimator.runtimeAnimatorController = new RuntimeAnimatorController { name = "Panes", defaultState = "IdleOut" };
             CollectionPanesController panes = root.AddComponent<CollectionPanesController>()
                 .Set("m_lannodexTabButton", Part<Button>(root, "LannodexTab"))
                 .Set("m_lannodexPaneView", lannodex.AddComponent<LannodexPaneView>().Set("m_rowPrefab", EngineHost.Asset(() => Row("LannodexRow"))).Set("m_rowContainer", lannodex.transform))
@@ -227,7 +231,7 @@ namespace Example
                     .Set("m_missionLevelText", Part<Text>(mission, "MissionLevel"))
                     .Set("m_playButton", Part<Button>(mission, "MissionPlay"))
                     .Set("m_heftysPlayButton", Part<Button>(mission, "ChallengePlay")))
-                .Set("m_paneAnimator", root.AddComponent<Animator>())
+                .Set("m_paneAnimator", paneAnimator)
                 .Set("m_closeButton", Part<Button>(root, "PanesClose"))
                 .Set("m_closeScrimButton", Part<Button>(root, "PanesScrim"))
                 .Set("m_collectionHudManager", hud)
