@@ -209,6 +209,7 @@ namespace Lannodex.Tests
             Tap("forestLocation");
             Host.Wait(2f);
             Assert.Equal("forestLocation", Data.CurrentCollectionLocationId);
+            Assert.True(IsOpen("NewLocationPopup"));
         }
 
         [Fact]
@@ -261,7 +262,7 @@ namespace Lannodex.Tests
         }
 
         [Fact]
-        public void LinksGrantCoinsAndBoostersOpenTheShopAndSettingsAndAPurchaseFailsWhileUnpaid()
+        public void LinksGrantCoinsAndBoostersOpenTheShopAndSettingsAndBuyCoins()
         {
             Returning(3);
             StartAndSettle();
@@ -279,11 +280,12 @@ namespace Lannodex.Tests
             Host.Wait(1f);
             Assert.True(IsOpen("CoinStorePopup"));
             Tap("CloseButton");
+            UnityEngine.Purchasing.StoreController.Instance.HostAllowPayments(true);
             Sony.Deeplinks.Process("iap-coins_small-500");
             Host.Wait(1f);
-            Assert.True(IsOpen("PurchaseFailPopup"));
-            Assert.Equal(coins + 150, Data.GetCoins());
-            Tap("closeButtons0");
+            Assert.True(IsOpen("PurchaseSuccessPopup"));
+            Assert.Equal(coins + 650, Data.GetCoins());
+            Tap("CloseButton");
             Sony.Deeplinks.Process("showSettings");
             Host.Wait(1f);
             Assert.True(IsOpen("SettingsPopup"));

@@ -357,25 +357,6 @@ namespace Lannodex.Tests
         }
 
         [Fact]
-        public void GrantsAndTheCoinStoreFromALinkOpenOverTheLevel()
-        {
-            Play("2");
-            Sony.Deeplinks.Process("grantBooster-aimLine-2");
-            Host.Wait(1f);
-            Assert.True(IsOpen("PurchaseSuccessPopup"));
-            Assert.Equal(2, Data.boosterInventory.GetQuantity(BoosterType.Aimline));
-            Tap("CloseButton");
-            Sony.Deeplinks.Process("showShop");
-            Host.Wait(1f);
-            Assert.True(IsOpen("CoinStorePopup"));
-            Tap("CloseButton");
-            Sony.Deeplinks.Process("iap-coins_small-500");
-            Host.Wait(1f);
-            Assert.True(IsOpen("PurchaseFailPopup"));
-            Assert.Equal(0, Data.GetCoins());
-        }
-
-        [Fact]
         public void TheCoinStoreFailsWhileBillingIsUnpaidAndOnceATestAllowsItTheCoinsAreAddedAndSaved()
         {
             Play("2");

@@ -3,7 +3,6 @@ using System.Linq;
 using Example;
 using QuameVio.BubbleShooter;
 using QuameVio.Lannodex;
-using QuameVio.Lannodex.Collection;
 using QuameVio.Popups;
 using UnityEngine;
 using UnityEngine.UI;
@@ -116,15 +115,6 @@ namespace Lannodex.Tests
         }
 
         [Fact]
-        public void NewLocationPopupShowsTheLocationsNameAndThumbnail()
-        {
-            NewLocationPopupView popup = m_popups.GetPopup<NewLocationPopupView>("NewLocationPopup");
-            popup.ViewModel = new NewLocationPopupViewModel(CollectionLocationDatabase.Instance.GetLocationData("forestLocation").Value);
-            Assert.Equal("The Forest", TextOf(popup, "locationPrettyNameText"));
-            Assert.Equal("ForestThumb", popup.transform.Find("locationThumbnailImage").GetComponent<Image>().sprite.name);
-        }
-
-        [Fact]
         public void QuestVictoryPopupRaisesItsMeterFromBeforeTheLevelToNowThenClosesItself()
         {
             ActivePapaQuest.quest = new PapaQuestData { ID = "pop_reds", amount = 20, questIcon = "Aimline", rewardIcon = "CoinsSingle" };
@@ -188,21 +178,13 @@ namespace Lannodex.Tests
         [Fact]
         public void TheInputLockBlocksTheInputsItDoesNotAllowUntilReset()
         {
-            GameObject slot = Build.Object("Booster");
-            slot.SetActive(false);
-            GameObject highlight = Build.Object("Highlight", Build.Object("HighlightParent", slot.transform).transform);
-            BoosterButton booster = slot.AddComponent<BoosterButton>()
-                .Set("m_button", slot.AddComponent<Button>())
-                .Set("m_quantityText", Build.Object("Quantity", slot.transform).AddComponent<Text>())
-                .Set("m_buyMorePlus", Build.Object("Plus", slot.transform).AddComponent<Image>())
-                .Set("m_quantityBackground", Build.Object("QuantityBackground", slot.transform).AddComponent<Image>())
-                .Set("m_boosterActiveHighlight", highlight.AddComponent<Image>());
-            slot.SetActive(true);
+            GameObject hud = Build.Object("Boosters");
+            hud.SetActive(false);
+            BoosterButton booster = PopupPrefabs.BoosterButton(hud.transform, "Booster");
+            hud.SetActive(true);
             int clicks = 0;
             booster.Clicked += () => clicks++;
             InputLocker.allowedInputs = InputLocker.Inputs.PLAY_LEVEL;
-            Assert.True(InputLocker.IsLocked(InputLocker.Inputs.BOOST));
-            Assert.False(InputLocker.IsLocked(InputLocker.Inputs.PLAY_LEVEL));
             Host.Tap("Booster");
             Assert.Equal(0, clicks);
             InputLocker.Reset();

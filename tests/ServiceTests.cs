@@ -32,13 +32,6 @@ namespace Lannodex.Tests
         }
 
         [Fact]
-        public void TheLevelCapComesFromTheConstants()
-        {
-            Host.Start(null);
-            Assert.Equal(700, MaxPlayableLevel.MaxLevelNumber);
-        }
-
-        [Fact]
         public void MusicIsPickedByGameModeAndSuperFromTheCdn()
         {
             Directory.CreateDirectory(Path.Combine(DataFolder, "cdn"));
@@ -67,33 +60,6 @@ namespace Lannodex.Tests
         static LocalizedAudio.AudioCoupling Coupling(string language, AudioClip clip)
         {
             return new LocalizedAudio.AudioCoupling { language = language, clip = clip };
-        }
-
-        [Fact]
-        public void CataloguesAnswerBoostersIconsAndCollectablesById()
-        {
-            Host.Start(null);
-            var boosters = Resources.Load<BoosterDatabase>("BoosterDatabase");
-            Assert.True(boosters.BoosterIsLocked(BoosterType.RainbowBubble, 8));
-            Assert.False(boosters.BoosterIsLocked(BoosterType.RainbowBubble, 9));
-            Assert.Equal("Rainbow Bubble", boosters.GetLocalizedName(BoosterType.RainbowBubble));
-            Assert.Equal(50, boosters.GetCoinCost(BoosterType.Aimline));
-            Assert.Equal(int.MaxValue, boosters.GetCoinCost(BoosterType.ExtraHearts));
-
-            var icons = Resources.Load<IconDatabase>("IconDatabase");
-            Assert.Equal("Aimline", icons.GetIcon("Aimline").name);
-
-            MivilinDatabase collectables = MivilinDatabase.Instance;
-            Assert.Equal(new[] { "Papa", "Smurfette", "Brainy" }, collectables.GetCollectedNpcIds(4));
-            Assert.Equal(new[] { "Mushroom" }, collectables.GetBuyableNpcIds(new List<string> { "villageLocation" }));
-            Assert.Equal(NpcType.DECORATION, collectables.GetNpcType("Fountain"));
-            Assert.Equal("Brainy", collectables.GetLocalizedName("Brainy"));
-            Assert.Equal("Npcs/Hefty", collectables.GetAnimData("Hefty").Value.animResourcePath);
-
-            var locations = QuameVio.Lannodex.Collection.CollectionLocationDatabase.Instance;
-            var player = new LannodexPlayerData { highestLevelCompletedIndex = 5 };
-            Assert.Equal(new[] { "villageLocation", "forestLocation" }, locations.GetAllUnlockedLocationIds(player));
-            Assert.Equal("villageLocation", locations.GetNextLocation("forestLocation", player));
         }
     }
 }

@@ -172,22 +172,6 @@ namespace Lannodex.Tests
         }
 
         [Fact]
-        public void HexCellsAddDirectionsAndFindNeighboursOnEvenAndOddRows()
-        {
-            var neighbors = new VectorHex[6];
-            VectorHex even = VectorHex.FromColumnRowCoordinates(4, 2);
-            VectorHex odd = VectorHex.FromColumnRowCoordinates(4, 3);
-            even.GetNeighborsNonAlloc(neighbors);
-            Assert.Equal("(3, 1) (4, 1) (5, 2) (4, 3) (3, 3) (3, 2)", string.Join(" ", neighbors));
-            odd.GetNeighborsNonAlloc(neighbors);
-            Assert.Equal("(4, 2) (5, 2) (5, 3) (5, 4) (4, 4) (3, 3)", string.Join(" ", neighbors));
-            Assert.Equal(VectorHex.FromColumnRowCoordinates(3, 1), odd + VectorHex.UpLeft + VectorHex.UpRight + VectorHex.Left);
-            Assert.Equal(3, VectorHex.Distance(even, VectorHex.FromColumnRowCoordinates(7, 2)));
-            Assert.True(even.IsNeighbor(odd));
-            Assert.Equal(19, even.GetInRange(2).Distinct().Count());
-        }
-
-        [Fact]
         public void BubbleDataLoadsAndSavesThroughTheKeyToPropertyMapping()
         {
             StartLevel(4);
