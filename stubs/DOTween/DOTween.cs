@@ -7,12 +7,12 @@ namespace DG.Tweening
 {
     public delegate void TweenCallback();
 
-    public enum Ease { Unset, Linear, OutQuad, OutBack }
+    public enum Ease { Unset, OutBack }
 
     public class Tween
     {
         internal float duration, elapsed;
-        internal Ease ease = Ease.OutQuad;
+        internal Ease ease;
         internal AnimationCurve curve;
         internal Func<bool> targetAlive;
         internal Action<float> apply;
@@ -49,9 +49,8 @@ namespace DG.Tweening
         {
             switch (ease)
             {
-                case Ease.Linear: return t;
                 case Ease.OutBack: { const float c = 1.70158f; float u = t - 1f; return 1f + (c + 1f) * u * u * u + c * u * u; }
-                default: return -t * (t - 2f);
+                default: return -t * (t - 2f);   // out quad, DOTween's default ease
             }
         }
     }

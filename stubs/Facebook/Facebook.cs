@@ -35,7 +35,6 @@ namespace Facebook.Unity
     public interface IAppRequestResult : IResult
     {
         bool Cancelled { get; }
-        string RequestID { get; }
     }
 
     class Result : ILoginResult, IGraphResult, IShareResult, IAppRequestResult
@@ -43,7 +42,6 @@ namespace Facebook.Unity
         public string Error { get; set; }
         public IDictionary<string, object> ResultDictionary { get; set; }
         public bool Cancelled { get; set; }
-        public string RequestID { get; set; }
         public Texture2D Texture { get; set; }
     }
 
@@ -86,12 +84,8 @@ namespace Facebook.Unity
 
         public static void LogOut() { AccessToken.CurrentAccessToken = null; }
 
-        /// <summary>The app events logged, in order.</summary>
-        public static readonly List<string> appEvents = new List<string>();
-
         public static void LogAppEvent(string logEvent, float? valueToSum = null, Dictionary<string, object> parameters = null)
         {
-            appEvents.Add(logEvent);
             Debug.Log("[Facebook] app event " + logEvent);
         }
 
@@ -120,7 +114,7 @@ namespace Facebook.Unity
                 requests.Add(new JObject { { "id", requestId + "_" + recipient }, { "from", AccessToken.CurrentAccessToken.UserId }, { "to", recipient }, { "data", data }, { "message", message } });
             }
             Requests = requests;
-            callback?.Invoke(new Result { RequestID = requestId, ResultDictionary = new Dictionary<string, object> { { "request", requestId } } });
+            callback?.Invoke(new Result { ResultDictionary = new Dictionary<string, object> { { "request", requestId } } });
         }
 
         /// <summary>

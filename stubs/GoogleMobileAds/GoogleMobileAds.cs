@@ -6,19 +6,11 @@ namespace GoogleMobileAds.Api
 {
     public class AdRequest
     {
-        public bool childDirected { get; private set; }
-
         public class Builder
         {
-            bool m_childDirected;
+            public Builder TagForChildDirectedTreatment(bool childDirected) { return this; }
 
-            public Builder TagForChildDirectedTreatment(bool childDirected)
-            {
-                m_childDirected = childDirected;
-                return this;
-            }
-
-            public AdRequest Build() { return new AdRequest { childDirected = m_childDirected }; }
+            public AdRequest Build() { return new AdRequest(); }
         }
     }
 
@@ -30,7 +22,6 @@ namespace GoogleMobileAds.Api
     public class Reward : EventArgs
     {
         public string Type { get; set; }
-        public double Amount { get; set; }
     }
 
     public class RewardBasedVideoAd
@@ -74,7 +65,7 @@ namespace GoogleMobileAds.Api
         {
             if (!isShowing) return;
             isShowing = false;
-            if (watched) OnAdRewarded?.Invoke(this, new Reward { Type = "reward", Amount = 1 });
+            if (watched) OnAdRewarded?.Invoke(this, new Reward { Type = "reward" });
             OnAdClosed?.Invoke(this, EventArgs.Empty);
         }
 

@@ -1,5 +1,5 @@
 // Stand-in for Unity IAP (the store's billing): it answers unpaid. A purchase fails unless a
-// test's own call has allowed payments; a paid purchase stays pending until confirmed.
+// test's own call has allowed payments; it records the purchases that the game confirms.
 using System;
 using System.Collections.Generic;
 

@@ -32,9 +32,8 @@ namespace Spine
     public class Skeleton
     {
         public float a = 1f;
-        public string skin;
 
-        public void SetSkin(string skinName) { skin = skinName; }
+        public void SetSkin(string skinName) { }
     }
 
     public class AnimationState

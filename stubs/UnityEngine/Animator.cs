@@ -26,7 +26,6 @@ namespace UnityEngine
         internal string name;
         public int shortNameHash { get { return Animator.StringToHash(name); } }
         public int fullPathHash { get { return Animator.StringToHash("Base Layer." + name); } }
-        public bool IsName(string stateName) { return name == stateName; }
     }
 
     public class Animator : Behaviour

@@ -14,20 +14,13 @@ namespace UnityEngine
         /// <summary>The host sets it; the device is online unless it says otherwise.</summary>
         public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
 
-        /// <summary>The URLs opened, in order.</summary>
-        public static readonly List<string> openedUrls = new List<string>();
-
         public static void OpenURL(string url)
         {
-            openedUrls.Add(url);
             Debug.Log("[Application] open " + url);
         }
 
-        public static bool isQuitting { get; internal set; }
-
         public static void Quit()
         {
-            isQuitting = true;
             Debug.Log("[Application] quit");
         }
     }

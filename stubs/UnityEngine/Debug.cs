@@ -8,7 +8,6 @@ namespace UnityEngine
         static void Write(string level, object message)
         {
             EngineHost.log.WriteLine("[" + level + "] " + message);
-            if (level == "error") EngineHost.errors.Add(Convert.ToString(message));
         }
 
         public static void Log(object message) { Write("log", message); }

@@ -30,9 +30,8 @@ namespace UnityEngine
         /// <summary>Where Resources.Load finds data files; the game's build copies src/Resources next to it.</summary>
         public static string resourcesPath = Path.Combine(AppContext.BaseDirectory, "Resources");
 
-        /// <summary>Where Debug writes; errors and exceptions are also kept in <see cref="errors"/>.</summary>
+        /// <summary>Where Debug writes.</summary>
         public static TextWriter log = Console.Error;
-        public static readonly List<string> errors = new List<string>();
 
         /// <summary>Drops every object, scene, prefab and coroutine and starts the clock again, with player
         /// data under the given folder.</summary>
@@ -48,7 +47,6 @@ namespace UnityEngine
             s_destroyQueue.Clear();
             s_scenes.Clear();
             prefabs.Clear();
-            errors.Clear();
             s_suspended = buildingAssets = 0;
             s_inFrame = false;
             s_pendingScene = null;
@@ -60,10 +58,7 @@ namespace UnityEngine
             SceneManager.Reset();
             Purchasing.StoreController.Reset();
             GoogleMobileAds.Api.RewardBasedVideoAd.Reset();
-            Application.openedUrls.Clear();
-            Application.isQuitting = false;
             Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
-            Facebook.Unity.FB.appEvents.Clear();
             NativeShare.shared.Clear();
             ZDKUI.HostClose();
             Directory.CreateDirectory(persistentDataPath);

@@ -220,7 +220,5 @@ namespace UnityEngine
             yield return new WaitForSeconds(time);
             EngineHost.Call(this, methodName);
         }
-
-        public static void print(object message) { Debug.Log(message); }
     }
 }

@@ -19,18 +19,16 @@ namespace UnityEngine
         static readonly HashSet<KeyCode> s_down = new HashSet<KeyCode>();
         static readonly HashSet<KeyCode> s_up = new HashSet<KeyCode>();
         static readonly List<Touch> s_touches = new List<Touch>();
-        static bool s_mouseHeld, s_mouseDown, s_mouseUp;
+        static bool s_mouseHeld, s_mouseUp;
 
         public static Vector3 mousePosition { get; private set; }
         public static bool GetMouseButton(int button) { return button == 0 && s_mouseHeld; }
-        public static bool GetMouseButtonDown(int button) { return button == 0 && s_mouseDown; }
         public static bool GetMouseButtonUp(int button) { return button == 0 && s_mouseUp; }
 
         /// <summary>Host: the pointer moves to the screen point and the left button goes down (or up) in the next frame.</summary>
         public static void HostMouse(Vector2 screenPoint, bool pressed)
         {
             mousePosition = screenPoint;
-            if (pressed && !s_mouseHeld) s_mouseDown = true;
             if (!pressed && s_mouseHeld) s_mouseUp = true;
             s_mouseHeld = pressed;
         }
@@ -55,7 +53,7 @@ namespace UnityEngine
         {
             s_down.Clear();
             s_up.Clear();
-            s_mouseDown = s_mouseUp = false;
+            s_mouseUp = false;
         }
 
         internal static void Reset()

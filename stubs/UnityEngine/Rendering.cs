@@ -39,8 +39,6 @@ namespace UnityEngine
         {
             m_positions = (Vector3[])positions.Clone();
         }
-
-        public Vector3 GetPosition(int index) { return m_positions[index]; }
     }
 }
 
