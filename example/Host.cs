@@ -204,10 +204,6 @@ namespace Example
                 case "shoot":
                     if (!Shoot(int.Parse(words[1]), int.Parse(words[2]))) return "no shooter waits for a shot";
                     break;
-                case "placemat":
-                    if (!PlacematScene.Command(words)) return "usage: placemat location ID | move ID LOCATION | pan ID | giver NPC | friend";
-                    EngineHost.Step(FrameTime);
-                    break;
                 case "click":
                     if (!LevelEditorScene.Click(int.Parse(words[1]), int.Parse(words[2]), words.Length > 3 && words[3] == "right")) return "no level editor";
                     break;
@@ -257,7 +253,7 @@ namespace Example
                     s_lastShown = Show.Lines();
                     return string.Join("\n", s_lastShown);
                 default:
-                    return "unknown command '" + words[0] + "'; commands: wait SECONDS, key NAME, tap NAME [right], shoot COLUMN ROW, swap, drag NAME DX DY, touch, pinch FACTOR, video watched|closed, pause on|off, deeplink LINK, placemat ..., click COLUMN ROW [right], test, show, quit";
+                    return "unknown command '" + words[0] + "'; commands: wait SECONDS, key NAME, tap NAME [right], shoot COLUMN ROW, swap, drag NAME DX DY, touch, pinch FACTOR, video watched|closed, pause on|off, deeplink LINK, click COLUMN ROW [right], test, show, quit";
             }
             List<string> now = Show.Lines();
             string changed = string.Join("\n", now.Except(s_lastShown));

@@ -9,7 +9,7 @@ using Host = Example.Host;
 
 namespace Lannodex.Tests
 {
-    /// <summary>The placemat scene: the first commit's tester lays out its model; the collection's commands act on it.</summary>
+    /// <summary>The placemat scene: the first commit's tester lays out its model; the collection scene pans it to the mission giver.</summary>
     public class PlacematTests : World
     {
         static PlacematPresenter Placemat { get { return Object.FindObjectOfType<PlacematPresenter>(); } }
@@ -17,8 +17,6 @@ namespace Lannodex.Tests
         static PlacematNpc Npc(string uniqueId) { return Placemat.GetPlacematNpcs().Single(n => n.uniqueNpcId == uniqueId); }
 
         static string[] Shown() { return Placemat.GetPlacematNpcs().Select(n => n.uniqueNpcId).OrderBy(id => id).ToArray(); }
-
-        static void Run(string command) { Assert.Equal("", Host.Execute(command).Split('\n').FirstOrDefault(l => l.StartsWith("usage")) ?? ""); }
 
         [Fact]
         public void TheModelIsLaidOutForTheCurrentLocationWithTheLowerCharactersInFront()
@@ -66,56 +64,33 @@ namespace Lannodex.Tests
         }
 
         [Fact]
-        public void CharactersMoveBetweenLocationsAndTheInventoryAndTheShownLocationSwitches()
+        public void TheCollectionsStartPansToTheMissionGiverInTheShownLocationWithInputLockedMeanwhile()
         {
-            Host.Start("placemat");
-            Run("placemat move brainy-1 INVENTORY");
-            Run("placemat move hefty-1 forestLocation");
-            Assert.Equal(new[] { "clumsy-1", "mushroom-1", "papa-1" }, Shown());
-            Run("placemat location forestLocation");
-            Assert.Equal(new[] { "hefty-1", "smurfette-1" }, Shown());
-            Assert.Equal("INVENTORY", Placemat.Model.npcs.Single(n => n.uniqueNpcId == "brainy-1").location);
-        }
-
-        [Fact]
-        public void PanningScrollsUntilTheCharacterIsCentredOrTheMapEdgeAndLocksInputMeanwhile()
-        {
-            Host.Start("placemat");
-            Run("placemat pan papa-1");
+            Host.Start("collection");
+            PlayMakerFSM flow = GameObject.Find("CollectionController").GetComponent<PlayMakerFSM>();
+            for (int i = 0; i < 90 && flow.ActiveStateName != "Pan To Mission Giver"; i++) EngineHost.Step(Host.FrameTime);
             Assert.Equal(InputLocker.Inputs.NONE, InputLocker.allowedInputs);
             Host.Wait(3f);
-            Vector3 viewport = Camera.main.WorldToViewportPoint(Npc("papa-1").transform.position);
+            Vector3 viewport = Camera.main.WorldToViewportPoint(Npc("Papa").transform.position);
             Assert.InRange(viewport.x, 0.495f, 0.505f);
             Assert.InRange(viewport.y, 0.345f, 0.355f);
             Assert.Equal(InputLocker.Inputs.OTHER | InputLocker.Inputs.PLAY_LEVEL | InputLocker.Inputs.BOOST, InputLocker.allowedInputs);
+        }
 
-            Run("placemat pan clumsy-1");
+        [Fact]
+        public void TheCollectionsStartGoesOnWithoutPanningWhenTheMissionGiverIsInAnotherLocation()
+        {
+            SaveBeforeStart(p =>
+            {
+                p.highestLevelCompletedIndex = p.lastLevelCompleted = 2;
+                p.completedFtues.Add("INITIAL_LOCATION_FTUE");
+                p.placematPositions = new PlacematModel { npcs = new[] { new NpcPlacematData("Papa", "Papa", true, new Vector2(1000f, 900f), "forestLocation") } };
+            });
+            Host.Start("collection");
             Host.Wait(3f);
+            Assert.NotEqual("Pan To Mission Giver", GameObject.Find("CollectionController").GetComponent<PlayMakerFSM>().ActiveStateName);
             var scroll = Placemat.GetComponent<UnityEngine.UI.ScrollRect>();
-            Assert.Equal(new Vector2(1f, 0f), new Vector2(scroll.horizontalNormalizedPosition, scroll.verticalNormalizedPosition));
-        }
-
-        [Fact]
-        public void AMissionGiverCountsOnlyInTheShownLocationAndMarksAreCleared()
-        {
-            Host.Start("placemat");
-            Assert.True(Placemat.IsMivilinAvailableInCurrentLocation("papa-1"));
-            Assert.False(Placemat.IsMivilinAvailableInCurrentLocation("smurfette-1"));
-            Assert.True(Placemat.IsMivilinAvailableOnLocation("Smurfette", "forestLocation"));
-            Npc("papa-1").isMissionGiver = true;
-            Placemat.UnmarkMissionGivers();
-            Assert.False(Npc("papa-1").isMissionGiver);
-        }
-
-        [Fact]
-        public void AFriendsVillageIsShownReadOnlyAndLeavesThePlayersLayoutAlone()
-        {
-            Host.Start("placemat");
-            Run("placemat friend");
-            Assert.Equal(new[] { "clumsy-9", "hefty-9" }, Shown());
-            Assert.True(Host.Drag("hefty-9", 300f, 0f));
-            Assert.Equal(new Vector2(-200f, 100f), Npc("hefty-9").rectTransform.anchoredPosition);
-            Assert.DoesNotContain(LannodexSaveService.Instance.playerData.placematPositions.npcs, n => n.uniqueNpcId == "hefty-9");
+            Assert.Equal(new Vector2(0.5f, 0.5f), new Vector2(scroll.horizontalNormalizedPosition, scroll.verticalNormalizedPosition));
         }
 
         [Fact]

@@ -61,68 +61,6 @@ namespace Example
             };
         }
 
-        /// <summary>A friend's village, as the cloud save would hand it over.</summary>
-        public static PlacematModel FriendModel()
-        {
-            return new PlacematModel
-            {
-                npcs = new[]
-                {
-                    new NpcPlacematData("hefty-9", "Hefty", true, new Vector2(-200f, 100f), "villageLocation"),
-                    new NpcPlacematData("clumsy-9", "Clumsy", true, new Vector2(300f, -200f), "villageLocation"),
-                },
-            };
-        }
-
-        /// <summary>
-        /// The collection's part, which its state machine and controllers play on the placemat:
-        /// "location ID" switches the shown location, "move ID LOCATION" moves a character (to
-        /// another location or the INVENTORY), "pan ID" scrolls to a character, "giver NPC" asks
-        /// whether a mission giver stands in the shown location and marks it, "friend" shows a
-        /// friend's village read-only. False when the words name none of these.
-        /// </summary>
-        public static bool Command(string[] words)
-        {
-            PlacematPresenter placemat = Object.FindObjectOfType<PlacematPresenter>();
-            if (placemat == null || words.Length < 2) return false;
-            switch (words[1])
-            {
-                case "location":
-                    placemat.StopRepositioning();
-                    placemat.RemoveAllNpcs();
-                    placemat.UpdateCurrentLocation(words[2]);
-                    placemat.RepositionNpcs();
-                    placemat.Touch();
-                    return true;
-                case "move":
-                    placemat.SetNpcLocationInData(words[2], words[3], QuameVio.Lannodex.VectorHelper.GetNonZeroVector2());
-                    placemat.RepositionNpcs();
-                    return true;
-                case "pan":
-                    placemat.PanTo(words[2], QuameVio.BubbleShooter.InputLocker.Reset);
-                    return true;
-                case "giver":
-                    bool available = placemat.IsMivilinAvailableInCurrentLocation(words[2]);
-                    Debug.Log("mission giver " + words[2] + (available ? " is" : " is not") + " in " + placemat.CurrentLocationId);
-                    if (available)
-                    {
-#pragma warning disable 0618 // the collection's state machine still calls it
-                        placemat.MarkAsHasGivenMission(words[2]);
-#pragma warning restore 0618
-                    }
-                    return true;
-                case "friend":
-                    placemat.AreNPCsInteractable = false;
-                    placemat.StopRepositioning();
-                    placemat.RemoveAllNpcs();
-                    placemat.SetTempPlacematModel(FriendModel());
-                    placemat.RepositionNpcs();
-                    placemat.Touch();
-                    return true;
-            }
-            return false;
-        }
-
         /// <summary>A screen-space canvas: 1920 canvas units fill the camera's height.</summary>
         public static Transform Canvas()
         {
