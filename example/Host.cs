@@ -35,8 +35,9 @@ namespace Example
         public static void Boot(string dataFolder, int screenWidth = 1080, int screenHeight = 1920)
         {
             EngineHost.Reset(dataFolder);
-            // A new launch: no cloud sync has run yet, no input is locked, no pre-level booster is chosen and no edited level is tested.
+            // A new launch: no cloud sync has run yet, no scene is loading, no input is locked, no pre-level booster is chosen and no edited level is tested.
             QuameVio.Lannodex.LannodexSaveService.cloudSyncSuccessful = false;
+            QuameVio.BubbleShooter.LoadingScreen.isLoading = false;
             QuameVio.BubbleShooter.InputLocker.Reset();
             BaseGameInitializer.SetLevelConfiguration("startBoosters", new HashSet<string>());
             BaseGameInitializer.SetLevelConfiguration("isTesting", false);

@@ -9,14 +9,7 @@ namespace QuameVio.BubbleShooter
 	/// </summary>
 	public static class LoadingScreen
 	{
-		public static bool isLoading { get; private set; }
-
-		/// <summary>The app starts with nothing loading.</summary>
-		[RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.BeforeSceneLoad)]
-		private static void OnLaunch()
-		{
-			isLoading = false;
-		}
+		public static bool isLoading { get; set; }
 
 		public static void LoadLevel(string sceneName)
 		{
