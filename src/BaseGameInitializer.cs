@@ -2,7 +2,10 @@ using System.Collections.Generic;
 using QuameVio.Lannodex;
 using UnityEngine;
 
-/// <summary>The configuration of the level about to be played (its index, its mode, the boosters it starts with).</summary>
+/// <summary>
+/// The configuration of the level about to be played (its index, its mode, the boosters it starts
+/// with); it also starts the services that the first scene holds, once the player has started.
+/// </summary>
 public class BaseGameInitializer
 {
 	private static readonly Dictionary<string, object> s_levelConfiguration = new Dictionary<string, object>();

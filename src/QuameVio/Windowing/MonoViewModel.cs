@@ -1,6 +1,4 @@
-using System.Collections.Generic;
 using System.ComponentModel;
-using System.Runtime.CompilerServices;
 using UnityEngine;
 
 namespace QuameVio.Windowing
@@ -11,19 +9,5 @@ namespace QuameVio.Windowing
 	public class MonoViewModel : MonoBehaviour, INotifyPropertyChanged
 	{
 		public event PropertyChangedEventHandler PropertyChanged;
-
-		protected bool SetProperty<T>(ref T field, T value, [CallerMemberName] string propertyName = null)
-		{
-			if (EqualityComparer<T>.Default.Equals(field, value))
-			{
-				return false;
-			}
-			field = value;
-			if (PropertyChanged != null)
-			{
-				PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
-			}
-			return true;
-		}
 	}
 }
