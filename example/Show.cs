@@ -54,32 +54,30 @@ namespace Example
         /// <summary>The edited board: its rows as letters, then the two brushes.</summary>
         public static IEnumerable<string> EditorBoard(QuameVio.BubbleShooter.LevelEditor.LevelEditor editor)
         {
-            IBoard board = editor.board;
-            for (int row = 0; row <= board.lastOccupiedRow; row++)
-            {
-                var cells = new List<string>();
-                for (int col = 0; board.IsValidGridPosition(VectorHex.FromColumnRowCoordinates(col, row)); col++)
-                    cells.Add(Letter(board.GetCells(VectorHex.FromColumnRowCoordinates(col, row)).LastOrDefault()));
-                yield return "editor " + (row % 2 == 0 ? "" : " ") + string.Join(" ", cells);
-            }
+            foreach (string row in Rows(editor.board, "editor ")) yield return row;
             yield return "brushes: paint 1 " + (editor.activePaint1 == null ? "none" : editor.activePaint1.name) + ", paint 2 " + (editor.activePaint2 == null ? "none" : editor.activePaint2.name);
         }
 
         /// <summary>The board as rows of letters (odd rows shifted), then the queue and the shots left.</summary>
         public static IEnumerable<string> Board(BubbleShooter shooter)
         {
-            IBoard board = shooter.board;
+            foreach (string row in Rows(shooter.board, "board ")) yield return row;
+            if (shooter is BossBubbleShooter boss)
+                yield return "boss life: " + boss.bossLife.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture) + " (segment " + (boss.segmentIndex + 1) + ")";
+            if (shooter.bubbleQueue != null)
+                yield return "queue: " + string.Join(" ", shooter.bubbleQueue.bubbles.Select(Letter)) + " (shots left " + shooter.bubbleQueue.bubbleCount + ")";
+        }
+
+        /// <summary>A board's rows as letters after the prefix, odd rows shifted.</summary>
+        static IEnumerable<string> Rows(IBoard board, string prefix)
+        {
             for (int row = 0; row <= board.lastOccupiedRow; row++)
             {
                 var cells = new List<string>();
                 for (int col = 0; board.IsValidGridPosition(VectorHex.FromColumnRowCoordinates(col, row)); col++)
                     cells.Add(Letter(board.GetCells(VectorHex.FromColumnRowCoordinates(col, row)).LastOrDefault()));
-                yield return "board " + (row % 2 == 0 ? "" : " ") + string.Join(" ", cells);
+                yield return prefix + (row % 2 == 0 ? "" : " ") + string.Join(" ", cells);
             }
-            if (shooter is BossBubbleShooter boss)
-                yield return "boss life: " + boss.bossLife.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture) + " (segment " + (boss.segmentIndex + 1) + ")";
-            if (shooter.bubbleQueue != null)
-                yield return "queue: " + string.Join(" ", shooter.bubbleQueue.bubbles.Select(Letter)) + " (shots left " + shooter.bubbleQueue.bubbleCount + ")";
         }
 
         /// <summary>The placemat: its location, scroll and zoom, then its characters front to back (position, carried, mission giver).</summary>

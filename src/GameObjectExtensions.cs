@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.UI;
 
 public static class GameObjectExtensions
 {
@@ -8,6 +9,15 @@ public static class GameObjectExtensions
 		foreach (Transform t in gameObject.GetComponentsInChildren<Transform>(true))
 		{
 			t.gameObject.layer = layer;
+		}
+	}
+
+	/// <summary>Lets every button on the object and under it take clicks, or stops them.</summary>
+	public static void SetButtonsInteractable(this GameObject gameObject, bool interactable)
+	{
+		foreach (Button button in gameObject.GetComponentsInChildren<Button>(true))
+		{
+			button.interactable = interactable;
 		}
 	}
 }

@@ -31,7 +31,7 @@ namespace Example
             ("PurchaseFailPopup", typeof(ExtraClosePopup), "m_closeButtons:Button[]"),
             ("MissionPopup", typeof(MissionPopup), "m_playButton:Button"),
             ("DimPopup", typeof(DimPopup), ""),
-            ("LevelInfoPopup", typeof(MivilinLevelInfoPopup), "m_boosters:LevelInfoBoosterHud m_levelText:Text m_iconDatabase:IconDatabase m_goalPrefab:Prefab.Image m_goalContainer:Transform m_playButton:Button m_closeButtonObject:Ref.CancelButton"),
+            ("LevelInfoPopup", typeof(MivilinLevelInfoPopup), "m_boosters:LevelInfoBoosterHud m_levelText:Text m_iconDatabase:IconDatabase m_goalPrefab:Prefab.Image m_goalContainer:Transform m_closeButtonObject:Ref.CancelButton"),
             ("BuyBoosterPopup", typeof(BuyBoosterPopup), "m_boosterDatabase:BoosterDatabase m_iconDatabase:IconDatabase m_icon:Image m_nameText:Text m_descriptionText:Text m_priceText:Text m_coinsText:Text attachPoint:Transform"),
             ("SecondChancePopup", typeof(MivilinSecondChancePopup), "m_priceText:Text m_coinsText:Text m_freebeeButton:Button m_ftuePanel:GameObject m_questWarning:GameObject FTUEName:Text FTUEText:Text attachPoint:Transform"),
             ("LosePopup", typeof(MivilinLosePopup), "m_heartsText:Text"),
@@ -67,7 +67,7 @@ namespace Example
             ("LeaderboardUserInfoPopup", typeof(LannodexLeaderboardUserInfoPopup), "m_nameText:Text m_rankText:Text m_levelText:Text m_collectionButton:Button"),
             ("MailboxPopup", typeof(MailboxPopup), "m_mailItemPrefab:Prefab.MailItem m_mailItemContainer:Transform m_sendLivesButton:Button m_facebookButton:Button"),
             ("MissionGoalPopup", typeof(MissionGoalPopup), "m_levelText:Text m_rewardImage:Image"),
-            ("RewardsSequencePopup", typeof(RewardsSequencePopup), "m_rewardIcon:Image m_rowPrefab:Prefab.Text m_rowContainer:Transform m_collectButton:Button m_movementTarget:Transform"),
+            ("RewardsSequencePopup", typeof(RewardsSequencePopup), "m_rewardIcon:Image m_rowPrefab:Prefab.Text m_rowContainer:Transform m_movementTarget:Transform"),
             ("SendLivesPopup", typeof(SendLivesPopup), ""),
             ("SettingsPopup", typeof(MivilinSettingsPopup), "m_bgmToggle:Toggle m_sfxToggle:Toggle m_supportButton:Button m_aboutButton:Button m_facebookButton:Button"),
             ("UnlimitedHeartsBoosterPopup", typeof(UnlimitedHeartsBoosterPopup), "m_timeLeftText:Text"),
@@ -107,7 +107,9 @@ namespace Example
             if (component is AnimatorPopup) component.Set("m_animator", popup.AddComponent<Animator>());
             // A close button where the code listens to one: the confirm-cancel popups close on cancel, the win progress on next.
             if (component is ClosePopup && !(component is ExtraClosePopup || component is ConfirmCancelPopup || component is WinProgressPopup)) component.Set("m_closeButton", Part<Button>(popup, "CloseButton"));
-            if (component is ConfirmPopup || component is ConfirmCancelPopup) component.Set("m_confirmButton", Part<Button>(popup, "ConfirmButton"));
+            // The confirm button: the level info's play, the reward's collect.
+            string confirm = component is MivilinLevelInfoPopup ? "playButton" : component is RewardsSequencePopup ? "collectButton" : "ConfirmButton";
+            if (component is ConfirmPopup || component is ConfirmCancelPopup) component.Set("m_confirmButton", Part<Button>(popup, confirm));
             if (component is ConfirmCancelPopup) component.Set("m_cancelButton", Part<Button>(popup, "CancelButton"));
             foreach (string part in parts.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
             {

@@ -123,7 +123,7 @@ namespace Example
                 .Set("m_heartService", hearts)
                 .Set("m_heartsText", Part<Text>(heart, "Hearts"))
                 .Set("m_timerText", Part<Text>(heart, "Timer"))
-                .Set("m_plusButton", Part<Button>(heart, "HeartPlus"));
+                .Set("m_button", Part<Button>(heart, "HeartPlus"));
             GameObject play = Example.Build.Object("PlayButton", t);
             play.AddComponent<PulsePlayButton>().Set("m_pulseAnimation", play.AddComponent<Animator>());
             PlayButtonHud playButton = play.AddComponent<PlayButtonHud>()

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using QuameVio.Popups;
 using UnityEngine;
-using UnityEngine.UI;
 
 namespace QuameVio.BubbleShooter
 {
@@ -74,10 +73,7 @@ namespace QuameVio.BubbleShooter
 			set
 			{
 				m_interactable = value;
-				foreach (Button button in GetComponentsInChildren<Button>(true))
-				{
-					button.interactable = value;
-				}
+				gameObject.SetButtonsInteractable(value);
 			}
 		}
 

@@ -42,10 +42,7 @@ namespace QuameVio.BubbleShooter
 			set
 			{
 				m_interactable = value;
-				foreach (Button button in GetComponentsInChildren<Button>(true))
-				{
-					button.interactable = value;
-				}
+				gameObject.SetButtonsInteractable(value);
 			}
 		}
 

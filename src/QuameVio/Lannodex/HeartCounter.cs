@@ -6,7 +6,7 @@ using UnityEngine.UI;
 namespace QuameVio.Lannodex
 {
 	/// <summary>The hearts on the HUD: how many, the time to the next one, and a plus button.</summary>
-	public class HeartCounter : MonoBehaviour
+	public class HeartCounter : ButtonHud
 	{
 		[SerializeField]
 		private HeartService m_heartService;
@@ -17,19 +17,10 @@ namespace QuameVio.Lannodex
 		[SerializeField]
 		private Text m_timerText;
 
-		[SerializeField]
-		private Button m_plusButton;
-
-		public event Action PlusClickEvent;
-
-		private void OnEnable()
+		public event Action PlusClickEvent
 		{
-			m_plusButton.onClick.AddListener(OnPlusClicked);
-		}
-
-		private void OnDisable()
-		{
-			m_plusButton.onClick.RemoveListener(OnPlusClicked);
+			add { ClickEvent += value; }
+			remove { ClickEvent -= value; }
 		}
 
 		private void Update()
@@ -43,11 +34,6 @@ namespace QuameVio.Lannodex
 			m_heartsText.text = m_heartService.heartsRemaining.ToString();
 			TimeSpan? next = m_heartService.timeUntilNextHeart;
 			m_timerText.text = next.HasValue ? next.Value.ToPrettyString() : "MAX";
-		}
-
-		private void OnPlusClicked()
-		{
-			PlusClickEvent?.Invoke();
 		}
 	}
 }

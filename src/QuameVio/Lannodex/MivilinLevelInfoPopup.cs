@@ -28,9 +28,6 @@ namespace QuameVio.Lannodex
 		private Transform m_goalContainer;
 
 		[SerializeField]
-		private Button m_playButton;
-
-		[SerializeField]
 		private GameObject m_closeButtonObject;
 
 		private readonly List<Image> m_goals = new List<Image>();
@@ -67,19 +64,8 @@ namespace QuameVio.Lannodex
 			}
 		}
 
-		protected override void OnEnable()
-		{
-			base.OnEnable();
-			m_playButton.onClick.AddListener(OnPlayClicked);
-		}
-
-		protected override void OnDisable()
-		{
-			base.OnDisable();
-			m_playButton.onClick.RemoveListener(OnPlayClicked);
-		}
-
-		private void OnPlayClicked()
+		/// <summary>Its confirm button is play.</summary>
+		protected override void OnConfirmClicked()
 		{
 			PlayEvent?.Invoke(levelIndex);
 		}

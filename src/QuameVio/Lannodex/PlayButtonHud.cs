@@ -5,17 +5,18 @@ using UnityEngine.UI;
 namespace QuameVio.Lannodex
 {
 	/// <summary>The play button: it shows the number of the level it plays.</summary>
-	public class PlayButtonHud : MonoBehaviour
+	public class PlayButtonHud : ButtonHud
 	{
-		[SerializeField]
-		private Button m_button;
-
 		[SerializeField]
 		private Text m_levelText;
 
 		private int m_level;
 
-		public event Action PlayGameplayRequested;
+		public event Action PlayGameplayRequested
+		{
+			add { ClickEvent += value; }
+			remove { ClickEvent -= value; }
+		}
 
 		public int level
 		{
@@ -30,21 +31,6 @@ namespace QuameVio.Lannodex
 		public void DisableButton()
 		{
 			m_button.interactable = false;
-		}
-
-		private void OnEnable()
-		{
-			m_button.onClick.AddListener(OnClicked);
-		}
-
-		private void OnDisable()
-		{
-			m_button.onClick.RemoveListener(OnClicked);
-		}
-
-		private void OnClicked()
-		{
-			PlayGameplayRequested?.Invoke();
 		}
 	}
 }

@@ -8,9 +8,9 @@ namespace QuameVio.Lannodex
 {
 	/// <summary>
 	/// Shows a reward: a row per booster with its icon and quantity, under the reward's icon. The
-	/// collect button closes it, announcing the character it unlocks when there is one.
+	/// collect button (its confirm button) closes it, announcing the character it unlocks when there is one.
 	/// </summary>
-	public class RewardsSequencePopup : AnimatorPopup
+	public class RewardsSequencePopup : ConfirmPopup
 	{
 		[SerializeField]
 		private Image m_rewardIcon;
@@ -20,9 +20,6 @@ namespace QuameVio.Lannodex
 
 		[SerializeField]
 		private Transform m_rowContainer;
-
-		[SerializeField]
-		private Button m_collectButton;
 
 		[SerializeField]
 		private Transform m_movementTarget;
@@ -64,19 +61,7 @@ namespace QuameVio.Lannodex
 			}
 		}
 
-		protected override void OnEnable()
-		{
-			base.OnEnable();
-			m_collectButton.onClick.AddListener(OnCollectClicked);
-		}
-
-		protected override void OnDisable()
-		{
-			base.OnDisable();
-			m_collectButton.onClick.RemoveListener(OnCollectClicked);
-		}
-
-		private void OnCollectClicked()
+		protected override void OnConfirmClicked()
 		{
 			if (string.IsNullOrEmpty(m_npcToUnlock))
 			{
