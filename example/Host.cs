@@ -23,10 +23,10 @@ namespace Example
             { "editor", LevelEditorScene.Name },
         };
 
-        /// <summary>Scenes that hold no first-commit code: loading one only changes the scene's name.</summary>
         /// <summary>The boot scene, the loading screen: it holds nothing of the game's.</summary>
         const string LoadingScene = "Loading";
 
+        /// <summary>Scenes that hold no first-commit code: loading one only changes the scene's name.</summary>
         static readonly string[] EmptyScenes = { LoadingScene, "LannodexMiniMap", "LannodexMap", "EmptyScene" };
 
         static List<string> s_lastShown = new List<string>();
@@ -35,8 +35,9 @@ namespace Example
         public static void Boot(string dataFolder, int screenWidth = 1080, int screenHeight = 1920)
         {
             EngineHost.Reset(dataFolder);
-            // A new launch: no cloud sync has run yet, no input is locked, no pre-level booster is chosen and no edited level is tested.
+            // A new launch: no cloud sync has run yet, no scene is loading, no input is locked, no pre-level booster is chosen and no edited level is tested.
             QuameVio.Lannodex.LannodexSaveService.cloudSyncSuccessful = false;
+            QuameVio.BubbleShooter.LoadingScreen.isLoading = false;
             QuameVio.BubbleShooter.InputLocker.Reset();
             BaseGameInitializer.SetLevelConfiguration("startBoosters", new HashSet<string>());
             BaseGameInitializer.SetLevelConfiguration("isTesting", false);
@@ -204,10 +205,6 @@ namespace Example
                 case "shoot":
                     if (!Shoot(int.Parse(words[1]), int.Parse(words[2]))) return "no shooter waits for a shot";
                     break;
-                case "placemat":
-                    if (!PlacematScene.Command(words)) return "usage: placemat location ID | move ID LOCATION | pan ID | giver NPC | friend";
-                    EngineHost.Step(FrameTime);
-                    break;
                 case "click":
                     if (!LevelEditorScene.Click(int.Parse(words[1]), int.Parse(words[2]), words.Length > 3 && words[3] == "right")) return "no level editor";
                     break;
@@ -257,7 +254,7 @@ namespace Example
                     s_lastShown = Show.Lines();
                     return string.Join("\n", s_lastShown);
                 default:
-                    return "unknown command '" + words[0] + "'; commands: wait SECONDS, key NAME, tap NAME [right], shoot COLUMN ROW, swap, drag NAME DX DY, touch, pinch FACTOR, video watched|closed, pause on|off, deeplink LINK, placemat ..., click COLUMN ROW [right], test, show, quit";
+                    return "unknown command '" + words[0] + "'; commands: wait SECONDS, key NAME, tap NAME [right], shoot COLUMN ROW, swap, drag NAME DX DY, touch, pinch FACTOR, video watched|closed, pause on|off, deeplink LINK, click COLUMN ROW [right], test, show, quit";
             }
             List<string> now = Show.Lines();
             string changed = string.Join("\n", now.Except(s_lastShown));
