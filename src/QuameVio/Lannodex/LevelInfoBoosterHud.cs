@@ -38,15 +38,49 @@ namespace QuameVio.Lannodex
 
 		public LannodexPlayerData playerData { get; set; }
 
-		public bool aimlineIsOn { set { m_aimlineButton.isBoosterActive = value; } }
-		public bool queueExtenderIsOn { set { m_queueExtendButton.isBoosterActive = value; } }
-		public bool superFillIsOn { set { m_superFillButton.isBoosterActive = value; } }
-		public bool moreBubblesIsOn { set { m_moreBubblesButton.isBoosterActive = value; } }
+		public bool aimlineIsOn
+		{
+			set { m_aimlineButton.isBoosterActive = value; }
+		}
 
-		public int aimlineInvCount { get { return m_aimlineButton.quantity; } set { m_aimlineButton.quantity = value; } }
-		public int queueExtendInvCount { get { return m_queueExtendButton.quantity; } set { m_queueExtendButton.quantity = value; } }
-		public int superFillInvCount { get { return m_superFillButton.quantity; } set { m_superFillButton.quantity = value; } }
-		public int moreBubblesInvCount { get { return m_moreBubblesButton.quantity; } set { m_moreBubblesButton.quantity = value; } }
+		public bool queueExtenderIsOn
+		{
+			set { m_queueExtendButton.isBoosterActive = value; }
+		}
+
+		public bool superFillIsOn
+		{
+			set { m_superFillButton.isBoosterActive = value; }
+		}
+
+		public bool moreBubblesIsOn
+		{
+			set { m_moreBubblesButton.isBoosterActive = value; }
+		}
+
+		public int aimlineInvCount
+		{
+			get { return m_aimlineButton.quantity; }
+			set { m_aimlineButton.quantity = value; }
+		}
+
+		public int queueExtendInvCount
+		{
+			get { return m_queueExtendButton.quantity; }
+			set { m_queueExtendButton.quantity = value; }
+		}
+
+		public int superFillInvCount
+		{
+			get { return m_superFillButton.quantity; }
+			set { m_superFillButton.quantity = value; }
+		}
+
+		public int moreBubblesInvCount
+		{
+			get { return m_moreBubblesButton.quantity; }
+			set { m_moreBubblesButton.quantity = value; }
+		}
 
 		/// <summary>Shows the player's stock, and hides the boosters not yet unlocked.</summary>
 		public void UpdateInventoryCount()
