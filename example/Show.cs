@@ -80,14 +80,18 @@ namespace Example
             }
         }
 
-        /// <summary>The placemat: its location, scroll and zoom, then its characters front to back (position, carried, mission giver).</summary>
+        /// <summary>The placemat: its location, scroll and zoom, then its characters front to back (position, carried, mission giver), each followed by the coin bag it holds (its coins).</summary>
         public static IEnumerable<string> Placemat(PlacematPresenter placemat)
         {
             var scroll = placemat.GetComponent<UnityEngine.UI.ScrollRect>();
             yield return "placemat " + placemat.CurrentLocationId + ": scroll (" + scroll.horizontalNormalizedPosition.ToString("0.00") + ", " + scroll.verticalNormalizedPosition.ToString("0.00") + "), zoom " + scroll.content.localScale.x.ToString("0.00");
             foreach (PlacematNpc npc in placemat.GetPlacematNpcs().OrderByDescending(n => n.transform.GetSiblingIndex()))
+            {
                 yield return "npc " + npc.uniqueNpcId + " (" + npc.npcId + ") at (" + npc.rectTransform.anchoredPosition.x.ToString("0") + ", " + npc.rectTransform.anchoredPosition.y.ToString("0") + ")"
                     + (npc.character != null && npc.character.pickedUp ? " carried" : "") + (npc.isMissionGiver ? " mission giver" : "");
+                foreach (CoinBag bag in npc.GetComponentsInChildren<CoinBag>().Where(b => b.coinCount > 0))
+                    yield return "coin bag " + bag.name + " by " + npc.uniqueNpcId + ": " + bag.coinCount + " coins";
+            }
         }
 
         /// <summary>A bubble as a letter: its colour's initial, else the initial of its kind in lower case.</summary>

@@ -49,13 +49,17 @@ public partial class CollectionStarter
         return ShowUntilClosed("FindMivilinPopup");
     }
 
-    /// <summary>The new mission's popup; its Play closes it and plays the next level, as the HUD's Play does.</summary>
+    /// <summary>The new mission's popup; its Play closes it and plays the next level, as the HUD's Play does (while Play is locked, it does nothing).</summary>
     private IEnumerator ShowNewMainMissionPopup()
     {
         MissionPopup popup = NewPopupService.Instance.GetPopup<MissionPopup>("MissionPopup");
         bool played = false;
         Action play = () =>
         {
+            if (InputLocker.IsLocked(InputLocker.Inputs.PLAY_LEVEL))
+            {
+                return;
+            }
             played = true;
             NewPopupService.Instance.ClosePopup(popup);
             m_hud.HandleGameplayRequested();

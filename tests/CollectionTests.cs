@@ -309,6 +309,21 @@ namespace Lannodex.Tests
         }
 
         [Fact]
+        public void TheMissionPopupsPlayWaitsWhileTheMapPansToTheMissionGiver()
+        {
+            Host.Start("collection");
+            Host.Wait(1f);
+            Assert.True(InputLocker.IsLocked(InputLocker.Inputs.PLAY_LEVEL));
+            Tap("playButton");
+            Assert.True(IsOpen("MissionPopup"));
+            Assert.Equal("Collection", SceneManager.GetActiveScene().name);
+
+            Host.Wait(2f);
+            Tap("playButton");
+            Assert.Equal("LannodexGameplay", SceneManager.GetActiveScene().name);
+        }
+
+        [Fact]
         public void WinningTheMissionsLevelShowsTheMissionCompleteHudWhoseTapCompletesItAndTheNextMissionStarts()
         {
             Returning(4, p =>
@@ -548,6 +563,23 @@ namespace Lannodex.Tests
             Host.Boot(DataFolder);
             StartAndSettle();
             Assert.Equal(2, Data.dailyGiftStreak);
+        }
+
+        [Fact]
+        public void AMissedDayRestartsTheDailyGiftsStreakAndTheSyncKeepsTheRestart()
+        {
+            Returning(3, p => { p.dailyGiftStreak = 5; p.dailyGiftLastTimeAwarded = DateTimeOffset.Now.AddDays(-3); });
+            Host.Start("collection");
+            Host.Wait(3f);
+            for (int i = 0; i < 4 && !IsOpen("RewardsSequencePopup"); i++) Tap("CloseButton");
+            Tap("collectButton");
+            Host.Wait(2f);
+            Assert.Equal(1, Data.dailyGiftStreak);
+
+            Host.Boot(DataFolder);
+            StartAndSettle();
+            Assert.Equal(1, Data.dailyGiftStreak);
+            Assert.Null(Data.GetDailyGiftDay());
         }
 
         [Fact]

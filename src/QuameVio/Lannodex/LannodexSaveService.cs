@@ -424,7 +424,7 @@ namespace QuameVio.Lannodex {
 
             playerData.unlimitedHeartsBoosterEndTime = localData.unlimitedHeartsBoosterEndTime > remoteData.unlimitedHeartsBoosterEndTime ? localData.unlimitedHeartsBoosterEndTime : remoteData.unlimitedHeartsBoosterEndTime;
 
-            playerData.dailyGiftStreak = localData.dailyGiftStreak <= remoteData.dailyGiftStreak ? remoteData.dailyGiftStreak : localData.dailyGiftStreak;
+            playerData.dailyGiftStreak = localData.dailyGiftLastTimeAwarded > remoteData.dailyGiftLastTimeAwarded ? localData.dailyGiftStreak : remoteData.dailyGiftStreak;
             playerData.dailyGiftLastTimeAwarded = localData.dailyGiftLastTimeAwarded > remoteData.dailyGiftLastTimeAwarded ? localData.dailyGiftLastTimeAwarded : remoteData.dailyGiftLastTimeAwarded;
 
             // Local entries are added first, so for a key present on both sides the local amount
