@@ -545,10 +545,12 @@ namespace Lannodex.Tests
             Assert.NotNull(Resources.Load<CinematicDatabase>("CinematicDatabase").GetCinematicData(dialogue));
         }
 
-        [Fact]
-        public void TheDailyGiftGivesTheDaysBoxOnceADayAndItsClaimIsSaved()
+        [Theory]
+        [InlineData(1, 1, 2)] // claimed yesterday: the streak goes on
+        [InlineData(3, 5, 1)] // a missed day: the streak restarts, and the sync keeps the restart
+        public void TheDailyGiftGivesTheDaysBoxOnceADayAndItsClaimIsSaved(int daysSinceClaim, int streak, int newStreak)
         {
-            Returning(3, p => { p.dailyGiftStreak = 1; p.dailyGiftLastTimeAwarded = DateTimeOffset.Now.AddDays(-1); });
+            Returning(3, p => { p.dailyGiftStreak = streak; p.dailyGiftLastTimeAwarded = DateTimeOffset.Now.AddDays(-daysSinceClaim); });
             Host.Start("collection");
             Host.Wait(3f);
             for (int i = 0; i < 4 && !IsOpen("RewardsSequencePopup"); i++) Tap("CloseButton");
@@ -557,29 +559,13 @@ namespace Lannodex.Tests
             int boosters = Data.GetTotalBoosters();
             Tap("collectButton");
             Assert.True(Data.GetCoins() > coins || Data.GetTotalBoosters() > boosters || Data.unlimitedHeartsBoosterEndTime > DateTimeOffset.Now);
-            Assert.Equal(2, Data.dailyGiftStreak);
+            Host.Wait(1f);
+            Assert.Equal(newStreak, Data.dailyGiftStreak);
             Assert.Null(Data.GetDailyGiftDay());
 
             Host.Boot(DataFolder);
             StartAndSettle();
-            Assert.Equal(2, Data.dailyGiftStreak);
-        }
-
-        [Fact]
-        public void AMissedDayRestartsTheDailyGiftsStreakAndTheSyncKeepsTheRestart()
-        {
-            Returning(3, p => { p.dailyGiftStreak = 5; p.dailyGiftLastTimeAwarded = DateTimeOffset.Now.AddDays(-3); });
-            Host.Start("collection");
-            Host.Wait(3f);
-            for (int i = 0; i < 4 && !IsOpen("RewardsSequencePopup"); i++) Tap("CloseButton");
-            Tap("collectButton");
-            Host.Wait(2f);
-            Assert.Equal(1, Data.dailyGiftStreak);
-
-            Host.Boot(DataFolder);
-            StartAndSettle();
-            Assert.Equal(1, Data.dailyGiftStreak);
-            Assert.Null(Data.GetDailyGiftDay());
+            Assert.Equal(newStreak, Data.dailyGiftStreak);
         }
 
         [Fact]
