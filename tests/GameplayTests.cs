@@ -509,6 +509,14 @@ namespace Lannodex.Tests
             Assert.Equal(InputLocker.Inputs.BOOST, InputLocker.allowedInputs);
             Tap("queueExtendButton");
             Assert.Null(Tutorial);
+
+            // Constants that name no tutorial cohort keep the player in the default one, whose tutorial shows.
+            var constants = Newtonsoft.Json.JsonConvert.DeserializeObject<System.Collections.Generic.Dictionary<string, string>>(File.ReadAllText(Path.Combine(EngineHost.resourcesPath, "GameConstants.json")));
+            constants.Remove("FTUE_DATA_GROUP");
+            EngineHost.RegisterPrefab("GameConstants", new TextAsset(Newtonsoft.Json.JsonConvert.SerializeObject(constants)));
+            Host.Start("gameplay", "4");
+            Host.Wait(1f);
+            Assert.Equal("Take a booster into the level.", Tutorial);
         }
 
         [Fact]
@@ -517,7 +525,7 @@ namespace Lannodex.Tests
             SaveBeforeStart(p =>
             {
                 p.highestLevelCompletedIndex = 21;
-                p.boosterInventory.Add(BoosterType.SuperFill, 1);
+                p.boosterInventory.Add(BoosterType.SuperFill, 2);
             });
             Play("21");
             Host.Wait(6f);
@@ -533,6 +541,19 @@ namespace Lannodex.Tests
             Tap("SuperMeter");
             Host.Wait(1f);
             Assert.Equal("Shoot the super bubble!", Tutorial);
+
+            // Left unshown on a level and done in the save since, the super's tutorial stays away on the next level.
+            LoadingScreen.LoadLevel(GameplayScene);
+            Host.Wait(1f);
+            Data.completedFtues.Add("FTUE_SuperActivated");
+            LoadingScreen.LoadLevel(GameplayScene);
+            Host.Wait(1f);
+            Tap("playButton");
+            Tap("SuperFill");
+            Host.Wait(1f);
+            Tap("SuperMeter");
+            Host.Wait(1f);
+            Assert.Null(Tutorial);
         }
 
         [Fact]

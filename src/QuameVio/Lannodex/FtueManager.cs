@@ -116,9 +116,10 @@ namespace QuameVio.Lannodex
 		/// </summary>
 		private void LoadCohortFromGameConstants ()
 		{
-			if (GameConstants.ConstantsLoaded)
+			string cohort;
+			if (GameConstants.ConstantsLoaded && GameConstants.TryGetString("FTUE_DATA_GROUP", out cohort))
 			{
-				GameConstants.TryGetString("FTUE_DATA_GROUP", out currentCohort);
+				currentCohort = cohort;
 			}
 		}
 
@@ -730,6 +731,7 @@ namespace QuameVio.Lannodex
 			m_startFtue = null;
 			m_freezeFtue = null;
 			m_superFullFtue = null;
+			m_superActivatedFtue = null;
 			m_lowBubblesFtue = null;
 			m_lowBubbleAmount = 0;
 			m_turnFtues = new Dictionary<int, Ftue>();
