@@ -145,9 +145,6 @@ namespace QuameVio.Lannodex {
                 // negative and the player has no coins. Too few coins sends the player to the coin
                 // shop.
                 if (playerCoins > 0 && playerCoins >= boosterCost) {
-                    // The booster is added before the inventory check, so an early return here
-                    // leaves it granted with no coins removed and nothing saved.
-                    SaveService.playerData.boosterInventory.Add(m_boosterForSale, 1);
                     if (inventory == null) {
                         this.inventory = UnityEngine.Object.FindObjectOfType<MivilinInventory>();
                         if (inventory == null) {
@@ -155,6 +152,7 @@ namespace QuameVio.Lannodex {
                             return;
                         }
                     }
+                    SaveService.playerData.boosterInventory.Add(m_boosterForSale, 1);
                     // Only the five listed types remove coins. Any other type is granted for free.
                     switch (m_boosterForSale) {
                         case BoosterType.Aimline:
@@ -276,9 +274,11 @@ namespace QuameVio.Lannodex {
             }
             store.inventory = inventory;
             popupService.OpenAndGoToFrontOfQueue(store);
+            didMakePurchaseInCoinStore = false;
         }
 
         void HandleCoinPurchaseSuccessfulEvent(string thingPurchased) {
+            didMakePurchaseInCoinStore = true;
             CloseCoinShopPopup();
         }
 
@@ -287,8 +287,6 @@ namespace QuameVio.Lannodex {
             store.CloseEvent -= HandleCoinCloseEvent;
             store.PurchaseSuccessful -= HandleCoinPurchaseSuccessfulEvent;
             popupService.ClosePopup(store);
-            // didMakePurchaseInCoinStore is never set in this class, so this request is sent on
-            // every close.
             if (!didMakePurchaseInCoinStore) {
                 Sony.IAM.Request("iam.shop.closedWithoutPurchase", null, null);
             }
@@ -313,8 +311,10 @@ namespace QuameVio.Lannodex {
             }
             m_currentBuyBoosterPopup.CancelEvent -= HandleCancelBuyBooster;
             m_currentBuyBoosterPopup.ConfirmEvent -= HandleConfirmBuyBooster;
-            rewardedVideoAttachment.onVideoWatched -= HandleConfirmBoosterAwarded;
-            rewardedVideoAttachment.Detach();
+            if (rewardedVideoAttachment != null) {
+                rewardedVideoAttachment.onVideoWatched -= HandleConfirmBoosterAwarded;
+                rewardedVideoAttachment.Detach();
+            }
             popupService.ClosePopup(m_currentBuyBoosterPopup);
         }
 

@@ -18,6 +18,8 @@ namespace QuameVio.Lannodex
             if (SaveService == null)
             {
                 this.LogError("null SaveService");
+                Finish();
+                return;
             }
 
             bool inventoryChanged = false;
