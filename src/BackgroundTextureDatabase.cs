@@ -129,8 +129,8 @@ public static class BackgroundTextureDatabase
             bool loaded = tex.LoadImage(fData);
             
             fData = null;
-            // Compress and Apply run even when LoadImage fails; the texture is then discarded by
-            // returning false.
+            // Compress and Apply run even when LoadImage fails; the texture is then destroyed and
+            // false returned.
             tex.Compress(false);
             tex.Apply(false);
             
@@ -139,6 +139,7 @@ public static class BackgroundTextureDatabase
                 tex.name = "downloadedTexture";
                 return true;
             }
+            Object.Destroy(tex);
         }
         tex = null;
         return false;

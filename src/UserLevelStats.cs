@@ -10,6 +10,7 @@ public class UserLevelStats : MonoBehaviour
 {
     private static bool isTracking;
     private static bool isTrackingFPS;
+    private static Coroutine s_fpsRoutine;
     public static int bubblesRemaining;
     public static int bubblesUsed;
     public static float currencySpentHard;
@@ -76,9 +77,13 @@ public class UserLevelStats : MonoBehaviour
         minimapLevelNumber = 0;
         minimapId = "n/a";
 
-        // Each call starts another endless loop on the runner, and Start adds another; they all
-        // write the same framerate field.
-        CoroutineRunner.Instance.StartCoroutine(TrackFPS());
+        // Each call stops the endless loop that the last call started on the runner and starts
+        // another; Start adds one for its own object. They all write the same framerate field.
+        if (s_fpsRoutine != null)
+        {
+            CoroutineRunner.Instance.StopCoroutine(s_fpsRoutine);
+        }
+        s_fpsRoutine = CoroutineRunner.Instance.StartCoroutine(TrackFPS());
     }
 
     public static void StopFPS()

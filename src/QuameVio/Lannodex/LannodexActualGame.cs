@@ -358,7 +358,7 @@ namespace QuameVio.Lannodex
 			{
 				Dictionary<string, string> attribute = new Dictionary<string, string>();
 				attribute.Add("levelNumber", (levelIndex + 1).ToString());
-				attribute.Add("amount", string.Concat(SaveService.playerData.currentLevelAttempts, 1.ToString()));
+				attribute.Add("amount", (SaveService.playerData.currentLevelAttempts + 1).ToString());
 
 				Sony.IAM.Request("iam.game.bossLevelFail", attribute, null);
 			}
@@ -366,7 +366,7 @@ namespace QuameVio.Lannodex
 			{
 				Dictionary<string, string> attribute = new Dictionary<string, string>();
 				attribute.Add("levelNumber", (levelIndex + 1).ToString());
-				attribute.Add("amount", string.Concat(SaveService.playerData.currentLevelAttempts, 1.ToString()));
+				attribute.Add("amount", (SaveService.playerData.currentLevelAttempts + 1).ToString());
 
 				Sony.IAM.Request("iam.game.levelFail", attribute, null);
 			}
@@ -1167,7 +1167,10 @@ namespace QuameVio.Lannodex
 				{
 					evtArgs.Add("miniMapLevelNumber", (levelIndex + 1));
 					MinimapEvent.MinimapEventData eData = MinimapEvent.MinimapEventManager.Instance.GetActiveEvent();
-					evtArgs.Add("minimapId", eData.ID);
+					if (eData != null)
+					{
+						evtArgs.Add("minimapId", eData.ID);
+					}
 				}
 				Sony.Analytics.Custom_Event("basicEvent", evtArgs);
 			}
@@ -1419,7 +1422,7 @@ namespace QuameVio.Lannodex
 		/// </summary>
 		private void HandleCoinStoreNoHeartsCloseEvent()
 		{
-			CloseNoHeartsPopup();
+			CloseCoinStoreNoHeartsPopup();
 			GoToCollectionScene();
 		}
 
@@ -1994,7 +1997,7 @@ namespace QuameVio.Lannodex
 
 			Dictionary<string, string> attribute = new Dictionary<string, string>();
 			attribute.Add("levelNumber", (levelIndex + 1).ToString());
-			attribute.Add("amount", string.Concat(SaveService.playerData.currentLevelAttempts, 1.ToString()));
+			attribute.Add("amount", (SaveService.playerData.currentLevelAttempts + 1).ToString());
 			// The lose popup opens from the IAM callback, after any in-app message has had its
 			// turn. It does not open before the request returns.
 			Sony.IAM.Request("iam.game.levelFail_retry", attribute, delegate (bool didShow)
@@ -2124,9 +2127,9 @@ namespace QuameVio.Lannodex
 			}
 			else
 			{
-				// This gives back the heart taken on pause. It also clears the flag, so the next
-				// pause can take one again.
-				if (didDeductLife)
+				// This gives back the heart taken on pause, not the one a confirmed quit took. It
+				// also clears the flag, so the next pause can take one again.
+				if (didDeductLife && !didJustQuit)
 				{
 					heartService.AddHeart();
 					didDeductLife = false;
