@@ -44,6 +44,15 @@ namespace Lannodex.Tests
         }
 
         [Fact]
+        public void NoQuestIsDrawnWhenTheCatalogueDownloadFailed()
+        {
+            File.Delete(Path.Combine(DataFolder, "cdn", "PapaQuestDatabase.json"));
+            StartQuests();
+            m_quests.RerollPapaQuestIfNull();
+            Assert.Null(m_quests.GetCurrentQuestState());
+        }
+
+        [Fact]
         public void TheFirstQuestComesFirstThenQuestsAreDrawnFromTheCohortsPoolAndSaved()
         {
             StartQuests();
@@ -66,6 +75,9 @@ namespace Lannodex.Tests
             Assert.Equal(new[] { "pop_greens", "pop_reds", "use_supers", "win_levels" }, drawn.OrderBy(id => id));
             Assert.Equal("CONTROL", Player.activePapaQuestCohortName);
             Assert.Contains(Player.activePapaQuestId, File.ReadAllText(Path.Combine(DataFolder, "save_" + LannodexSaveService.Instance.userId + ".json")));
+            Player.activePapaQuestId = "pop_blues";
+            m_quests.RerollQuest("A");   // cohort A's pool holds no other quest than the first one
+            Assert.Equal("", Player.activePapaQuestId);
         }
 
         [Fact]

@@ -238,14 +238,15 @@ namespace QuameVio.Lannodex
 				{
 					try
 					{
-						// A fresh instance is made before loading, so a load that throws still
-						// leaves a non-null database with whatever it loaded before failing.
+						// A fresh instance is made before loading; a load that throws leaves no
+						// database, as a failed download does.
 						m_PapaQuestDatabase = ScriptableObject.CreateInstance<PapaQuestDatabase>();
 						m_PapaQuestDatabase.LoadFromJson(cdnResult.LocalPath);
 					}
 					catch (Exception e)
 					{
 						LogIt.Error("PapaQuestService", e.Message);
+						m_PapaQuestDatabase = null;
 					}
 				}
 				else
@@ -284,6 +285,12 @@ namespace QuameVio.Lannodex
 				return;
 			}
 
+			if (m_PapaQuestDatabase == null)
+			{
+				LogIt.Log(this, "PapaQuestDatabase is not loaded from CDN yet.");
+				return;
+			}
+
 			if (String.IsNullOrEmpty(specificCohort))
 			{
 				specificCohort = currentCohort;
@@ -308,8 +315,8 @@ namespace QuameVio.Lannodex
 			// Walks backwards so RemoveAt does not shift elements that haven't been checked yet.
 			for (int i = questList.Count - 1; i >= 0; i--)
 			{
-				//Prevent complete quest duplicates
-				if (questList[i].ID == saveService.playerData.activePapaQuestId)
+				//Prevent complete quest duplicates, and keep the first quest out of the regular pool
+				if (questList[i].ID == saveService.playerData.activePapaQuestId || questList[i].ID == FIRST_PAPAS_QUEST_KEY)
 				{
 					questList.RemoveAt(i);
 				}
@@ -356,8 +363,6 @@ namespace QuameVio.Lannodex
 			//Regular Papa Quest Selection
 			if (!specialPapaQuestAssigned)
 			{
-				// The pool can still hold the first-quest entry when it belongs to the cohort and
-				// passes the level filter.
 				if (questList.Count > 0)
 				{
 					//Select a random quest from the filtered pool list
@@ -367,10 +372,7 @@ namespace QuameVio.Lannodex
 					if (quest.ID == FIRST_PAPAS_QUEST_KEY)
 					{
 						//reroll
-						RerollQuest();
-						// This reroll uses the default cohort, not specificCohort. It keeps
-						// drawing until a different quest is picked, and it never ends while that
-						// entry is the only one left in the pool.
+						RerollQuest(specificCohort);
 						return;
 					}
 
