@@ -59,7 +59,10 @@ public static class RewardSystem
             raffle.SetWeight(options[i], options[i].weight);
         }
 
-        // Throws when filtering left no options. A single option skips the raffle.
+        // Nothing is left to draw when filtering removed every option. A single option skips the
+        // raffle.
+        if (options.Count == 0)
+            return null;
         RewardData picked = options[0];
         if (options.Count > 1)
         {

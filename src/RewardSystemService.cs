@@ -37,6 +37,11 @@ public class RewardSystemService : MonoBehaviour
         GameConstants.ConstantsLoadedEvent += CohortCallback;
     }
 
+    void OnDestroy()
+    {
+        GameConstants.ConstantsLoadedEvent -= CohortCallback;
+    }
+
     public void Start()
     {
         var dm = QuameVio.ServerService.DownloadManager.Instance;

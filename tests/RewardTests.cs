@@ -50,6 +50,8 @@ namespace Lannodex.Tests
             Assert.Equal("Gold_Hefty", gold.id);
             RewardSystem.UpdateRewardDataInInventory(gold);
             Assert.Equal("Gold_Coins", RewardSystem.GetWeightedRandomRewardFromPools(5, new[] { 2 }).id);
+            RewardSystem.UpdateRewardDataInInventory(RewardSystem.GetGiftsForRewardTier(5, PrizeBoxType.MivilinLily));
+            Assert.Null(RewardSystem.GetGiftsForRewardTier(5, PrizeBoxType.MivilinLily));   // its one reward collected
         }
 
         [Fact]
