@@ -35,15 +35,26 @@ namespace Lannodex.Tests
             remote.playerId = SystemInfo.deviceUniqueIdentifier;
             remote.highestLevelCompletedIndex = 7;
             remote.coinTransactions["remote-gift"] = 50;
+            remote.boosterInventoryUpdatedOn -= 1000;
+            remote.activeMinimapEventId = "autumn";
+            remote.activeMinimapEventStartTime = DateTimeOffset.UtcNow.AddDays(-9);
             LannodexDynamoDB.Instance.SavePlayer(null, remote);
             save.playerData.highestLevelCompletedIndex = 3;
             save.playerData.coinTransactions["local-gift"] = 20;
+            int boostersChanged = save.playerData.boosterInventoryUpdatedOn -= 500;
+            save.playerData.activeMinimapEventId = "forest";
+            DateTimeOffset started = save.playerData.activeMinimapEventStartTime = DateTimeOffset.UtcNow.AddDays(-1);
+            DateTimeOffset lastOutcome = save.playerData.activeMinimapLastLevelOutcomeDate = DateTimeOffset.UtcNow;
 
             SaveAndSync(save);
             Assert.Contains("local-gift", File.ReadAllText(Path.Combine(DataFolder, "save_" + save.userId + ".json")));
             Assert.Equal(7, save.playerData.highestLevelCompletedIndex);
             Assert.Equal(70, save.playerData.GetCoins());
-            Assert.Equal(70, Remote(SystemInfo.deviceUniqueIdentifier).GetCoins());
+            LannodexPlayerData synced = Remote(SystemInfo.deviceUniqueIdentifier);
+            Assert.Equal(70, synced.GetCoins());
+            Assert.Equal(boostersChanged, synced.boosterInventoryUpdatedOn);
+            Assert.Equal(started, synced.activeMinimapEventStartTime);
+            Assert.Equal(lastOutcome, synced.activeMinimapLastLevelOutcomeDate);
             Assert.True(LannodexSaveService.cloudSyncSuccessful);
 
             save.SetFacebookUser("fb-100");
@@ -51,6 +62,17 @@ namespace Lannodex.Tests
             Assert.Equal("fb-100", save.playerData.playerId);
             Assert.Equal(7, Remote("fb-100").highestLevelCompletedIndex);
             Assert.Equal(-1, Remote(SystemInfo.deviceUniqueIdentifier).highestLevelCompletedIndex);
+        }
+
+        [Fact]
+        public void TheCharacterTableReadFromJsonAnswersWithTheLoadedCharacters()
+        {
+            MivilinDatabase table = UnityEngine.Object.Instantiate(Resources.Load<MivilinDatabase>("NpcDatabase"));
+            Assert.True(table.NpcExists("Papa"));
+            string file = Path.Combine(DataFolder, "NpcDatabase.json");
+            File.WriteAllText(file, "{ \"mivilinDataList\": [ { \"mivilinId\": \"Grouchy\" } ] }");
+            table.LoadFromJson(file);
+            Assert.True(table.NpcExists("Grouchy"));
         }
 
         [Fact]

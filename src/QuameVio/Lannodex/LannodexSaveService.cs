@@ -166,7 +166,7 @@ namespace QuameVio.Lannodex {
         }
 
         IEnumerator LoadAllFacebookFriendsDataRoutine() {
-            if (FbService.instance.DidGetFriendsRun) {
+            if (FbService.instance.DidGetFriendsRun && FbService.instance.Friends.Count > 0) {
                 int friendsCount = FbService.instance.Friends.Count;
                 int loadedFriends = 0;
                 foreach (var pair in FbService.instance.Friends) {
@@ -447,9 +447,10 @@ namespace QuameVio.Lannodex {
                 playerData.missionNpcNotYetAwarded = localData.missionNpcNotYetAwarded;
             }
 
-            // The booster inventory is taken as a whole from the side with the newer update stamp.
-            // Local wins ties.
+            // The booster inventory is taken as a whole, with its update stamp, from the side with
+            // the newer stamp. Local wins ties.
             playerData.boosterInventory = remoteData.boosterInventoryUpdatedOn <= localData.boosterInventoryUpdatedOn ? localData.boosterInventory : remoteData.boosterInventory;
+            playerData.boosterInventoryUpdatedOn = Mathf.Max(localData.boosterInventoryUpdatedOn, remoteData.boosterInventoryUpdatedOn);
             playerData.totalBoostersUsed = localData.totalBoostersUsed <= remoteData.totalBoostersUsed ? remoteData.totalBoostersUsed : localData.totalBoostersUsed;
 
             playerData.completedFtues = new List<string>();
@@ -616,19 +617,21 @@ namespace QuameVio.Lannodex {
             }
 
 
-            // For the same minimap event, progress and last outcome move together from the side
-            // with the later outcome date. Remote wins ties.
+            // For the same minimap event, progress, last outcome and its date move together from
+            // the side with the later outcome date. Remote wins ties.
             if (localData.activeMinimapEventId == remoteData.activeMinimapEventId)
             {
                 if( localData.activeMinimapLastLevelOutcomeDate > remoteData.activeMinimapLastLevelOutcomeDate)
                 {
                     playerData.activeMinimapEventProgress = localData.activeMinimapEventProgress;
                     playerData.activeMinimapEventLastLevelOutcome = localData.activeMinimapEventLastLevelOutcome;
+                    playerData.activeMinimapLastLevelOutcomeDate = localData.activeMinimapLastLevelOutcomeDate;
                 }
                 else
                 {
                     playerData.activeMinimapEventProgress = remoteData.activeMinimapEventProgress;
                     playerData.activeMinimapEventLastLevelOutcome = remoteData.activeMinimapEventLastLevelOutcome;
+                    playerData.activeMinimapLastLevelOutcomeDate = remoteData.activeMinimapLastLevelOutcomeDate;
                 }
                 playerData.activeMinimapEventFTUEPopupShown = localData.activeMinimapEventFTUEPopupShown || remoteData.activeMinimapEventFTUEPopupShown;
                 playerData.activeMinimapEventIntroAnimShown = localData.activeMinimapEventIntroAnimShown || remoteData.activeMinimapEventIntroAnimShown;
@@ -642,14 +645,15 @@ namespace QuameVio.Lannodex {
                 playerData.activeMinimapEventFTUEPopupShown = localData.activeMinimapEventFTUEPopupShown;
                 playerData.activeMinimapEventTimeOutPopupShown = localData.activeMinimapEventTimeOutPopupShown;
                 playerData.activeMinimapEventLastLevelOutcome = localData.activeMinimapEventLastLevelOutcome;
+                playerData.activeMinimapLastLevelOutcomeDate = localData.activeMinimapLastLevelOutcomeDate;
                 playerData.activeMinimapEventRewardsGiven = localData.activeMinimapEventRewardsGiven;
                 playerData.activeMinimapEventStartTime = localData.activeMinimapEventStartTime;
             }
             playerData.activeMinimapEventId = localData.activeMinimapEventId;
             playerData.activeChallengeId = localData.activeChallengeId;
-            // This replaces the start time set in either branch above with the earlier of the two
-            // sides.
-            playerData.activeMinimapEventStartTime = localData.activeMinimapEventStartTime < remoteData.activeMinimapEventStartTime ? localData.activeMinimapEventStartTime : remoteData.activeMinimapEventStartTime;
+            // On the same event the start time is the earlier of the two sides; on different events
+            // it stays local's.
+            playerData.activeMinimapEventStartTime = localData.activeMinimapEventId != remoteData.activeMinimapEventId || localData.activeMinimapEventStartTime < remoteData.activeMinimapEventStartTime ? localData.activeMinimapEventStartTime : remoteData.activeMinimapEventStartTime;
 
             playerData.minimapEventsPlayed = new List<String>();
             if (localData.minimapEventsPlayed != null)

@@ -420,9 +420,10 @@ namespace QuameVio.Lannodex
 		public void LoadFromJson(string filename)
 		{
             var str = File.ReadAllText(filename);
-            // This overwrites the lists on this instance but leaves the cached dictionary as it
-            // was, so lookups keep returning the entries built before the load.
+            // This overwrites the lists on this instance; the cached dictionary is dropped so the
+            // next lookup rebuilds it from the loaded lists.
             UnityEngine.JsonUtility.FromJsonOverwrite(str, this);
+            m_npcDictionary = null;
 		}
 
 	}
