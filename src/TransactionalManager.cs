@@ -160,10 +160,12 @@ public class TransactionalManager : MonoBehaviour
             SendNotificationToPlayer(saveService.friendsData[i]);
         }
 
-        // Written after every completed send of any type, not only NewFriendPlaying, so any
-        // earlier send also blocks a later NewFriendPlaying push.
-        PlayerPrefs.SetInt("Sony_HasSentNewFriendPush", 1);
-        PlayerPrefs.Save();
+        // Only a NewFriendPlaying send marks that push as sent.
+        if (type == NotificationType.NewFriendPlaying)
+        {
+            PlayerPrefs.SetInt("Sony_HasSentNewFriendPush", 1);
+            PlayerPrefs.Save();
+        }
     }
 
     private void SendNotificationToPlayer(LannodexPlayerData friendData)

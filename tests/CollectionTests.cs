@@ -276,6 +276,10 @@ namespace Lannodex.Tests
             Host.Wait(1f);
             Assert.Equal(2, Data.boosterInventory.GetQuantity(BoosterType.RainbowBubble));
             Tap("CloseButton");
+            Sony.Deeplinks.Process("grantBooster-superFill");
+            Host.Wait(1f);
+            Assert.Equal(1, Data.boosterInventory.GetQuantity(BoosterType.SuperFill));
+            Tap("CloseButton");
             Sony.Deeplinks.Process("showShop");
             Host.Wait(1f);
             Assert.True(IsOpen("CoinStorePopup"));

@@ -111,6 +111,11 @@ namespace Lannodex.Tests
             pushes.Clear();
             TransactionalManager.instance.SendNotifications(TransactionalManager.NotificationType.HeartSent, new List<string> { "fb-3" });
             Assert.Equal(new[] { "swrve-fb-3 heart_sent from=Ann" }, pushes);
+
+            PlayerPrefs.DeleteKey("Sony_HasSentNewFriendPush");   // a heart push before the first new-friend push
+            TransactionalManager.instance.SendNotifications(TransactionalManager.NotificationType.HeartSent, new List<string> { "fb-3" });
+            TransactionalManager.instance.SendNotifications(TransactionalManager.NotificationType.NewFriendPlaying);
+            Assert.Contains("swrve-fb-2 new_friend_playing from=Ann", pushes);
         }
     }
 }

@@ -181,7 +181,7 @@ namespace Sony
                 }
 
                 int rewardAmount = 1;
-                if (!int.TryParse(linkSplit[1], out rewardAmount))
+                if (linkSplit.Length > 1 && !int.TryParse(linkSplit[1], out rewardAmount))
                 {
                     SonyLog.Warning(instance, "Cannot parse IAM reward amount.");
                 }

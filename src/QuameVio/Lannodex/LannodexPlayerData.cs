@@ -291,7 +291,7 @@ namespace QuameVio.Lannodex
                 // Example: with now on the 10th, yesterday is the 9th; a claim dated the 9th with
                 // streak 3 returns 4.
                 DateTime yesterday = now - new TimeSpan(1, 0, 0, 0);
-                if (dailyGiftLastTimeAwarded.Date == yesterday.Date)
+                if (lastClaimTime.Date == yesterday.Date)
                 {
                     return dailyGiftStreak + 1;
                 }
@@ -395,7 +395,7 @@ namespace QuameVio.Lannodex
             var unadjustedCoinsTotal = GetUnadjustedCoins();
             if (unadjustedCoinsTotal < 0)
             {
-                if (value > 0)
+                if (value > 0 && !coinTransactions.ContainsKey(transactionId))
                 {
                     // The tick-based key keeps pardon ids unique; two pardons in the same tick
                     // would throw on Add.
@@ -404,8 +404,7 @@ namespace QuameVio.Lannodex
                 }
             }
 
-            // Throws if transactionId is already present, and the pardon above has already been
-            // added by then.
+            // Throws if transactionId is already present; no pardon is added for it then.
             coinTransactions.Add(transactionId, value);
         }
     }
