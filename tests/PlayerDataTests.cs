@@ -73,6 +73,7 @@ namespace Lannodex.Tests
             File.WriteAllText(file, "{ \"mivilinDataList\": [ { \"mivilinId\": \"Grouchy\" } ] }");
             table.LoadFromJson(file);
             Assert.True(table.NpcExists("Grouchy"));
+            Assert.False(table.NpcExists("Papa"));
         }
 
         [Fact]

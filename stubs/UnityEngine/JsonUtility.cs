@@ -43,8 +43,9 @@ namespace UnityEngine
             public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer) { writer.WriteValue(((Object)value).name); }
         }
 
-        static readonly JsonSerializerSettings s_settings = new JsonSerializerSettings { ContractResolver = new UnityFields() };
-        static readonly JsonSerializerSettings s_assetSettings = new JsonSerializerSettings { ContractResolver = new UnityFields(), Converters = { new AssetPath() } };
+        // Arrays and lists read from json replace the ones the object held, as in Unity.
+        static readonly JsonSerializerSettings s_settings = new JsonSerializerSettings { ContractResolver = new UnityFields(), ObjectCreationHandling = ObjectCreationHandling.Replace };
+        static readonly JsonSerializerSettings s_assetSettings = new JsonSerializerSettings { ContractResolver = new UnityFields(), ObjectCreationHandling = ObjectCreationHandling.Replace, Converters = { new AssetPath() } };
 
         public static string ToJson(object obj) { return ToJson(obj, false); }
 

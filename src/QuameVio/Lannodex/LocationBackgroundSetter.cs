@@ -56,8 +56,8 @@ namespace QuameVio.Lannodex
             // Else lets default to something appropriate:
             else
             {
-                // The fallback sprite is not rescaled, so it keeps any scale left from an earlier
-                // level.
+                // The fallback sprite is not rescaled: it keeps the renderer's scale from the scene,
+                // which each level loads anew.
                 string fallbackLocation = string.Empty;
                 // Determine if this is a boss level or not:
                 if (LannodexLevelData.GetIsBossLevel(loadedLevelData))
