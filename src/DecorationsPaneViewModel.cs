@@ -114,18 +114,27 @@ public class DecorationsPaneViewModel : BaseViewModel, IDecorationsPaneViewModel
             bool isBuyable = buyableNpcIds.Contains(decorationId);
             bool seenByPlayer = true;
             bool isUnlocked = false;
+            string location = decorationItem.npcUnlockLocation;
+            if (string.IsNullOrEmpty(location))
+            {
+                // Decorations with no unlock location are listed under the village location.
+                location = "villageLocation";
+            }
             if (lannodexSaveService.playerData.unlockedNPCs.Contains(decorationId) ||
                 questRewardNpcs.Contains(decorationId) || isBuyable)
             {
                 isUnlocked = true;
                 if (!LannodexSaveService.Instance.playerData.decorationsSeenInventory.Contains(decorationId))
                 {
-                    // Indexes by npcUnlockLocation before the empty-location fallback, so a
-                    // decoration with no location or an unknown one throws here when unseen.
-                    m_unseenNpcCount[decorationItem.npcUnlockLocation]++;
+                    // Counted under the location it is listed under; an unknown location has no
+                    // count.
+                    if (m_unseenNpcCount.ContainsKey(location))
+                    {
+                        m_unseenNpcCount[location]++;
+                    }
                     // Each later unseen decoration in the same location overwrites this, so only
                     // the last one found is kept.
-                    m_recentlyUnlockedIdBasedOnLocations[decorationItem.npcUnlockLocation] = decorationId;
+                    m_recentlyUnlockedIdBasedOnLocations[location] = decorationId;
                     seenByPlayer = false;
                 }
 
@@ -133,19 +142,12 @@ public class DecorationsPaneViewModel : BaseViewModel, IDecorationsPaneViewModel
 
             }
 
-            string location = decorationItem.npcUnlockLocation;
-            if (string.IsNullOrEmpty(location))
-            {
-                // Decorations with no unlock location are listed under the village location.
-                location = "villageLocation";
-            }
-
             bool isStored = false;
             // Decorations whose location is not a known location are left out of every list.
             if (m_allDecorations.ContainsKey(location))
             {
                 // LannodexSaveService.Instance.playerData.placematPositions has the placemats
-                for (int j = 0; j < Model.npcs.Length; j++)
+                for (int j = 0; Model.npcs != null && j < Model.npcs.Length; j++)
                 {
                     // Only entries stored in the inventory count; placed ones do not make the item
                     // stored.
