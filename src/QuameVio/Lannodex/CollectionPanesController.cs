@@ -103,6 +103,9 @@ namespace QuameVio.Lannodex
         // is the pane open?
         bool m_isPaneOpen;
 
+        // the pending WaitForPaneClose, stopped when the pane opens again before it ends
+        Coroutine m_paneCloseRoutine;
+
         [SerializeField]
         AudioClip m_npcDropSFX;
 
@@ -321,6 +324,10 @@ namespace QuameVio.Lannodex
         {
             m_paneAnimator.SetBool(PANESLIDINGKEY, true);
             m_isPaneOpen = true;
+            if (m_paneCloseRoutine != null)
+            {
+                StopCoroutine(m_paneCloseRoutine);
+            }
         }
 
         private void ClosePane()
@@ -329,7 +336,7 @@ namespace QuameVio.Lannodex
 
             m_isPaneOpen = false;
 
-            StartCoroutine(WaitForPaneClose());
+            m_paneCloseRoutine = StartCoroutine(WaitForPaneClose());
         }
 
         /// <summary>
