@@ -187,8 +187,14 @@ namespace Lannodex.Tests
                     new NpcPlacematData("Papa", "Papa", true, Vector2.zero, "villageLocation"),
                     new NpcPlacematData("Brainy", "Brainy", true, Vector2.zero, "INVENTORY"),
                 } };
+                p.unlockedNPCs.AddRange(new[] { "", "Clumsy" });
             });
             StartAndSettle();
+            // An empty id among the unlocked characters is skipped; the ones after it still join the placemat.
+            Assert.Contains(Model.npcs, n => n.npcId == "Clumsy");
+            // A tab clicked while the pane closes opens its pane.
+            Host.Tap("MissionTab");
+            Host.Tap("MissionTab");
             Tap("LannodexTab");
             Tap("Brainy");
             Host.Wait(1f);

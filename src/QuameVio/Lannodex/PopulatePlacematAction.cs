@@ -165,17 +165,17 @@ namespace QuameVio.Lannodex {
 				string idToAdd = listOfNpcs [i];
 
 
-				// Every collected id is also recorded as unlocked, duplicates skipped, before the
-				// empty-id check.
-				if (!saveService.playerData.unlockedNPCs.Contains (idToAdd)) {
+				// Every collected id other than an empty one is also recorded as unlocked,
+				// duplicates skipped.
+				if (!string.IsNullOrEmpty (idToAdd) && !saveService.playerData.unlockedNPCs.Contains (idToAdd)) {
 					saveService.playerData.unlockedNPCs.Add (idToAdd);
 				}
 
 
 				if (string.IsNullOrEmpty (idToAdd)) {
 					LogIt.Error ("PlacematPopulateAction", "PlayerData shows a null or empty unlocked mivilin.");
-					// An empty id stops the whole pass, so later ids in the list are not added.
-					return;
+					// An empty id is skipped; later ids in the list are still added.
+					continue;
 				}
 
 				if (!ModelContainsId(idToAdd)) {
