@@ -69,6 +69,9 @@ namespace QuameVio.Lannodex
 
         private void OnDisable()
         {
+            // Deactivating the object stops the glide before it clears the flag, so it is cleared
+            // here for the next start of gameplay.
+            m_currentlyCentering = false;
             // The HUD may already be destroyed during teardown, so unsubscribing is skipped rather
             // than throwing.
             if(m_hudManager != null)
