@@ -127,6 +127,28 @@ namespace Lannodex.Tests
         }
 
         [Fact]
+        public void ShortOfCoinsTheNoHeartsAndRefillPopupsOpenTheStoreWhoseCloseReturnsToThatPopupWhereFacebookSignsInOnce()
+        {
+            Returning(3, p => { p.hearts = 0; p.coinTransactions["NewGame"] = 50; });
+            StartAndSettle();
+            var log = new System.IO.StringWriter();
+            EngineHost.log = log;
+            foreach (var (button, popup) in new[] { ("Play", "NoHeartsPopup"), ("HeartPlus", "BuyHeartRefillPopup") })
+            {
+                Tap(button);
+                Tap("ConfirmButton");
+                Assert.True(IsOpen("CoinStorePopup"));
+                Tap("CloseButton");
+                // Back on the popup, opened a second time: one sign-in is tried (none is on this device).
+                Assert.True(IsOpen(popup));
+                Tap("facebookButton");
+                Tap("CancelButton");
+            }
+            Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(log.ToString(), "Facebook login failed").Count);
+            Assert.Equal(2, SwrveComponent.Instance.SDK.events.Count(e => e.StartsWith("iam.shop.closedWithoutPurchase")));
+        }
+
+        [Fact]
         public void OutOfHeartsASignedInPlayerAsksFriendsForHeartsFromTheNoHeartsPopup()
         {
             FacebookUserAnnWithFriendBob();

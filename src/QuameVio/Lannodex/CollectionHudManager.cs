@@ -107,6 +107,11 @@ namespace QuameVio.Lannodex
 
         private bool didMakePurchaseInCoinStore = false;
 
+        // The Facebook button handlers last given to the no-hearts and heart-refill popups, so
+        // that opening either again replaces its handler instead of adding another.
+        private Action m_noHeartsFacebookLoginClicked;
+        private Action m_buyHeartRefillFacebookLoginClicked;
+
         /// <summary>
         /// Read from GameConstants on every access, so a changed HEART_COST takes effect without a
         /// reload.
@@ -474,6 +479,8 @@ namespace QuameVio.Lannodex
             }
 
             coinStorePopup.CloseEvent -= CloseCoinStorePopup;
+            coinStorePopup.CloseEvent -= HandleCoinStoreNoHeartsCloseEvent;
+            coinStorePopup.CloseEvent -= HandleCoinStoreBuyHeartRefillCloseEvent;
             coinStorePopup.PurchaseSuccessful -= HandlePurchaseSuccessful;
             coinStorePopup.PurchaseFailed -= HandlePurchaseFailed;
 
@@ -598,7 +605,10 @@ namespace QuameVio.Lannodex
                     FbService.instance.LogOut();
                 } else {
                     noHeartsPopup.interactable = false;
-                    Action<FacebookLoginFlowController> finish = (controller) => {
+                    Action<FacebookLoginFlowController> finish = null;
+                    finish = (controller) => {
+                        // Unsubscribes on finish so a later login flow does not also run this.
+                        m_facebookLoginFlowController.FinishEvent -= finish;
                         noHeartsPopup.interactable = true;
                         if (controller.isFacebookLoginSuccessful) {
                             noHeartsPopup.ClearListeners();
@@ -612,7 +622,8 @@ namespace QuameVio.Lannodex
                 }
             };
 
-            noHeartsPopup.FacebookButtonClickedEvent -= facebookLoginClicked;
+            noHeartsPopup.FacebookButtonClickedEvent -= m_noHeartsFacebookLoginClicked;
+            m_noHeartsFacebookLoginClicked = facebookLoginClicked;
             noHeartsPopup.FacebookButtonClickedEvent += facebookLoginClicked;
 
             noHeartsPopup.ConfirmEvent -= HandleNoHeartsConfirmHeartSale;
@@ -716,6 +727,7 @@ namespace QuameVio.Lannodex
                 coinStorePopup.PurchaseFailed += HandleCoinStoreNoHeartsPurchaseFailed;
                 coinStorePopup.PurchaseSuccessful -= HandleCoinStoreNoHeartsPurchaseSuccessful;
                 coinStorePopup.PurchaseSuccessful += HandleCoinStoreNoHeartsPurchaseSuccessful;
+                didMakePurchaseInCoinStore = false;
                 m_popupService.OpenAndCloseOthers(coinStorePopup);
 
                 var playerData = new Dictionary<string, string>();
@@ -757,6 +769,7 @@ namespace QuameVio.Lannodex
                 coinStorePopup.PurchaseFailed += HandleCoinStoreNoHeartsPurchaseFailed;
                 coinStorePopup.PurchaseSuccessful -= HandleCoinStoreNoHeartsPurchaseSuccessful;
                 coinStorePopup.PurchaseSuccessful += HandleCoinStoreNoHeartsPurchaseSuccessful;
+                didMakePurchaseInCoinStore = false;
                 m_popupService.OpenAndCloseOthers(coinStorePopup);
 
                 var playerData = new Dictionary<string, string>();
@@ -771,6 +784,7 @@ namespace QuameVio.Lannodex
 
         private void HandleCoinStoreNoHeartsPurchaseSuccessful(string iapKey)
         {
+            didMakePurchaseInCoinStore = true;
             CloseCoinStorePopup();
             OpenPurchaseSuccessPopup(iapKey);
         }
@@ -892,7 +906,10 @@ namespace QuameVio.Lannodex
                     } else {
                         buyHeartPopup.interactable = false;
 
-                        Action<FacebookLoginFlowController> finish = (controller) => {
+                        Action<FacebookLoginFlowController> finish = null;
+                        finish = (controller) => {
+                            // Unsubscribes on finish so a later login flow does not also run this.
+                            m_facebookLoginFlowController.FinishEvent -= finish;
                             buyHeartPopup.interactable = true;
                             if (controller.isFacebookLoginSuccessful) {
                                 buyHeartPopup.ClearListeners();
@@ -906,7 +923,8 @@ namespace QuameVio.Lannodex
                     }
                 };
 
-                buyHeartPopup.FacebookButtonClickedEvent -= facebookLoginClicked;
+                buyHeartPopup.FacebookButtonClickedEvent -= m_buyHeartRefillFacebookLoginClicked;
+                m_buyHeartRefillFacebookLoginClicked = facebookLoginClicked;
                 buyHeartPopup.FacebookButtonClickedEvent += facebookLoginClicked;
 
                 buyHeartPopup.ConfirmEvent -= AttemptBuyHearts;
@@ -1050,6 +1068,7 @@ namespace QuameVio.Lannodex
 
         private void OnFacebookMailboxLoginFlowEnd(FacebookLoginFlowController controller)
         {
+            m_facebookLoginFlowController.FinishEvent -= OnFacebookMailboxLoginFlowEnd;
             var popup = m_popupService.GetPopup<MailboxPopup>("MailboxPopup");
             popup.interactable = true;
 
@@ -1312,6 +1331,7 @@ namespace QuameVio.Lannodex
 
         private void OnFacebookLoginFlowEnd(FacebookLoginFlowController controller)
         {
+            m_facebookLoginFlowController.FinishEvent -= OnFacebookLoginFlowEnd;
             var popup = m_popupService.GetPopup<MivilinSettingsPopup>("SettingsPopup");
             popup.interactable = true;
 
