@@ -14,6 +14,8 @@ namespace QuameVio.Lannodex {
 
 		FacebookLoginFlowController m_facebookLoginFlowController;
 		MissionInfo m_missionInfo;
+		// The confirm handler given to the popup at the last entry, removed before the next one is added.
+		Action m_confirmAction;
 
 		public override void OnEnter()
 		{
@@ -60,8 +62,11 @@ namespace QuameVio.Lannodex {
 					else
 					{
 						popup.interactable = false;
-						Action<FacebookLoginFlowController> LoginFlowDelegate = delegate(FacebookLoginFlowController controller) 
+						Action<FacebookLoginFlowController> LoginFlowDelegate = null;
+						LoginFlowDelegate = delegate(FacebookLoginFlowController controller) 
 						{
+							// Unsubscribes on finish, so a confirm after a failed login adds the only one.
+							controller.FinishEvent -= LoginFlowDelegate;
 							popup.interactable = true;
 							// A successful login reloads the active scene instead of finishing, so
 							// the FSM restarts from scratch; a failed login just leaves the popup
@@ -79,9 +84,9 @@ namespace QuameVio.Lannodex {
 					}
 				};
 
-				// Each call builds a new delegate, so this removal never matches an earlier one;
-				// repeated entries can stack confirm handlers.
-				popup.ConfirmEvent -= confirmAction;
+				// Each call builds a new delegate, so the one kept from the last entry is removed.
+				popup.ConfirmEvent -= m_confirmAction;
+				m_confirmAction = confirmAction;
 				popup.ConfirmEvent += confirmAction;
 
 				popup.CancelEvent -= HandleCloseFacebookConnectPopup;
