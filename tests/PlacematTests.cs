@@ -26,6 +26,12 @@ namespace Lannodex.Tests
             Assert.Equal(new Vector2(400f, 300f), Npc("brainy-1").rectTransform.anchoredPosition);
             Assert.True(Npc("clumsy-1").transform.GetSiblingIndex() > Npc("papa-1").transform.GetSiblingIndex());
             Assert.NotNull(Npc("papa-1").character);
+
+            // Past thirty characters in the shown location, the next one is put away.
+            var many = PlacematScene.Model().npcs.Concat(Enumerable.Range(2, 26).Select(i => new NpcPlacematData("mushroom-" + i, "Mushroom", false, new Vector2(i * 40f, -1200f), "villageLocation")));
+            Object.FindObjectOfType<PlacematTester>().Set("m_model", new PlacematModel { npcs = many.ToArray() }).SendModelToPresenter();
+            Assert.Equal(30, Shown().Length);
+            Assert.Equal("INVENTORY", Placemat.Model.npcs.Single(n => n.uniqueNpcId == "mushroom-27").location);
         }
 
         [Fact]

@@ -757,7 +757,7 @@ namespace QuameVio.Lannodex
 			// the inventory in the data.
 			if (GetNpcCountFromCurrentLocation() >= 30)
 			{
-				SetNpcLocationInData(npcPlacematData.npcId, "INVENTORY", VectorHelper.GetNonZeroVector2());
+				SetNpcLocationInData(npcPlacematData.uniqueNpcId, "INVENTORY", VectorHelper.GetNonZeroVector2());
 				return null;
 			}
 
