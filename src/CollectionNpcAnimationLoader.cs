@@ -82,8 +82,8 @@ public class CollectionNpcAnimationLoader
             yield break;
         }
         
-        // The downloaded-file branch resolves local paths and reads files, but it never calls
-        // loadedCallback.
+        // The downloaded-file branch resolves local paths and reads files, but it calls
+        // loadedCallback only when a file is missing.
         if (!npcAnimationData.UsePrefab)
         {
             bool missingAtLeastOneFile = false;
@@ -112,11 +112,12 @@ public class CollectionNpcAnimationLoader
                 }
             }
 
-            // Missing files are only logged; the reads below still run with whatever paths were
-            // resolved.
+            // A missing file is logged and the caller gets no animation.
             if (missingAtLeastOneFile)
             {
                 LogIt.Error(this, "missingAtLeastOneFile");
+                loadedCallback(null);
+                yield break;
             }
             string atlasJson = File.ReadAllText(animAtlasLocalPath);
             byte[] animByteArray = File.ReadAllBytes(animationLocalPath);

@@ -69,6 +69,7 @@ namespace QuameVio.Lannodex
 			// The name and callback are stored before SetAnimation so that HandleAnimEnd can match
 			// the completing track to this clip.
 			m_playingAnimClipName = m_loseClipName;
+			animationState.Complete -= HandleAnimEnd;
 			animationState.Complete += HandleAnimEnd;
 			m_animFinishedCallback = finishedCallback;
 			animationState.SetAnimation(0, m_loseClipName, false);
@@ -189,7 +190,8 @@ namespace QuameVio.Lannodex
 		    if (HasClip(animClipName))
 		    {
 		        // HandleAnimEnd unsubscribes itself only when the matching clip completes, so it
-		        // stays subscribed until that happens.
+		        // stays subscribed until that happens; a repeated call keeps one subscription.
+		        animationState.Complete -= HandleAnimEnd;
 		        animationState.Complete += HandleAnimEnd;
 		        animationState.ClearTrack(0);
 		        animationState.SetAnimation(0, m_playingAnimClipName, false);

@@ -268,7 +268,7 @@ namespace QuameVio.Lannodex
             SwrveHelper.Shuffle(model.npcs);
 
             //For each bag count, find a free member and ensure there is a coinmine on them. 
-            if (model.npcs != null)
+            if (model.npcs != null && bagCounts != null)
             {
                 // Each bag goes to the first eligible npc in shuffled order; if none is free, that
                 // bag's coins are dropped without being stored elsewhere.

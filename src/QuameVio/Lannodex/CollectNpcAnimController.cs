@@ -57,9 +57,8 @@ namespace QuameVio.Lannodex
 					return this.m_animator.GetBool(CollectNpcAnimController.PickedUpParameterName);
 				}
 
-				// This branch is only reached when the animator is missing, so the cast always
-				// yields false here.
-				return (bool)this.m_animator;
+				// Without an animator, the value the setter cached.
+				return m_isPickedUp;
 			}
 
 			set
