@@ -445,7 +445,19 @@ namespace Lannodex.Tests
             int bubbles = Boss.board.cells.Length;
 
             UnityEngine.Random.InitState(2);
-            Shoot(3, 1);
+            Vector2 screen = Camera.main.WorldToScreenPoint(Boss.board.GetWorldPosition(VectorHex.FromColumnRowCoordinates(3, 1)));
+            Input.HostMouse(screen, true);
+            EngineHost.Step(Host.FrameTime);
+            Input.HostMouse(screen, false);
+            for (int i = 0; i < 300 && counterEvents == 0; i++) EngineHost.Step(Host.FrameTime);
+            EngineHost.Step(Host.FrameTime);
+            // The new bubbles start tiny at the bottom of the view, and the turn goes on once they are in place.
+            IBubble[] counters = Boss.board.cells.Where(b => b.bubbleArt != null && b.bubbleArt.transform.localScale.x < 0.01f).ToArray();
+            Assert.NotEmpty(counters);
+            Assert.All(counters, b => Assert.Equal(-1f, Camera.main.WorldToViewportPoint(b.bubbleArt.transform.position).y, 3));
+            PlayMakerFSM turn = Boss.GetComponent<PlayMakerFSM>();
+            for (int i = 0; i < 300 && turn.ActiveStateName != "Wait For Shot"; i++) EngineHost.Step(Host.FrameTime);
+            Assert.All(counters, b => Assert.Equal(Vector3.one, b.bubbleArt.transform.localScale));
             Host.Wait(2f);
             Assert.Equal(0.5f, Boss.bossLife);
             Assert.Equal(0.5f, GameObject.Find("BossHud/BossLife/Fill").GetComponent<UnityEngine.UI.Image>().fillAmount);
@@ -453,6 +465,16 @@ namespace Lannodex.Tests
             Assert.Contains("RaiseBubblesState", BossAnimations);
             // The blues and the freeze ball fell, the segment came back and the attack added two.
             Assert.Equal(bubbles - 5 + 10 + 2, Boss.board.cells.Length);
+
+            // A boss whose art fails to load still plays, and its counter attack's bubbles still fly in.
+            EngineHost.RegisterPrefab("BossAnims/Gargamel", null);
+            Play("21");
+            Host.Wait(6f);
+            Shoot(0, 1);
+            Shoot(3, 1);
+            Host.Wait(2f);
+            Assert.Equal(0.5f, Boss.bossLife);
+            Assert.DoesNotContain(Boss.board.cells, b => b.bubbleArt != null && b.bubbleArt.transform.localScale.x < 0.01f);
         }
 
         static string Tutorial

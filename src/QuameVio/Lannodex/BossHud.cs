@@ -61,8 +61,8 @@ namespace QuameVio.Lannodex
 
             if (show)
             {
-                // This adds a handler on each call and nothing here removes it, so calling SetUp
-                // twice with the same boss makes it handle each change twice.
+                // Removed first, so calling SetUp twice with the same boss handles each change once.
+                bossBubbleShooter.BossLifeChanged -= HandleBossLifeChanged;
                 bossBubbleShooter.BossLifeChanged += HandleBossLifeChanged;
             }
 

@@ -8,8 +8,8 @@ namespace QuameVio.Lannodex
     public class BubbleShooterBossIntroAnim : QuameVio.BubbleShooter.BubbleShooterAction
     {
         /// <summary>
-        /// Polls every frame until the boss controller exists, then plays the intro and finishes
-        /// once.
+        /// Plays the intro on the boss controller the load left, and finishes; without one (the
+        /// load failed, or this is no boss shooter) it finishes at once.
         /// </summary>
         public override void OnUpdate()
         {
@@ -22,8 +22,8 @@ namespace QuameVio.Lannodex
                 if (bossAnim != null)
                 {
                     bossAnim.Intro();
-                    Finish();
                 }
+                Finish();
             }
             catch (System.Exception e)
             {

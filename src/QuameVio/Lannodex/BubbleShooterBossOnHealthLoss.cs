@@ -77,8 +77,8 @@ namespace QuameVio.Lannodex
 
             yield return StartCoroutine(Animate(m_bubblesToAnimate));
 
-            // With bubbles queued, Finish comes from the last TweenBubble instead.
-            if (m_bubblesToAnimate.Count == 0)
+            // With bubbles tweening, Finish comes from the last TweenBubble instead.
+            if (m_bubblesAnimating == 0)
             {
                 Finish();
             }
@@ -114,7 +114,10 @@ namespace QuameVio.Lannodex
                     bossShooter.RaiseBossCounterEvent();
                 }
 
-                m_bossAnimationController.RaiseBubbles();
+                if (m_bossAnimationController)
+                {
+                    m_bossAnimationController.RaiseBubbles();
+                }
             }
 
             // The counter is set to the total before any tween finishes, since each started
@@ -146,7 +149,7 @@ namespace QuameVio.Lannodex
             startLocalPosition.x = Random.value;
             startLocalPosition.y = -1.0f;
             startLocalPosition = Camera.main.ViewportToWorldPoint(startLocalPosition);
-            startLocalPosition = bubble.bubbleArt.transform.InverseTransformDirection(startLocalPosition);
+            startLocalPosition = bubble.bubbleArt.transform.parent.InverseTransformPoint(startLocalPosition);
             float elapsedTweenTime = 0.0f;
 
             bubble.bubbleArt.transform.localPosition = startLocalPosition;
@@ -262,6 +265,7 @@ namespace QuameVio.Lannodex
                     {
                         LogIt.Error("BubbleShooterBossOnHealthLoss", "Null attackPosition after 10 tries. Popping the bubble");
                         newCounterBubble.SchedulePop(0.0f, true);
+                        m_singleCounterBubbles.Remove(newCounterBubble);
                         continue;
                     }
                 }
@@ -326,6 +330,7 @@ namespace QuameVio.Lannodex
                     // is already a bubble.
                     if(bubbleShooter.board.GetCell(cover.col, cover.row, cover.layer) != null)
                     {
+                        PoolManager.PoolObject(cover.gameObject);
                         return null;
                     }
 
