@@ -124,6 +124,8 @@ namespace Lannodex.Tests
             Assert.Equal(0, shooter.activeSeasonalEventData.progress);
             shooter.ActivateSuper();
             Assert.Equal(0, shooter.challengeData.progress);
+            // The game initialises a shooter again when it reuses it; the win still counts once.
+            shooter.Init();
             shooter.Win();
             Assert.Equal(3, Player.activePapaQuestProgress);
             Assert.Equal(1, Player.challengeProgress);

@@ -99,7 +99,9 @@ namespace QuameVio.Lannodex
 			else
 				m_usedBoosters.Clear();
 
-			// Subscribed here so the per-mode bookkeeping runs when the win event starts.
+			// Subscribed here so the per-mode bookkeeping runs when the win event starts; removed
+			// first so that a second Initialize does not subscribe it twice.
+			WinEventStart -= WinEventLannodex;
 			WinEventStart += WinEventLannodex;
 		}
 
