@@ -55,16 +55,25 @@ namespace Lannodex.Tests
             Assert.Equal(new VectorHex(0, 0), butterfly.Position);
             Assert.Equal("board b R . . B B G G . . .", BoardRows()[0]);
             Assert.True(At(1, 0).isPoppable);
+
+            // Loaded again, the pooled butterfly comes back over its red bubble, on layer 1 until its first turn.
+            Shooter.Load(LevelDatabase.GetLevelData(19), 18);
+            Assert.Same(butterfly, At(1, 0, 1));
+            Assert.Equal(BubbleColorMask.Red, At(1, 0).bubbleColorMask);
         }
 
         [Fact]
         public void DuplicatorAbsorbsAShotAndTakesItsColour()
         {
             StartLevel(20, true);
-            IBubble duplicator = Shooter.board.cells.Single(b => b is LannodexDuplicatorBubble);
+            IBubble duplicator = Shooter.board.cells.Single(b => b is LannodexDuplicatorBubble && b.col == 2);
+            IBubble other = Shooter.board.cells.Single(b => b is LannodexDuplicatorBubble && b.col == 7);
+            BubbleColorMask otherColour = other.bubbleColorMask;
             ShootAt(2, 0);
             Assert.Equal(BubbleColorMask.RedMask, duplicator.bubbleColorMask);
             Assert.Equal(duplicator, At(2, 0, duplicator.layer));
+            // The other mirror took no shot, so it keeps its colour.
+            Assert.Equal(otherColour, other.bubbleColorMask);
         }
 
         [Fact]
@@ -155,7 +164,8 @@ namespace Lannodex.Tests
             var cauldron = (LannodexMagicCauldronBubble)At(3, 0);
             ShootAt(7, 0);
             Assert.True(cauldron.IsCauldronActive);
-            Assert.True(Clouds() >= 2);
+            // One cloud on each of its two bubbles, drawn again at the turn start over the old ones.
+            Assert.Equal(2, Clouds());
             ShootAt(9, 0);
             Assert.False(cauldron.IsCauldronActive);
             Assert.Equal(0, Clouds());
@@ -176,6 +186,20 @@ namespace Lannodex.Tests
             BubbleColorMask rolled = At(1, 0).bubbleColorMask;
             Assert.NotEqual(BubbleColorMask.Red, rolled);
             Assert.True(rolled.IsSingleColor());
+
+            // A mirror on a later board of red and green, rolled in its own first turn, picks green.
+            Example.Host.Start("editor");
+            Tap("GreenBrush");
+            Example.LevelEditorScene.Click(6, 0, false);
+            Tap("RedBrush");
+            Example.LevelEditorScene.Click(1, 0, false);
+            Tap("MagicMirrorBrush");
+            Example.LevelEditorScene.Click(1, 0, false);
+            Object.FindObjectOfType<QuameVio.BubbleShooter.LevelEditor.LevelEditor>().TestLevel();
+            Example.Host.Wait(1f);
+            UnityEngine.Random.InitState(3);
+            Assert.True(Example.Host.Shoot(1, 1));
+            Assert.Equal(BubbleColorMask.Green, Object.FindObjectOfType<LannodexBubbleShooter>().board.GetCell(1, 0, 0).bubbleColorMask);
         }
 
         [Fact]

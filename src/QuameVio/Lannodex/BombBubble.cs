@@ -64,7 +64,7 @@ namespace QuameVio.Lannodex
         {
             if (m_shouldRotate)
             {
-                artPlacement.Rotate(new Vector3(0f, 0f, 1f) * m_rotateSpeed);
+                artPlacement.Rotate(new Vector3(0f, 0f, 1f) * m_rotateSpeed * Time.deltaTime);
             }
         }
 

@@ -58,6 +58,12 @@ namespace QuameVio.Lannodex
 		{
 			SetArt(artPrefab, artPlacement);
 			m_shouldFly = false;
+			// A pooled butterfly starts again on layer 1 with no covered bubble, and is set up at
+			// its first turn start.
+			m_shouldPopAffectedBubble = false;
+			m_bubbleInited = false;
+			m_tempLayer = editorLayer;
+			m_affectedBubble = null;
 			base.OnSpawn();
 		}
 		

@@ -164,8 +164,9 @@ namespace QuameVio.Lannodex
       if (isDropped || isScheduledToPop || isPopped || !isPoppable)
         return;
 
-      if (mirrorHitColor != null && bubbleColorMask != mirrorHitColor.Value)
+      if (m_bubbleLandedInside && mirrorHitColor != null && bubbleColorMask != mirrorHitColor.Value)
         bubbleColorMask = mirrorHitColor.Value;
+      m_bubbleLandedInside = false;
     }
 
     public virtual void OnBubbleTouchBeforeActivation(IBubble bubble)

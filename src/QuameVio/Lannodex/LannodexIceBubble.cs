@@ -197,6 +197,7 @@ namespace QuameVio.Lannodex {
         Muffle = false;
         PotentialMask = BubbleColorMask.NoneMask;
         isRevealed = false;
+        myDelay = -1f;
       }
       yield return null;
     }

@@ -61,8 +61,7 @@ namespace QuameVio.Lannodex
             {
                 return m_isCauldronActive;
             }
-            // Every assignment redraws the animator and clouds, even if the value is unchanged, so
-            // setting true twice spawns a second set of cloud objects.
+            // Every assignment redraws the animator and clouds, even if the value is unchanged.
             set
             {
                 m_isCauldronActive = value;
@@ -97,6 +96,12 @@ namespace QuameVio.Lannodex
             m_bubbleArtAnimator.SetBool("IsCauldronActive", IsCauldronActive);
             LogIt.Garth(this, "Got CauldronRadius " + CauldronRadius);
             m_bubbleArtAnimator.SetInteger("CaulronType", CauldronRadius);
+            // The clouds shown are removed first, so a redraw while active replaces them.
+            for (int i = 0; i < objectsBehindCloud.Count; i++)
+            {
+                Destroy(objectsBehindCloud[i]);
+            }
+            objectsBehindCloud.Clear();
             if (IsCauldronActive)
             {
                 foreach (VectorHex neighbor in m_neighbors)
@@ -127,15 +132,6 @@ namespace QuameVio.Lannodex
                             objectsBehindCloud.Add(objBehindCloud);
                         }
                     }
-                }
-            }
-            else
-            {
-                // Destroyed entries stay in the list, so later deactivations call Destroy again on
-                // objects already destroyed.
-                for (int i = 0; i < objectsBehindCloud.Count; i++)
-                {
-                    Destroy(objectsBehindCloud[i]);
                 }
             }
         }
@@ -249,8 +245,8 @@ namespace QuameVio.Lannodex
 
         public void OnTurnStart()
         {
-            // The neighbor set is only ever added to, never cleared, so cells covered in an
-            // earlier turn at another position stay in it.
+            // The neighbor set is made anew each turn from the cauldron's current position.
+            m_neighbors.Clear();
             Position.GetNeighborsNonAlloc(m_immediateNeighbors);
             if (m_immediateNeighbors != null)
             {

@@ -267,6 +267,9 @@ namespace QuameVio.Lannodex
         {
             rolled = false;
             turnCount++;
+            // The shared board scan is made again in every turn, so no mirror reads one from an
+            // earlier turn or board.
+            lastUpdated = -1;
             // The covered bubble is reacquired every turn from the default layer of the mirror's
             // cell.
             affectedBubble = board.GetCell(Position);
@@ -424,10 +427,8 @@ namespace QuameVio.Lannodex
 
             if (colorPool.IsColor(BubbleColorMask.Yellow)) list.Add(BubbleColorMask.Yellow);
 
-            // Rounding the scaled value gives the two end colors half the chance of the middle
-            // ones, e.g. with 3 colors the picks are 0, 1 and 2 at 25%, 50% and 25%. An empty pool
-            // makes the index -1 and throws.
-            int pick = Mathf.RoundToInt(UnityEngine.Random.value * (list.Count - 1));
+            // Each color in the pool is equally likely; an empty pool throws.
+            int pick = UnityEngine.Random.Range(0, list.Count);
 
             nextColorMask = list[pick];
 
