@@ -45,7 +45,9 @@ namespace QuameVio.BubbleShooter
 		{
 			if (!m_didActivate)
 			{
+				// Activate ends by popping the bomb, which unlocks the board.
 				Activate();
+				return;
 			}
 
             // The board is unlocked here, matching the LockBoard in ScheduleActivate.

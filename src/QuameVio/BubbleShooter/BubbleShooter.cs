@@ -1061,6 +1061,7 @@ namespace QuameVio.BubbleShooter
                 if (!success)
                 {
                     Debug.LogError("There was a problem generating all the bubbles needed for the second chance!");
+                    break;
                 }
             }
             this.bubbleQueue.Reposition();

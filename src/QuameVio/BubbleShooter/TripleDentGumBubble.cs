@@ -179,6 +179,12 @@ namespace QuameVio.BubbleShooter
                 if (targetPosition == Vector3.zero)
                 {
                     LogIt.Error(this, "could not find a target");
+                    // This one is no longer in transit, so the queue can be repositioned again.
+                    inTransitCount--;
+                    if (inTransitCount <= 0)
+                    {
+                        m_bubbleQueue.Reposition();
+                    }
                     yield return StartCoroutine(base.DropSequenceRoutine());
                     yield break;
                 }

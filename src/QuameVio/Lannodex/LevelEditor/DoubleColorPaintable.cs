@@ -53,10 +53,8 @@ namespace QuameVio.Lannodex.LevelEditor
 			m_leftColor = BubbleColorMask.Blue;
 			m_rightColor = BubbleColorMask.Red;
 
-			// Starts as blue/red with the enum name as the parameter name; later updates use
-			// lowercase names, so the animator must accept both forms.
-			m_leftAnimator.SetBool(m_leftColor.ToString(), true);
-			m_rightAnimator.SetBool(m_rightColor.ToString(), true);
+			// Starts as blue/red, under the same lowercase parameter names that later updates use.
+			UpdateAnimators();
 		}
 
 		protected override void OnLeftClick(PointerEventData eventData)
