@@ -65,6 +65,9 @@ namespace Lannodex.Tests
         [Fact]
         public void DuplicatorAbsorbsAShotAndTakesItsColour()
         {
+            // Level 20 with a second mirror, at column 7.
+            string level = Resources.Load<TextAsset>("Levels/Level20").text;
+            EngineHost.RegisterPrefab("Levels/Level20", new TextAsset(level.Replace("\"Blue\"}}\n", "\"Blue\"}},\n    {\"bubbleType\": 100, \"bubbleData\": {\"col\": 7, \"row\": 0, \"layer\": 0}}\n")));
             StartLevel(20, true);
             IBubble duplicator = Shooter.board.cells.Single(b => b is LannodexDuplicatorBubble && b.col == 2);
             IBubble other = Shooter.board.cells.Single(b => b is LannodexDuplicatorBubble && b.col == 7);
