@@ -186,8 +186,8 @@ public static class RewardSystem
         // stop the rest.
         for (int i = 0; i < data.boosters.Count; ++i)
         {
-            var tmpBoosty = data.boosters[i];
-            UpdateInventory(tmpBoosty, rewardSequenceType);
+            var booster = data.boosters[i];
+            UpdateInventory(booster, rewardSequenceType);
         }
     }
     

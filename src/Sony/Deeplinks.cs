@@ -387,26 +387,26 @@ namespace Sony
             LannodexSaveService obj = LannodexSaveService.Instance;
             string subject = WWW.EscapeURL("Lannodex");
             subject = subject.Replace("+", "%20");
-            string faceStringId = string.Empty;
+            string facebookIdText = string.Empty;
 
             if (Facebook.Unity.AccessToken.CurrentAccessToken != null)
             {
-                faceStringId = Facebook.Unity.AccessToken.CurrentAccessToken.UserId;
+                facebookIdText = Facebook.Unity.AccessToken.CurrentAccessToken.UserId;
             }
 
             if (Facebook.Unity.FB.IsLoggedIn)
             {
-                faceStringId = Facebook.Unity.AccessToken.CurrentAccessToken.UserId + " (Logged In)";
+                facebookIdText = Facebook.Unity.AccessToken.CurrentAccessToken.UserId + " (Logged In)";
             }
             else
             {
-                faceStringId = "(Not Logged In)";
+                facebookIdText = "(Not Logged In)";
             }
 
             string message = "Add any additional details of the issue here" +
                              "\n\nDevice ID: " + SystemInfo.deviceUniqueIdentifier
                              + "\nUser ID: " + obj.userId
-                             + "\nFacebook ID: " + faceStringId
+                             + "\nFacebook ID: " + facebookIdText
                              + "\nDevice Version: " + SystemInfo.deviceModel
                              + "\nClient Version: " + CurrentBundleVersion.version
                              + "\nOS: " + SystemInfo.operatingSystem;

@@ -160,8 +160,8 @@ namespace QuameVio.Lannodex
             lastLevelCompleted = -1;
             // Seconds since 1970 from UtcNow, cast to int; e.g. 1,000,000,000 seconds after 1970
             // stores 1000000000.
-            DateTime unixEpoch = DateTime.UtcNow;
-            TimeSpan tsSinceUnixEpoch = unixEpoch.Subtract(new DateTime(1970, 1, 1));
+            DateTime utcNow = DateTime.UtcNow;
+            TimeSpan tsSinceUnixEpoch = utcNow.Subtract(new DateTime(1970, 1, 1));
             boosterInventoryUpdatedOn = (int)tsSinceUnixEpoch.TotalSeconds;
             boosterInventory = new QuameVio.ExampleProject.Inventory<BoosterType>();
             missionProgress = new Dictionary<string, MissionProgress>();

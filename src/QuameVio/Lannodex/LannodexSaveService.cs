@@ -776,11 +776,11 @@ namespace QuameVio.Lannodex {
             }
             if (remoteData.UnlockedCollectionLocations != null)
             {
-                foreach (var UnlockedCollectioLocatonName in remoteData.UnlockedCollectionLocations)
+                foreach (var remoteUnlockedLocationId in remoteData.UnlockedCollectionLocations)
                 {
-                    if (!playerData.UnlockedCollectionLocations.Contains(UnlockedCollectioLocatonName))
+                    if (!playerData.UnlockedCollectionLocations.Contains(remoteUnlockedLocationId))
                     {
-                        playerData.UnlockedCollectionLocations.Add(UnlockedCollectioLocatonName);
+                        playerData.UnlockedCollectionLocations.Add(remoteUnlockedLocationId);
                     }
                 }
             }

@@ -515,26 +515,26 @@ namespace QuameVio.Lannodex
 				seenProgress = saveService.playerData.activePapaQuestSeenProgress;
 			}
 
-			float questProgress = 0.0f;
+			float questAmount = 0.0f;
 			if (ActivePapaQuest.quest == null)
 			{
 				LogIt.Error(this, "null quest");
 			}
 			else
 			{
-				questProgress = ActivePapaQuest.quest.amount;
+				questAmount = ActivePapaQuest.quest.amount;
 			}
 
-			if (questProgress == 0.0) //Should never happen but just in case.
+			if (questAmount == 0.0) //Should never happen but just in case.
 			{
 				LogIt.Error(this, "divide by zero attempt");
 				// With a zero amount the result becomes 1 when seen progress is non-zero and 0
 				// otherwise, so it never divides by zero.
-				questProgress = seenProgress != 0 ? seenProgress : 1;
+				questAmount = seenProgress != 0 ? seenProgress : 1;
 			}
 
 			// Gives a fraction of the goal. Seen progress 3 with amount 12 returns 0.25.
-			return seenProgress / questProgress;
+			return seenProgress / questAmount;
 		}
 
 		public void UpdateUserViewedProgress()

@@ -77,8 +77,8 @@ namespace QuameVio.Lannodex
             if( m_rewardSequenceType == RewardSequenceType.PAPAQUEST)
             {
                 var questState = PapaQuestService.instance != null ? PapaQuestService.instance.GetCurrentQuestState() : null;
-                var questId = m_rewardData.id;
-                Sony.Analytics.Quest_Event(QuestEffector.REWARDED, questState, questId);
+                var rewardId = m_rewardData.id;
+                Sony.Analytics.Quest_Event(QuestEffector.REWARDED, questState, rewardId);
             }
 
             rewardsSequencePopup.SetupPopup(m_rewardData, m_rewardSequenceType, m_hudManager, m_coinTarget, m_heartTarget, m_heartCollectAnim, m_boostersTarget, m_boostersCollectAnim, rewardIconId);
