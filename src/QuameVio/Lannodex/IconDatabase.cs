@@ -85,7 +85,7 @@ namespace QuameVio.Lannodex
 			}
 			else
 			{
-				return GetIcon(booster.iconOverride.ToString());
+				return GetIcon(booster.iconOverride);
 			}
 		}
 	}

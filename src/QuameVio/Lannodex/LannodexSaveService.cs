@@ -82,7 +82,7 @@ namespace QuameVio.Lannodex {
         }
 
         public override LannodexPlayerData GetNewSave() {
-            LannodexPlayerData playerData = new LannodexPlayerData {
+            return new LannodexPlayerData {
                 hearts = 5,
                 timeOfInstall = DateTimeOffset.Now,
                 highestLevelCompletedIndex = -1,
@@ -91,7 +91,6 @@ namespace QuameVio.Lannodex {
                     npcs = new NpcPlacematData[0]
                 }
             };
-            return playerData;
         }
 
         public void ClearLocalPlayerData() {
@@ -900,11 +899,9 @@ namespace QuameVio.Lannodex {
 
             // Dictionary value order is not a documented guarantee, so the order of the merged npc
             // array should not be relied on.
-            PlacematModel placematData = new PlacematModel {
+            return new PlacematModel {
                 npcs = uniqueNpcs.Values.ToArray()
             };
-
-            return placematData;
         }
 
         /// <summary>

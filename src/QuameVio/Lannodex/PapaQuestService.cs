@@ -468,7 +468,7 @@ namespace QuameVio.Lannodex
 				LogIt.Log("Papa Quest " + saveService.playerData.activePapaQuestId + " not found in cohort " + currentCohort + ".");
 			}
 
-			ActivePapaQuest active = new ActivePapaQuest(
+			return new ActivePapaQuest(
 				saveService.playerData.activePapaQuestId,
 				cohortString,
 				saveService.playerData.activePapaQuestExpiration,
@@ -478,7 +478,6 @@ namespace QuameVio.Lannodex
 				saveService.playerData.activePapaQuestPlayerHasSeen,
 				saveService.playerData.activePapaQuestPaidToWin
 				);
-			return active;
 		}
 
 		public void SetCurrentQuestState(ActivePapaQuest active)
@@ -588,8 +587,7 @@ namespace QuameVio.Lannodex
 			//Convert old cohort index
 			int cohortIndex = ConvertCohortStringToOldCohortIndex(currentquest.questCohort);
 
-			RewardData reward = RewardSystem.GetWeightedRandomRewardFromPools(saveService.playerData.highestLevelCompletedIndex, ActivePapaQuest.quest.rewardTiers.ToArray(), cohortIndex);
-			return reward;
+			return RewardSystem.GetWeightedRandomRewardFromPools(saveService.playerData.highestLevelCompletedIndex, ActivePapaQuest.quest.rewardTiers.ToArray(), cohortIndex);
 		}
 
 		public Sprite GetIcon(string target)

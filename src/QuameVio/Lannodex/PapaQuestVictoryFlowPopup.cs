@@ -41,7 +41,7 @@ namespace QuameVio.Lannodex
 
 			// Reads the static quest entry, so GetCurrentQuestState must have set it, and the
 			// amount must be non-zero.
-			float progressFillValue = (float)m_qProgressBeforeLevel / (float)ActivePapaQuest.quest.amount;
+			float progressFillValue = (float)m_qProgressBeforeLevel / ActivePapaQuest.quest.amount;
 			m_progressText.text = m_qProgressBeforeLevel + "/" + ActivePapaQuest.quest.amount;
 			m_progressMeter.SetInitialValue(progressFillValue);
 
@@ -81,7 +81,7 @@ namespace QuameVio.Lannodex
 				x => progressFill = x, progressPopupEnd, duration)
 				.OnUpdate(() =>
 				{
-					m_progressMeter.fillAmount = (float)progressFill / (float)progressTotal;
+					m_progressMeter.fillAmount = (float)progressFill / progressTotal;
 					m_progressText.text = "" + progressFill + "/" + progressTotal;
 				}
 			)
