@@ -26,7 +26,7 @@ namespace Example
         /// <summary>The boot scene, the loading screen: it holds nothing of the game's.</summary>
         const string LoadingScene = "Loading";
 
-        /// <summary>Scenes that hold no first-commit code: loading one only changes the scene's name.</summary>
+        /// <summary>Scenes without the game's scripts: loading one only changes the scene's name.</summary>
         static readonly string[] EmptyScenes = { LoadingScene, "LannodexMiniMap", "LannodexMap", "EmptyScene" };
 
         static List<string> s_lastShown = new List<string>();

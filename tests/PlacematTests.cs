@@ -9,7 +9,7 @@ using Host = Example.Host;
 
 namespace Lannodex.Tests
 {
-    /// <summary>The placemat scene: the first commit's tester lays out its model; the collection scene pans it to the mission giver.</summary>
+    /// <summary>The placemat scene: the game's PlacematTester lays out its model; the collection scene pans it to the mission giver.</summary>
     public class PlacematTests : World
     {
         static PlacematPresenter Placemat { get { return Object.FindObjectOfType<PlacematPresenter>(); } }
