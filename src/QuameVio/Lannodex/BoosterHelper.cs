@@ -204,19 +204,19 @@ namespace QuameVio.Lannodex {
                     startWithAimline = true;
                     boosterHud.aimlineIsOn = true;
                     isForcingAimline = true;
-                    RewardedBoosterHelper.SetBlockincrement(BoosterType.Aimline);
+                    RewardedBoosterHelper.SetBlockIncrement(BoosterType.Aimline);
                     break;
                 case BoosterType.MoreBubbles:
                     startWithMoreBubbles = true;
                     boosterHud.moreBubblesIsOn = true;
                     isForcingMoreBubbles = true;
-                    RewardedBoosterHelper.SetBlockincrement(BoosterType.MoreBubbles);
+                    RewardedBoosterHelper.SetBlockIncrement(BoosterType.MoreBubbles);
                     break;
                 case BoosterType.QueueExtend:
                     startWithQueueExtend = true;
                     boosterHud.queueExtenderIsOn = true;
                     isForcingQueueExtend = true;
-                    RewardedBoosterHelper.SetBlockincrement(BoosterType.QueueExtend);
+                    RewardedBoosterHelper.SetBlockIncrement(BoosterType.QueueExtend);
                     break;
             }
             var levelInfo = popupService.GetPopup<MivilinLevelInfoPopup>(m_levelInfoPopupName);

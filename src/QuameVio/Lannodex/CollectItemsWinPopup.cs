@@ -19,7 +19,7 @@ namespace QuameVio.Lannodex
 
 		private readonly List<Image> m_rows = new List<Image>();
 
-		public void PopuplateData(ItemGoal[] itemGoals, LannodexGameplayHud hud)
+		public void PopulateData(ItemGoal[] itemGoals, LannodexGameplayHud hud)
 		{
 			foreach (Image row in m_rows)
 			{

@@ -20,7 +20,7 @@ namespace QuameVio.Lannodex
 		[SerializeField]
 		private Image m_icon;
 
-		public void PopuplateData(string mivilinId)
+		public void PopulateData(string mivilinId)
 		{
 			MivilinData data;
 			m_nameText.text = m_mivilinDatabase.TryGetData(mivilinId, out data) ? Localization.GetText(data.prettyName) : mivilinId;

@@ -655,11 +655,11 @@ namespace QuameVio.Lannodex
 			const int addCount = 3;
 			if (boosterType == BoosterType.SuperFill.ToString())
 			{
-				var invy = m_lannodexActualGame.hud.BoosterHud.SaveService.playerData.boosterInventory;
-				var currentVal = invy.GetQuantity(BoosterType.SuperFill);
+				var inventory = m_lannodexActualGame.hud.BoosterHud.SaveService.playerData.boosterInventory;
+				var currentVal = inventory.GetQuantity(BoosterType.SuperFill);
 				if (currentVal <= addCount)
 				{
-					invy.Add(BoosterType.SuperFill, addCount - currentVal);
+					inventory.Add(BoosterType.SuperFill, addCount - currentVal);
 				}
 			}
 
@@ -667,11 +667,11 @@ namespace QuameVio.Lannodex
 			// as unrecognised.
 			if (boosterType == "rainbow")
 			{
-				var invy = m_lannodexActualGame.hud.BoosterHud.SaveService.playerData.boosterInventory;
-				var currentVal = invy.GetQuantity(BoosterType.RainbowBubble);
+				var inventory = m_lannodexActualGame.hud.BoosterHud.SaveService.playerData.boosterInventory;
+				var currentVal = inventory.GetQuantity(BoosterType.RainbowBubble);
 				if (currentVal <= addCount)
 				{
-					invy.Add(BoosterType.RainbowBubble, addCount - currentVal);
+					inventory.Add(BoosterType.RainbowBubble, addCount - currentVal);
 				}
 			}
 			else if (m_levelInfoPopup != null)

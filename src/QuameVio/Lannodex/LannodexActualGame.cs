@@ -64,16 +64,16 @@ namespace QuameVio.Lannodex
 			}
 		}
 
-		private bool m_isMinimapLevell;
+		private bool m_isMinimapLevel;
 		public bool isMinimapLevel
 		{
 			get
 			{
-				return m_isMinimapLevell;
+				return m_isMinimapLevel;
 			}
 			set
 			{
-				m_isMinimapLevell = value;
+				m_isMinimapLevel = value;
 			}
 		}
 
@@ -157,7 +157,7 @@ namespace QuameVio.Lannodex
 		private CollectMivilinWinPopup m_collectMivilinWinPopup;
 		private PapaQuestVictoryFlowPopup m_papaQuestVictoryFlowPopup;
 		private ILevelData m_levelData;
-		private HeftysChallengeLeaderboardPopup m_heftysChallengedLeaderboardPopup;
+		private HeftysChallengeLeaderboardPopup m_heftysChallengeLeaderboardPopup;
 
 		private void Awake()
 		{
@@ -332,8 +332,8 @@ namespace QuameVio.Lannodex
 				UserLevelStats.heftyLevelDifficulty = info[0];
 				UserLevelStats.heftyLevelNumber = Convert.ToInt32(info[1]);
 			}
-			UserLevelStats.isMinimapLevel = m_isMinimapLevell;
-			if( m_isMinimapLevell )
+			UserLevelStats.isMinimapLevel = m_isMinimapLevel;
+			if( m_isMinimapLevel )
             {
 				// minimapLevelNumber is 1-based. For example, levelIndex 0 is stored as 1.
 				UserLevelStats.minimapLevelNumber = levelIndex + 1;
@@ -569,7 +569,7 @@ namespace QuameVio.Lannodex
 			m_collectMivilinWinPopup = popupService.GetPopup<CollectMivilinWinPopup>("CollectMivilinWinPopup");
 			m_collectMivilinWinPopup.CloseEvent -= HandleCloseCollectMivilinWinPopup;
 			m_collectMivilinWinPopup.CloseEvent += HandleCloseCollectMivilinWinPopup;
-			m_collectMivilinWinPopup.PopuplateData(mivilinId);
+			m_collectMivilinWinPopup.PopulateData(mivilinId);
 			popupService.OpenAndCloseOthers(m_collectMivilinWinPopup);
 		}
 
@@ -588,7 +588,7 @@ namespace QuameVio.Lannodex
 			QuameVio.Lannodex.LannodexGameplayHud lannodexGameplayHud = gameplayHud as QuameVio.Lannodex.LannodexGameplayHud;
 			if (lannodexGameplayHud != null)
 			{
-				m_clearAllBubblesWinPopup.PopuplateData(lannodexGameplayHud.bubbleObjectiveHud.TotalTrackedBubbles);
+				m_clearAllBubblesWinPopup.PopulateData(lannodexGameplayHud.bubbleObjectiveHud.TotalTrackedBubbles);
 			}
 			popupService.OpenAndCloseOthers(m_clearAllBubblesWinPopup);
 		}
@@ -610,7 +610,7 @@ namespace QuameVio.Lannodex
 				QuameVio.Lannodex.LannodexGameplayHud lannodexGameplayHud = gameplayHud as QuameVio.Lannodex.LannodexGameplayHud;
 				if (lannodexGameplayHud != null)
 				{
-					popup.PopuplateData(lannodexGameplayHud.bubbleObjectiveHud.TotalTrackedBubbles);
+					popup.PopulateData(lannodexGameplayHud.bubbleObjectiveHud.TotalTrackedBubbles);
 				}
 			}
 			popupService.OpenAndCloseOthers(popup);
@@ -637,7 +637,7 @@ namespace QuameVio.Lannodex
 			m_collectItemsWinPopup = popupService.GetPopup<CollectItemsWinPopup>("CollectItemsWinPopup");
 			m_collectItemsWinPopup.CloseEvent -= HandleCloseCollectItemsPopup;
 			m_collectItemsWinPopup.CloseEvent += HandleCloseCollectItemsPopup;
-			m_collectItemsWinPopup.PopuplateData(itemGoals, hud);
+			m_collectItemsWinPopup.PopulateData(itemGoals, hud);
 			popupService.OpenAndCloseOthers(m_collectItemsWinPopup);
 		}
 
@@ -988,39 +988,39 @@ namespace QuameVio.Lannodex
 
 		private void OpenHeftysLeaderboardPopup()
 		{
-			m_heftysChallengedLeaderboardPopup = popupService.GetPopup<HeftysChallengeLeaderboardPopup>("HeftysChallengeLeaderboardPopup");
+			m_heftysChallengeLeaderboardPopup = popupService.GetPopup<HeftysChallengeLeaderboardPopup>("HeftysChallengeLeaderboardPopup");
 
-			m_heftysChallengedLeaderboardPopup.CloseEvent -= HandleHomeButtonClickHeftysLeaderboard;
-			m_heftysChallengedLeaderboardPopup.CloseEvent += HandleHomeButtonClickHeftysLeaderboard;
+			m_heftysChallengeLeaderboardPopup.CloseEvent -= HandleHomeButtonClickHeftysLeaderboard;
+			m_heftysChallengeLeaderboardPopup.CloseEvent += HandleHomeButtonClickHeftysLeaderboard;
 
-			m_heftysChallengedLeaderboardPopup.PlayButtonClickedEvent -= HandlePlayButtonClickHeftysLeaderboard;
-			m_heftysChallengedLeaderboardPopup.PlayButtonClickedEvent += HandlePlayButtonClickHeftysLeaderboard;
+			m_heftysChallengeLeaderboardPopup.PlayButtonClickedEvent -= HandlePlayButtonClickHeftysLeaderboard;
+			m_heftysChallengeLeaderboardPopup.PlayButtonClickedEvent += HandlePlayButtonClickHeftysLeaderboard;
 
-			m_heftysChallengedLeaderboardPopup.HomeButtonClickedEvent -= HandleHomeButtonClickHeftysLeaderboard;
-			m_heftysChallengedLeaderboardPopup.HomeButtonClickedEvent += HandleHomeButtonClickHeftysLeaderboard;
+			m_heftysChallengeLeaderboardPopup.HomeButtonClickedEvent -= HandleHomeButtonClickHeftysLeaderboard;
+			m_heftysChallengeLeaderboardPopup.HomeButtonClickedEvent += HandleHomeButtonClickHeftysLeaderboard;
 
-			m_heftysChallengedLeaderboardPopup.CollectButtonClickedEvent -= HandleHomeButtonClickHeftysLeaderboard;
-			m_heftysChallengedLeaderboardPopup.CollectButtonClickedEvent += HandleHomeButtonClickHeftysLeaderboard;
+			m_heftysChallengeLeaderboardPopup.CollectButtonClickedEvent -= HandleHomeButtonClickHeftysLeaderboard;
+			m_heftysChallengeLeaderboardPopup.CollectButtonClickedEvent += HandleHomeButtonClickHeftysLeaderboard;
 		
-			m_heftysChallengedLeaderboardPopup.InitPopup(ChallengeManager.GetCurrentChallengeState(), SaveService.playerData.playerId, true);
+			m_heftysChallengeLeaderboardPopup.InitPopup(ChallengeManager.GetCurrentChallengeState(), SaveService.playerData.playerId, true);
 
 			int? day = SaveService.playerData.GetDailyGiftDay();
 			if (day.HasValue)
 			{
-				m_heftysChallengedLeaderboardPopup.DailyGiveActive = day.Value;
+				m_heftysChallengeLeaderboardPopup.DailyGiveActive = day.Value;
 			}
 			else
 			{
-				m_heftysChallengedLeaderboardPopup.DailyGiveActive = 0;
+				m_heftysChallengeLeaderboardPopup.DailyGiveActive = 0;
 			}
 
 			if (m_papaQuestService.hasCompletedQuest && m_papaQuestVictoryFlowPopup != null && m_papaQuestVictoryFlowPopup.rewardIcon != null)
 			{
-				m_heftysChallengedLeaderboardPopup.papasQuestRewardIcon =
+				m_heftysChallengeLeaderboardPopup.papasQuestRewardIcon =
 					m_papaQuestVictoryFlowPopup.rewardIcon;
 			}
 
-			popupService.OpenAndCloseOthers(m_heftysChallengedLeaderboardPopup);
+			popupService.OpenAndCloseOthers(m_heftysChallengeLeaderboardPopup);
 		}
 
 		private void HandlePlayButtonClickHeftysLeaderboard()
@@ -1037,11 +1037,11 @@ namespace QuameVio.Lannodex
 
 		private void CloseHeftysLeaderboardPopup()
 		{
-			m_heftysChallengedLeaderboardPopup.CloseEvent -= HandleHomeButtonClickHeftysLeaderboard;
-			m_heftysChallengedLeaderboardPopup.PlayButtonClickedEvent -= HandlePlayButtonClickHeftysLeaderboard;
-			m_heftysChallengedLeaderboardPopup.HomeButtonClickedEvent -= HandleHomeButtonClickHeftysLeaderboard;
-			m_heftysChallengedLeaderboardPopup.CollectButtonClickedEvent -= HandleHomeButtonClickHeftysLeaderboard;
-			popupService.ClosePopup(m_heftysChallengedLeaderboardPopup);
+			m_heftysChallengeLeaderboardPopup.CloseEvent -= HandleHomeButtonClickHeftysLeaderboard;
+			m_heftysChallengeLeaderboardPopup.PlayButtonClickedEvent -= HandlePlayButtonClickHeftysLeaderboard;
+			m_heftysChallengeLeaderboardPopup.HomeButtonClickedEvent -= HandleHomeButtonClickHeftysLeaderboard;
+			m_heftysChallengeLeaderboardPopup.CollectButtonClickedEvent -= HandleHomeButtonClickHeftysLeaderboard;
+			popupService.ClosePopup(m_heftysChallengeLeaderboardPopup);
 		}
 
 		private void OpenLevelInfoPopup()

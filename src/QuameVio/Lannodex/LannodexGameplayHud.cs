@@ -404,17 +404,17 @@ namespace QuameVio.Lannodex {
 				switch (m_boosterForSale) {
 				case BoosterType.Aimline:
 					HandleAimlineRequested();
-					RewardedBoosterHelper.SetBlockincrement(BoosterType.Aimline);
+					RewardedBoosterHelper.SetBlockIncrement(BoosterType.Aimline);
 					break;
 
 				case BoosterType.RainbowBubble:
 					HandleRainbowBubbleRequested();
-					RewardedBoosterHelper.SetBlockincrement(BoosterType.RainbowBubble);
+					RewardedBoosterHelper.SetBlockIncrement(BoosterType.RainbowBubble);
 					break;
 
 				case BoosterType.SuperFill:
 					HandleSuperFillRequested();
-					RewardedBoosterHelper.SetBlockincrement(BoosterType.SuperFill);
+					RewardedBoosterHelper.SetBlockIncrement(BoosterType.SuperFill);
 					break;
 				}
 				m_boosterAwardedFromVideo = false;
@@ -524,12 +524,12 @@ namespace QuameVio.Lannodex {
 
 		private void BindToLannodexBubbleShooter() {
 			// Subscribes through interfaces here, but unbinding casts to LannodexBubbleShooter.
-			var rescueer = bubbleShooter as ICollectionBubbleShooter;
-			if (rescueer == null) {
+			var rescuer = bubbleShooter as ICollectionBubbleShooter;
+			if (rescuer == null) {
 				var name = (bubbleShooter == null ? "null" : bubbleShooter.GetType().ToString());
 				LogIt.Error(this, "LannodexGameplayHud expected to receive am ICollectionBubbleShooter but instead we got a bubble shooter of type " + name);
 			} else {
-				rescueer.CollectionCountUpdated += HandleRescueCountUpdated;
+				rescuer.CollectionCountUpdated += HandleRescueCountUpdated;
 			}
 
 			var superMivilin = bubbleShooter as ISuperBubbleShooter;
@@ -592,11 +592,11 @@ namespace QuameVio.Lannodex {
 
 		private void UnbindFromLannodexBubbleShooter() {
 			// Collection, super, win and input events are removed only for a LannodexBubbleShooter.
-			var rescueer = bubbleShooter as LannodexBubbleShooter;
-			if (rescueer != null) {
-				rescueer.CollectionCountUpdated -= HandleRescueCountUpdated;
-				rescueer.super.SuperValueUpdated -= HandleSuperValueUpdated;
-				rescueer.WinEventStart -= HandleWinEventStart;
+			var rescuer = bubbleShooter as LannodexBubbleShooter;
+			if (rescuer != null) {
+				rescuer.CollectionCountUpdated -= HandleRescueCountUpdated;
+				rescuer.super.SuperValueUpdated -= HandleSuperValueUpdated;
+				rescuer.WinEventStart -= HandleWinEventStart;
 				bubbleShooter.InputEnabledChangeEvent -= HandleInputChangedEvent;
 			}
 			if (bubbleShooter != null && bubbleShooter.board != null) {

@@ -10,7 +10,7 @@ namespace QuameVio.Lannodex
 		[SerializeField]
 		private Text m_countText;
 
-		public void PopuplateData(int totalBubbles)
+		public void PopulateData(int totalBubbles)
 		{
 			m_countText.text = totalBubbles.ToString();
 		}

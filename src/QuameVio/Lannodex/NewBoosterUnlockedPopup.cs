@@ -94,21 +94,21 @@ namespace QuameVio.Lannodex
         /// </summary>
         static NewBoosterUnlockedPopup()
         {
-            Dictionary<BoosterType, string> targetDictinoary = new Dictionary<BoosterType, string>();
-            targetDictinoary.Add(BoosterType.Aimline, "Booster - Aimline - Name");
-            targetDictinoary.Add(BoosterType.RainbowBubble, "Booster - Rainbow Bubble - Name");
-            targetDictinoary.Add(BoosterType.QueueExtend, "Booster - Queue Extend - Name");
-            targetDictinoary.Add(BoosterType.SuperFill, "Booster - Super Fill - Name");
-            targetDictinoary.Add(BoosterType.MoreBubbles, "Booster - More Bubbles - Name");
-            L10N_KEYS = targetDictinoary;
+            Dictionary<BoosterType, string> targetDictionary = new Dictionary<BoosterType, string>();
+            targetDictionary.Add(BoosterType.Aimline, "Booster - Aimline - Name");
+            targetDictionary.Add(BoosterType.RainbowBubble, "Booster - Rainbow Bubble - Name");
+            targetDictionary.Add(BoosterType.QueueExtend, "Booster - Queue Extend - Name");
+            targetDictionary.Add(BoosterType.SuperFill, "Booster - Super Fill - Name");
+            targetDictionary.Add(BoosterType.MoreBubbles, "Booster - More Bubbles - Name");
+            L10N_KEYS = targetDictionary;
 
-            targetDictinoary = new Dictionary<BoosterType, string>();
-            targetDictinoary.Add(BoosterType.Aimline, "Booster - Aimline - Description");
-            targetDictinoary.Add(BoosterType.RainbowBubble, "Booster - Rainbow Bubble - Description");
-            targetDictinoary.Add(BoosterType.QueueExtend, "Booster - Queue Extend - Description");
-            targetDictinoary.Add(BoosterType.SuperFill, "Booster - Super Fill - Description");
-            targetDictinoary.Add(BoosterType.MoreBubbles, "Booster - More Bubbles - Description");
-            L10N_KEYS_DESCRIPTION = targetDictinoary;
+            targetDictionary = new Dictionary<BoosterType, string>();
+            targetDictionary.Add(BoosterType.Aimline, "Booster - Aimline - Description");
+            targetDictionary.Add(BoosterType.RainbowBubble, "Booster - Rainbow Bubble - Description");
+            targetDictionary.Add(BoosterType.QueueExtend, "Booster - Queue Extend - Description");
+            targetDictionary.Add(BoosterType.SuperFill, "Booster - Super Fill - Description");
+            targetDictionary.Add(BoosterType.MoreBubbles, "Booster - More Bubbles - Description");
+            L10N_KEYS_DESCRIPTION = targetDictionary;
         }
     }
 }

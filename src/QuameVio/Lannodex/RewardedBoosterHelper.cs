@@ -10,7 +10,7 @@ namespace QuameVio.Lannodex
 	{
 		private static readonly HashSet<BoosterType> s_blocked = new HashSet<BoosterType>();
 
-		public static void SetBlockincrement(BoosterType type)
+		public static void SetBlockIncrement(BoosterType type)
 		{
 			s_blocked.Add(type);
 		}
