@@ -79,9 +79,9 @@ namespace QuameVio.Lannodex
 		{
 			// These bubble type values count as targets, and so does a ghost bubble only while it
 			// is invisible.
-			if (bubble.bubbleType == 1 || bubble.bubbleType == 87 
-			    || bubble.bubbleType == 92 || bubble.bubbleType == 100
-				|| bubble.bubbleType == 95)
+			if (bubble.bubbleType == BubbleType.NormalColored || bubble.bubbleType == BubbleType.IceBubble 
+			    || bubble.bubbleType == BubbleType.ButterflyBubble || bubble.bubbleType == BubbleType.DuplicatorBubble
+				|| bubble.bubbleType == BubbleType.DoubleColorBubble)
 			{
 			    return true;
 			}
