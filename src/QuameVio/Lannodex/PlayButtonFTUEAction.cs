@@ -31,7 +31,7 @@ namespace QuameVio.Lannodex {
 				saveService.Save();
 
 				// instantiate down arrow
-				GameObject arrow = GameObject.Instantiate(downArrow) as GameObject;
+				GameObject arrow = GameObject.Instantiate(downArrow);
 				arrow.transform.SetParent(popupService.attachPoint);
 				arrow.transform.localPosition = localPositionForArrow;
 				arrow.transform.localScale = Vector3.one;

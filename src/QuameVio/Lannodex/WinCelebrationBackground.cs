@@ -63,7 +63,7 @@ namespace QuameVio.Lannodex
 
         private void InstantiateEffect ()
         {
-            m_existingEffect = Instantiate(m_winEffectPrefab, transform) as GameObject;
+            m_existingEffect = Instantiate(m_winEffectPrefab, transform);
             // Reset after parenting so the effect fills this background, whatever the prefab's own
             // transform.
             m_existingEffect.transform.localScale = Vector3.one;
