@@ -323,9 +323,9 @@ namespace QuameVio.Lannodex
 			StartCoroutine(LiftSequence());
 		}
 
-		private bool CollisionCheck(VectorHex taregtPos)
+		private bool CollisionCheck(VectorHex targetPos)
 		{
-			IBubble cell = board.GetCell(taregtPos);
+			IBubble cell = board.GetCell(targetPos);
 			if (cell != null)
 			{
 				if (!cell.isScheduledToPop)

@@ -20,13 +20,13 @@ namespace QuameVio.BubbleShooter.LevelEditor
                 Debug.Log(System.DateTimeOffset.Now.ToString("T") + " LannodexMagicMirrorPaintable could not find a regular colored bubble to cover.");
                 return;
             }
-            var cloudBubble = GetBubble(levelEditor);
-            if (cloudBubble == null)
+            var mirrorBubble = GetBubble(levelEditor);
+            if (mirrorBubble == null)
             {
                 Debug.LogError("Unable to get bubble type " + bubbleType);
                 return;
             }
-            SetCell(levelEditor.board, gridPosition, cloudBubble);
+            SetCell(levelEditor.board, gridPosition, mirrorBubble);
         }
 
         protected override void SetCell(IBoard board, VectorHex gridPosition, IBubble bubble)

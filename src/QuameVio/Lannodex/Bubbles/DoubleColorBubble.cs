@@ -187,7 +187,7 @@ namespace QuameVio.Lannodex.Bubbles
 
                 // deal with frozen bubbles in the cell below and popping only in certain times in
                 // the series
-                float factorThrashold = 0.1f;
+                float delayPerStep = 0.1f;
 
                 // Every chain member is marked as popped by ActiveBell, including ice bubbles that
                 // are skipped, so neighbouring double bubbles react in OnBubblePopped.
@@ -212,7 +212,7 @@ namespace QuameVio.Lannodex.Bubbles
 
                     // Pops ripple outward: each step of distance adds 0.1 seconds, e.g. a bubble
                     // two steps away pops at 0.2 seconds.
-                    bb.bubble.SchedulePop(firstBubbleDelay + factorThrashold * bb.distance, false);
+                    bb.bubble.SchedulePop(firstBubbleDelay + delayPerStep * bb.distance, false);
                 }
             }
         }
@@ -252,7 +252,7 @@ namespace QuameVio.Lannodex.Bubbles
             queue.Add(new BubbleDistance(firstBubble, 0));
             inQueue.Add(firstBubble);
 
-            VectorHex[] Xs = new VectorHex[6];
+            VectorHex[] neighbors = new VectorHex[6];
 
             while (queue.Count > 0)
             {
@@ -266,18 +266,18 @@ namespace QuameVio.Lannodex.Bubbles
                 queue.RemoveAt(0);
                 inQueue.RemoveAt(0);
 
-                current.bubble.Position.GetNeighborsNonAlloc(Xs);
+                current.bubble.Position.GetNeighborsNonAlloc(neighbors);
 
                 for (int i = 0; i < 6; ++i)
                 {
-                    VectorHex Xi = Xs[i];
+                    VectorHex neighbor = neighbors[i];
 
                     // Neighbours off the grid, empty, unpoppable, already found, already queued or
                     // already scheduled to pop are skipped, so each bubble enters the result at
                     // most once.
-                    if (this.board.IsValidGridPosition(Xi) == false) continue;
+                    if (this.board.IsValidGridPosition(neighbor) == false) continue;
 
-                    IBubble bubble = this.board.GetCell(Xi.col, Xi.row, 0);
+                    IBubble bubble = this.board.GetCell(neighbor.col, neighbor.row, 0);
 
                     if (bubble == null) continue;
                     if (bubble.isPoppable == false) continue;
@@ -303,8 +303,8 @@ namespace QuameVio.Lannodex.Bubbles
                         // holding Red.
                         if (current.bubble is DoubleColorBubble)
                         {
-                            DoubleColorBubble rainbowBubble = current.bubble as DoubleColorBubble;
-                            currentColor = (rainbowBubble.LeftColor | rainbowBubble.RightColor) & this.lastThrownColor;
+                            DoubleColorBubble doubleColorBubble = current.bubble as DoubleColorBubble;
+                            currentColor = (doubleColorBubble.LeftColor | doubleColorBubble.RightColor) & this.lastThrownColor;
                         }
                         else
                         {
