@@ -374,14 +374,14 @@ namespace QuameVio.BubbleShooter
                     int bubbleType = bubbleDataPair.bubbleType;
 		            GameObject bubblePrefab = bubbleDatabase.GetBubblePrefab(bubbleType);
 		            GameObject bubbleGameObject = PoolManager.GetInstance(bubblePrefab);
-		            IBubble bubbles = bubbleGameObject.GetComponent<IBubble>();
+		            IBubble bubble = bubbleGameObject.GetComponent<IBubble>();
 
-		            bubbles.board = board;
-		            bubbles.bubbleType = bubbleType;
+		            bubble.board = board;
+		            bubble.bubbleType = bubbleType;
 
-		            bubbles.Load(bubbleDataPair.bubbleData);
+		            bubble.Load(bubbleDataPair.bubbleData);
 
-                    ColoredBubble coloredBubble = bubbles as ColoredBubble;
+                    ColoredBubble coloredBubble = bubble as ColoredBubble;
 		            // A bubble is recoloured only when a randomizer exists for its randomType.
 		            // Otherwise it keeps the colour from its loaded data.
 		            if (coloredBubble != null && coloredBubble.isRandomizable && colorRandomizers.ContainsKey(coloredBubble.randomType) == true)
@@ -390,7 +390,7 @@ namespace QuameVio.BubbleShooter
 			            coloredBubble.Randomize();
 		            }
 
-		            DoubleColorBubble doubleColorBubble = bubbles as DoubleColorBubble;
+		            DoubleColorBubble doubleColorBubble = bubble as DoubleColorBubble;
 		            if (doubleColorBubble != null)
 		            {
                         if (doubleColorBubble.isRightRandomizable && colorRandomizers.ContainsKey(doubleColorBubble.rightRandomType) == true)
@@ -405,9 +405,9 @@ namespace QuameVio.BubbleShooter
                         doubleColorBubble.Randomize();
 		            }
 
-		            // The cell comes from the col, row and layer that bubbles.Load read from the
+		            // The cell comes from the col, row and layer that bubble.Load read from the
 		            // data.
-		            board.SetCell(bubbles.col, bubbles.row, bubbles, bubbles.layer);
+		            board.SetCell(bubble.col, bubble.row, bubble, bubble.layer);
 	            }
 
             }

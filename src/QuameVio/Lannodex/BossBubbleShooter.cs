@@ -148,7 +148,7 @@ namespace QuameVio.Lannodex
 			// The segment counts as clear only when no freeze balls and no center NPC bubbles are
 			// left on the board.
 			int freezeBallCount = 0;
-			int droppedNpcCount = 0;
+			int centerNpcCount = 0;
 			IBubble[] allBubbles = board.cells;
 			for (int n = 0; n < allBubbles.Length; n++)
 			{
@@ -161,11 +161,11 @@ namespace QuameVio.Lannodex
 					NpcBubble npcBubble = allBubbles[n] as NpcBubble;
 					if (npcBubble != null && npcBubble.isCenter)
 					{
-						droppedNpcCount++;
+						centerNpcCount++;
 					}
 				}
 			}
-			return freezeBallCount <= 0 && droppedNpcCount <= 0;
+			return freezeBallCount <= 0 && centerNpcCount <= 0;
 		}
 
 		public float bossLife

@@ -100,11 +100,11 @@ namespace QuameVio.Lannodex
             }
         }
 
-        IEnumerator Animate(Queue<List<IBubble>> m_bubblesToAnimate)
+        IEnumerator Animate(Queue<List<IBubble>> bubblesToAnimate)
         {
             LogIt.Warn("Animate not implemented yet.");
 
-            int queueCount = m_bubblesToAnimate.Count;
+            int queueCount = bubblesToAnimate.Count;
 
             if(queueCount > 0)
             {
@@ -126,7 +126,7 @@ namespace QuameVio.Lannodex
 
             for(int i = 0; i < queueCount; i++)
             {
-                List<IBubble> bubbles = m_bubblesToAnimate.Dequeue();
+                List<IBubble> bubbles = bubblesToAnimate.Dequeue();
                 m_bubblesAnimating += bubbles.Count;
 
                 for (int j = 0; j < bubbles.Count; j++)

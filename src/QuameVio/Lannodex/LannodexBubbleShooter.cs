@@ -115,14 +115,14 @@ namespace QuameVio.Lannodex
 
 		private void BindToMivilinBoard()
 		{
-			var smc = board as MivilinBoard;
-			if (smc == null)
+			var mivilinBoard = board as MivilinBoard;
+			if (mivilinBoard == null)
 			{
 				Debug.LogError("LannodexBubbleShooter should have a MivilinBoard assigned.");
 			}
 			else
 			{
-				smc.SuperActivated += super.PlaySuperAnim;
+				mivilinBoard.SuperActivated += super.PlaySuperAnim;
 			}
 		}
 
@@ -134,10 +134,10 @@ namespace QuameVio.Lannodex
 
 		private void UnbindFromMivilinBoard()
 		{
-			var smc = board as MivilinBoard;
-			if (smc != null)
+			var mivilinBoard = board as MivilinBoard;
+			if (mivilinBoard != null)
 			{
-				smc.SuperActivated -= super.PlaySuperAnim;
+				mivilinBoard.SuperActivated -= super.PlaySuperAnim;
 			}
 		}
 
@@ -150,8 +150,8 @@ namespace QuameVio.Lannodex
 			this.levelIndex = levelIndex;
 			var lData = levelData;
 			this.levelData = lData;
-			var smc = board as MivilinBoard;
-			super.LoadSuperStuff(lData, smc);
+			var mivilinBoard = board as MivilinBoard;
+			super.LoadSuperStuff(lData, mivilinBoard);
 			LoadCollectionStuff(lData);
 
 			base.Load(levelData, levelIndex, testing);
@@ -407,17 +407,17 @@ namespace QuameVio.Lannodex
 				}
 			}
 			//iterate the other hashset and get its neighbors. Get the bubbles from those neighbors and add to the list
-			foreach (var hashNeigbour in neighborsWithAnyBubble)
+			foreach (var neighbourWithBubble in neighborsWithAnyBubble)
 			{
 				// The shared buffer is reused here; that is fine because the first-ring loop has
 				// already finished with it.
-				VectorHex.GetNeighborsNonAlloc(hashNeigbour, neighborIndices);
-				foreach (var col2ndNeighbour in neighborIndices)
+				VectorHex.GetNeighborsNonAlloc(neighbourWithBubble, neighborIndices);
+				foreach (var secondNeighbourHex in neighborIndices)
 				{
-					if (!board.IsValidGridPosition(col2ndNeighbour))
+					if (!board.IsValidGridPosition(secondNeighbourHex))
 						continue;
-					if (col2ndNeighbour.col == originCol && col2ndNeighbour.row == originRow) continue;
-					var bubblesInCell = board.GetCells(col2ndNeighbour);
+					if (secondNeighbourHex.col == originCol && secondNeighbourHex.row == originRow) continue;
+					var bubblesInCell = board.GetCells(secondNeighbourHex);
 					if (bubblesInCell != null && bubblesInCell.Count > 0)
 					{
 						foreach (var bubble in bubblesInCell)
@@ -717,21 +717,21 @@ namespace QuameVio.Lannodex
 
 		protected override IEnumerator WinSequence()
 		{
-			var smc = (board as MivilinBoard);
-			if (smc != null && smc.mivilinAnim != null)
+			var mivilinBoard = (board as MivilinBoard);
+			if (mivilinBoard != null && mivilinBoard.mivilinAnim != null)
 			{
-				smc.mivilinAnim.PlaySuperMivilinAnim("Win", HideMivilin);
+				mivilinBoard.mivilinAnim.PlaySuperMivilinAnim("Win", HideMivilin);
 			}
 			return base.WinSequence();
 		}
 
 		private void HideMivilin()
 		{
-			var smc = (board as MivilinBoard);
-			if (smc != null)
+			var mivilinBoard = (board as MivilinBoard);
+			if (mivilinBoard != null)
 			{
 				// Slides the character off to the left after the win animation ends.
-				smc.mivilinAnim.transform.DOMoveX(-50f, 2f);
+				mivilinBoard.mivilinAnim.transform.DOMoveX(-50f, 2f);
 			}
 		}
 

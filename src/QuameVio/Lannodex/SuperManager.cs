@@ -136,7 +136,7 @@ namespace QuameVio.Lannodex
 
             // Read before incrementing so the delayed check can tell whether this bubble is the
             // one that filled the meter.
-            var wasMeterNotFilled = m_superContainer.fillValue;
+            var previousFillValue = m_superContainer.fillValue;
             var shouldSuperAdvance = superColor != BubbleColorMask.NONE &&
                                      droppedOrPoppedBubble.bubbleColorMask == superColor;
 
@@ -184,7 +184,7 @@ namespace QuameVio.Lannodex
 
                    // The UI update waits 1.3 s, presumably so the meter reacts after the pop
                    // plays; several pops each queue their own delayed update.
-                   StartCoroutine(DelaySuperFillValChangedEvent(wasMeterNotFilled));
+                   StartCoroutine(DelaySuperFillValChangedEvent(previousFillValue));
                 }
             }
         }
@@ -236,12 +236,12 @@ namespace QuameVio.Lannodex
 
         public void Fill()
         {
-            var wasMeterNotFilled = m_superContainer.fillValue;
+            var previousFillValue = m_superContainer.fillValue;
             m_superContainer.Fill();
 
             // Same transition test as the delayed path, but immediate; an already full meter gives
             // no second sound or event.
-            if (wasMeterNotFilled < 1f && m_superContainer.fillValue >= 1f)
+            if (previousFillValue < 1f && m_superContainer.fillValue >= 1f)
             {
                 PlaySuperMeterFilledSfx();
                 if (SuperCompletelyFilled != null)
