@@ -81,8 +81,7 @@ namespace QuameVio.Lannodex
 				{
 					// Same value as bossLife; for example with 4 required and 1 dropped this sends
 					// 0.75.
-					float life = bossLife;
-					BossLifeChanged(life);
+					BossLifeChanged(bossLife);
 				}
 			}
 			else if (bubble.bubbleType == BubbleType.NpcBubble)
@@ -94,8 +93,7 @@ namespace QuameVio.Lannodex
 					if (BossLifeChanged != null)
 					{
 						// Dropping a center NPC sends zero life, as one NPC is enough to win.
-						float life = 0;
-						BossLifeChanged(life);
+						BossLifeChanged(0);
 					}
 				}
 			}
@@ -174,8 +172,7 @@ namespace QuameVio.Lannodex
 			{
 				// No guard for zero health: 0/0 gives NaN and any other count over 0 gives
 				// negative infinity.
-				float life = 1f - (float)m_freezeBallsDropped / (float)m_totalBossHealth;
-				return life;
+				return 1f - (float)m_freezeBallsDropped / m_totalBossHealth;
 			}
 		}
 

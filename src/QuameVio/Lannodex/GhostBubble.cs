@@ -451,7 +451,7 @@ namespace QuameVio.Lannodex
 			if (foundValue) {
 				// Written straight to the field, so no visibility change runs during load; the
 				// next OnTurnStart applies it.
-				this.m_IsVisible = System.Convert.ToBoolean((bool)visibleAsObj);
+				this.m_IsVisible = (bool)visibleAsObj;
 			} else {
 				this.LogError ("No visible key found.");
 			}

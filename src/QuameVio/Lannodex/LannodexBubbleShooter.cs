@@ -148,11 +148,10 @@ namespace QuameVio.Lannodex
 		public override void Load(ILevelData levelData, int levelIndex, bool testing)
 		{
 			this.levelIndex = levelIndex;
-			var lData = levelData;
-			this.levelData = lData;
+			this.levelData = levelData;
 			var mivilinBoard = board as MivilinBoard;
-			super.LoadSuperStuff(lData, mivilinBoard);
-			LoadCollectionStuff(lData);
+			super.LoadSuperStuff(levelData, mivilinBoard);
+			LoadCollectionStuff(levelData);
 
 			base.Load(levelData, levelIndex, testing);
 		}
@@ -737,14 +736,13 @@ namespace QuameVio.Lannodex
 
 		private bool IsCollectionLevel(ILevelData lData)
 		{
-			var smci = lData;
-			if (smci == null)
+			if (lData == null)
 			{
 				Debug.LogError("How did this happen? LannodexBubbleShooter.CheckIsRescueLevel(ILevelData) expected type LannodexLevelData but got type " + (lData == null ? "null" : lData.GetType().ToString()) + " instead.");
 				return false;
 			}
 			// Only the RescueMivilin and BossWithNpc modes use collection goals.
-			return smci.GameMode == GameMode.RescueMivilin.ToString() || smci.GameMode == GameMode.BossWithNpc.ToString();
+			return lData.GameMode == GameMode.RescueMivilin.ToString() || lData.GameMode == GameMode.BossWithNpc.ToString();
 		}
 
 		public bool IsRainbowBoosterActive

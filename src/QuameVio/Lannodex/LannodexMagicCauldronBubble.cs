@@ -83,7 +83,7 @@ namespace QuameVio.Lannodex
 
         private void HandleLevelEditorSprites()
         {
-            if ((UnityEngine.Object)m_bubbleArtAnimator.runtimeAnimatorController != (UnityEngine.Object)m_editorAnimController)
+            if (m_bubbleArtAnimator.runtimeAnimatorController != m_editorAnimController)
             {
                 m_bubbleArtAnimator.runtimeAnimatorController = m_editorAnimController;
             }
@@ -221,7 +221,7 @@ namespace QuameVio.Lannodex
             {
                 // The cast expects the stored value to be a boxed bool; any other type stored
                 // under this key throws here.
-                IsCauldronActive = Convert.ToBoolean((bool) value1);
+                IsCauldronActive = (bool) value1;
             }
         }
 

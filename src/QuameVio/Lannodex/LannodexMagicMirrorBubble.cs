@@ -337,13 +337,13 @@ namespace QuameVio.Lannodex
                 }
 
                 var sortingOrder = affectedBubble.bubbleArt.GetComponent<SortingOrder>();
-                if (!(bool) sortingOrder)
+                if (!sortingOrder)
                     sortingOrder = affectedBubble.bubbleArt.AddComponent<SortingOrder>();
                 // Row-major order, e.g. col 3, row 2 on an 8-wide board gives 3 + 2*8 = 19.
                 sortingOrder.sortingOrder = affectedBubble.col + affectedBubble.row*board.colCount;
 
                 var setSortingLayer = affectedBubble.bubbleArt.GetComponent<SetSortingLayer>();
-                if (!(bool) setSortingLayer)
+                if (!setSortingLayer)
                     setSortingLayer = affectedBubble.bubbleArt.AddComponent<SetSortingLayer>();
                 setSortingLayer.sortingLayer = "Board"; //board sorting layer + base board children sorting will take care of exact order
                 rolled = true;
@@ -412,8 +412,6 @@ namespace QuameVio.Lannodex
 
         private BubbleColorMask GetNextColor(BubbleColorMask colorPool)
         {
-            var nextColorMask = BubbleColorMask.None;
-
             List<BubbleColorMask> list = new List<BubbleColorMask>();
             if (colorPool.IsColor(BubbleColorMask.Blue)) list.Add(BubbleColorMask.Blue);
 
@@ -430,9 +428,7 @@ namespace QuameVio.Lannodex
             // Each color in the pool is equally likely; an empty pool throws.
             int pick = UnityEngine.Random.Range(0, list.Count);
 
-            nextColorMask = list[pick];
-
-            return nextColorMask;
+            return list[pick];
         }
 
         IEnumerator CheckInASecond()
@@ -466,7 +462,7 @@ namespace QuameVio.Lannodex
             if (affectedBubble == null) return;
 
             var sortingOrder = affectedBubble.bubbleArt.GetComponent<SortingOrder>();
-            if (!(bool)sortingOrder)
+            if (!sortingOrder)
                 sortingOrder = affectedBubble.bubbleArt.AddComponent<SortingOrder>();
             sortingOrder.sortingOrder = affectedBubble.col + affectedBubble.row * board.colCount;
 

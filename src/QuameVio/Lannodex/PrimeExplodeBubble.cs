@@ -287,7 +287,7 @@ namespace QuameVio.Lannodex
       {
         // The value is cast straight to bool, so saved data holding anything other than a boxed
         // bool throws here.
-        primed = System.Convert.ToBoolean((bool)primedValue);
+        primed = (bool)primedValue;
       }
     }
 

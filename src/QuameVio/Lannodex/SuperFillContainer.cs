@@ -80,7 +80,6 @@ namespace QuameVio.Lannodex
                     SuperFillChanged(1);
                 else
                 {
-                    var fillValue = this.fillValue;
                     SuperFillChanged(fillValue);
                 }
             }

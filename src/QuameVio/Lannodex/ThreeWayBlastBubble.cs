@@ -235,7 +235,7 @@ namespace QuameVio.Lannodex
                     // 3. Pop the bubble
                     if (null != bubbleToPop)
                     {
-                        SchedulePop(bubbleToPop, m_startDelay + ((float)i) * m_intervalDelay);
+                        SchedulePop(bubbleToPop, m_startDelay + i * m_intervalDelay);
                     }
                 }
             }

@@ -155,11 +155,8 @@ namespace QuameVio.Lannodex.Bubbles
         /// </summary>
         void Awake()
         {
-            Animator leftAnimator = Instantiate<Animator>(m_leftArtPrefab, m_leftArtParent.position, m_leftArtParent.rotation, m_leftArtParent);
-            Animator rightAnimator = Instantiate<Animator>(m_rightArtPrefab, m_rightArtParent.position, m_rightArtParent.rotation, m_rightArtParent);
-
-            m_leftAnimator = leftAnimator;
-            m_rightAnimator = rightAnimator;
+            m_leftAnimator = Instantiate<Animator>(m_leftArtPrefab, m_leftArtParent.position, m_leftArtParent.rotation, m_leftArtParent);
+            m_rightAnimator = Instantiate<Animator>(m_rightArtPrefab, m_rightArtParent.position, m_rightArtParent.rotation, m_rightArtParent);
         }
 
         /// <summary>
