@@ -25,7 +25,7 @@ namespace QuameVio.BubbleShooter
 		private bool m_activateBefore = false;
 		private bool m_scheduled;
 		
-		private readonly VectorHex[] neighborIndices = new VectorHex[6];
+		private readonly VectorHex[] neighborIndices = new VectorHex[VectorHex.c_NEIGHBOR_COUNT];
 		
 		/// <summary>
 		/// Makes Activate run only once, even though Pop and Activate call each other.

@@ -189,7 +189,7 @@ namespace QuameVio.BubbleShooter
 		}
 
         /// JiggleEffect ------------------------------------
-        private VectorHex[] neighborIndices = new VectorHex[6]
+        private VectorHex[] neighborIndices = new VectorHex[VectorHex.c_NEIGHBOR_COUNT]
         {
             new VectorHex(), new VectorHex(), new VectorHex(), new VectorHex(), new VectorHex(), new VectorHex()
         };
@@ -720,10 +720,10 @@ namespace QuameVio.BubbleShooter
 
             VectorHex originPosition = VectorHex.FromColumnRowCoordinates(originCol, originRow);
             // Guards the buffer length, because GetNeighborsNonAlloc fills exactly six entries.
-            if(this.neighborIndices == null || this.neighborIndices.Length != 6)
+            if(this.neighborIndices == null || this.neighborIndices.Length != VectorHex.c_NEIGHBOR_COUNT)
             {
                 LogIt.Error(this, "neighborIndices should have Length 6");
-                this.neighborIndices = new VectorHex[6];
+                this.neighborIndices = new VectorHex[VectorHex.c_NEIGHBOR_COUNT];
             }
             VectorHex.GetNeighborsNonAlloc(originPosition, this.neighborIndices);
 

@@ -74,7 +74,7 @@ namespace QuameVio.BubbleShooter
             bubblesToVisit.Add(new BubbleDistance(firstBubble, 0));
             bubblesToVisitHashSet.Add(firstBubble);
 
-            VectorHex[] neighbors = new VectorHex[6];
+            VectorHex[] neighbors = new VectorHex[VectorHex.c_NEIGHBOR_COUNT];
 
             while (bubblesToVisit.Count > 0)
             {

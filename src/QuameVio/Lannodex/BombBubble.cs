@@ -37,16 +37,16 @@ namespace QuameVio.Lannodex
                 m_neighbors = new HashSet<VectorHex>();
             if (m_immediateNeighbors == null)
             {
-                m_immediateNeighbors = new VectorHex[6];
+                m_immediateNeighbors = new VectorHex[VectorHex.c_NEIGHBOR_COUNT];
                 for (var i = 0; i < m_immediateNeighbors.Length; i++)
                     m_immediateNeighbors[i] = new VectorHex();
             }
             if (m_farNeighbors == null)
             {
-                m_farNeighbors = new VectorHex[6][];
+                m_farNeighbors = new VectorHex[VectorHex.c_NEIGHBOR_COUNT][];
                 for (var i = 0; i < m_farNeighbors.Length; i++)
                 {
-                    m_farNeighbors[i] = new VectorHex[6];
+                    m_farNeighbors[i] = new VectorHex[VectorHex.c_NEIGHBOR_COUNT];
                     for (var j = 0; j < VectorHex.c_NEIGHBOR_COUNT; j++)
                         m_farNeighbors[i][j] = new VectorHex();
                 }

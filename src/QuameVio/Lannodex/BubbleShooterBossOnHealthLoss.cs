@@ -320,7 +320,7 @@ namespace QuameVio.Lannodex
             int ranInt = Random.Range(0, 100);
             if(ranInt < counterAttack.coverPercent)
             {
-                CoverBubble cover = GetBubbleInstance(12) as CoverBubble;
+                CoverBubble cover = GetBubbleInstance(BubbleType.CoverBubble) as CoverBubble;
                 if(cover != null)
                 {
                     cover.col = newCounterBubble.col;
@@ -408,7 +408,7 @@ namespace QuameVio.Lannodex
 
                     // Rows 12 and below are refused so counters never push bubbles too near the
                     // bottom.
-                    if(foundPosition.row >= 12)
+                    if(foundPosition.row >= BossBubbleShooter.BOTTOM_LINE_FOR_BUBBLES)
                     {
                         LogIt.Log("Found a place below the minimum line for bubbles on board. Cannot place bubbles here.");
                         return null;
@@ -442,7 +442,7 @@ namespace QuameVio.Lannodex
             // Neighbour buffer is allocated once and reused on every call.
             if(m_neighborCheck == null)
             {
-                m_neighborCheck = new VectorHex[6];
+                m_neighborCheck = new VectorHex[VectorHex.c_NEIGHBOR_COUNT];
 
                 for(int n = 0; n < m_neighborCheck.Length; n++)
                 {
@@ -478,7 +478,7 @@ namespace QuameVio.Lannodex
 
             if (randomInt <= 0)
             {
-                IBubble bubble = GetBubbleInstance(1);
+                IBubble bubble = GetBubbleInstance(BubbleType.NormalColored);
                 bubble.bubbleColorMask = BubbleColorMask.BLUE;
 
                 return bubble;
@@ -487,19 +487,19 @@ namespace QuameVio.Lannodex
             randomInt -= counterAttack.chompyWeight;
             if (randomInt <= 0)
             {
-                return GetBubbleInstance(5);
+                return GetBubbleInstance(BubbleType.ChompyBubble);
             }
 
             randomInt -= counterAttack.dragonFlyWeight;
             if (randomInt <= 0)
             {
-                return GetBubbleInstance(11);
+                return GetBubbleInstance(BubbleType.PrimeExplodeBubble);
             }
 
             randomInt -= counterAttack.greenWeight;
             if (randomInt <= 0)
             {
-                IBubble bubble = GetBubbleInstance(1);
+                IBubble bubble = GetBubbleInstance(BubbleType.NormalColored);
                 bubble.bubbleColorMask = BubbleColorMask.GREEN;
 
                 return bubble;
@@ -508,7 +508,7 @@ namespace QuameVio.Lannodex
             randomInt -= counterAttack.purpleWeight;
             if (randomInt <= 0)
             {
-                IBubble bubble = GetBubbleInstance(1);
+                IBubble bubble = GetBubbleInstance(BubbleType.NormalColored);
                 bubble.bubbleColorMask = BubbleColorMask.PURPLE;
 
                 return bubble;
@@ -517,7 +517,7 @@ namespace QuameVio.Lannodex
             randomInt -= counterAttack.redWeight;
             if (randomInt <= 0)
             {
-                IBubble bubble = GetBubbleInstance(1);
+                IBubble bubble = GetBubbleInstance(BubbleType.NormalColored);
                 bubble.bubbleColorMask = BubbleColorMask.RED;
 
                 return bubble;
@@ -526,13 +526,13 @@ namespace QuameVio.Lannodex
             randomInt -= counterAttack.stoneWeight;
             if (randomInt <= 0)
             {
-                return GetBubbleInstance(8);
+                return GetBubbleInstance(BubbleType.StoneBubble);
             }
 
             randomInt -= counterAttack.tealWeight;
             if (randomInt <= 0)
             {
-                IBubble bubble = GetBubbleInstance(1);
+                IBubble bubble = GetBubbleInstance(BubbleType.NormalColored);
                 bubble.bubbleColorMask = BubbleColorMask.TEAL;
 
                 return bubble;
@@ -541,7 +541,7 @@ namespace QuameVio.Lannodex
             randomInt -= counterAttack.yellowWeight;
             if (randomInt <= 0)
             {
-                IBubble bubble = GetBubbleInstance(1);
+                IBubble bubble = GetBubbleInstance(BubbleType.NormalColored);
                 bubble.bubbleColorMask = BubbleColorMask.YELLOW;
 
                 return bubble;

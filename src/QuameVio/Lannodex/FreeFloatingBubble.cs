@@ -53,7 +53,7 @@ namespace QuameVio.Lannodex
 
 		private Animator m_artAnimator;
 
-		private readonly VectorHex[] neighbors = new VectorHex[6];
+		private readonly VectorHex[] neighbors = new VectorHex[VectorHex.c_NEIGHBOR_COUNT];
 		private IBubble anchoringBubble;
 
 		public override void OnSpawn()

@@ -214,7 +214,7 @@ namespace QuameVio.Lannodex
 			var itemGoalDict = new Dictionary<string, ItemGoal>();
 			for (int i = 0; i < lData.bubbles.Count; i++)
 			{
-				if (lData.bubbles[i].bubbleType == 2)
+				if (lData.bubbles[i].bubbleType == BubbleType.ItemBubble)
 				{
 					var bubbleData = lData.bubbles[i].bubbleData;
 					var itemId = ItemBubble.GetItemId(bubbleData);
@@ -251,7 +251,7 @@ namespace QuameVio.Lannodex
 		{
 			for (int i = 0; i < levelDataToInspect.bubbles.Count; i++)
 			{
-				if (levelDataToInspect.bubbles[i].bubbleType == 33)
+				if (levelDataToInspect.bubbles[i].bubbleType == BubbleType.NpcBubble)
 				{
 					var bubbleData = levelDataToInspect.bubbles[i].bubbleData;
 					var npcId = NpcBubble.GetNpcId(bubbleData);
@@ -376,10 +376,10 @@ namespace QuameVio.Lannodex
 			var originHex = VectorHex.FromColumnRowCoordinates(originCol, originRow);
 
 			// GetNeighborsNonAlloc fills this buffer in place, so it must always hold six entries.
-			if (neighborIndices == null || neighborIndices.Length != 6)
+			if (neighborIndices == null || neighborIndices.Length != VectorHex.c_NEIGHBOR_COUNT)
 			{
 				LogIt.Error(this, "neighborIndices should have Length 6");
-				neighborIndices = new VectorHex[6];
+				neighborIndices = new VectorHex[VectorHex.c_NEIGHBOR_COUNT];
 			}
 
 			VectorHex.GetNeighborsNonAlloc(originHex, neighborIndices);
@@ -559,7 +559,7 @@ namespace QuameVio.Lannodex
 		public void ActivateRainbowBubble()
 		{
 			IsRainbowBoosterActive = true;
-			bubbleQueue.ReplaceActiveBubble(6);
+			bubbleQueue.ReplaceActiveBubble(BubbleType.RainbowBubble);
 			bubbleQueue.Reposition();
 			UserLevelStats.boostersUsed_rainbowBubble++;
 		}
@@ -648,14 +648,14 @@ namespace QuameVio.Lannodex
 			// the level is not won while any blocking bubble remains on the board
 			int countAllCells = board.GetAllCellsNonAlloc(ref m_allBubblesForIsGameWonCheck);
 			for(int i=0; i < countAllCells; ++i){
-				if(m_allBubblesForIsGameWonCheck[i].bubbleType == 1 ){
+				if(m_allBubblesForIsGameWonCheck[i].bubbleType == BubbleType.NormalColored ){
 					return false;
-				}else if(m_allBubblesForIsGameWonCheck[i].bubbleType == 12 ){
+				}else if(m_allBubblesForIsGameWonCheck[i].bubbleType == BubbleType.CoverBubble ){
 					return false;
-				}else if(m_allBubblesForIsGameWonCheck[i].bubbleType == 92 ){
+				}else if(m_allBubblesForIsGameWonCheck[i].bubbleType == BubbleType.ButterflyBubble ){
 					return false;
 				}
-				else if(m_allBubblesForIsGameWonCheck[i].bubbleType == 87 ){
+				else if(m_allBubblesForIsGameWonCheck[i].bubbleType == BubbleType.IceBubble ){
 					return false;
 				}else if(m_allBubblesForIsGameWonCheck[i] is GhostBubble ){
 					return false;
@@ -664,10 +664,10 @@ namespace QuameVio.Lannodex
                 {
                     return false;
                 }
-				else if(m_allBubblesForIsGameWonCheck[i].bubbleType == 100 ){
+				else if(m_allBubblesForIsGameWonCheck[i].bubbleType == BubbleType.DuplicatorBubble ){
 					return false;
 				}
-				else if(m_allBubblesForIsGameWonCheck[i].bubbleType == 95 ){
+				else if(m_allBubblesForIsGameWonCheck[i].bubbleType == BubbleType.DoubleColorBubble ){
 					return false;
 				}
 			}

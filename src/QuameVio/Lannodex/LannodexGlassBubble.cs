@@ -25,7 +25,7 @@ namespace QuameVio.Lannodex
       base.OnSpawn();
       if (m_immediateNeighbors == null)
       {
-        m_immediateNeighbors = new VectorHex[6];
+        m_immediateNeighbors = new VectorHex[VectorHex.c_NEIGHBOR_COUNT];
 
         for (int i = 0; i < m_immediateNeighbors.Length; i++)
         {
@@ -76,7 +76,7 @@ namespace QuameVio.Lannodex
       cBubblesDistanceToCheck.Add(new BubbleDistance(firstBubble, 0));
       cBubblesInBothLists.Add(firstBubble);
 
-      VectorHex[] cNeighborIndices = new VectorHex[6];
+      VectorHex[] cNeighborIndices = new VectorHex[VectorHex.c_NEIGHBOR_COUNT];
 
       while (cBubblesDistanceToCheck.Count > 0)
       {

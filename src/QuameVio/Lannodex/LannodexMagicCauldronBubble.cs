@@ -45,7 +45,7 @@ namespace QuameVio.Lannodex
 
         List<GameObject> objectsBehindCloud = new List<GameObject>();
 
-        private VectorHex[] neighborIndices = new VectorHex[6]
+        private VectorHex[] neighborIndices = new VectorHex[VectorHex.c_NEIGHBOR_COUNT]
         {
             default(VectorHex),
             default(VectorHex),
@@ -154,7 +154,7 @@ namespace QuameVio.Lannodex
 
             if (m_immediateNeighbors == null)
             {
-                m_immediateNeighbors = new VectorHex[6]
+                m_immediateNeighbors = new VectorHex[VectorHex.c_NEIGHBOR_COUNT]
                 {
                     default(VectorHex),
                     default(VectorHex),
@@ -167,10 +167,10 @@ namespace QuameVio.Lannodex
 
             if (m_farNeighbors == null)
             {
-                m_farNeighbors = new VectorHex[6][];
+                m_farNeighbors = new VectorHex[VectorHex.c_NEIGHBOR_COUNT][];
                 for (int i = 0; i < m_farNeighbors.Length; i++)
                 {
-                    m_farNeighbors[i] = new VectorHex[6]
+                    m_farNeighbors[i] = new VectorHex[VectorHex.c_NEIGHBOR_COUNT]
                     {
                         default(VectorHex),
                         default(VectorHex),

@@ -219,7 +219,7 @@ namespace QuameVio.Lannodex
         private const string AnimatorSwappingKey = "Swaping";
         private Animator m_artEffectAnimator;
         private bool m_isAnimating;
-        private readonly VectorHex[] neighborIndices = new VectorHex[6];
+        private readonly VectorHex[] neighborIndices = new VectorHex[VectorHex.c_NEIGHBOR_COUNT];
 
         public override void Pop()
         {

@@ -176,7 +176,7 @@ namespace QuameVio.Lannodex.Bubbles
             // A chain of three or more, counting this bubble, is needed before anything pops.
             List<BubbleDistance> connectedBubbles = GetConnectedBubblesWithSameColor(this);
 
-            if (connectedBubbles.Count >= 3)
+            if (connectedBubbles.Count >= MATCH_COUNT)
             {
                 this.m_wasPoppedBy = PopCondition.ActiveBell;
 
@@ -249,7 +249,7 @@ namespace QuameVio.Lannodex.Bubbles
             queue.Add(new BubbleDistance(firstBubble, 0));
             inQueue.Add(firstBubble);
 
-            VectorHex[] neighbors = new VectorHex[6];
+            VectorHex[] neighbors = new VectorHex[VectorHex.c_NEIGHBOR_COUNT];
 
             while (queue.Count > 0)
             {
@@ -265,7 +265,7 @@ namespace QuameVio.Lannodex.Bubbles
 
                 current.bubble.Position.GetNeighborsNonAlloc(neighbors);
 
-                for (int i = 0; i < 6; ++i)
+                for (int i = 0; i < VectorHex.c_NEIGHBOR_COUNT; ++i)
                 {
                     VectorHex neighbor = neighbors[i];
 
