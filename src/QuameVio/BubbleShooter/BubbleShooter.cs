@@ -633,7 +633,7 @@ namespace QuameVio.BubbleShooter
                 v = this.board.GetIndexFromWorldPoint((Vector2)landedBubble.gameObject.transform.position);
                 // When no free cell is found, the bubble on layer 0 at the landing point is
                 // popped, and the landed bubble is placed on top of it anyway.
-                IBubble existingBubble = board.GetCell(v, 0);
+                IBubble existingBubble = board.GetCell(v, (int)BubbleLayer.BUBBLE_LAYER_DEFAULT);
                 if(existingBubble == null)
                 {
 					LogIt.Error(this, "Something went wrong. Couldn't find available index on the board but there was no existingBubble found either.");

@@ -98,7 +98,7 @@ namespace QuameVio.BubbleShooter
                     }
 
                     // 2. Check if there is bubble
-                    IBubble bubbleAtNeighborPosition = board.GetCell(neighborGridPosition.col, neighborGridPosition.row, 0);
+                    IBubble bubbleAtNeighborPosition = board.GetCell(neighborGridPosition.col, neighborGridPosition.row, (int)BubbleLayer.BUBBLE_LAYER_DEFAULT);
                     if (null == bubbleAtNeighborPosition)
                     {
                         continue;

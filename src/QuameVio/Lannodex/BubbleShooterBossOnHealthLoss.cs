@@ -454,7 +454,7 @@ namespace QuameVio.Lannodex
 
             for(int n = 0; n < m_neighborCheck.Length; n++)
             {
-                if(bubbleShooter.board.GetCell(m_neighborCheck[n], 0) != null)
+                if(bubbleShooter.board.GetCell(m_neighborCheck[n], (int)BubbleLayer.BUBBLE_LAYER_DEFAULT) != null)
                 {
                     return true;
                 }

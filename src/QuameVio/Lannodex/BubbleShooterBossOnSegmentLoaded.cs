@@ -105,7 +105,7 @@ namespace QuameVio.Lannodex
 
 		private IBubble ChangeData(FreezeBallBubble foundFreezeBall)
 		{
-			IBubble bubbleFoundUnderneath = bubbleShooter.board.GetCell(foundFreezeBall.col, foundFreezeBall.row, 0);
+			IBubble bubbleFoundUnderneath = bubbleShooter.board.GetCell(foundFreezeBall.col, foundFreezeBall.row, (int)BubbleLayer.BUBBLE_LAYER_DEFAULT);
 			foundFreezeBall.SetToBackLayerForGameplay();
 			bubbleShooter.board.SetCell(foundFreezeBall.col, foundFreezeBall.row, foundFreezeBall, 1);
 			return bubbleFoundUnderneath;
@@ -118,7 +118,7 @@ namespace QuameVio.Lannodex
 		private void ChangeCellLayerForFreezeBall(FreezeBallBubble freezeBallBubble)
 		{
 			bubbleShooter.board.RemoveCell(freezeBallBubble.col, freezeBallBubble.row, 1);
-			bubbleShooter.board.SetCell(freezeBallBubble.col, freezeBallBubble.row, freezeBallBubble, 0);
+			bubbleShooter.board.SetCell(freezeBallBubble.col, freezeBallBubble.row, freezeBallBubble, (int)BubbleLayer.BUBBLE_LAYER_DEFAULT);
 		} // ChangeCellLayerForFreezeBall()
 	} // class BubbleShooterBossOnSegmentLoaded
 } // namespace QuameVio.Lannodex

@@ -85,7 +85,7 @@ namespace QuameVio.Lannodex
 				if (!affectedBubble.isDropped && !affectedBubble.isPopped)
 				{
 					// The covered bubble gets its cell on layer 0 back before it may be popped.
-					board.SetCell(Position, affectedBubble, 0);
+					board.SetCell(Position, affectedBubble, (int)BubbleLayer.BUBBLE_LAYER_DEFAULT);
 					if (m_shouldPopAffectedBubble)
 					{
 						if (!affectedBubble.isPoppable)
@@ -173,11 +173,11 @@ namespace QuameVio.Lannodex
 		{
 			if (affectedBubble == null)
 			{
-				affectedBubble = board.GetCell(Position, 0);
+				affectedBubble = board.GetCell(Position, (int)BubbleLayer.BUBBLE_LAYER_DEFAULT);
 			}
 			board.RemoveCell(Position, 1);
-			board.SetCell(Position, this, 0);
-			m_tempLayer = 0;
+			board.SetCell(Position, this, (int)BubbleLayer.BUBBLE_LAYER_DEFAULT);
+			m_tempLayer = (int)BubbleLayer.BUBBLE_LAYER_DEFAULT;
 			affectedBubble.gameObject.transform.SetParent(board.bubbleContainer);
 			m_bubbleInited = true;
 		}
@@ -216,7 +216,7 @@ namespace QuameVio.Lannodex
 		{
 			// Targets must be plain colored bubbles on layer 0, within hex distance 3, and every
 			// bubble in their cell must be NormalColored.
-			bool valid = landingTarget != null && landingTarget.layer == 0 && landingTarget.bubbleType == BubbleType.NormalColored
+			bool valid = landingTarget != null && landingTarget.layer == (int)BubbleLayer.BUBBLE_LAYER_DEFAULT && landingTarget.bubbleType == BubbleType.NormalColored
 						 && landingTarget.bubbleType != BubbleType.ButterflyBubble
 						 && VectorHex.Distance(Position, landingTarget.Position) <= 3 && !landingTarget.isPopped &&
 						 !landingTarget.isDropped;
@@ -250,23 +250,23 @@ namespace QuameVio.Lannodex
 				LogIt.Error(this, "Should not change position to the same position we are already on.");
 			}
 			// Grab the bubbles and substitute their positions cleanly:
-			board.RemoveCell(Position, 0);
+			board.RemoveCell(Position, (int)BubbleLayer.BUBBLE_LAYER_DEFAULT);
 			if (affectedBubble != null)
 			{
 				affectedBubble.RemoveLock();
-				board.SetCell(Position, affectedBubble, 0);
+				board.SetCell(Position, affectedBubble, (int)BubbleLayer.BUBBLE_LAYER_DEFAULT);
 			}
-			affectedBubble = board.GetCell(targetPosition, 0);
+			affectedBubble = board.GetCell(targetPosition, (int)BubbleLayer.BUBBLE_LAYER_DEFAULT);
 			if (affectedBubble == null || affectedBubble != targetBubble)
 			{
 				LogIt.Error(this, "I converted some code wrong? Board should have a way to remove a bubble directly maybe.");
 			}
-			board.RemoveCell(targetPosition, 0);
+			board.RemoveCell(targetPosition, (int)BubbleLayer.BUBBLE_LAYER_DEFAULT);
 			if (affectedBubble != null)
 			{
 				affectedBubble.gameObject.transform.SetParent(board.bubbleContainer);
 			}
-			board.SetCell(targetPosition, this, 0);
+			board.SetCell(targetPosition, this, (int)BubbleLayer.BUBBLE_LAYER_DEFAULT);
 			if (m_butterflyArtAnimator)
 			{
 				m_butterflyArtAnimator.SetTrigger("Fly");

@@ -196,7 +196,7 @@ namespace QuameVio.Lannodex
 				FreeFloatingBubble searchedBubble = searchedBubbles[i];
 				if (searchedBubble.anchoringBubble != null)
 				{
-					if (board.GetCell(searchedBubble.anchoringBubble.Position, 0) != null ||
+					if (board.GetCell(searchedBubble.anchoringBubble.Position, (int)BubbleLayer.BUBBLE_LAYER_DEFAULT) != null ||
 						board.GetCell(searchedBubble.anchoringBubble.Position, 1) != null)
 					{
 						if (!searchedBubble.anchoringBubble.isScheduledToPop)
@@ -279,10 +279,10 @@ namespace QuameVio.Lannodex
 			}
 
 			// An occupied target gets one wait of liftSpeed to clear, otherwise the lift ends.
-			if (board.GetCell(targetPos, 0) != null || board.GetCell(targetPos, 1) != null)
+			if (board.GetCell(targetPos, (int)BubbleLayer.BUBBLE_LAYER_DEFAULT) != null || board.GetCell(targetPos, 1) != null)
 			{
 				yield return new WaitForSeconds(liftSpeed);
-				if (board.GetCell(targetPos, 0) != null || board.GetCell(targetPos, 1) != null)
+				if (board.GetCell(targetPos, (int)BubbleLayer.BUBBLE_LAYER_DEFAULT) != null || board.GetCell(targetPos, 1) != null)
 				{
 					MivilinBasedUnlock();
 					yield break;

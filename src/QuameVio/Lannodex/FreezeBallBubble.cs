@@ -36,7 +36,7 @@ namespace QuameVio.Lannodex
 			{
 				CastAnimationCompleted(this);
 			}
-			if (bubbleUnderneath != null && bubbleUnderneath.gameObject.activeSelf && board.GetCell(col, row, 0) != bubbleUnderneath)
+			if (bubbleUnderneath != null && bubbleUnderneath.gameObject.activeSelf && board.GetCell(col, row, (int)BubbleLayer.BUBBLE_LAYER_DEFAULT) != bubbleUnderneath)
 			{
 				PoolManager.PoolObject(bubbleUnderneath.gameObject);
 			}

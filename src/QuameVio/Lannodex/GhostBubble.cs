@@ -132,7 +132,7 @@ namespace QuameVio.Lannodex
                 if (AffectedBubble == null)
                 {
                     // Unexpected at this point, but we can recover.
-                    AffectedBubble = board.GetCell(Position, 0);
+                    AffectedBubble = board.GetCell(Position, (int)BubbleLayer.BUBBLE_LAYER_DEFAULT);
 
             		if (AffectedBubble == null) {
             			this.LogError ("GhostBubble at Position " + Position + " could not find an underBubble");
@@ -153,13 +153,13 @@ namespace QuameVio.Lannodex
                     AffectedBubble.collider2d.enabled = false;
                 }
 
-                IBubble cellAtMyPosition = board.GetCell(Position, 0);
+                IBubble cellAtMyPosition = board.GetCell(Position, (int)BubbleLayer.BUBBLE_LAYER_DEFAULT);
                 if (cellAtMyPosition != null)
                 {
                     // The layer 0 cell is cleared while hidden; MakeVisible puts the affected
                     // bubble back into it. Any other bubble found there is popped after 0.65
                     // seconds.
-                    board.RemoveCell(Position, 0);
+                    board.RemoveCell(Position, (int)BubbleLayer.BUBBLE_LAYER_DEFAULT);
                     if (AffectedBubble != null && AffectedBubble != cellAtMyPosition)
                         cellAtMyPosition.SchedulePop(0.65f, false);
 
@@ -184,7 +184,7 @@ namespace QuameVio.Lannodex
                 if (underBubbleToCheck == null)
                 {
                     // We have no AffectedBubble cached, so find the bubble in our spot.
-                    underBubbleToCheck = board.GetCell(Position, 0);
+                    underBubbleToCheck = board.GetCell(Position, (int)BubbleLayer.BUBBLE_LAYER_DEFAULT);
                     if (underBubbleToCheck == null)
                     {
                         this.LogError ("How does the ghost at " + Position + " we not have an AffectedBubble nor an under?");
@@ -203,7 +203,7 @@ namespace QuameVio.Lannodex
             ArtAnimator.SetBool("IsVisible", true);
 
             // Read before the editor check, because the editor also colors from this cell.
-            IBubble underBubble = board.GetCell(Position, 0);
+            IBubble underBubble = board.GetCell(Position, (int)BubbleLayer.BUBBLE_LAYER_DEFAULT);
             if (InLevelEditor)
             {
                 SetColorBasedOn(underBubble);
@@ -225,7 +225,7 @@ namespace QuameVio.Lannodex
                 // Re-enable the collider -- needed to match old bubbles in the board.
                 if (AffectedBubble.collider2d != null)
                     AffectedBubble.collider2d.enabled = true;
-                board.SetCell(Position, AffectedBubble, 0);
+                board.SetCell(Position, AffectedBubble, (int)BubbleLayer.BUBBLE_LAYER_DEFAULT);
             }
             else if (AffectedBubble == null)
             {
@@ -243,7 +243,7 @@ namespace QuameVio.Lannodex
                     underBubble.Pop();
                 }
                 SetColorBasedOn(AffectedBubble);
-                board.SetCell(Position, AffectedBubble, 0);
+                board.SetCell(Position, AffectedBubble, (int)BubbleLayer.BUBBLE_LAYER_DEFAULT);
 
             	// Re-enable the collider -- needed to match old bubbles in the board.
             	if (AffectedBubble.collider2d != null)
@@ -386,7 +386,7 @@ namespace QuameVio.Lannodex
         {
             // Pops both the current layer 0 occupant and the affected bubble if they differ,
             // re-enabling their art first so the pop is visible.
-            IBubble cellAtMyPosition = board.GetCell(Position, 0);
+            IBubble cellAtMyPosition = board.GetCell(Position, (int)BubbleLayer.BUBBLE_LAYER_DEFAULT);
             if (cellAtMyPosition != null)
             {
                 // Turn on prototype render!

@@ -176,7 +176,7 @@ namespace QuameVio.Lannodex
 
     public void OnBubbleActionAfterPoppingAll()
     {
-      layer = 0;
+      layer = (int)BubbleLayer.BUBBLE_LAYER_DEFAULT;
     }
   }
 }

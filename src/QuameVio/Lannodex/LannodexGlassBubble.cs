@@ -99,7 +99,7 @@ namespace QuameVio.Lannodex
             continue;
                         
           // Only layer 0 is checked, so glass on other layers does not carry the chain.
-          IBubble otherBubble = board.GetCell(cellIndex.col, cellIndex.row, 0);
+          IBubble otherBubble = board.GetCell(cellIndex.col, cellIndex.row, (int)BubbleLayer.BUBBLE_LAYER_DEFAULT);
 
           if(otherBubble == null)
             continue;

@@ -128,7 +128,7 @@ namespace QuameVio.Lannodex {
 
         for (int i = 0; i < neighborIndices.Length; i++) {
           LannodexIceBubble n =
-            board.GetCell(neighborIndices[i].col, neighborIndices[i].row, 0) as LannodexIceBubble;
+            board.GetCell(neighborIndices[i].col, neighborIndices[i].row, (int)BubbleLayer.BUBBLE_LAYER_DEFAULT) as LannodexIceBubble;
           if (n !=null) {
             // A neighbour is unmuffled only when this bubble is not muffled.
             if(!Muffle)

@@ -299,7 +299,7 @@ namespace QuameVio.Lannodex
 		{
 			Vector2 local = m_bubbleContainer.InverseTransformPoint(worldPoint);
 			VectorHex[] free = GetIndexFromWorldPoint(worldPoint).GetInRange(2)
-				.Where(p => IsValidGridPosition(p) && GetCell(p, 0) == null)
+				.Where(p => IsValidGridPosition(p) && GetCell(p, (int)BubbleLayer.BUBBLE_LAYER_DEFAULT) == null)
 				.OrderBy(p => (GetLocalPosition(p) - local).sqrMagnitude).ToArray();
 			index = free.Length > 0 ? free[0] : default(VectorHex);
 			return free.Length > 0;

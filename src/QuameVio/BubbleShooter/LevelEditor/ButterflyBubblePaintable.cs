@@ -13,7 +13,7 @@ namespace QuameVio.BubbleShooter.LevelEditor
 		public override void OnClick(LevelEditor levelEditor, VectorHex gridPosition)
 		{
 			Debug.Log("ButterflyBubblePaintable.OnClick(" + levelEditor + ", " + gridPosition + ") is running.");
-			IBubble existing = levelEditor.board.GetCell(gridPosition, 0);
+			IBubble existing = levelEditor.board.GetCell(gridPosition, (int)BubbleLayer.BUBBLE_LAYER_DEFAULT);
 			ColoredBubble coloredBubble = existing as ColoredBubble;
 
 			if (coloredBubble == null)

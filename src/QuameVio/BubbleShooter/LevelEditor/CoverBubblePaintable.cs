@@ -16,7 +16,7 @@ namespace QuameVio.BubbleShooter.LevelEditor
         public override void OnClick(LevelEditor levelEditor, VectorHex gridPosition)
         {
             Debug.Log("CoverBubblePaintable.OnClick(" + levelEditor + ", " + gridPosition + ") is running.");
-            var existingBubble = levelEditor.board.GetCell(gridPosition, 0);
+            var existingBubble = levelEditor.board.GetCell(gridPosition, (int)BubbleLayer.BUBBLE_LAYER_DEFAULT);
             var existingColoredBubble = existingBubble as ColoredBubble;
             if (existingColoredBubble == null)
             {

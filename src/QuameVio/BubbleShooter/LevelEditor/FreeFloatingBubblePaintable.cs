@@ -13,7 +13,7 @@ namespace QuameVio.BubbleShooter.LevelEditor
 		{
 			Debug.Log("FreeFloatingBubblePaintable.OnClick(" + levelEditor + ", " + gridPosition + ") is running.");
 
-			IBubble coveredBubble = levelEditor.board.GetCell( gridPosition, 0 );
+			IBubble coveredBubble = levelEditor.board.GetCell( gridPosition, (int)BubbleLayer.BUBBLE_LAYER_DEFAULT );
 			ColoredBubble coveredColoredBubble = coveredBubble as ColoredBubble;
 			if ( coveredColoredBubble == null )
 			{

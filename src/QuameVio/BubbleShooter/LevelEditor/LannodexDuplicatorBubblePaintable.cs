@@ -19,11 +19,11 @@ namespace QuameVio.BubbleShooter.LevelEditor
         Destroy(existingBubble.gameObject);
       }
 
-      existingBubble = board.GetCell(gridPosition, 0);
+      existingBubble = board.GetCell(gridPosition, (int)BubbleLayer.BUBBLE_LAYER_DEFAULT);
       // If bubble exists on lower layer, remove it
       if (existingBubble != null)
       {
-        board.RemoveCell(gridPosition, 0);
+        board.RemoveCell(gridPosition, (int)BubbleLayer.BUBBLE_LAYER_DEFAULT);
         Destroy(existingBubble.gameObject);
       }
 

@@ -274,7 +274,7 @@ namespace QuameVio.Lannodex.Bubbles
                     // most once.
                     if (this.board.IsValidGridPosition(neighbor) == false) continue;
 
-                    IBubble bubble = this.board.GetCell(neighbor.col, neighbor.row, 0);
+                    IBubble bubble = this.board.GetCell(neighbor.col, neighbor.row, (int)BubbleLayer.BUBBLE_LAYER_DEFAULT);
 
                     if (bubble == null) continue;
                     if (bubble.isPoppable == false) continue;

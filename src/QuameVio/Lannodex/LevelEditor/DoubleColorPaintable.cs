@@ -187,7 +187,7 @@ namespace QuameVio.Lannodex.LevelEditor
 				{
 					// Only the layer-0 bubble is considered; a non-double bubble there is replaced
 					// rather than edited.
-					if (cell.layer == 0)
+					if (cell.layer == (int)BubbleLayer.BUBBLE_LAYER_DEFAULT)
 					{
 						bubble = cell as DoubleColorBubble;
 
