@@ -189,7 +189,7 @@ namespace QuameVio.BubbleShooter
 		}
 
         /// JiggleEffect ------------------------------------
-        private VectorHex[] neighborIndices = new VectorHex[6]
+        private VectorHex[] neighborIndices = new VectorHex[VectorHex.c_NEIGHBOR_COUNT]
         {
             new VectorHex(), new VectorHex(), new VectorHex(), new VectorHex(), new VectorHex(), new VectorHex()
         };
@@ -374,14 +374,14 @@ namespace QuameVio.BubbleShooter
                     int bubbleType = bubbleDataPair.bubbleType;
 		            GameObject bubblePrefab = bubbleDatabase.GetBubblePrefab(bubbleType);
 		            GameObject bubbleGameObject = PoolManager.GetInstance(bubblePrefab);
-		            IBubble bubbles = bubbleGameObject.GetComponent<IBubble>();
+		            IBubble bubble = bubbleGameObject.GetComponent<IBubble>();
 
-		            bubbles.board = board;
-		            bubbles.bubbleType = bubbleType;
+		            bubble.board = board;
+		            bubble.bubbleType = bubbleType;
 
-		            bubbles.Load(bubbleDataPair.bubbleData);
+		            bubble.Load(bubbleDataPair.bubbleData);
 
-                    ColoredBubble coloredBubble = bubbles as ColoredBubble;
+                    ColoredBubble coloredBubble = bubble as ColoredBubble;
 		            // A bubble is recoloured only when a randomizer exists for its randomType.
 		            // Otherwise it keeps the colour from its loaded data.
 		            if (coloredBubble != null && coloredBubble.isRandomizable && colorRandomizers.ContainsKey(coloredBubble.randomType) == true)
@@ -390,7 +390,7 @@ namespace QuameVio.BubbleShooter
 			            coloredBubble.Randomize();
 		            }
 
-		            DoubleColorBubble doubleColorBubble = bubbles as DoubleColorBubble;
+		            DoubleColorBubble doubleColorBubble = bubble as DoubleColorBubble;
 		            if (doubleColorBubble != null)
 		            {
                         if (doubleColorBubble.isRightRandomizable && colorRandomizers.ContainsKey(doubleColorBubble.rightRandomType) == true)
@@ -405,9 +405,9 @@ namespace QuameVio.BubbleShooter
                         doubleColorBubble.Randomize();
 		            }
 
-		            // The cell comes from the col, row and layer that bubbles.Load read from the
+		            // The cell comes from the col, row and layer that bubble.Load read from the
 		            // data.
-		            board.SetCell(bubbles.col, bubbles.row, bubbles, bubbles.layer);
+		            board.SetCell(bubble.col, bubble.row, bubble, bubble.layer);
 	            }
 
             }
@@ -633,7 +633,7 @@ namespace QuameVio.BubbleShooter
                 v = this.board.GetIndexFromWorldPoint((Vector2)landedBubble.gameObject.transform.position);
                 // When no free cell is found, the bubble on layer 0 at the landing point is
                 // popped, and the landed bubble is placed on top of it anyway.
-                IBubble existingBubble = board.GetCell(v, 0);
+                IBubble existingBubble = board.GetCell(v, (int)BubbleLayer.BUBBLE_LAYER_DEFAULT);
                 if(existingBubble == null)
                 {
 					LogIt.Error(this, "Something went wrong. Couldn't find available index on the board but there was no existingBubble found either.");
@@ -720,10 +720,10 @@ namespace QuameVio.BubbleShooter
 
             VectorHex originPosition = VectorHex.FromColumnRowCoordinates(originCol, originRow);
             // Guards the buffer length, because GetNeighborsNonAlloc fills exactly six entries.
-            if(this.neighborIndices == null || this.neighborIndices.Length != 6)
+            if(this.neighborIndices == null || this.neighborIndices.Length != VectorHex.c_NEIGHBOR_COUNT)
             {
                 LogIt.Error(this, "neighborIndices should have Length 6");
-                this.neighborIndices = new VectorHex[6];
+                this.neighborIndices = new VectorHex[VectorHex.c_NEIGHBOR_COUNT];
             }
             VectorHex.GetNeighborsNonAlloc(originPosition, this.neighborIndices);
 

@@ -74,7 +74,7 @@ namespace QuameVio.BubbleShooter
             bubblesToVisit.Add(new BubbleDistance(firstBubble, 0));
             bubblesToVisitHashSet.Add(firstBubble);
 
-            VectorHex[] neighbors = new VectorHex[6];
+            VectorHex[] neighbors = new VectorHex[VectorHex.c_NEIGHBOR_COUNT];
 
             while (bubblesToVisit.Count > 0)
             {
@@ -98,7 +98,7 @@ namespace QuameVio.BubbleShooter
                     }
 
                     // 2. Check if there is bubble
-                    IBubble bubbleAtNeighborPosition = board.GetCell(neighborGridPosition.col, neighborGridPosition.row, 0);
+                    IBubble bubbleAtNeighborPosition = board.GetCell(neighborGridPosition.col, neighborGridPosition.row, (int)BubbleLayer.BUBBLE_LAYER_DEFAULT);
                     if (null == bubbleAtNeighborPosition)
                     {
                         continue;

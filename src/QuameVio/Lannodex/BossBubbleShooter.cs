@@ -81,8 +81,7 @@ namespace QuameVio.Lannodex
 				{
 					// Same value as bossLife; for example with 4 required and 1 dropped this sends
 					// 0.75.
-					float life = bossLife;
-					BossLifeChanged(life);
+					BossLifeChanged(bossLife);
 				}
 			}
 			else if (bubble.bubbleType == BubbleType.NpcBubble)
@@ -94,8 +93,7 @@ namespace QuameVio.Lannodex
 					if (BossLifeChanged != null)
 					{
 						// Dropping a center NPC sends zero life, as one NPC is enough to win.
-						float life = 0;
-						BossLifeChanged(life);
+						BossLifeChanged(0);
 					}
 				}
 			}
@@ -148,7 +146,7 @@ namespace QuameVio.Lannodex
 			// The segment counts as clear only when no freeze balls and no center NPC bubbles are
 			// left on the board.
 			int freezeBallCount = 0;
-			int droppedNpcCount = 0;
+			int centerNpcCount = 0;
 			IBubble[] allBubbles = board.cells;
 			for (int n = 0; n < allBubbles.Length; n++)
 			{
@@ -161,11 +159,11 @@ namespace QuameVio.Lannodex
 					NpcBubble npcBubble = allBubbles[n] as NpcBubble;
 					if (npcBubble != null && npcBubble.isCenter)
 					{
-						droppedNpcCount++;
+						centerNpcCount++;
 					}
 				}
 			}
-			return freezeBallCount <= 0 && droppedNpcCount <= 0;
+			return freezeBallCount <= 0 && centerNpcCount <= 0;
 		}
 
 		public float bossLife
@@ -174,8 +172,7 @@ namespace QuameVio.Lannodex
 			{
 				// No guard for zero health: 0/0 gives NaN and any other count over 0 gives
 				// negative infinity.
-				float life = 1f - (float)m_freezeBallsDropped / (float)m_totalBossHealth;
-				return life;
+				return 1f - (float)m_freezeBallsDropped / m_totalBossHealth;
 			}
 		}
 

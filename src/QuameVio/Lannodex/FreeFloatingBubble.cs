@@ -53,7 +53,7 @@ namespace QuameVio.Lannodex
 
 		private Animator m_artAnimator;
 
-		private readonly VectorHex[] neighbors = new VectorHex[6];
+		private readonly VectorHex[] neighbors = new VectorHex[VectorHex.c_NEIGHBOR_COUNT];
 		private IBubble anchoringBubble;
 
 		public override void OnSpawn()
@@ -196,7 +196,7 @@ namespace QuameVio.Lannodex
 				FreeFloatingBubble searchedBubble = searchedBubbles[i];
 				if (searchedBubble.anchoringBubble != null)
 				{
-					if (board.GetCell(searchedBubble.anchoringBubble.Position, 0) != null ||
+					if (board.GetCell(searchedBubble.anchoringBubble.Position, (int)BubbleLayer.BUBBLE_LAYER_DEFAULT) != null ||
 						board.GetCell(searchedBubble.anchoringBubble.Position, 1) != null)
 					{
 						if (!searchedBubble.anchoringBubble.isScheduledToPop)
@@ -279,10 +279,10 @@ namespace QuameVio.Lannodex
 			}
 
 			// An occupied target gets one wait of liftSpeed to clear, otherwise the lift ends.
-			if (board.GetCell(targetPos, 0) != null || board.GetCell(targetPos, 1) != null)
+			if (board.GetCell(targetPos, (int)BubbleLayer.BUBBLE_LAYER_DEFAULT) != null || board.GetCell(targetPos, 1) != null)
 			{
 				yield return new WaitForSeconds(liftSpeed);
-				if (board.GetCell(targetPos, 0) != null || board.GetCell(targetPos, 1) != null)
+				if (board.GetCell(targetPos, (int)BubbleLayer.BUBBLE_LAYER_DEFAULT) != null || board.GetCell(targetPos, 1) != null)
 				{
 					MivilinBasedUnlock();
 					yield break;
@@ -323,9 +323,9 @@ namespace QuameVio.Lannodex
 			StartCoroutine(LiftSequence());
 		}
 
-		private bool CollisionCheck(VectorHex taregtPos)
+		private bool CollisionCheck(VectorHex targetPos)
 		{
-			IBubble cell = board.GetCell(taregtPos);
+			IBubble cell = board.GetCell(targetPos);
 			if (cell != null)
 			{
 				if (!cell.isScheduledToPop)

@@ -115,14 +115,14 @@ namespace QuameVio.Lannodex
 
 		private void BindToMivilinBoard()
 		{
-			var smc = board as MivilinBoard;
-			if (smc == null)
+			var mivilinBoard = board as MivilinBoard;
+			if (mivilinBoard == null)
 			{
 				Debug.LogError("LannodexBubbleShooter should have a MivilinBoard assigned.");
 			}
 			else
 			{
-				smc.SuperActivated += super.PlaySuperAnim;
+				mivilinBoard.SuperActivated += super.PlaySuperAnim;
 			}
 		}
 
@@ -134,10 +134,10 @@ namespace QuameVio.Lannodex
 
 		private void UnbindFromMivilinBoard()
 		{
-			var smc = board as MivilinBoard;
-			if (smc != null)
+			var mivilinBoard = board as MivilinBoard;
+			if (mivilinBoard != null)
 			{
-				smc.SuperActivated -= super.PlaySuperAnim;
+				mivilinBoard.SuperActivated -= super.PlaySuperAnim;
 			}
 		}
 
@@ -148,11 +148,10 @@ namespace QuameVio.Lannodex
 		public override void Load(ILevelData levelData, int levelIndex, bool testing)
 		{
 			this.levelIndex = levelIndex;
-			var lData = levelData;
-			this.levelData = lData;
-			var smc = board as MivilinBoard;
-			super.LoadSuperStuff(lData, smc);
-			LoadCollectionStuff(lData);
+			this.levelData = levelData;
+			var mivilinBoard = board as MivilinBoard;
+			super.LoadSuperStuff(levelData, mivilinBoard);
+			LoadCollectionStuff(levelData);
 
 			base.Load(levelData, levelIndex, testing);
 		}
@@ -215,7 +214,7 @@ namespace QuameVio.Lannodex
 			var itemGoalDict = new Dictionary<string, ItemGoal>();
 			for (int i = 0; i < lData.bubbles.Count; i++)
 			{
-				if (lData.bubbles[i].bubbleType == 2)
+				if (lData.bubbles[i].bubbleType == BubbleType.ItemBubble)
 				{
 					var bubbleData = lData.bubbles[i].bubbleData;
 					var itemId = ItemBubble.GetItemId(bubbleData);
@@ -252,7 +251,7 @@ namespace QuameVio.Lannodex
 		{
 			for (int i = 0; i < levelDataToInspect.bubbles.Count; i++)
 			{
-				if (levelDataToInspect.bubbles[i].bubbleType == 33)
+				if (levelDataToInspect.bubbles[i].bubbleType == BubbleType.NpcBubble)
 				{
 					var bubbleData = levelDataToInspect.bubbles[i].bubbleData;
 					var npcId = NpcBubble.GetNpcId(bubbleData);
@@ -377,10 +376,10 @@ namespace QuameVio.Lannodex
 			var originHex = VectorHex.FromColumnRowCoordinates(originCol, originRow);
 
 			// GetNeighborsNonAlloc fills this buffer in place, so it must always hold six entries.
-			if (neighborIndices == null || neighborIndices.Length != 6)
+			if (neighborIndices == null || neighborIndices.Length != VectorHex.c_NEIGHBOR_COUNT)
 			{
 				LogIt.Error(this, "neighborIndices should have Length 6");
-				neighborIndices = new VectorHex[6];
+				neighborIndices = new VectorHex[VectorHex.c_NEIGHBOR_COUNT];
 			}
 
 			VectorHex.GetNeighborsNonAlloc(originHex, neighborIndices);
@@ -407,17 +406,17 @@ namespace QuameVio.Lannodex
 				}
 			}
 			//iterate the other hashset and get its neighbors. Get the bubbles from those neighbors and add to the list
-			foreach (var hashNeigbour in neighborsWithAnyBubble)
+			foreach (var neighbourWithBubble in neighborsWithAnyBubble)
 			{
 				// The shared buffer is reused here; that is fine because the first-ring loop has
 				// already finished with it.
-				VectorHex.GetNeighborsNonAlloc(hashNeigbour, neighborIndices);
-				foreach (var col2ndNeighbour in neighborIndices)
+				VectorHex.GetNeighborsNonAlloc(neighbourWithBubble, neighborIndices);
+				foreach (var secondNeighbourHex in neighborIndices)
 				{
-					if (!board.IsValidGridPosition(col2ndNeighbour))
+					if (!board.IsValidGridPosition(secondNeighbourHex))
 						continue;
-					if (col2ndNeighbour.col == originCol && col2ndNeighbour.row == originRow) continue;
-					var bubblesInCell = board.GetCells(col2ndNeighbour);
+					if (secondNeighbourHex.col == originCol && secondNeighbourHex.row == originRow) continue;
+					var bubblesInCell = board.GetCells(secondNeighbourHex);
 					if (bubblesInCell != null && bubblesInCell.Count > 0)
 					{
 						foreach (var bubble in bubblesInCell)
@@ -560,7 +559,7 @@ namespace QuameVio.Lannodex
 		public void ActivateRainbowBubble()
 		{
 			IsRainbowBoosterActive = true;
-			bubbleQueue.ReplaceActiveBubble(6);
+			bubbleQueue.ReplaceActiveBubble(BubbleType.RainbowBubble);
 			bubbleQueue.Reposition();
 			UserLevelStats.boostersUsed_rainbowBubble++;
 		}
@@ -649,14 +648,14 @@ namespace QuameVio.Lannodex
 			// the level is not won while any blocking bubble remains on the board
 			int countAllCells = board.GetAllCellsNonAlloc(ref m_allBubblesForIsGameWonCheck);
 			for(int i=0; i < countAllCells; ++i){
-				if(m_allBubblesForIsGameWonCheck[i].bubbleType == 1 ){
+				if(m_allBubblesForIsGameWonCheck[i].bubbleType == BubbleType.NormalColored ){
 					return false;
-				}else if(m_allBubblesForIsGameWonCheck[i].bubbleType == 12 ){
+				}else if(m_allBubblesForIsGameWonCheck[i].bubbleType == BubbleType.CoverBubble ){
 					return false;
-				}else if(m_allBubblesForIsGameWonCheck[i].bubbleType == 92 ){
+				}else if(m_allBubblesForIsGameWonCheck[i].bubbleType == BubbleType.ButterflyBubble ){
 					return false;
 				}
-				else if(m_allBubblesForIsGameWonCheck[i].bubbleType == 87 ){
+				else if(m_allBubblesForIsGameWonCheck[i].bubbleType == BubbleType.IceBubble ){
 					return false;
 				}else if(m_allBubblesForIsGameWonCheck[i] is GhostBubble ){
 					return false;
@@ -665,10 +664,10 @@ namespace QuameVio.Lannodex
                 {
                     return false;
                 }
-				else if(m_allBubblesForIsGameWonCheck[i].bubbleType == 100 ){
+				else if(m_allBubblesForIsGameWonCheck[i].bubbleType == BubbleType.DuplicatorBubble ){
 					return false;
 				}
-				else if(m_allBubblesForIsGameWonCheck[i].bubbleType == 95 ){
+				else if(m_allBubblesForIsGameWonCheck[i].bubbleType == BubbleType.DoubleColorBubble ){
 					return false;
 				}
 			}
@@ -717,34 +716,33 @@ namespace QuameVio.Lannodex
 
 		protected override IEnumerator WinSequence()
 		{
-			var smc = (board as MivilinBoard);
-			if (smc != null && smc.mivilinAnim != null)
+			var mivilinBoard = (board as MivilinBoard);
+			if (mivilinBoard != null && mivilinBoard.mivilinAnim != null)
 			{
-				smc.mivilinAnim.PlaySuperMivilinAnim("Win", HideMivilin);
+				mivilinBoard.mivilinAnim.PlaySuperMivilinAnim("Win", HideMivilin);
 			}
 			return base.WinSequence();
 		}
 
 		private void HideMivilin()
 		{
-			var smc = (board as MivilinBoard);
-			if (smc != null)
+			var mivilinBoard = (board as MivilinBoard);
+			if (mivilinBoard != null)
 			{
 				// Slides the character off to the left after the win animation ends.
-				smc.mivilinAnim.transform.DOMoveX(-50f, 2f);
+				mivilinBoard.mivilinAnim.transform.DOMoveX(-50f, 2f);
 			}
 		}
 
 		private bool IsCollectionLevel(ILevelData lData)
 		{
-			var smci = lData;
-			if (smci == null)
+			if (lData == null)
 			{
 				Debug.LogError("How did this happen? LannodexBubbleShooter.CheckIsRescueLevel(ILevelData) expected type LannodexLevelData but got type " + (lData == null ? "null" : lData.GetType().ToString()) + " instead.");
 				return false;
 			}
 			// Only the RescueMivilin and BossWithNpc modes use collection goals.
-			return smci.GameMode == GameMode.RescueMivilin.ToString() || smci.GameMode == GameMode.BossWithNpc.ToString();
+			return lData.GameMode == GameMode.RescueMivilin.ToString() || lData.GameMode == GameMode.BossWithNpc.ToString();
 		}
 
 		public bool IsRainbowBoosterActive
