@@ -1198,7 +1198,7 @@ namespace QuameVio.Lannodex
         {
             var popup = m_popupService.GetPopup<LannodexLeaderboardPopup>("LeaderboardPopup");
             popup.FacebookButtonClicked += OnLeaderboardPopupFacebookButtonClicked;
-            popup.CloseEvent += OnLoaderboardPopupCloseClicked;
+            popup.CloseEvent += OnLeaderboardPopupCloseClicked;
             popup.OpenSecondLeaderBoardPopupEvent += HandleOpenLeaderBoardInfoPopupEvent;
             popup.Init(LannodexDynamoDB.Instance);
             m_popupService.OpenAndGoToFrontOfQueue(popup);
@@ -1209,15 +1209,15 @@ namespace QuameVio.Lannodex
             var popup = m_popupService.GetPopup<LannodexLeaderboardPopup>("LeaderboardPopup");
             popup.interactable = false;
 
-            m_facebookLoginFlowController.FinishEvent += OnLoaderboardPopupFacebookLoginFlowFinished;
+            m_facebookLoginFlowController.FinishEvent += OnLeaderboardPopupFacebookLoginFlowFinished;
             m_facebookLoginFlowController.StartFlow();
         }
 
-        private void OnLoaderboardPopupFacebookLoginFlowFinished(FacebookLoginFlowController controller)
+        private void OnLeaderboardPopupFacebookLoginFlowFinished(FacebookLoginFlowController controller)
         {
             // Unsubscribes on finish so the next login flow from another popup does not also run
             // this handler.
-            m_facebookLoginFlowController.FinishEvent -= OnLoaderboardPopupFacebookLoginFlowFinished;
+            m_facebookLoginFlowController.FinishEvent -= OnLeaderboardPopupFacebookLoginFlowFinished;
 
             var popup = m_popupService.GetPopup<LannodexLeaderboardPopup>("LeaderboardPopup");
             popup.interactable = true;
@@ -1234,7 +1234,7 @@ namespace QuameVio.Lannodex
             OpenLeaderboardUserInfoPopup(data);
         }
 
-        private void OnLoaderboardPopupCloseClicked()
+        private void OnLeaderboardPopupCloseClicked()
         {
             CloseLeaderboardPopup();
         }
@@ -1243,7 +1243,7 @@ namespace QuameVio.Lannodex
         {
             var popup = m_popupService.GetPopup<LannodexLeaderboardPopup>("LeaderboardPopup");
             popup.FacebookButtonClicked -= OnLeaderboardPopupFacebookButtonClicked;
-            popup.CloseEvent -= OnLoaderboardPopupCloseClicked;
+            popup.CloseEvent -= OnLeaderboardPopupCloseClicked;
             popup.OpenSecondLeaderBoardPopupEvent -= HandleOpenLeaderBoardInfoPopupEvent;
             m_popupService.ClosePopup(popup);
         }
