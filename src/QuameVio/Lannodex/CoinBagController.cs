@@ -259,10 +259,10 @@ namespace QuameVio.Lannodex
             DateTimeOffset? lastTimeSingleCoinsSpawned = GetLastTimeCoinsSpawned();
             DateTimeOffset now = DateTimeOffset.Now;
             //Out of the total maxPossibleCoinsPerDay, how many have been missed since the last visit?
-            int calcCoinsMissedAwarded = CalculateCoinsToGive(maxPossibleCoinsPerDay, lastTimeSingleCoinsSpawned, now);
+            int missedCoinsToAward = CalculateCoinsToGive(maxPossibleCoinsPerDay, lastTimeSingleCoinsSpawned, now);
 
             //Now that we know the total number of coins to award, turn that total into bag counts along with any extra coins
-            List<int> bagCounts = GetCoinsPerBag(calcCoinsMissedAwarded, model.npcs);
+            List<int> bagCounts = GetCoinsPerBag(missedCoinsToAward, model.npcs);
 
             //Randomly select npcs. Since there is only one bag per npc, the bags will be randomly distributed.
             SwrveHelper.Shuffle(model.npcs);
@@ -490,25 +490,25 @@ namespace QuameVio.Lannodex
 
             TimeSpan timeBetweenCoins = GetTimeBetweenIndividualCoinSpawns(coinsPerDay);
 
-            DateTimeOffset[] dailyCoinOccurences = new DateTimeOffset[coinsPerDay];
+            DateTimeOffset[] dailyCoinOccurrences = new DateTimeOffset[coinsPerDay];
             // The slots start at 00:00:01 on today's local date, so only slots that fall today are
             // counted; days missed before today give nothing.
             DateTimeOffset currentLocalDate = new DateTimeOffset(now.Year, now.Month, now.Day,
                 0, 0, 1, now.Offset);
-            for (int i = 0; i < dailyCoinOccurences.Length; i++)
+            for (int i = 0; i < dailyCoinOccurrences.Length; i++)
             {
                 // Worked example: at 24 coins per day the slots are 00:00:01, 01:00:01, 02:00:01
                 // and so on.
                 TimeSpan timeOffsetSinceStartOfDay = new TimeSpan(i * timeBetweenCoins.Ticks);
-                dailyCoinOccurences[i] = currentLocalDate + timeOffsetSinceStartOfDay;
+                dailyCoinOccurrences[i] = currentLocalDate + timeOffsetSinceStartOfDay;
             }
 
             int singleCoinsMissedAwarded = 0;
-            for (int i = 0; i < dailyCoinOccurences.Length; i++)
+            for (int i = 0; i < dailyCoinOccurrences.Length; i++)
             {
                 //If lastTimeSingleCoinsSpawned was before the time when the coin was supposed to spawn,
                 //but the time to spawn a coin has passed.
-                if (lastTimeSingleCoinsSpawned.Value < dailyCoinOccurences[i] && dailyCoinOccurences[i] <= DateTimeOffset.Now)
+                if (lastTimeSingleCoinsSpawned.Value < dailyCoinOccurrences[i] && dailyCoinOccurrences[i] <= DateTimeOffset.Now)
                 {
                     singleCoinsMissedAwarded++;
                 }
@@ -676,17 +676,16 @@ namespace QuameVio.Lannodex
                 return;
             }
 
-            // Despite the variable name, this holds the bag id, which is the hash of the CoinBag
-            // set in SpawnBag and SpawnBagCoins.
-            int coinsInBag = coin.BagId;
-            if(coinsInBag == 0)
+            // The bag id is the hash of the CoinBag set in SpawnBag and SpawnBagCoins.
+            int bagId = coin.BagId;
+            if(bagId == 0)
             {
                 LogIt.Error(this, "Unlikely that bag hash is zero.");
             }
             int coinValueOfBag;
 
             //The whole bag's coins are added when its first coin reaches the HUD.
-            if (CoinCountByBagId.TryGetValue(coinsInBag, out coinValueOfBag))
+            if (CoinCountByBagId.TryGetValue(bagId, out coinValueOfBag))
             {
                 if(m_inventory == null)
                 {
@@ -705,7 +704,7 @@ namespace QuameVio.Lannodex
                     }
                 }
 
-                CoinCountByBagId.Remove(coinsInBag);
+                CoinCountByBagId.Remove(bagId);
             }
             //Don't care if it wasn't in the dictionary. May not have been initted by the child bag object (couldn't find the key) but still need to remove the coin from the scene.
             PoolManager.PoolObject(coin);
@@ -793,10 +792,10 @@ namespace QuameVio.Lannodex
                 return;
             }
 
-            GameObject scrumped = bag.gameObject;
+            GameObject bagObject = bag.gameObject;
             // The object is destroyed only after 60 seconds, which leaves time for the bag's away
             // animation.
-            Destroy(scrumped, 60f);
+            Destroy(bagObject, 60f);
 
             if (!_mCoinBags.Remove(bag))
             {
@@ -902,10 +901,10 @@ namespace QuameVio.Lannodex
             coinObject.transform.localScale = new Vector3(1f, 1f, 1f);
 
             //Put the canvas on top of whatever it is parented to
-            Canvas parentOfCoinObject = coinObject.GetComponentInChildren<Canvas>();
-            if (parentOfCoinObject != null)
+            Canvas coinCanvas = coinObject.GetComponentInChildren<Canvas>();
+            if (coinCanvas != null)
             {
-                parentOfCoinObject.overrideSorting = true;
+                coinCanvas.overrideSorting = true;
             }
 
             // The coin value is not passed here; it is looked up by bagId when the coin arrives at
@@ -921,8 +920,8 @@ namespace QuameVio.Lannodex
             //Remove the bags that are in the npc placemats.
             for (int i = _mCoinBags.Count - 1; i >= 0; i--)
             {
-                GameObject scrumped = _mCoinBags[i].gameObject;
-                Destroy(scrumped);
+                GameObject bagObject = _mCoinBags[i].gameObject;
+                Destroy(bagObject);
             }
             _mCoinBags.Clear();
 
