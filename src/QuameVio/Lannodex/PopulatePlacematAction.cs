@@ -20,18 +20,18 @@ namespace QuameVio.Lannodex {
 		public override void OnEnter()
 		{
 			// The count is taken before base.OnEnter so changes made during setup are caught too.
-			int initialCountNPC = CoinBagController.GetBagCount(saveService.playerData.placematPositions.npcs);
+			int initialBagCount = CoinBagController.GetBagCount(saveService.playerData.placematPositions.npcs);
 
-			var updatedCountNPC = CoinBagController.GetBagCount(saveService.playerData.placematPositions.npcs);
-			if (updatedCountNPC < initialCountNPC) {
-				LogIt.Error (this, "PopulatePlacematAction dropped bag count from " + initialCountNPC + " to " + updatedCountNPC);
+			var updatedBagCount = CoinBagController.GetBagCount(saveService.playerData.placematPositions.npcs);
+			if (updatedBagCount < initialBagCount) {
+				LogIt.Error (this, "PopulatePlacematAction dropped bag count from " + initialBagCount + " to " + updatedBagCount);
 			}
 
 			base.OnEnter();
 
-			updatedCountNPC = CoinBagController.GetBagCount(saveService.playerData.placematPositions.npcs);
-			if (updatedCountNPC < initialCountNPC) {
-				LogIt.Error (this, "PopulatePlacematAction dropped bag count from " + initialCountNPC + " to " + updatedCountNPC);
+			updatedBagCount = CoinBagController.GetBagCount(saveService.playerData.placematPositions.npcs);
+			if (updatedBagCount < initialBagCount) {
+				LogIt.Error (this, "PopulatePlacematAction dropped bag count from " + initialBagCount + " to " + updatedBagCount);
 			}
 
 			// Repositioning stops before the model is replaced.
@@ -42,17 +42,17 @@ namespace QuameVio.Lannodex {
 			//Get the current saved positions of the placemat
 			m_savedModel = saveService.playerData.placematPositions;
 
-			updatedCountNPC = CoinBagController.GetBagCount(m_savedModel.npcs);
-			if (updatedCountNPC < initialCountNPC) {
-				LogIt.Error (this, "PopulatePlacematAction dropped bag count from " + initialCountNPC + " to " + updatedCountNPC);
+			updatedBagCount = CoinBagController.GetBagCount(m_savedModel.npcs);
+			if (updatedBagCount < initialBagCount) {
+				LogIt.Error (this, "PopulatePlacematAction dropped bag count from " + initialBagCount + " to " + updatedBagCount);
 			}
 
 			// Only logs npcs with empty ids; the model is returned unchanged.
 			m_savedModel = ValidateSavedModel (m_savedModel);
 
-			updatedCountNPC = CoinBagController.GetBagCount(m_savedModel.npcs);
-			if (updatedCountNPC < initialCountNPC) {
-				LogIt.Error (this, "PopulatePlacematAction dropped bag count from " + initialCountNPC + " to " + updatedCountNPC);
+			updatedBagCount = CoinBagController.GetBagCount(m_savedModel.npcs);
+			if (updatedBagCount < initialBagCount) {
+				LogIt.Error (this, "PopulatePlacematAction dropped bag count from " + initialBagCount + " to " + updatedBagCount);
 			}
 
 
@@ -61,9 +61,9 @@ namespace QuameVio.Lannodex {
 			//Ensure that all locked/unlocked lannodex are populated
 			AddMissingLannodex ();
 
-			updatedCountNPC = CoinBagController.GetBagCount(m_savedModel.npcs);
-			if (updatedCountNPC < initialCountNPC) {
-				LogIt.Error (this, "PopulatePlacematAction dropped bag count from " + initialCountNPC + " to " + updatedCountNPC);
+			updatedBagCount = CoinBagController.GetBagCount(m_savedModel.npcs);
+			if (updatedBagCount < initialBagCount) {
+				LogIt.Error (this, "PopulatePlacematAction dropped bag count from " + initialBagCount + " to " + updatedBagCount);
 			}
 
 
@@ -73,32 +73,32 @@ namespace QuameVio.Lannodex {
 			// waiting mivilin; removing it last keeps it off the map until it is awarded.
 			RemoveNpcNotYetAwarded ();
 
-			updatedCountNPC = CoinBagController.GetBagCount(m_savedModel.npcs);
-			if (updatedCountNPC < initialCountNPC) {
-				LogIt.Error (this, "PopulatePlacematAction dropped bag count from " + initialCountNPC + " to " + updatedCountNPC);
+			updatedBagCount = CoinBagController.GetBagCount(m_savedModel.npcs);
+			if (updatedBagCount < initialBagCount) {
+				LogIt.Error (this, "PopulatePlacematAction dropped bag count from " + initialBagCount + " to " + updatedBagCount);
 			}
 
 			// The saved model object itself is handed over, so edits made here also reach the save
 			// data in memory.
 			placematPresenter.Model = m_savedModel;
 
-			updatedCountNPC = CoinBagController.GetBagCount(m_savedModel.npcs);
-			if (updatedCountNPC < initialCountNPC) {
-				LogIt.Error (this, "PopulatePlacematAction dropped bag count from " + initialCountNPC + " to " + updatedCountNPC);
+			updatedBagCount = CoinBagController.GetBagCount(m_savedModel.npcs);
+			if (updatedBagCount < initialBagCount) {
+				LogIt.Error (this, "PopulatePlacematAction dropped bag count from " + initialBagCount + " to " + updatedBagCount);
 			}
 
 			placematPresenter.Touch();
 
-			updatedCountNPC = CoinBagController.GetBagCount(m_savedModel.npcs);
-			if (updatedCountNPC < initialCountNPC) {
-				LogIt.Error (this, "PopulatePlacematAction dropped bag count from " + initialCountNPC + " to " + updatedCountNPC);
+			updatedBagCount = CoinBagController.GetBagCount(m_savedModel.npcs);
+			if (updatedBagCount < initialBagCount) {
+				LogIt.Error (this, "PopulatePlacematAction dropped bag count from " + initialBagCount + " to " + updatedBagCount);
 			}
 
 			Finish ();
 
-			updatedCountNPC = CoinBagController.GetBagCount(m_savedModel.npcs);
-			if (updatedCountNPC < initialCountNPC) {
-				LogIt.Error (this, "PopulatePlacematAction dropped bag count from " + initialCountNPC + " to " + updatedCountNPC);
+			updatedBagCount = CoinBagController.GetBagCount(m_savedModel.npcs);
+			if (updatedBagCount < initialBagCount) {
+				LogIt.Error (this, "PopulatePlacematAction dropped bag count from " + initialBagCount + " to " + updatedBagCount);
 			}
 		}
 
@@ -123,21 +123,21 @@ namespace QuameVio.Lannodex {
 		}
 
 
-		PlacematModel ValidateSavedModel(PlacematModel m_savedModel){
+		PlacematModel ValidateSavedModel(PlacematModel savedModel){
 			if (m_tempNpcPlacematDatas == null) {
 				m_tempNpcPlacematDatas = new List<NpcPlacematData> ();
 			} else {
 				m_tempNpcPlacematDatas.Clear ();
 			}
 
-			if (m_savedModel.npcs != null) {
-				for (int i = 0; i < m_savedModel.npcs.Length; i++) {
-					if (string.IsNullOrEmpty (m_savedModel.npcs [i].npcId)) {
+			if (savedModel.npcs != null) {
+				for (int i = 0; i < savedModel.npcs.Length; i++) {
+					if (string.IsNullOrEmpty (savedModel.npcs [i].npcId)) {
 						LogIt.Error ("PlacematPopulateAction", "m_savedModel has a null or empty npcsId.");
 					}
 				}
 			}
-			return m_savedModel;
+			return savedModel;
 		}
 
 		/// <summary>
@@ -188,23 +188,23 @@ namespace QuameVio.Lannodex {
 		/// Appends one npc by copying into a new array one slot longer.
 		/// </summary>
 		void AddToModel(string idToAdd){
-			int refoundingIssueInitialCount = CoinBagController.GetBagCount(m_savedModel.npcs);
-			int refoundCount = 0;
+			int initialBagCount = CoinBagController.GetBagCount(m_savedModel.npcs);
+			int bagCount = 0;
 
 			NpcPlacematData[] newArray = null;
 			if (m_savedModel.npcs != null) {
 				newArray = new NpcPlacematData[m_savedModel.npcs.Length + 1];
 				m_savedModel.npcs.CopyTo (newArray, 0);
 
-				refoundCount = CoinBagController.GetBagCount(newArray);
-				if (refoundCount < refoundingIssueInitialCount) {
+				bagCount = CoinBagController.GetBagCount(newArray);
+				if (bagCount < initialBagCount) {
 					LogIt.Error (this, "Losing bags");
 				}
 			} else {
 				newArray = new NpcPlacematData[1];
 
-				refoundCount = CoinBagController.GetBagCount(newArray);
-				if (refoundCount < refoundingIssueInitialCount) {
+				bagCount = CoinBagController.GetBagCount(newArray);
+				if (bagCount < initialBagCount) {
 					LogIt.Error (this, "Losing bags");
 				}
 			}
@@ -228,15 +228,15 @@ namespace QuameVio.Lannodex {
 			// toUnlockData is dereferenced without a check, so the id must exist in mivilinDatabase.
 			newArray[newArray.Length - 1] = new NpcPlacematData (idToAdd, idToAdd, toUnlockData.npcType == NpcType.MIVILIN, placematPoint, placematLocation);
 
-			refoundCount = CoinBagController.GetBagCount(newArray);
-			if (refoundCount < refoundingIssueInitialCount) {
+			bagCount = CoinBagController.GetBagCount(newArray);
+			if (bagCount < initialBagCount) {
 				LogIt.Error (this, "Losing bags");
 			}
 
 			m_savedModel.npcs = newArray;
 
-			refoundCount = CoinBagController.GetBagCount(m_savedModel.npcs);
-			if (refoundCount < refoundingIssueInitialCount) {
+			bagCount = CoinBagController.GetBagCount(m_savedModel.npcs);
+			if (bagCount < initialBagCount) {
 				LogIt.Error (this, "Losing bags");
 			}
 		}
