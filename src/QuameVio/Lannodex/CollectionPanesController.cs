@@ -318,7 +318,7 @@ namespace QuameVio.Lannodex
             RefreshLocationsBadge();
         }
 
-        #region oPenCloseLogic
+        #region openCloseLogic
 
         private void OpenPane()
         {
@@ -756,9 +756,9 @@ namespace QuameVio.Lannodex
                     float remainingEaseInTime = (2f / 3f) * totalTime;
                     // Shrink progress is measured from the end of the grow phase, so it runs from
                     // 0 to 1 over the remaining two thirds.
-                    float minusEaseOutTimeElapsedTime = elapsedTime - ((1f / 3f) * totalTime);
+                    float easeInElapsedTime = elapsedTime - ((1f / 3f) * totalTime);
 
-                    float easeInSizingPercentage = Interpolate.EaseInQuad(0, 1, minusEaseOutTimeElapsedTime, remainingEaseInTime);
+                    float easeInSizingPercentage = Interpolate.EaseInQuad(0, 1, easeInElapsedTime, remainingEaseInTime);
 
                     animInstance.transform.localScale = Vector3.Lerp(maxScale, targetScale, easeInSizingPercentage);
                 }
