@@ -212,11 +212,9 @@ namespace QuameVio.Lannodex
 			}
 			for (int i = 0; i < Model.npcs.Length; i++)
 			{
-				var model = Model;
-				if (model.npcs[i].npcId == npcId)
+				if (Model.npcs[i].npcId == npcId)
 				{
-					var model1 = Model;
-					if (model1.npcs[i].location == location)
+					if (Model.npcs[i].location == location)
 					{
 						return true;
 					}
@@ -524,13 +522,13 @@ namespace QuameVio.Lannodex
 			return npcPlacematDataList.ToArray();
 		}
 
-		private void ValidateModel(PlacematModel m_model)
+		private void ValidateModel(PlacematModel model)
 		{
-			if (m_model.npcs != null)
+			if (model.npcs != null)
 			{
-				for (int i = 0; i < m_model.npcs.Length; i++)
+				for (int i = 0; i < model.npcs.Length; i++)
 				{
-					if (string.IsNullOrEmpty(m_model.npcs[i].npcId))
+					if (string.IsNullOrEmpty(model.npcs[i].npcId))
 					{
 						LogIt.Error("PlacematPresenter", "Recieved null or empty npcId in the model");
 					}
@@ -761,7 +759,7 @@ namespace QuameVio.Lannodex
 				return null;
 			}
 
-			npc = (PlacematNpc)Instantiate(view.placematNpcPrefab, view.npcsParent);
+			npc = Instantiate(view.placematNpcPrefab, view.npcsParent);
 			npc.npcId = npcPlacematData.npcId;
 			npc.uniqueNpcId = npcPlacematData.uniqueNpcId;
 			npc.transform.localScale = Vector3.one;
@@ -801,13 +799,11 @@ namespace QuameVio.Lannodex
 			}
 			for (int i = 0; i < Model.npcs.Length; i++)
 			{
-				var model = Model;
-				if (model.npcs[i].uniqueNpcId == uniqueNpcId)
+				if (Model.npcs[i].uniqueNpcId == uniqueNpcId)
 				{
-					var model1 = Model;
 					// An NPC carrying a coin bag has it tapped before it moves, so the pending
 					// coins are collected.
-					if (model1.npcs[i].HasCoinBag)
+					if (Model.npcs[i].HasCoinBag)
 					{
 						for (int placematNpcCounter = 0; placematNpcCounter < placematNpcs.Length; placematNpcCounter++)
 						{
@@ -833,10 +829,8 @@ namespace QuameVio.Lannodex
 							}
 						}
 					}
-					var model2 = Model;
-					model2.npcs[i].location = location;
-					var model3 = Model;
-					model3.npcs[i].matPosition = anchoredPosVector2;
+					Model.npcs[i].location = location;
+					Model.npcs[i].matPosition = anchoredPosVector2;
 					if (!m_tempModelSet)
 					{
 						saveService.playerData.placematPositions = Model;													// Updating placemat data to save data
@@ -935,8 +929,7 @@ namespace QuameVio.Lannodex
 		{
 			for (int i = 0; i < Model.npcs.Length; i++)
 			{
-				var model = Model;
-				if (model.npcs[i].uniqueNpcId == uniqueNpcId)
+				if (Model.npcs[i].uniqueNpcId == uniqueNpcId)
 				{
 					anchoredPosition = ClampToPlacemat(anchoredPosition);
 
@@ -948,8 +941,7 @@ namespace QuameVio.Lannodex
 						anchoredPosition = Vector2.zero;
 					}
 
-					var model1 = Model;
-					model1.npcs[i].matPosition = anchoredPosition;
+					Model.npcs[i].matPosition = anchoredPosition;
 					return;
 				}
 			}
@@ -974,11 +966,9 @@ namespace QuameVio.Lannodex
 			Vector2? rootMatPosition = null;
 			for (int i = 0; i < Model.npcs.Length; i++)
 			{
-				var model = Model;
-				if (model.npcs[i].uniqueNpcId == rootNpcId)
+				if (Model.npcs[i].uniqueNpcId == rootNpcId)
 				{
-					var model1 = Model;
-					rootMatPosition = model1.npcs[i].matPosition;
+					rootMatPosition = Model.npcs[i].matPosition;
 					break;
 				}
 			}
@@ -995,19 +985,16 @@ namespace QuameVio.Lannodex
 				{
 					continue;
 				}
-				var model = Model;
-				if (model.npcs[i].uniqueNpcId == rootNpcId || !string.IsNullOrEmpty(stationaryNpcId) && stationaryNpcId == Model.npcs[i].uniqueNpcId)
+				if (Model.npcs[i].uniqueNpcId == rootNpcId || !string.IsNullOrEmpty(stationaryNpcId) && stationaryNpcId == Model.npcs[i].uniqueNpcId)
 				{
 					continue;
 				}
-				var model1 = Model;
-				Vector2 npcMatPos = model1.npcs[i].matPosition;
+				Vector2 npcMatPos = Model.npcs[i].matPosition;
 				float ellipseParameter = EllipseParameter(npcMatPos, rootNpcCenter);
 				if (ellipseParameter < 1)
 				{
 					//newMatPosition: For m_matPosition to exist outside the ellipse
-					var model2 = Model;
-					Vector2 outwards = model2.npcs[i].matPosition - rootNpcCenter;
+					Vector2 outwards = Model.npcs[i].matPosition - rootNpcCenter;
 					if (outwards == Vector2.zero)
 					{
 						outwards = VectorHelper.GetNonZeroVector2();
@@ -1024,9 +1011,8 @@ namespace QuameVio.Lannodex
 					// 281.25 or 206.25 units from the root.
 					float axesProduct = Mathf.Sqrt(1 / sumOfSquares);
 					Vector2 idealEllipsePoint = rootNpcCenter + 1.25f * axesProduct * outwards.normalized;
-					var model3 = Model;
 					//If the current point is not an equilibrium, we will lerp it towards the ideal point to create movement.
-					Vector2 newMatPosition = Vector2.Lerp(model3.npcs[i].matPosition, idealEllipsePoint, lerpConstant * Time.deltaTime);
+					Vector2 newMatPosition = Vector2.Lerp(Model.npcs[i].matPosition, idealEllipsePoint, lerpConstant * Time.deltaTime);
 					newMatPosition = ClampToPlacemat(newMatPosition);
 
 					//Artificially increase the y delta to 0.25f in order to have the character drop off the trunk of the other character
@@ -1052,8 +1038,7 @@ namespace QuameVio.Lannodex
 							newMatPosition = Vector2.zero;
 						}
 
-						var model4 = Model;
-						model4.npcs[i].matPosition = newMatPosition;
+						Model.npcs[i].matPosition = newMatPosition;
 						changed = true;
 					}
 				}
