@@ -95,11 +95,11 @@ public class CollectionNpcGraphicLoader
             loadedCallback(null);
             yield break;
         }
-        ResourceRequest loadAnimRequest = Resources.LoadAsync<CollectNpcGraphicController>(path);
+        ResourceRequest loadGraphicRequest = Resources.LoadAsync<CollectNpcGraphicController>(path);
 
-        yield return loadAnimRequest;
+        yield return loadGraphicRequest;
 
-        CollectNpcGraphicController loadedPrefab = loadAnimRequest.asset as CollectNpcGraphicController;
+        CollectNpcGraphicController loadedPrefab = loadGraphicRequest.asset as CollectNpcGraphicController;
         if (loadedPrefab == null)
         {
             LogIt.Error("CollectionNpcGraphicLoader", "null loadedPrefab : " + npcId);

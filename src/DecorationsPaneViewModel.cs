@@ -255,17 +255,17 @@ public class DecorationsPaneViewModel : BaseViewModel, IDecorationsPaneViewModel
     /// </summary>
     private void AddNpcToModel(DecorationItemData itemData, bool isShowingFtue)
     {
-        PlacematModel npcPlaceMentData = LannodexSaveService.Instance.playerData.placematPositions;
+        PlacematModel placematModel = LannodexSaveService.Instance.playerData.placematPositions;
         NpcPlacematData[] npcs = null;
-        if (npcPlaceMentData.npcs == null)
+        if (placematModel.npcs == null)
         {
             // With no array yet, the single empty slot is overwritten below.
             npcs = new[] { new NpcPlacematData() };
         }
         else
         {
-            npcs = new NpcPlacematData[npcPlaceMentData.npcs.Length + 1];
-            npcPlaceMentData.npcs.CopyTo(npcs, 0);
+            npcs = new NpcPlacematData[placematModel.npcs.Length + 1];
+            placematModel.npcs.CopyTo(npcs, 0);
         }
 
         MivilinDb.TryGetData(itemData.decorationId, out MivilinData decorationdata);
@@ -277,8 +277,8 @@ public class DecorationsPaneViewModel : BaseViewModel, IDecorationsPaneViewModel
 
         npcs[npcs.Length-1] = new NpcPlacematData(uniqueId,decorationdata.mivilinId,
                                                          decorationdata.npcType == NpcType.MIVILIN, Vector2.zero, newLocation);
-        npcPlaceMentData.npcs = npcs;
-        LannodexSaveService.Instance.playerData.placematPositions = npcPlaceMentData;
+        placematModel.npcs = npcs;
+        LannodexSaveService.Instance.playerData.placematPositions = placematModel;
         LannodexSaveService.Instance.Save();
 
         // Runs after the save, so the presenter sees the new entry.

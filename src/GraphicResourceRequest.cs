@@ -3,7 +3,7 @@ using QuameVio.Lannodex;
 
 /// <summary>
 /// Yield instruction that stays pending until the loader hands back the created graphic instance,
-/// which then becomes available through npcGraphicLoader.
+/// which then becomes available through npcGraphic.
 /// </summary>
 public class GraphicResourceRequest : CustomYieldInstruction
 {
@@ -17,9 +17,9 @@ public class GraphicResourceRequest : CustomYieldInstruction
         }
     }
     
-    public CollectNpcGraphicController npcGraphicLoader { get; private set; }
+    public CollectNpcGraphicController npcGraphic { get; private set; }
 
-    private CollectionNpcGraphicLoader _graphicLoaderLoader;
+    private CollectionNpcGraphicLoader _graphicLoader;
     private bool m_keepWaiting;
 
     #endregion
@@ -31,8 +31,8 @@ public class GraphicResourceRequest : CustomYieldInstruction
         // Set before requesting, since the loader may call back synchronously and clear it
         // straight away.
         m_keepWaiting = true;
-        _graphicLoaderLoader = collectionNpcGraphicLoader;
-        _graphicLoaderLoader.GetGraphicInstance(npcId, npcAnimationData, HandleAnimLoaded, null);
+        _graphicLoader = collectionNpcGraphicLoader;
+        _graphicLoader.GetGraphicInstance(npcId, npcAnimationData, HandleAnimLoaded, null);
     }
 
     /// <summary>
@@ -41,8 +41,8 @@ public class GraphicResourceRequest : CustomYieldInstruction
     public GraphicResourceRequest(CollectionNpcGraphicLoader collectionNpcGraphicLoader, string npcId, CollectionNpcAnimationData npcAnimationData, Transform parent)
     {
         m_keepWaiting = true;
-        _graphicLoaderLoader = collectionNpcGraphicLoader;
-        _graphicLoaderLoader.GetGraphicInstance(npcId, npcAnimationData, HandleAnimLoaded, parent);
+        _graphicLoader = collectionNpcGraphicLoader;
+        _graphicLoader.GetGraphicInstance(npcId, npcAnimationData, HandleAnimLoaded, parent);
     }
 
     #endregion
@@ -51,7 +51,7 @@ public class GraphicResourceRequest : CustomYieldInstruction
 
     private void HandleAnimLoaded(CollectNpcGraphicController instance)
     {
-        npcGraphicLoader = instance;
+        npcGraphic = instance;
         m_keepWaiting = false;
     }
 

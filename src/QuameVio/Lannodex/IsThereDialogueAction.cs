@@ -29,9 +29,8 @@ namespace QuameVio.Lannodex {
 			} else {
 				MissionInfo missionJustEnding = missionService.GetMissionJustEnding();
 				if (missionJustEnding != null && !string.IsNullOrEmpty(missionJustEnding.dialogueIdOnComplete)) {
-					// The comparison uses unlocksMivilinId, not missionGiverMivilinId, despite the
-					// local's name.
-					string missionGiverNpcId = missionJustEnding.unlocksMivilinId;
+					// The comparison uses unlocksMivilinId, not missionGiverMivilinId.
+					string unlockedMivilinId = missionJustEnding.unlocksMivilinId;
 
 					if (saveService == null) {
 						LogIt.Error ("IsThereDialogueAction", "null SaveService");
@@ -41,10 +40,10 @@ namespace QuameVio.Lannodex {
 						LogIt.Error ("IsThereDialogueAction", "null cinematicDatabase");
 					} else {
 
-						string missionGiverInWaitingListId = saveService.playerData.missionNpcNotYetAwarded;
+						string missionNpcInWaitingListId = saveService.playerData.missionNpcNotYetAwarded;
 						// An empty waiting id never matches, so with no mivilin waiting there is no
 						// dialogue even when the mission defines one.
-						if (!string.IsNullOrEmpty(missionGiverInWaitingListId) && missionGiverInWaitingListId == missionGiverNpcId) {
+						if (!string.IsNullOrEmpty(missionNpcInWaitingListId) && missionNpcInWaitingListId == unlockedMivilinId) {
 							//There's a dialogue triggered by the current mission
 							CinematicData dialogueToPlayForLevelCompletion = 
 								cinematicDatabase.GetCinematicData(missionJustEnding.dialogueIdOnComplete);

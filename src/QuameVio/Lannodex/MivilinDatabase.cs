@@ -376,8 +376,8 @@ namespace QuameVio.Lannodex
 
 				// A zero-based level index becomes a completed-level number. For example, index 4
 				// becomes 5.
-				var npcCount = data.highestLevelCompletedIndex + 1;
-				var collectedNpcIdsViaLevelCompletion = GetCollectedNpcIds(npcCount, data.missionNpcNotYetAwarded);
+				var completedLevelNumber = data.highestLevelCompletedIndex + 1;
+				var collectedNpcIdsViaLevelCompletion = GetCollectedNpcIds(completedLevelNumber, data.missionNpcNotYetAwarded);
 				if (collectedNpcIdsViaLevelCompletion == null)
 				{
 					LogIt.Error("MivilinDatabase", "null collectedNpcIdsViaLevelCompletion");

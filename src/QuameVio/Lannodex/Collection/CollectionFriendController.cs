@@ -105,7 +105,7 @@ namespace QuameVio.Lannodex.Collection {
 		}
 		
 		
-		private void HandleLoadPlayerCallback(bool success, bool value2, bool value3, LannodexPlayerData data) {
+		private void HandleLoadPlayerCallback(bool success, bool notFound, bool isCorrupted, LannodexPlayerData data) {
 			
 			// On failure the loading indicator is left visible and no placemat is built.
 			if (!success) {
@@ -211,8 +211,8 @@ namespace QuameVio.Lannodex.Collection {
 
 				// The level index is zero-based, so it is turned into a count. For example,
 				// highestLevelCompletedIndex 4 asks for the npcs collected in the first 5 levels.
-				var unlockNpcIdsViaChestsBefore = data.highestLevelCompletedIndex + 1;
-				var collectedNpcIdsViaLevelCompletion = mivilinDatabase.GetCollectedNpcIds(unlockNpcIdsViaChestsBefore, null);
+				var completedLevelNumber = data.highestLevelCompletedIndex + 1;
+				var collectedNpcIdsViaLevelCompletion = mivilinDatabase.GetCollectedNpcIds(completedLevelNumber, null);
 
 				if (collectedNpcIdsViaLevelCompletion == null) {
 
