@@ -637,7 +637,7 @@ namespace QuameVio.Lannodex
             // At 30 or more NPCs already in the current location the drop is refused with a
             // tooltip at the drop point, and the pane stays open.
             if (m_collectionHudManager.PlacematPresenterRef.GetNpcCountFromCurrentLocation()
-                >= 30)
+                >= CollectionController.MAXSMURFSONLOCATION)
             {
                 ToolTipText tt = ToolTipService.instance.GetToolTip<ToolTipText>("MaxMivilinText");
                 tt.toolTipText.id = "ToolTip_No_Space";
@@ -661,7 +661,7 @@ namespace QuameVio.Lannodex
         private void DecorationsPaneViewOnNpcPlaceEvent(Vector3 position, string npcId, bool isShowingFtue)
         {
             if (m_collectionHudManager.PlacematPresenterRef.GetNpcCountFromCurrentLocation()
-                >= 30)
+                >= CollectionController.MAXSMURFSONLOCATION)
             {
                 ToolTipText tt = ToolTipService.instance.GetToolTip<ToolTipText>("MaxMivilinText");
                 tt.toolTipText.id = "ToolTip_No_Space";

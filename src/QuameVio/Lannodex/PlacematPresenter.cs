@@ -753,7 +753,7 @@ namespace QuameVio.Lannodex
 			PlacematNpc npc;
 			// The current location holds at most 30 instantiated NPCs. Any extra NPC is sent to
 			// the inventory in the data.
-			if (GetNpcCountFromCurrentLocation() >= 30)
+			if (GetNpcCountFromCurrentLocation() >= CollectionController.MAXSMURFSONLOCATION)
 			{
 				SetNpcLocationInData(npcPlacematData.uniqueNpcId, "INVENTORY", VectorHelper.GetNonZeroVector2());
 				return null;
