@@ -1,6 +1,6 @@
 // The host's part of the placemat test scene ("Placemat"): the village placemat as the collection
 // scene holds it (a scroll view over the map with pinch to zoom, the characters' layer, the bounds,
-// the HUD over it), the first commit's PlacematTester with a model, and the character prefabs that
+// the HUD over it), the PlacematTester with a model, and the character prefabs that
 // the loaders fetch (blank art).
 using System.Collections.Generic;
 using QuameVio.Lannodex;
