@@ -318,7 +318,7 @@ namespace QuameVio.Lannodex
             RefreshLocationsBadge();
         }
 
-        #region oPenCloseLogic
+        #region openCloseLogic
 
         private void OpenPane()
         {
@@ -637,7 +637,7 @@ namespace QuameVio.Lannodex
             // At 30 or more NPCs already in the current location the drop is refused with a
             // tooltip at the drop point, and the pane stays open.
             if (m_collectionHudManager.PlacematPresenterRef.GetNpcCountFromCurrentLocation()
-                >= 30)
+                >= CollectionController.MAXSMURFSONLOCATION)
             {
                 ToolTipText tt = ToolTipService.instance.GetToolTip<ToolTipText>("MaxMivilinText");
                 tt.toolTipText.id = "ToolTip_No_Space";
@@ -661,7 +661,7 @@ namespace QuameVio.Lannodex
         private void DecorationsPaneViewOnNpcPlaceEvent(Vector3 position, string npcId, bool isShowingFtue)
         {
             if (m_collectionHudManager.PlacematPresenterRef.GetNpcCountFromCurrentLocation()
-                >= 30)
+                >= CollectionController.MAXSMURFSONLOCATION)
             {
                 ToolTipText tt = ToolTipService.instance.GetToolTip<ToolTipText>("MaxMivilinText");
                 tt.toolTipText.id = "ToolTip_No_Space";
@@ -756,9 +756,9 @@ namespace QuameVio.Lannodex
                     float remainingEaseInTime = (2f / 3f) * totalTime;
                     // Shrink progress is measured from the end of the grow phase, so it runs from
                     // 0 to 1 over the remaining two thirds.
-                    float minusEaseOutTimeElapsedTime = elapsedTime - ((1f / 3f) * totalTime);
+                    float easeInElapsedTime = elapsedTime - ((1f / 3f) * totalTime);
 
-                    float easeInSizingPercentage = Interpolate.EaseInQuad(0, 1, minusEaseOutTimeElapsedTime, remainingEaseInTime);
+                    float easeInSizingPercentage = Interpolate.EaseInQuad(0, 1, easeInElapsedTime, remainingEaseInTime);
 
                     animInstance.transform.localScale = Vector3.Lerp(maxScale, targetScale, easeInSizingPercentage);
                 }
